@@ -1,0 +1,4 @@
+namespace Briredex.Updater.Common.IPC
+{
+  public delegate void IpcMessageCallback<T>(T messageData);
+}

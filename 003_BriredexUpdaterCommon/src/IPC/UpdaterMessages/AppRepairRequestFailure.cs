@@ -1,0 +1,10 @@
+namespace Briredex.Updater.Common.IPC.UpdaterMessages
+{
+  public enum AppRepairRequestFailure
+  {
+    OperationInProgress,
+    RegisteredInstallationNotFound,
+    AppExitFailure,
+    ApplicationInUse
+  }
+}

@@ -1,0 +1,10 @@
+namespace Briredex.Updater.Common.IPC.UpdaterMessages
+{
+    public class FistBumpComplete : IMessage
+    {
+        public FistBumpComplete()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Briredex.Updater.Common.IPC.UpdaterMessages
+{    
+    public class RegisterAppComplete: IMessage
+    {
+    }
+}

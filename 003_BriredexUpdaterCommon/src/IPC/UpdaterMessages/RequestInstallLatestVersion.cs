@@ -1,0 +1,7 @@
+namespace Briredex.Updater.Common.IPC.UpdaterMessages
+{
+    public class RequestInstallLatestVersion : IMessage
+    {
+        public string InstallationLocation;
+    }
+}

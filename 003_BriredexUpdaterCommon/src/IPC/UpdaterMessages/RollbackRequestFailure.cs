@@ -1,0 +1,10 @@
+namespace Briredex.Updater.Common.IPC.UpdaterMessages
+{
+  public enum RollbackRequestFailure
+  {
+    OperationInProgress,
+    RegisteredInstallationNotFound,
+    PreviousVersionNotFound,
+    AppExitFailure
+  }
+}

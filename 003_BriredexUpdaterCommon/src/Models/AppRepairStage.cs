@@ -1,0 +1,11 @@
+namespace Briredex.Updater.Common.Models
+{
+  public enum AppRepairStage
+  {
+    Started,
+    Reinstalling,
+    Verifying,
+    NoErrors,
+    Completed
+  }
+}

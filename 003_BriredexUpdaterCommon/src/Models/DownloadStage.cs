@@ -1,0 +1,9 @@
+namespace Briredex.Updater.Common.Models
+{
+  public enum DownloadStage
+  {
+    Downloading,
+    Verifying,
+    Complete
+  }
+}

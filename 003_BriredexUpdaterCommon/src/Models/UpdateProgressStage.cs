@@ -1,0 +1,13 @@
+namespace Briredex.Updater.Common.Models
+{
+  public enum UpdateProgressStage
+  {
+    Downloading,
+    Started,
+    Rollback,
+    CreatingRestorePoint,
+    Installing,
+    Verifying,
+    Completed
+  }
+}

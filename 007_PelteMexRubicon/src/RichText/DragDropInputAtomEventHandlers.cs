@@ -1,0 +1,7 @@
+namespace PelteMex.Rubicon.RichText
+{
+    /// <summary>
+    /// Delegate for OnTextPropsChanged
+    /// </summary>
+    public delegate void TextPropsChangedEventHandler(TextProps properties);
+}

@@ -1,0 +1,15 @@
+namespace PelteMex.AseCore.Ast
+{
+	/// <summary>
+	/// Unknown is zero, so Null must be set explicitly, never left by default.
+	/// </summary>
+	public enum AstLiteralType
+	{
+		Unknown,
+		Null,
+		True,
+		False,
+		String,
+		Number
+	}
+}

@@ -1,0 +1,38 @@
+namespace PelteMex.AseCore.Ast
+{
+	/// <summary>
+	/// Members are grouped by role; None comes last, so the default is Block, not None.
+	/// </summary>
+	public enum AstType
+	{
+		// Structure nodes
+		Block,
+		If,
+		ElseIf,
+		Else,
+		Loop,
+		Random,
+		Option,
+
+		// Operative nodes
+		Assignment,
+		FlowControl,
+
+		// Special nodes
+		End, 
+		Comment,
+
+		// Resolvable nodes
+		ScriptBlock,
+		Function,
+		Variable,
+		Literal,
+		Operator,
+		ArrayIndex,
+
+		// Special resolvable nodes
+		Token,
+
+		None
+	}
+}

@@ -1,0 +1,11 @@
+namespace PelteMex.AseCore.Engine
+{
+    /// <summary>
+    /// Events raised by a running context.
+    /// </summary>
+    public enum AseContextEventType
+    {
+        Paused,
+        Ended,
+    }
+}

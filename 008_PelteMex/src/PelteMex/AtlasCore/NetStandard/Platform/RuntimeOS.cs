@@ -1,0 +1,15 @@
+namespace PelteMex.AtlasCore.NetStandard.Platform
+{
+    /// <summary>
+    /// Unknown is last, so the default is Windows, not Unknown.
+    /// </summary>
+    public enum RuntimeOS
+    {
+        Windows,
+        OSX,
+        Linux,
+        Android,
+        IOS,
+        Unknown
+    }
+}

@@ -1,0 +1,24 @@
+namespace PelteMex.Atom;
+
+/// <summary>
+/// Scroll moves the text by lines, Page moves it a screen at a time.
+/// </summary>
+public enum MessageWindowScrollMode
+{
+    Scroll,
+    Page,
+}
+
+public enum MessageWindowEditMode
+{
+    PlayMode,
+    DesignMode,
+    PlayAndDesignMode,
+}
+
+public enum MessageWindowSpellMode
+{
+    None,
+    Show,              // Do not use the term "Compare"
+    ShowAndSuggest,    // Do not use the term "Compare"
+}

@@ -1,0 +1,12 @@
+namespace PelteMex.Atom;
+
+/// <summary>
+/// Where the question sits relative to its answer choices.
+/// </summary>
+public enum MultipleChoiceLayout
+{
+    QuestionLeftOfAnswers,
+    QuestionRightOfAnswers,
+    QuestionAboveAnswers,
+    QuestionBelowAnswers
+}

@@ -1,0 +1,18 @@
+namespace PelteMex.Atom;
+
+/// <summary>
+/// ResizeNone is zero so a cleared value means no resize is active.
+/// </summary>
+public enum ResizeMode
+{
+    ResizeNone=0, 
+    ResizeNW,
+    ResizeN,
+    ResizeNE,
+    ResizeE,
+    ResizeSE, 
+    ResizeS,
+    ResizeSW,
+    ResizeW
+    
+}

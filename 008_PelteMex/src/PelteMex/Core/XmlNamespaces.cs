@@ -1,0 +1,13 @@
+namespace PelteMex.Core;
+
+/// <summary>
+/// Standard XML namespace names, used when reading and writing project XML.
+/// </summary>
+public static class XmlNamespaces
+{
+    public const string Xml = "http://www.w3.org/XML/1998/namespace";
+    public const string XmlNs = "http://www.w3.org/2000/xmlns/";
+    public const string XmlNsPrefix = "xmlns";
+    public const string Xsi = "http://www.w3.org/2001/XMLSchema-instance";
+    public const string Xsd = "http://www.w3.org/2001/XMLSchema";
+}

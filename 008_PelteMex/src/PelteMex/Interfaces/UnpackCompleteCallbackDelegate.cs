@@ -1,0 +1,6 @@
+namespace PelteMex.Interfaces;
+
+/// <summary>
+/// Called when unpacking has finished.
+/// </summary>
+public delegate void UnpackCompleteCallbackDelegate();

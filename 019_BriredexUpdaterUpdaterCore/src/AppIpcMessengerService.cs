@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
+using Briredex.Updater.Common.IPC;
+using Briredex.Updater.Common.IPC.UpdaterMessages;
+using Briredex.Updater.Common.UpdaterRegistry;
+using Briredex.Updater.Common.Extensions;
+
+namespace Briredex.Updater.UpdaterCore
+{
+    /// <summary>
+    /// Handles communication between app and service
+    /// Callers do get authenticated through the client token, however the IPC connection could be impersonated by another process
+    /// This service handles this by checking whether the client requesting update is from the matching install location in 
+    /// config registry.
+    /// </summary>
+    public class AppIpcMessengerService : IPCServerService
+    {
+        private readonly ITDUpdaterRegistry _tdUpdaterRegistry;
+        private readonly List<RegistrationClientPair> _registeredClients = new List<RegistrationClientPair>();
+
+        public AppIpcMessengerService(ILogger logger, IConfiguration configuration, ITDUpdaterRegistry registry) : base(logger, configuration["NamedPipeConfig:AppServicePipe"], int.Parse(configuration["NamedPipeConfig:AppServiceThreads"]))
+        {
+            _tdUpdaterRegistry = registry;
+            ClientDisconnected += AppIpcMessengerService_ClientDisconnected;
+            RegisterIpcMessageHandler<RegisterApp>(RegisterAppHandler);
+            RegisterIpcMessageHandler<Ping>(PingMessageHandler);
+        }
+
+        private void RegisterAppHandler(RegisterApp data)
+        {
+            _tdUpdaterRegistry.RegisterInstallation(data);
+            _registeredClients.Add(new RegistrationClientPair
+            {
+                ClientId = data.ClientId, 
+                RegistrationId = data.InstallationLocation,
+                UserIdentifier = data.UserIdentifier
+            });
+            SendMessageToClientAsync(data.ClientId, new RegisterAppComplete());
+        }
+
+        private void AppIpcMessengerService_ClientDisconnected(string clientId)
+        {
+            _registeredClients.RemoveAll(obj => obj.ClientId == clientId);
+        }
+        
+        public void BroadcastToProductClients(RegisteredInstallation installation, IMessage message)
+        {
+            if (installation == null || message == null)
+            {
+                return;    
+            }
+
+            var clients = _registeredClients.Where(cli => cli.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
+
+            foreach (var client in clients)
+            {
+                SendMessageToClientAsync(client.ClientId, message);
+            }
+        }
+
+        public RegisteredInstallation GetRegisteredInstallationForClient(string clientId)
+        {
+            var registrationId = _registeredClients.Where(rcli => rcli.ClientId.PathEquals(clientId)).FirstOrDefault();
+
+            if (registrationId != null)
+            {
+                return _tdUpdaterRegistry.GetRegisteredInstallations().Where(ri => ri.InstallationLocation.DirectoryEquals(registrationId.RegistrationId)).FirstOrDefault();
+            }
+            
+            return null;
+        }
+
+        public (bool Success, bool DifferentUser) CanUpdateApplication(RegisteredInstallation installation, string userIdentifier, string clientId)
+        {
+            var clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation) && t.ClientId != clientId).ToList();
+            var diff = clients.Any(c => !c.UserIdentifier.DirectoryEquals(userIdentifier));
+            return (!clients.Any(), diff);
+        }
+        
+        public Task<bool> WaitForClientsClosed(RegisteredInstallation installation, int timeout, CancellationToken token)
+        {
+            return Task.Run(() =>
+            {
+                while (timeout > 0)
+                {
+                    Thread.Sleep(1000);
+                    timeout -= 1000;
+                    var clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
+
+                    if (token.IsCancellationRequested)
+                    {
+                        return false;
+                    }
+                    
+                    if (clients.Count == 0)
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            });
+        }
+        
+        private void PingMessageHandler(Ping data)
+        {
+            SendMessageToClientAsync(data.ClientId, new Pong());
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using Newtonsoft.Json;
+using System.IO;
+
+namespace Briredex.Updater.UpdaterCore
+{
+    /// <summary>
+    /// Optional overrides read from selfupdater.json; every property stays null when the file is
+    /// absent or unreadable.
+    /// </summary>
+    public class UpdaterQASettings
+    {
+        public string BaseUri { get; set; }
+        public string ProductId { get; set; }
+        public string Channel { get; set; }
+        public int? AutoCheckInterval { get; set; }
+
+        public UpdaterQASettings()
+        {
+            BaseUri = null;
+            ProductId = null;
+            Channel = null;
+            AutoCheckInterval = null;
+        }
+
+        /// <summary>
+        /// Any read or parse failure yields an all-null instance instead of throwing, so a bad file
+        /// never stops startup.
+        /// </summary>
+        public static UpdaterQASettings LoadSettings(string path)
+        {
+            try
+            {
+                // Deserializing the text "null" returns null here, not an empty instance.
+                return JsonConvert.DeserializeObject<UpdaterQASettings>(File.ReadAllText(path));
+            }
+            catch
+            {
+                return new UpdaterQASettings();
+            }
+        }
+    }
+}

@@ -11,7 +11,7 @@ namespace Briredex.NodeIpcSharp
 	{
 		public static NamedPipeServerStream FactoryNamedPipeServerStream(NamedPipeServerStreamConfig namedPipeStreamConfig)
 		{
-			if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+			if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
 			{
 				return FactoryNamedPipeServerStreamMac(
 					namedPipeStreamConfig.PipeName, 
@@ -95,8 +95,8 @@ namespace Briredex.NodeIpcSharp
 			// Pipe Names On Windows Do NOT Support Path Separators i.e. /tmp/CoreFxPipe_TestPipeName => tmp-CoreFxPipe_TestPipeName
 			pipeName = NormalizeWindowsPipeName(pipeName);
 
-			// .Net Full Framework Doesn't Support Many of the Constructors, Use The NamedPipeServerStreamConstructors
-			return NamedPipeServerStreamConstructors.New(
+			// .Net Full Framework Doesn't Support Many of the Constructors, Use NamedPipeServerStreamAcl
+			return NamedPipeServerStreamAcl.Create(
 				pipeName,
 				pipeDirection,
 				numberOfServerInstances,
@@ -112,7 +112,7 @@ namespace Briredex.NodeIpcSharp
 
 		public static NamedPipeClientStream FactoryNamedPipeClientStream(NamedPipeClientStreamConfig namedPipeStreamConfig)
 		{
-			if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+			if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
 			{
 				return FactoryNamedPipeClientStreamMac(
 					namedPipeStreamConfig.PipeName,

@@ -1,0 +1,9 @@
+namespace Briredex.Updater.ServiceBase
+{
+	public enum ServiceState
+	{
+		Running,
+		Stopped,
+		InError
+	}
+}

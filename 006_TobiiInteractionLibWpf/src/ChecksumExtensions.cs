@@ -8,7 +8,7 @@ namespace Tobii.InteractionLib.Wpf
         /// Mixes X, Y, Width and Height in order with multiplier 23 and seed 391, so two rectangles
         /// with their fields swapped usually give different checksums.
         /// </summary>
-        internal static int GetChecksum(Rectangle rect)
+        internal static int GetChecksum(this Rectangle rect)
         {
             return ((((23 * 17 + rect.X.GetHashCode()) * 23) +
                 rect.Y.GetHashCode()) * 23 +

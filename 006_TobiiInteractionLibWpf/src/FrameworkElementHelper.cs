@@ -36,7 +36,7 @@ namespace Tobii.InteractionLib.Wpf
             return res;
         }
 
-        public static ToggleButton GetExpanderHeaderToggleButton(Expander expander)
+        public static ToggleButton GetExpanderHeaderToggleButton(this Expander expander)
         {
             return FindExpanderHeaderToggleButton(expander);
         }
@@ -47,7 +47,7 @@ namespace Tobii.InteractionLib.Wpf
         /// Types without such a method are ignored, and any exception thrown by the lookup or the
         /// call is swallowed.
         /// </summary>
-        public static void ClickElement(FrameworkElement element)
+        public static void ClickElement(this FrameworkElement element)
         {
             try
             {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Tobii.InteractionLib.Unmanaged;
 using Tobii.InteractionLib.Wpf.Framework;
 
 namespace Tobii.InteractionLib.Wpf

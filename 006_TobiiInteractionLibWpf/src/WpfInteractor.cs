@@ -222,12 +222,12 @@ namespace Tobii.InteractionLib.Wpf
         private void SetupEventSubscriptions()
         {
             this.AddEventSubscriptions<GazeAwareBehavior>(
-                new BehaviorEventSubscription<HasGazeChangedEventArgs>(this, "HazGazeChanged", Behaviors.HasGazeChangedEvent, args =>
+                new BehaviorEventSubscription<HasGazeChangedEventArgs>(this, "HazGazeChanged", Wpf.Behaviors.HasGazeChangedEvent, args =>
                 {
 
                     // Null arguments count as gaze lost.
                     var gaze = args != null && args.HasGaze;
-                    Behaviors.SetHasGaze(Element, gaze);
+                    Wpf.Behaviors.SetHasGaze(Element, gaze);
 
                     // This event will be routed using the *elements* Event Router. If we want multiple Interactors per element we need to change this.
                     Element.RaiseEvent(new HasGazeChangedRoutedEventArgs(gaze, this));

@@ -21,6 +21,10 @@ namespace Tobii.InteractionLib
         /// tells a failure from a warning.
         /// </summary>
         Ok = 0,
+        /// <summary>
+        /// Same value as Ok, under the spelling the WPF binding uses.
+        /// </summary>
+        OK = Ok,
 
         // Generic warnings.
         WarningNotInTransaction = 1,

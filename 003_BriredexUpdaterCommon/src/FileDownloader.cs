@@ -6,7 +6,10 @@ namespace Briredex.Updater.Common
     Downloading,
     Verifying,
     DownloadError,
-    DownloadCompleted
+    DownloadCompleted,
+    Started = DownloadStarted,
+    Failed = DownloadError,
+    Completed = DownloadCompleted
   }
 
   public delegate void FileDownloadProgressEvent(FileDownloadProgress progress);

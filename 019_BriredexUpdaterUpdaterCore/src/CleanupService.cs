@@ -39,7 +39,7 @@ namespace Briredex.Updater.UpdaterCore
 
             // Each app registration may add installations, so watchers are rebuilt then; folders
             // already watched are skipped, so repeated registrations add no duplicates.
-            ipcUpdaterService.RegisterAppIpcMessageHandler<UpdaterMessages.RegisterApp>(data =>
+            ipcUpdaterService.RegisterAppIpcMessageHandler<Common.IPC.UpdaterMessages.RegisterApp>(data =>
             {
                 SubscribeToInstallations();
             });

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Briredex.Updater.Common.IPC;
 using Briredex.Updater.Common.IPC.UpdaterMessages;
-using Briredex.Updater.Common.Logging;
 
 namespace Briredex.Updater.UpdaterCore
 {

@@ -88,10 +88,10 @@ namespace Briredex.Updater.UpdaterCore
         }
 
         /// <summary>
-        /// Allowed and DisplayToUser come straight from the app messenger. Clients of the
-        /// installation may allow or veto the update and say whether the user should see it.
+        /// can and inProcess come straight from the app messenger: no other client of the
+        /// installation is open, and whether an open one belongs to another user.
         /// </summary>
-        public (bool Allowed, bool DisplayToUser) CanUpdateApplication(RegisteredInstallation installation, string userIdentifier, string clientId)
+        public (bool can, bool inProcess) CanUpdateApplication(RegisteredInstallation installation, string userIdentifier, string clientId)
         {
             return _appService.CanUpdateApplication(installation, userIdentifier, clientId);
         }

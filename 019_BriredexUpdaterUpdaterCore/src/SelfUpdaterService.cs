@@ -203,7 +203,7 @@ namespace Briredex.Updater.UpdaterCore
             string iconPath = GetIconPath();
 
             var currentExecutingInstallation = _tdUpdaterRegistry.AddOrUpdateProductVersion(productId, "TD Updater", platform, channel, version);
-            _tdUpdaterRegistry.RegisterInstallation(path, executable, currentExecutingInstallation, baseUri.ToString(), iconPath);
+            _tdUpdaterRegistry.RegisterInstallation(path, executable, currentExecutingInstallation, baseUri.ToString(), iconPath, isLicensed: false, isUpdater: true);
 
         }
 
@@ -274,9 +274,13 @@ namespace Briredex.Updater.UpdaterCore
             {
                 platform = "Win64";
             }
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            {
+                platform = "Linux";
+            }
             else
             {
-                // Only macOS and 64-bit Windows are supported. This throws during construction on
+                // Only macOS, 64-bit Windows and Linux are supported. This throws during construction on
                 // any other platform.
                 throw new PlatformNotSupportedException();
             }

@@ -19,9 +19,7 @@ using Serilog.Sinks.SystemConsole.Themes;
 using System.IO.Compression;
 using Microsoft.Extensions.Configuration;
 using System.IO.Abstractions;
-using Briredex.Updater.UpdaterCore.BinaryDelta;
 using Serilog.Context;
-using Briredex.Updater.Common.AppSettings.Models;
 
 namespace Briredex.Updater.UpdaterCore
 {

@@ -6,6 +6,7 @@ namespace Briredex.Updater.Common.Models
     Reinstalling,
     Verifying,
     NoErrors,
-    Completed
+    Completed,
+    Repaired = Completed
   }
 }

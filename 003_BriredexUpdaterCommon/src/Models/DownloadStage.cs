@@ -4,6 +4,8 @@ namespace Briredex.Updater.Common.Models
   {
     Downloading,
     Verifying,
-    Complete
+    Complete,
+    Start,
+    Finish = Complete
   }
 }

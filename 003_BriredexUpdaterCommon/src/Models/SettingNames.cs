@@ -5,6 +5,11 @@ namespace Briredex.Updater.Common.Models
     CheckIn,
     Auto_Check,
     Auto_Download,
-    Locale
+    Locale,
+    DisableCountdownUntilDate,
+    LastUserDaemonCheckIn = CheckIn,
+    UpdaterBackGroundScan = Auto_Check,
+    AutomaticDownloadEnabled = Auto_Download,
+    Language = Locale
   }
 }

@@ -8,6 +8,10 @@ namespace Briredex.Updater.Common.Models
     CreatingRestorePoint,
     Installing,
     Verifying,
-    Completed
+    Completed,
+    Finished = Completed,
+    UpdateCompleted = Completed,
+    RestoringBackup = Rollback,
+    CleanupRollback = CreatingRestorePoint
   }
 }

@@ -10,6 +10,8 @@ namespace Briredex.Updater.Common.Platform
 {
     public static class PlatformUtilities
     {
+        private static bool IsMacOSOrLinux => RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux);
+
         /// <summary>
         /// Create Shared File on Windows OS or MACOS
         /// </summary>
@@ -49,7 +51,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static string GetOSSharedDataPath()
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (IsMacOSOrLinux)
                 return "/Users/Shared";
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
@@ -70,7 +72,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static bool SetReadAndExecuteFilePermissions(FileInfo fileInfo)
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (IsMacOSOrLinux)
                 return SetOSXOwnerPermissions(fileInfo);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 return SetWindowsOwnerPermissions(fileInfo);
@@ -83,7 +85,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static bool SetReadAndExecuteDirectoryPermissions(DirectoryInfo directoryInfo)
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (IsMacOSOrLinux)
                 return SetOSXRXPermissions(directoryInfo);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 return SetWindowsRXPermissions(directoryInfo);
@@ -122,7 +124,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         private static bool SetOSXOwnerPermissions(FileInfo fi)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException(
                     @"Calling Private OSX function outside of OSX runtime, use the public staticSetSharedDirectoryPermission to create a shared user directory");
             if (!fi.Exists)
@@ -176,7 +178,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         private static bool SetOSXRXPermissions(DirectoryInfo di)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException(
                     @"Calling Private OSX function outside of OSX runtime, use the public staticSetSharedDirectoryPermission to create a shared user directory");
             if (!di.Exists)
@@ -203,7 +205,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static bool SetSharedFilePermissions(FileInfo fileInfo)
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (IsMacOSOrLinux)
                 return SetOSXSharedPermissions(fileInfo);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 return SetWindowsSharedPermissions(fileInfo);
@@ -216,7 +218,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static bool SetSharedDirectoryPermissions(DirectoryInfo directoryInfo)
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (IsMacOSOrLinux)
                 return SetOSXSharedPermissions(directoryInfo);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 return SetWindowsSharedPermissions(directoryInfo);
@@ -255,7 +257,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         private static bool SetOSXSharedPermissions(FileInfo fi)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException(
                     @"Calling Private Windows function outside of windows runtime, use the public staticSetSharedDirectoryPermission to create a shared user directory");
             if (!fi.Exists)
@@ -265,9 +267,9 @@ namespace Briredex.Updater.Common.Platform
             {
                 UnixFileInfo uf = new UnixFileInfo(fi.FullName);
                 uf.FileAccessPermissions = FileAccessPermissions.UserReadWriteExecute
-                                           | FileAccessPermissions.GroupReadWrite 
+                                           | FileAccessPermissions.GroupRead | FileAccessPermissions.GroupWrite
                                            | FileAccessPermissions.GroupExecute
-                                           | FileAccessPermissions.OtherReadWrite
+                                           | FileAccessPermissions.OtherRead | FileAccessPermissions.OtherWrite
                                            | FileAccessPermissions.OtherExecute ;
                 return true;
             }
@@ -309,7 +311,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         private static bool SetOSXSharedPermissions(DirectoryInfo di)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException(
                     @"Calling Private Windows function outside of OSX runtime, use the public staticSetSharedDirectoryPermission to create a shared user directory");
             if (!di.Exists)
@@ -319,9 +321,9 @@ namespace Briredex.Updater.Common.Platform
             {
                 UnixDirectoryInfo uf = new UnixDirectoryInfo(di.FullName);
                 uf.FileAccessPermissions = FileAccessPermissions.UserReadWriteExecute
-                                           | FileAccessPermissions.GroupReadWrite 
+                                           | FileAccessPermissions.GroupRead | FileAccessPermissions.GroupWrite
                                            | FileAccessPermissions.GroupExecute
-                                           | FileAccessPermissions.OtherReadWrite
+                                           | FileAccessPermissions.OtherRead | FileAccessPermissions.OtherWrite
                                            | FileAccessPermissions.OtherExecute ;
                 return true;
             }
@@ -389,7 +391,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static string GetSymbolicLinkTarget(string symbolicLinkPath)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException("Symbolic Link Operations Supported on MACOS Only");
             try
             {
@@ -409,7 +411,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static void CopySymbolicLink(string symbolicLinkSourcePath, string symbolicLinkDestinationPath, string sourceBasePath, string destinationBasePath)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException("Symbolic Link Operations Supported on MACOS Only");
             var slSource = new UnixSymbolicLinkInfo(symbolicLinkSourcePath);
             if(!slSource.Exists)
@@ -427,7 +429,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static void DeleteSymbolicLink(string symbolicLinkPath)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException("Symbolic Link Operations Supported on MACOS Only");
             var sl = new UnixSymbolicLinkInfo(symbolicLinkPath);
             if (sl.Exists) sl.Delete();
@@ -438,7 +440,7 @@ namespace Briredex.Updater.Common.Platform
         /// </summary>
         public static void CreateSymbolicLink(string symbolicLinkPath,string symbolicLinkTargetPath)
         {
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (!IsMacOSOrLinux)
                 throw new PlatformNotSupportedException("Symbolic Link Operations Supported on MACOS Only");
             var sl = new UnixSymbolicLinkInfo(symbolicLinkPath);
             if(sl.Exists) sl.Delete();

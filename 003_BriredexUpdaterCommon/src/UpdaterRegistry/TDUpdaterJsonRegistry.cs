@@ -10,7 +10,6 @@ using Briredex.Updater.Common.Extensions;
 using Briredex.Updater.Common.IPC.UpdaterMessages;
 using Briredex.Updater.Common.Models;
 using Briredex.Updater.Common.Platform;
-using Briredex.Updater.Common.UpdaterRegistry.Validators;
 using Briredex.Updater.Common.Exceptions;
 using FluentValidation;
 using System.IO;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Briredex.Updater.Common.Utilities;
 using FluentValidation;
 using SQLite;
 

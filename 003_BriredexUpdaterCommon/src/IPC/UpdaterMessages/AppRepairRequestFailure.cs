@@ -5,6 +5,11 @@ namespace Briredex.Updater.Common.IPC.UpdaterMessages
     OperationInProgress,
     RegisteredInstallationNotFound,
     AppExitFailure,
-    ApplicationInUse
+    ApplicationInUse,
+    UpdateInProcess,
+    RepairFolderNotCorrectlyStructured,
+    InProgress = OperationInProgress,
+    InValidInstallation = RegisteredInstallationNotFound,
+    NoPermission = ApplicationInUse
   }
 }

@@ -6,6 +6,14 @@ namespace Briredex.Updater.Common.IPC.UpdaterMessages
     RegisteredInstallationNotFound,
     RequestedVersionNotFound,
     AppExitFailure,
-    ApplicationInUse
+    ApplicationInUse,
+    UpdateInProcess,
+    UpdateFolderNotCorrectlyStructured,
+    ComplianceIssue,
+    Other,
+    InProgress = OperationInProgress,
+    InvalidInstallation = RegisteredInstallationNotFound,
+    NoUpdateAvailable = RequestedVersionNotFound,
+    NoPermission = ApplicationInUse
   }
 }

@@ -5,6 +5,9 @@ namespace Briredex.Updater.Common.IPC.UpdaterMessages
     OperationInProgress,
     RegisteredInstallationNotFound,
     PreviousVersionNotFound,
-    AppExitFailure
+    AppExitFailure,
+    InProgress = OperationInProgress,
+    InvalidInstallation = RegisteredInstallationNotFound,
+    RollbackUnavailable = PreviousVersionNotFound
   }
 }

@@ -1,0 +1,33 @@
+using System.IO;
+using System.Threading.Tasks;
+using Briredex.Updater.Common.IPC.UpdaterMessages;
+using Xunit;
+
+namespace Embedded.Tests.UpdaterCore
+{
+	public class UpdaterServiceTests
+	{
+		[Fact]
+		public async Task AnAppRegistersOverThePipeAndIsAnsweredPong()
+		{
+			await using var service = await UpdaterServiceUnderTest.StartAsync();
+			Assert.True(File.Exists(service.HelperPipe));
+			using var app = await PipeClient.ConnectAsync(service.AppPipe);
+
+			var installation = Path.Combine(service.Folder, "demo");
+			await app.SendAsync(new RegisterApp
+			{
+				InstallationLocation = installation, ExecutablePath = Path.Combine(installation, "demo"),
+				ProductId = "DemoApp", ProductName = "Demo App", ChannelId = "Release", PlatformId = "Linux", Version = "1.0.0"
+			});
+			await app.ReadAsync<RegisterAppComplete>();
+
+			var registered = service.Registry.GetRegisteredInstallation(installation);
+			Assert.Equal("1.0.0", registered.InstalledVersion.Version);
+			Assert.Equal("DemoApp", registered.Product.ProductId);
+
+			await app.SendAsync(new Ping());
+			await app.ReadAsync<Pong>();
+		}
+	}
+}

@@ -54,9 +54,7 @@ namespace Briredex.Updater.UpdaterCore
 
         public void UnRegisterAppIpcMessageHandler<T>(IpcMessageCallback<T> messageHandler) where T : IMessage
         {
-            // This forwards to RegisterIpcMessageHandler on the app messenger, so calling it adds
-            // the handler again rather than removing it.
-            _appService.RegisterIpcMessageHandler(messageHandler);
+            _appService.UnRegisterIpcMessageHandler(messageHandler);
         }
 
         public RegisteredInstallation GetRegisteredInstallation(string installationLocation)

@@ -171,7 +171,7 @@ namespace Briredex.Updater.UpdaterCore
             // version is replaced by the registry's rollback version.
             if (messageData.IsInstalledVersion)
             {
-                messageData.Version = registeredInstallation.RollbackVersionId.ToString();
+                messageData.Version = registeredInstallation.RollbackVersion.Version;
             }
 
             var tsc = new TaskCompletionSource<bool>();
@@ -195,20 +195,18 @@ namespace Briredex.Updater.UpdaterCore
         private void RequestAppRepair(RequestAppRepair messageData)
         {
             var registeredInstallation = _tdUpdaterRegistry.GetRegisteredInstallation(messageData.InstallationLocation);
-            // Permission is checked before the null/updater-registration check, so
-            // CanUpdateApplication can be given a null installation.
+            if (registeredInstallation == null || registeredInstallation.IsUpdaterRegistration == true)
+            {
+                _logger.LogWarning("Unable to Fetch Registered Installation Info.");
+                _ipcMessengerService.AppRepairRequestFailed(registeredInstallation, messageData.UserIdentifier, messageData.ClientId, AppRepairRequestFailure.InValidInstallation);
+                return;
+            }
+
             var updatePermission = _ipcMessengerService.CanUpdateApplication(registeredInstallation, messageData.UserIdentifier, messageData.ClientId);
             if (!updatePermission.can)
             {
                 var permissionFailure = updatePermission.inProcess ? AppRepairRequestFailure.UpdateInProcess : AppRepairRequestFailure.NoPermission;
                 _ipcMessengerService.AppRepairRequestFailed(registeredInstallation, messageData.UserIdentifier, messageData.ClientId, permissionFailure);
-                return;
-            }
-
-            if (registeredInstallation == null || registeredInstallation.IsUpdaterRegistration == true)
-            {
-                _logger.LogWarning("Unable to Fetch Registered Installation Info.");
-                _ipcMessengerService.AppRepairRequestFailed(registeredInstallation, messageData.UserIdentifier, messageData.ClientId, AppRepairRequestFailure.InValidInstallation);
                 return;
             }
 

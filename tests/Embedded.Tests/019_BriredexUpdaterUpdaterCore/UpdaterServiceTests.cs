@@ -11,10 +11,10 @@ namespace Embedded.Tests.UpdaterCore
 		public async Task AnAppRegistersOverThePipeAndIsAnsweredPong()
 		{
 			await using var service = await UpdaterServiceUnderTest.StartAsync();
-			Assert.True(File.Exists(service.HelperPipe));
+			using var helper = await PipeClient.ConnectAsync(service.HelperPipe);
 			using var app = await PipeClient.ConnectAsync(service.AppPipe);
 
-			var installation = Path.Combine(service.Folder, "demo");
+			var installation = Directory.CreateDirectory(Path.Combine(service.Folder, "demo")).FullName;
 			await app.SendAsync(new RegisterApp
 			{
 				InstallationLocation = installation, ExecutablePath = Path.Combine(installation, "demo"),

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -26,6 +30,58 @@ namespace Embedded.Tests.UpdaterCore
 		public string HelperPipe => Path.Combine(Folder, "helper.pipe");
 		public IHost Host { get; private set; }
 		public ITDUpdaterRegistry Registry => Host.Services.GetRequiredService<ITDUpdaterRegistry>();
+		public T Service<T>() => (T)(Host.Services.GetService(typeof(T)) ?? Host.Services.GetServices<IHostedService>().First(s => s is T));
+		public UpdateServer.PackageServer Server { get; private set; }
+		public string Packages { get; private set; }
+		public string DemoApp => Path.Combine(Folder, "demoapp");
+
+		/// <summary>
+		/// The stand-in update server on a free port serving DemoApp 1.0.0 and 1.1.0 (Release, Linux), then the service
+		/// pointed at it, with DemoApp 1.0.0 installed in DemoApp.
+		/// </summary>
+		public static async Task<UpdaterServiceUnderTest> StartWithDemoAppAsync()
+		{
+			var folder = Directory.CreateTempSubdirectory("packages-").FullName;
+			PackDemoApp(folder, "1.0.0", "data one");
+			PackDemoApp(folder, "1.1.0", "data two");
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			var port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			var server = new UpdateServer.PackageServer(folder, port);
+			var service = await StartAsync(server.BaseUrl);
+			service.Server = server;
+			service.Packages = folder;
+			ZipFile.ExtractToDirectory(Path.Combine(service.Packages, "Release", "demo-1.0.0.zip"), service.DemoApp);
+			return service;
+		}
+
+		private static void PackDemoApp(string packages, string version, string data)
+		{
+			var app = Path.Combine(packages, "app-" + version);
+			Directory.CreateDirectory(Path.Combine(app, "lib"));
+			File.WriteAllText(Path.Combine(app, "demo"), "#!/bin/sh\necho demo " + version + "\n");
+			File.WriteAllText(Path.Combine(app, "lib", "data.txt"), data);
+			UpdateServer.PackageServer.Pack(app, "DemoApp", version, "Linux", Path.Combine(packages, "Release", "demo-" + version + ".zip"));
+			Directory.Delete(app, true);
+		}
+
+		public RegisterApp DemoAppRegistration(string version = "1.0.0") => new RegisterApp
+		{
+			InstallationLocation = DemoApp, ExecutablePath = Path.Combine(DemoApp, "demo"), BaseServiceUri = Server?.BaseUrl,
+			ProductId = "DemoApp", ProductName = "Demo App", ChannelId = "Release", PlatformId = "Linux", Version = version
+		};
+
+		/// <summary>
+		/// The demo app connected and registered on the apps' pipe.
+		/// </summary>
+		public async Task<PipeClient> ConnectDemoAppAsync()
+		{
+			var app = await PipeClient.ConnectAsync(AppPipe);
+			await app.SendAsync(DemoAppRegistration());
+			await app.ReadAsync<RegisterAppComplete>();
+			return app;
+		}
 
 		public static async Task<UpdaterServiceUnderTest> StartAsync(string updateServerUrl = "http://127.0.0.1:9/")
 		{
@@ -50,6 +106,8 @@ namespace Embedded.Tests.UpdaterCore
 			using (var stopping = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
 				try { await Host.StopAsync(stopping.Token); } catch (OperationCanceledException) { }
 			Host.Dispose();
+			Server?.Dispose();
+			try { if (Packages != null) Directory.Delete(Packages, true); } catch { }
 			try { Directory.Delete(Folder, true); } catch { }
 		}
 	}
@@ -71,20 +129,26 @@ namespace Embedded.Tests.UpdaterCore
 
 		public static async Task<PipeClient> ConnectAsync(string pipe, string userIdentifier = "/home/tester")
 		{
-			for (var attempt = 0; !File.Exists(pipe); attempt++)
+			// The service re-creates its listening socket between clients: try again until one answers with a FistBump.
+			for (var attempt = 0; ; attempt++)
 			{
-				if (attempt > 100) throw new TimeoutException("no pipe at " + pipe);
-				await Task.Delay(100);
+				if (attempt > 100) throw new TimeoutException("no service on " + pipe);
+				await Task.Delay(attempt == 0 ? 0 : 100);
+				if (!File.Exists(pipe)) continue;
+				var stream = new NodeIpcPipeClientStream(pipe);
+				try { if (!stream.Open()) continue; } catch (IOException) { continue; }
+				var client = new PipeClient(stream, userIdentifier);
+				var fistBump = await client.ReadRawAsync(5);
+				if (fistBump?.type != nameof(FistBump))
+				{
+					stream.Dispose();
+					continue;
+				}
+				client.ClientId = fistBump.data.id;
+				await client.SendAsync(new FistBumpResponse());
+				await client.ReadAsync<FistBumpComplete>();
+				return client;
 			}
-			var stream = new NodeIpcPipeClientStream(pipe);
-			if (!stream.Open()) throw new IOException("cannot open " + pipe);
-			var client = new PipeClient(stream, userIdentifier);
-			var fistBump = await client.ReadRawAsync();
-			Assert.Equal(nameof(FistBump), fistBump.type);
-			client.ClientId = fistBump.data.id;
-			await client.SendAsync(new FistBumpResponse());
-			await client.ReadAsync<FistBumpComplete>();
-			return client;
 		}
 
 		public Task SendAsync(IMessage message)
@@ -114,6 +178,17 @@ namespace Embedded.Tests.UpdaterCore
 					return (T)ClientResponseFactory.FactoryClientResponse(typeof(T), message);
 				var type = typeof(IMessage).Assembly.GetType("Briredex.Updater.Common.IPC.UpdaterMessages." + message.type) ?? typeof(IMessage);
 				skipped?.Add(ClientResponseFactory.FactoryClientResponse(type, message));
+			}
+		}
+
+		public async Task<IMessage> ReadOneOfAsync(params Type[] types)
+		{
+			while (true)
+			{
+				var message = await ReadRawAsync();
+				var type = types.FirstOrDefault(t => t.Name == message.type);
+				if (type != null)
+					return ClientResponseFactory.FactoryClientResponse(type, message);
 			}
 		}
 

@@ -54,9 +54,7 @@ namespace Briredex.Updater.UpdaterCore
 
         public void UnRegisterAppIpcMessageHandler<T>(IpcMessageCallback<T> messageHandler) where T : IMessage
         {
-            // This forwards to RegisterIpcMessageHandler on the app messenger, so calling it adds
-            // the handler again rather than removing it.
-            _appService.RegisterIpcMessageHandler(messageHandler);
+            _appService.UnRegisterIpcMessageHandler(messageHandler);
         }
 
         public RegisteredInstallation GetRegisteredInstallation(string installationLocation)
@@ -88,10 +86,10 @@ namespace Briredex.Updater.UpdaterCore
         }
 
         /// <summary>
-        /// Allowed and DisplayToUser come straight from the app messenger. Clients of the
-        /// installation may allow or veto the update and say whether the user should see it.
+        /// can and inProcess come straight from the app messenger: no other client of the
+        /// installation is open, and whether an open one belongs to another user.
         /// </summary>
-        public (bool Allowed, bool DisplayToUser) CanUpdateApplication(RegisteredInstallation installation, string userIdentifier, string clientId)
+        public (bool can, bool inProcess) CanUpdateApplication(RegisteredInstallation installation, string userIdentifier, string clientId)
         {
             return _appService.CanUpdateApplication(installation, userIdentifier, clientId);
         }

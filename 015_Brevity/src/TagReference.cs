@@ -1,4 +1,3 @@
-using SharedLib;
 
 namespace Brevity
 {

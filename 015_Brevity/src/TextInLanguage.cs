@@ -1,4 +1,3 @@
-using SharedLib;
 using System;
 using System.Collections.Generic;
 using System.IO;

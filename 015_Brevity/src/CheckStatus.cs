@@ -1,0 +1,7 @@
+namespace Brevity
+{
+    /// <summary>
+    /// The test a Custom filter rule runs on a token; true passes.
+    /// </summary>
+    public delegate bool CheckStatus(Token token);
+}

@@ -41,7 +41,7 @@ namespace Brevity
         AudiosViaLemmas,
         VideosViaVideos,
         VideosViaLemmas,
-        Weighted = SymbolsViaLemmasAndSymbols,
+        Weighted = SymbolsViaLemmas,
         Literal = PartemesViaLemmas,
     }
 

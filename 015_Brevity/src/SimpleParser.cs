@@ -5,7 +5,8 @@ namespace Brevity
 {
     /// <summary>
     /// Splits text into entries: words (letters and digits, with inner apostrophes and hyphens)
-    /// and single punctuation marks, with optional runs of white space.
+    /// and single punctuation marks, with optional runs of white space. When that gives more than
+    /// the text itself, the whole text comes first, so a single word is a list of one.
     /// </summary>
     public class SimpleParser
     {
@@ -47,6 +48,8 @@ namespace Brevity
             }
             if (word.Length > 0)
                 entryList.Add(word.ToString());
+            if (entryList.Count != 1 || entryList[0] != text)
+                entryList.Insert(0, text);
             return entryList;
         }
 

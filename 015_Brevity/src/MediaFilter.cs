@@ -97,6 +97,15 @@ namespace Brevity
         }
 
         /// <summary>
+        /// The same by the tag's composite name; a name the model does not know adds nothing.
+        /// </summary>
+        public FilterRule AddFamilyTag(string compositeName)
+        {
+            TagCore tagCore = ParentModel.TagBoss.GetTagCore(compositeName);
+            return tagCore == null ? null : AddFamilyTag(tagCore);
+        }
+
+        /// <summary>
         /// Passes tokens carrying exactly this tag.
         /// </summary>
         public FilterRule AddExactTag(TagCore tagCore)

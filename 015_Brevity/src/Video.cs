@@ -38,71 +38,6 @@ namespace Brevity
 
         #endregion
 
-        #region Properties
-
-        /// <summary>
-        /// Number of senses attached to this video
-        /// </summary>
-        public int SenseCount
-        {
-            get
-            {
-                // Counts only links of the VideoOf relation. Parteme links are counted separately
-                // by PartemeCount.
-                return GetLinkedTokenList(TagRelationEnum.VideoOf).Count;
-            }
-
-        }
-
-        /// <summary>
-        /// Number of partemes attached to this video
-        /// </summary>
-        public int PartemeCount
-        {
-            get
-            {
-                return GetLinkedTokenList(TagRelationEnum.VideoOfParteme).Count;
-            }
-
-        }
-
-        /// <summary>
-        /// Parent sense (optional)
-        /// </summary>
-        public Sense DefaultSense
-        {
-            get
-            {
-                List<Token> senseList = GetLinkedTokenList(TagRelationEnum.VideoOf);
-                // With no linked sense there is no default. Otherwise the first linked sense is
-                // used, and the cast assumes every VideoOf link is a Sense.
-                if (senseList.Count <= 0)
-                    return null;
-                else
-                    return (Sense)senseList[0];
-            }
-
-        }
-
-        /// <summary>
-        /// Parent parteme (optional)
-        /// </summary>
-        public Parteme DefaultParteme
-        {
-            get
-            {
-                // With no linked parteme there is no default. Otherwise the first linked parteme
-                // is used, and the cast assumes every VideoOfParteme link is a Parteme.
-                List<Token> partemeList = GetLinkedTokenList(TagRelationEnum.VideoOfParteme);
-                if (partemeList.Count <= 0)
-                    return null;
-                else
-                    return (Parteme)partemeList[0];
-            }
-        }
-
-        #endregion
-
         #region XML I/O methods
 
         /// <summary>
@@ -266,7 +201,7 @@ namespace Brevity
         #region Public methods
 
         /// <summary>
-        /// Import corpus information from an Video structure
+        /// Import corpus information from a Video structure
         /// </summary>
         public void ImportNewVideoInfo(
             Video video,
@@ -293,7 +228,7 @@ namespace Brevity
         }
 
         /// <summary>
-        /// Copy all properties of another video structure (directional links not copied)
+        /// Copy all properties of another video (directional links not copied)
         /// </summary>
         public void CopyFromVideo(
             Video sourceVideo,

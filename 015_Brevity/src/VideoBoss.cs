@@ -45,22 +45,6 @@ namespace Brevity
         }
 
         /// <summary>
-        /// Number of marked videos
-        /// </summary>
-        public int MarkedVideoCount
-        {
-            get
-            {
-                int count = 0;
-                // Walks the whole list on every read, so the cost grows with the video count.
-                foreach (Video video in this)
-                    if (video.IsMarked)
-                        count++;
-                return count;
-            }
-        }
-
-        /// <summary>
         /// Number of Tokens
         /// </summary>
         public override int TokenCount
@@ -143,32 +127,7 @@ namespace Brevity
         #region Video management methods
 
         /// <summary>
-        /// Add Video to VideoList
-        /// </summary>
-        /// <returns>Video object</returns>
-        public Video AddVideo()
-        {
-            // The -1 ID always takes the branch below. The new ID is one past the last entry's ID:
-            // a last ID of 41 gives 42. This assumes the list is sorted, so the last entry holds
-            // the largest ID. An empty list starts at 1.
-            Video video = new Video(-1, this.ParentModel);
-            if (video.ID < 0)
-            {
-                if (VideoCount == 0)
-                {
-                    video.ID = 1;
-                }
-                else
-                {
-                    video.ID = VideoList[VideoList.Count - 1].ID + 1;
-                }
-                VideoList.Add(video);
-            }
-            return video;
-        }
-
-        /// <summary>
-        /// Add an Video object to the VideoList
+        /// Add a Video object to the VideoList
         /// </summary>
         /// <param name="video">Video object to add</param>
         public void AddVideo(Video video)
@@ -185,25 +144,15 @@ namespace Brevity
         }
 
         /// <summary>
-        /// Add an Video object to the VideoList
+        /// Add a Video object to the VideoList
         /// </summary>
         /// <param name="video">Video object to add</param>
         public void AddVideoBlindly(Video video)
         {
-            // Skips the order check. Callers must sort before GetVideo or AddVideo() is used, as
+            // Skips the order check. Callers must sort before GetVideo or AddVideo is used, as
             // the loaders do after their loops.
             VideoList.Add(video);
             video.ParentModel = ParentModel;
-        }
-
-        /// <summary>
-        /// Remove Video object from VideoList
-        /// </summary>
-        /// <param name="video">Video object to remove</param>
-        public void RemoveVideo(Video video)
-        {
-            // Removing an entry leaves the remaining entries in ID order.
-            VideoList.Remove(video);
         }
 
         #endregion
@@ -357,7 +306,7 @@ namespace Brevity
             {
                 if (VideoList[i].ID == VideoList[i - 1].ID)
                 {
-                    Console.WriteLine(String.Format("Duplicate Video ID " + VideoList[i].ID.ToString(), "Charity"));
+                    Console.WriteLine("Duplicate Video ID " + VideoList[i].ID);
                     return;
                 }
             }

@@ -153,6 +153,19 @@ namespace Embedded.Tests.Brevity
 		}
 
 		[Fact]
+		public void SoloSearchLabelsAnswerTheSymbolVerifierForOneLanguage()
+		{
+			var model = BinaryRoundTrip();
+			var symbols = model.SymbolBoss;
+			symbols.SetSoloSearchLabels(model.CultureBoss.CurrentLanguage, true, DictionaryStyleEnum.Word);
+			Assert.True(symbols.VerifyInflectionRoot(null, null, "boxes", "box"));
+			Assert.False(symbols.VerifyInflectionRoot(null, null, "dogs", "dog"));
+			Assert.Equal(new[] { "cat" }, symbols.GetSymbol(1).SoloSearchLabels);
+			symbols.SetSoloSearchLabels(null, true, DictionaryStyleEnum.Word);
+			Assert.False(symbols.VerifyInflectionRoot(null, null, "boxes", "box"));
+		}
+
+		[Fact]
 		public void SearchTypesSelectByWildcardExpressionAndIdList()
 		{
 			var search = NewSearch(BinaryRoundTrip());

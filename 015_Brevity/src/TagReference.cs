@@ -1,4 +1,3 @@
-
 namespace Brevity
 {
     /// <summary>

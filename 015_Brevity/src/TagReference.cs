@@ -1,5 +1,3 @@
-using SharedLib;
-
 namespace Brevity
 {
     /// <summary>

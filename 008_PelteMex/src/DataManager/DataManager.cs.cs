@@ -1415,7 +1415,7 @@ namespace DataManager
             int dataSize = (int)copyFile.Length;
             // Imported files are always stored raw, so the compressed flag is cleared before the
             // header is written.
-            vfatRec._flags &= ~VFatRecord.Flags.IsCompressed;
+            vfatRec._flags &= ~VFatRecord.Flags.CompressedAllFlags;
 
             bool added = false;
             if (!MaybeAllocRec(this, vfatRec, dataSize, out added))

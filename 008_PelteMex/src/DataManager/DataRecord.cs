@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 
-using PelteMex.Atom.Render;
 using PelteMex.Core;
 
 namespace DataManager
@@ -1633,7 +1632,7 @@ namespace DataManager
 
     public partial class DataRecord
     {
-        public class AltStream
+        public partial class AltStream
         {
             #region Private and Protected Data Members
 
@@ -1708,36 +1707,6 @@ namespace DataManager
 					return false;
 
 				return true;
-			}
-			/// <summary>
-			/// Returns null for a missing or invalid image. The out flag reports what the image
-			/// factory found.
-			/// </summary>
-			public IImage LoadImage(out bool isInvalidMetaImage)
-			{
-				IImage rtrnImg = null;
-				bool bIsInvalidMetaImage = false;
-
-				isInvalidMetaImage = false;
-				Load(
-				(BinaryReader reader, object tag) =>
-				{
-						rtrnImg = ImageFactory.LoadFromReader(reader, out bIsInvalidMetaImage);
-						return (rtrnImg != null && rtrnImg.IsValid);
-					}, null);
-
-				isInvalidMetaImage = bIsInvalidMetaImage;
-
-				if (rtrnImg == null || rtrnImg.IsValid == false)
-					return null;
-
-				return rtrnImg;
-			}
-			public IImage LoadImage()
-			{
-				bool tmp;
-
-				return LoadImage(out tmp);
 			}
 
 			public bool Save(DataWriterDelegate writer, object tag)

@@ -11,7 +11,6 @@ using PelteMex.AseActionCommon;
 using PelteMex.Atom;
 using DataManager;
 using PelteMex.AseAtom;
-using MediaAccess;
 
 namespace ProjectSys
 {

@@ -7,7 +7,6 @@ using DataManager;
 using PelteMex.AseActionCommon;
 using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Base;
-using PelteMex.AseCore.Builtin.Types;
 using PelteMex.AseCore.Compiler;
 using PelteMex.AseCore.Engine;
 using PelteMex.Core;

@@ -4,19 +4,11 @@ using System.Windows;
 
 using DataManager;
 using PelteMex.Atom;
-using PelteMex.AseCore.Interpreter;
 using PelteMex.AseCore.Engine;
 using PelteMex.AseCore.Ast;
 using PelteMex.Atom.Render;
-using PelteMex.Atom.Gfx;
-using PelteMex.Atom.Shapes;
-using PelteMex.Atom.Text;
-using PelteMex.Atom.Audio;
-using PelteMex.Atom.Controls;
 
 using PelteMex.Core;
-using PelteMex.Core.Canvas;
-using PelteMex.Drawing;
 
 using ProgressIndicator = PelteMex.Core.ProgressIndicator;
 

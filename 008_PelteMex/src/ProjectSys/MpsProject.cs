@@ -10,15 +10,11 @@ using ICSharpCode.SharpZipLib.Zip;
 using DataManager;
 using PelteMex.Atom;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseCore.Interpreter;
 using PelteMex.AseCore.Ast;
 using PelteMex.Atom.Render;
 
 using PelteMex.Core;
-using PelteMex.Core.Canvas;
 using PelteMex.AppManager;
-using PelteMex.Atom.Gfx;
-using PelteMex.Drawing;
 
 using ProgressIndicator = PelteMex.Core.ProgressIndicator;
 

@@ -5,13 +5,10 @@ using System.IO.Compression;
 using DataManager;
 using PelteMex.Atom;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseCore.Interpreter;
 using PelteMex.AseCore.Ast;
 using PelteMex.Atom.Render;
 
 using PelteMex.Core;
-using PelteMex.Core.Canvas;
-using PelteMex.Drawing;
 
 using ProgressIndicator = PelteMex.Core.ProgressIndicator;
 

@@ -5,8 +5,6 @@ using System.Xml.XPath;
 using PelteMex.Core;
 using PelteMex.Atom;
 using PelteMex.AseCore.Ast;
-using PelteMex.AseCore.Interpreter;
-using PelteMex.AseCore.Context;
 
 namespace ProjectSys
 {

@@ -2,7 +2,6 @@ using DataManager;
 using PelteMex.AseCore.Ast;
 using PelteMex.Atom;
 using PelteMex.Core;
-using PelteMex.Core.Canvas;
 
 namespace ProjectSys
 {

@@ -16,6 +16,7 @@ namespace PelteMex.Core
             FuncOrVar,
             TagList,
             File,
+            RecordName = File,
             Path,
             CategoryPath,
             TagCore

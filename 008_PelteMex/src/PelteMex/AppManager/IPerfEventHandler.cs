@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using PelteMex.Core;
 using PelteMex.LWData;
-using PelteMex.Atom.Display;
 
 namespace PelteMex.AppManager
 {

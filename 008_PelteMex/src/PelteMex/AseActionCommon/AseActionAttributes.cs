@@ -84,9 +84,18 @@ namespace PelteMex.AseActionCommon
 
         public string NameOverride { get { return _nameOverride; } }
 
-        public string DescriptionKey { get { return _descriptionKey; } }
+        public string DescriptionKey { get { return _descriptionKey; } set { _descriptionKey = value; } }
 
         public ActionCategory Categories { get { return _categories; } }
+
+        public ActionCategory Category { get { return _categories; } set { _categories = value; } }
+
+        /// <summary>
+        /// The flags travel in the tag, as a constructor's first argument puts them there.
+        /// </summary>
+        public ActionFlags Flags { get { return _tag is ActionFlags ? (ActionFlags)_tag : (ActionFlags)0; } set { _tag = value; } }
+
+        public bool SkipDeclaration { get; set; }
 
         /// <summary>
         /// Fills in the values this attribute lacks from another attribute

@@ -10,7 +10,6 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Brevity;
-using Brevity.Utility;
 
 using Common.Base.DataTypes;
 using CommonRefactor.Base.DataTypes;
@@ -21,7 +20,6 @@ using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.Atom.Render;
-using PelteMex.Config;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;

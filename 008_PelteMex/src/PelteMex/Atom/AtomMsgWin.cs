@@ -8,14 +8,12 @@ using System.Linq;
 using System.Timers;
 using System.Web;
 using System.Threading.Tasks;
-using PelteMex.Base;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Input;
 using Direct2D = PelteMex.Core.Direct2D;
-using Brevity.Logging;
 using Timer = System.Timers.Timer;
 
 

@@ -3,7 +3,7 @@ using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Engine;
 using PelteMex.AseCore.Compiler;
 using PelteMex.Core;
-using PelteMex.ProjectSys;
+using ProjectSys;
 using System.Xml.XPath;
 
 namespace PelteMex.Atom

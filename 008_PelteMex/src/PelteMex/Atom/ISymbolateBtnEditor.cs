@@ -1,7 +1,6 @@
 namespace PelteMex.Atom;
 
 using System.Collections.Generic;
-using Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 

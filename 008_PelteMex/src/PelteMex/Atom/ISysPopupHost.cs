@@ -1,6 +1,5 @@
 namespace PelteMex.Atom;
 
-using AppManager;
 
 public interface ISysPopupHost
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using PelteMex.AtlasCore.Base.Input;
-using PelteMex.Common;
 using PelteMex.Atom;
 
 namespace PelteMex.Atom

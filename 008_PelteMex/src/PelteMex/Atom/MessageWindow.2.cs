@@ -12,8 +12,6 @@ using PelteMex.LWData;
 using Brevity;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Input;
-using PelteMex.LWAPI.Atom;
-using AtlasCore.Helpers;
 using AtlasCore.Refactor.AppManager;
 
 namespace PelteMex.Atom

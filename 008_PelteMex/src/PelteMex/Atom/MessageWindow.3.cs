@@ -6,13 +6,11 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using PelteMex.Themes;
-using PelteMex.Common;
 using PelteMex.LWData;
 using PelteMex.Interfaces;
-using PelteMex.Scan;
 using PelteMex.Core;
 using PelteMex.Rubicon.Input;
-using PelteMex.ProjectSys;
+using ProjectSys;
 
 namespace PelteMex.Atom
 {

@@ -1,13 +1,9 @@
-using PelteMex.AtlasCore.Base.Images;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.Base.Serialization;
-using PelteMex.AtlasCore.Base.Shims;
 using PelteMex.Core;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using PelteMex.Common.LessonWriter.structs;
 using PelteMex.Rubicon.Input;
 
 namespace PelteMex.Atom

@@ -3,32 +3,17 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
-using Common.Xml;
 using Common.Base;
-using Common.Base.App;
 using Common.Base.DataTypes;
-using Common.Collections;
-using Common.Controls;
-using Common.Media;
-using Common.Runtime;
-using Common.Threading;
-using Common.Tracing;
-using PelteMex.Automaton;
 using PelteMex.Core;
-using PelteMex.InterfaceTypes;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
-using PelteMex.ProjectSys;
-using PelteMex.Script;
+using ProjectSys;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Input;
 using BreakIteratorType = Common.Collections.BreakIteratorType;
-using PelteMex.Security;
-using PelteMex.Core.Deployment;
 using PelteMex.AppManager;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
-using AtlasCore.Refactor.RubiconRefactorInterfaces.Enums;
-using AtlasCore.Refactor.RubiconRefactorCoreAtomBridge;
 
 namespace PelteMex.Atom
 {

@@ -2,28 +2,21 @@ using System;
 using System.Drawing;
 
 using CommonRefactor.Base;
-using CommonRefactor.NeoFiles;
 
 using PelteMex.AseCore.Ast;
 using PelteMex.AtlasCore.Base;
 using PelteMex.AtlasCore.Base.Input;
-using PelteMex.AtlasCore.Base.Kore;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.NetStandard;
-using PelteMex.AtlasCore.NetStandard.Input;
 using PelteMex.AtlasCore.NetStandard.Media;
-using PelteMex.AtlasCore.NetStandard.Xml;
-using PelteMex.BlackBeard;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
-using PelteMex.ProjectSys;
+using ProjectSys;
 using PelteMex.Rubicon.Input;
 using PelteMex.Themes;
-using PelteMex.Types;
 
 using AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.Atom.MessageWindowSupport;
 
 namespace PelteMex.Atom
 {

@@ -1,16 +1,9 @@
 using PelteMex.AppManager;
-using PelteMex.AtlasCore.Animation;
-using PelteMex.AtlasCore.Base.Input.Keyboard;
-using PelteMex.Configuration;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Input;
-using PelteMex.Shared;
 using PelteMex.Themes;
-using PelteMex.UI;
-using Brevity.Logging;
-using Brevity.Native.Button;
 using ProjectSys;
 using System;
 using System.Collections.Generic;

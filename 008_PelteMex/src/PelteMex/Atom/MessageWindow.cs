@@ -11,20 +11,13 @@ using ICSharpCode.SharpZipLib.Zip;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
-using PelteMex.Rubicon.Collections;
 using PelteMex.Rubicon.Input;
-using PelteMex.Rubicon.Utilities;
 using PelteMex.Themes;
 using System.Xml.Serialization;
-using PelteMex.Utilities;
 
 namespace PelteMex.Atom {
 	public partial class MessageWindow: AtomOpen,
 		IThemeable, IAtomSymbolatable, IWeakMessageHandler<UserSettingsChangedMessage>, IOnScreenKeyboardInput {
-		public delegate void TextChangeHandler(object sender, EventArgs e);
-		public delegate void AfterSysKeyboardHandler(object sender, AtomChar c);
-		public delegate void SelectionChangedHandler(object sender, EventArgs e);
-		public delegate void CurrentPosChangedHandler(object sender, TextPosition pos);
 
 		public event TextChangeHandler TextChanged;
 		public event AfterSysKeyboardHandler AfterSysKeyboard;

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Drawing;
 using PelteMex.Core;
-using PelteMex.Engine;
 using PelteMex.Interfaces;
 using PelteMex.AppManager;
 using PelteMex.Themes;

@@ -3,9 +3,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using PelteMex.ProjectSys;
+using ProjectSys;
 using PelteMex.Core;
-using PelteMex.DataManager;
+using DataManager;
 
 namespace PelteMex.Atom
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Common.Base.GDI;
 using Common.Base.DataTypes;
 using PelteMex.Core;
 

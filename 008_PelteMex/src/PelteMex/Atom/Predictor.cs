@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using PelteMex.ProjectSys;
+using ProjectSys;
 using PelteMex.LWData;
 using PelteMex.Prediction;
 using System.Linq;

@@ -5,7 +5,7 @@ using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Engine;
 using PelteMex.AseCore.Compiler;
 using PelteMex.Core;
-using PelteMex.ProjectSys;
+using ProjectSys;
 using System.Xml.XPath;
 using System.Xml;
 

@@ -1,4 +1,3 @@
-using Common.Base.GDI;
 using PelteMex.Core;
 using PelteMex.LWData;
 

@@ -5711,18 +5711,5 @@ namespace PelteMex.Atom
 
 
 
-	public enum ResizeFramePartType
-	{
-		UpperLeft,
-		UpperMiddle,
-		UpperRight,
-		MiddleRight,
-		LowerRight,
-		LowerMiddle,
-		LowerLeft,
-		MiddleLeft,
-		Intermediate
-	}
-
 	#endregion
 }

@@ -6,9 +6,7 @@ using System.Xml.XPath;
 
 using PelteMex.Core;
 using PelteMex.LWData;
-using PelteMex.IO;
-using PelteMex.ProjectSys;
-using PelteMex.ProjectSys.Xml;
+using ProjectSys;
 using PelteMex.Atom.Render;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base.Input;

@@ -1,7 +1,6 @@
 namespace PelteMex.Interfaces;
 
 using System.Collections.Generic;
-using LWData;
 
 /// <summary>
 /// Whether symbols sit above or below the words.

@@ -1,7 +1,6 @@
 namespace PelteMex.LWData;
 
 using System.Collections.Generic;
-using Core;
 using PelteMex.Atom.Render;
 using ProjectSys;
 

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Brevity;
-using PelteMex.ProjectSys;
-using PelteMex.AtlasCore.NetStandard.Controllers;
+using ProjectSys;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 
 namespace PelteMex.LWData

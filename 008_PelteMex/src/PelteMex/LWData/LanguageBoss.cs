@@ -6,9 +6,7 @@ using PelteMex.AtlasCore.NetStandard;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.NetStandard.BrevitySearch;
 using Brevity;
-using PelteMex.LWData.SymbolData;
 using PelteMex.Atom.Render;
-using PelteMex.Atom.Enums;
 using BrevitySearchResult = Brevity.SearchResult;
 using BrevityResultOriginEnum = Brevity.ResultOriginEnum;
 

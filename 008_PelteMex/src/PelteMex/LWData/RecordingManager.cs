@@ -1,6 +1,6 @@
 using System.Xml.XPath;
-using PelteMex.DataManager;
-using PelteMex.ProjectSys;
+using DataManager;
+using ProjectSys;
 
 namespace PelteMex.LWData
 {

@@ -4,13 +4,9 @@ using System.Runtime.ConstrainedExecution;
 using System.Windows;
 using Microsoft.Win32;
 using PelteMex.AtlasCore;
-using Windows.Utilities;
 using System.CodeDom.Compiler;
 using Brevity;
 using System.Linq;
-using PelteMex.LWFileBuilder;
-using Peltemex.Atlas.Structures;
-using Peltemex.Runtime.Logging;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 
 namespace PelteMex.LWData

@@ -1,4 +1,3 @@
-using Common.Xml;
 using System;
 using System.ComponentModel;
 using System.Xml;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Xml.XPath;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseCore.HT;
 using PelteMex.Core;
 
 namespace PelteMex.AseCore.Ast

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Base;
 using PelteMex.AseCore.Compiler;
-using PelteMex.AseCore.Objects;
 using PelteMex.Core;
 
 namespace PelteMex.AseCore.Engine

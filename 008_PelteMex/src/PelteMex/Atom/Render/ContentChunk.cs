@@ -1,19 +1,10 @@
 using System;
 using System.Collections.Generic;
 using PelteMex.Atom.Render;
-using PelteMex.Atom.Sequences;
-using PelteMex.AtlasCore.Helpers;
 using PelteMex.Core;
 
 namespace PelteMex.Atom.Render
 {
-	/// <summary>
-	/// Non-generic marker that lets the factory return renderers for any chunk type.
-	/// </summary>
-	public interface IContentChunkRenderer
-	{
-	}
-
 	public interface IContentChunkRenderer<in TChunk> : IContentChunkRenderer where TChunk : ContentChunk
 	{
 		RenderPal CalculateSelfClippingArea(TChunk chunk, RenderPal pal);

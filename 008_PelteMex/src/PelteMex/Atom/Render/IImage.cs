@@ -2,9 +2,7 @@ namespace PelteMex.Atom.Render;
 
 using System;
 using System.IO;
-using Core;
 using DataManager;
-using LWData;
 
 /// <summary>
 /// Platform image wrapper; dispose it after use to free the native image.

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PelteMex.AtlasCore.Atom;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.LWData;
 

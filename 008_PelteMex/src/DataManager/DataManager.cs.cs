@@ -1215,7 +1215,7 @@ namespace DataManager
                         if (vfatRec.IsCompressedUsingDotNet == true)
                         {
                             DeflateStream decompression = new DeflateStream(_fileStream, CompressionMode.Decompress, true);
-                            bytesRead = decompression.Read(_memStream.GetBuffer(), 0, origSize);
+                            bytesRead = decompression.ReadAtLeast(new Span<byte>(_memStream.GetBuffer(), 0, origSize), origSize, false);
                             decompression.Close();
                         }
                         else if (vfatRec.IsCompressedUsingZipLib == true)
@@ -1230,10 +1230,9 @@ namespace DataManager
 
                             while (!inflater.IsFinished)
                             {
-                                // The count argument is memBuffer.Length, not the remaining space.
-                                // The loop relies on stopping as soon as bytesRead reaches
-                                // origSize.
-                                int read = inflater.Inflate(memBuffer, bytesRead, memBuffer.Length);
+                                // Inflate may stop short of origSize, so each call asks for the
+                                // space still left after what is already read.
+                                int read = inflater.Inflate(memBuffer, bytesRead, origSize - bytesRead);
                                 bytesRead += read;
                                 if (bytesRead == origSize)
                                 {

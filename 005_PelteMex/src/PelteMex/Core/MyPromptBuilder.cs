@@ -90,6 +90,14 @@ namespace PelteMex.Core
             items.Add(new MyPromptItem(iType, iVal));
         }
 
+        /// <summary>
+        /// A style that carries no value, such as ResetDefaults or SpellBegin.
+        /// </summary>
+        public void AppendSpeechStyle(MyPromptItemType iType)
+        {
+            AppendSpeechStyle(iType, 0);
+        }
+
         public void AppendSpeechStyle(MyPromptItemType iType, string textVal)
         {
             if (!ValidateSpeechStyle(iType, 0, textVal))

@@ -15,6 +15,7 @@ namespace PelteMex.Core
             Object,
             FuncOrVar,
             TagList,
+            CommaList = TagList,
             File,
             RecordName = File,
             Path,

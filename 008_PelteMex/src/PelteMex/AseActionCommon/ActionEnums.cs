@@ -27,4 +27,12 @@ namespace PelteMex.AseActionCommon
         AvailableBool = 4,
         AvailableProperty = 8
     }
+
+    /// <summary>
+    /// The kind of number slider a NumSlider parameter shows; no kind is named yet, so every
+    /// slider has the default.
+    /// </summary>
+    public enum ActionNumberSliderType
+    {
+    }
 }

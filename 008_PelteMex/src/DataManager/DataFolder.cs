@@ -126,6 +126,45 @@ namespace DataManager
             return null;
         }
 
+        /// <summary>
+        /// The name itself when no child has it, else its base name (without a trailing number)
+        /// followed by the first free number from 2: "Page" gives "Page 2", "Page 2" gives "Page 3".
+        /// </summary>
+        public string GenerateUniqueName(string name)
+        {
+            if (!Contains(name))
+                return name;
+
+            string baseName = PelteMex.Core.NameValidator.BaseName(name);
+            for (int number = 2; ; number++)
+            {
+                string candidate = baseName + " " + number;
+                if (!Contains(candidate))
+                    return candidate;
+            }
+        }
+
+        /// <summary>
+        /// Copies every child into destFolder. newRecs holds the copies made, in order; it stops at
+        /// the first child that cannot be copied.
+        /// </summary>
+        public bool CopyContentsTo(DataFolder destFolder, out DataRecord[] newRecs)
+        {
+            DataRecord[] records = _records.ToArray();
+            newRecs = new DataRecord[records.Length];
+            if (destFolder == null)
+                return false;
+
+            for (int inx = 0; inx < records.Length; inx++)
+            {
+                newRecs[inx] = records[inx].CopyTo(destFolder);
+                if (newRecs[inx] == null)
+                    return false;
+            }
+
+            return true;
+        }
+
         public DataFolder GetFolder(string name)
         {
             return GetRecord(name) as DataFolder;
@@ -294,8 +333,8 @@ namespace DataManager
         }
 
         /// <summary>
-        /// Saves this folder, then its children (one level or the whole tree); a cloned folder is
-        /// saved again once its children have their UIDs.
+        /// Saves this folder, then its children (one level or the whole tree), then the folder
+        /// again, now that its children have their UIDs.
         /// </summary>
         protected override DataRecord InternalSaveAll(DataManager fromMngr, DataManager toMngr,
                                                       SaveRecurseType recurseType, bool cloneTree,
@@ -311,7 +350,7 @@ namespace DataManager
                                              cloneTree, newFolder))
                 return null;
 
-            if (newFolder != this && toMngr != null && !newFolder.InternalSaveWith(toMngr, null, null))
+            if (toMngr != null && newFolder.Count > 0 && !newFolder.InternalSaveWith(toMngr, null, null))
                 return null;
 
             return newMe;

@@ -72,9 +72,11 @@ namespace Embedded.Tests.PelteMexStorage
 			File.Delete(_path + ".in");
 			var other = pages.Add(new DataRecord("Page 2"));
 			AddStream(other, plain, RecordCompressionEnum.Default);
-			var sorted = container.RootFolder.Add(new SortedDataFolder("Index")) as SortedDataFolder;
+			// a folder filled in memory takes its children along when it joins the file
+			var sorted = new SortedDataFolder("Index");
 			sorted.Add(new DataRecord("beta"));
 			sorted.Add(new DataRecord("alpha"));
+			Assert.Same(sorted, container.RootFolder.Add(sorted));
 			Assert.True(container.Close());
 			Assert.True(new FileInfo(_path).Length < big.Length);
 

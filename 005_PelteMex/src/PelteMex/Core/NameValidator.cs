@@ -15,7 +15,9 @@ namespace PelteMex.Core
             Object,
             FuncOrVar,
             TagList,
+            CommaList = TagList,
             File,
+            RecordName = File,
             Path,
             CategoryPath,
             TagCore

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 using PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
 using ExecutionContext = PelteMex.Rubicon.Interface.Javascript.ExecutionContexts.ExecutionContext;
 
@@ -19,7 +20,7 @@ namespace PelteMex.Rubicon.Electron.ExecutionContexts
         private static readonly Lazy<SingleThreadExecutionContext> CallbackContext =
             new Lazy<SingleThreadExecutionContext>(() =>
             {
-                var context = new SingleThreadExecutionContext("JsCallbackContext");
+                var context = new SingleThreadExecutionContext("JsCallbackContext", RubiconExecutionContexts.LoggerFactory.CreateLogger<JsCallbackContext>());
                 context.Start();
                 return context;
             });

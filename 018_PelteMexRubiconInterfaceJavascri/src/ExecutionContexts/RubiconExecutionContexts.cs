@@ -24,12 +24,18 @@ namespace PelteMex.Rubicon.Interface.Javascript.ExecutionContexts {
         public static IExecutionContext DefaultExecutionContext { get; private set; }
 
         /// <summary>
+        /// The factory given to Initialize, for contexts made outside this registry.
+        /// </summary>
+        public static ILoggerFactory LoggerFactory { get; private set; }
+
+        /// <summary>
         /// Runs only once until Shutdown. It creates and starts the "default" thread context and
         /// registers a NullExecutionContext for "jsContext". That context becomes the calling
         /// thread's current context, so Initialize is expected to run on the JS thread.
         /// </summary>
         public static void Initialize(ILoggerFactory loggerFactory) {
             if (DefaultExecutionContext == null) {
+                LoggerFactory = loggerFactory;
                 var ec = new SingleThreadExecutionContext(DefaultContextName, GetLogger(loggerFactory));
                 ec.Start();
 

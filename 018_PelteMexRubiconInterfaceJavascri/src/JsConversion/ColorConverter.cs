@@ -9,7 +9,7 @@ public static class ColorConverter
 	/// <summary>
 	/// Emits #RRGGBBAA with alpha last, e.g. opaque red gives #FF0000FF.
 	/// </summary>
-	public static string ToColorString(Color color) => $"#{color.R:X2}{color.G:X2}{color.B:X2}{color.A:X2}";
+	public static string ToColorString(this Color color) => $"#{color.R:X2}{color.G:X2}{color.B:X2}{color.A:X2}";
 	public static string? ToColorString(Color? color) => color == null ? null : ToColorString(color.Value);
 
 	public static Color? FromColorString(string? s)

@@ -4,12 +4,12 @@ using System.Text;
 
 namespace PelteMex.Rubicon.Interface.Javascript.JsConversion;
 
-public class PropertyNameConverter
+public static class PropertyNameConverter
 {
 	/// <summary>
 	/// Only the first character changes case; an empty name throws on the index.
 	/// </summary>
-	public static string ToCamelCase(string name)
+	public static string ToCamelCase(this string name)
 	{
 		var chars = name.AsSpan();
 		var builder = new StringBuilder(chars.Length);

@@ -10,7 +10,7 @@ namespace PelteMex.Rubicon.Interface.Javascript.ObjectProxies.MethodInvokers;
 /// <typeparam name="TReturnType">The type of the class our returned value should be wrapped in.</typeparam>
 internal class ProxyableSyncMethodInvoker<TReturnType> : ProxyableMethodInvokerBase<TReturnType, object> where TReturnType : class
 {
-	public ProxyableSyncMethodInvoker(IObjectProxyServices services, Func<object, object[], Task<object>> invoker, Type[] parameterTypes) : base(services, invoker, parameterTypes)
+	public ProxyableSyncMethodInvoker(IObjectProxyServices services, Func<object, object[], object> invoker, Type[] parameterTypes) : base(services, invoker, parameterTypes)
 	{
 	}
 

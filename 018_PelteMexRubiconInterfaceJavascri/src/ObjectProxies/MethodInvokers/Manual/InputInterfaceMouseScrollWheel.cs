@@ -11,9 +11,9 @@ namespace PelteMex.Rubicon.Interface.Javascript.ObjectProxies.MethodInvokers.Man
         /// Hand-written invoker for MouseScrollWheel. Expects parameters[0] to already be a
         /// MouseWheelEvent; a missing or mistyped argument throws here rather than being converted.
         /// </summary>
-        public Task<object> Invoke(object instance, object[] parameters)
+        public Task<object> Invoke(IObjectProxy proxy, object[] parameters)
         {
-            var inputInterface = (IInputInterface)instance;
+            var inputInterface = (IInputInterface)proxy.Instance;
             inputInterface.MouseScrollWheel((MouseWheelEvent)parameters[0]);
 
             // The host call is synchronous, so a cached completed task is returned to avoid

@@ -1,0 +1,43 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging.Abstractions;
+using PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
+using Xunit;
+
+namespace Embedded.Tests.InterfaceJavascript
+{
+	public class ExecutionContextTests
+	{
+		[Fact]
+		public async Task NamedContextsRunWorkOnTheirOwnThreadAndUnknownNamesFallBackToTheDefault()
+		{
+			RubiconExecutionContexts.Initialize(NullLoggerFactory.Instance);
+			var contexts = new RubiconExecutionContexts(NullLoggerFactory.Instance);
+			var name = "ctx-" + Guid.NewGuid();
+			Assert.Equal(true, await contexts.CreateExecutionContext(name));
+			Assert.Equal(false, await contexts.CreateExecutionContext(name));
+
+			var context = RubiconExecutionContexts.GetExecutionContext(name);
+			// an awaited continuation comes back to the context's one thread
+			var threads = (Tuple<int, int>)await context.RunAsync(async () =>
+			{
+				var before = Environment.CurrentManagedThreadId;
+				await Task.Delay(10);
+				return Tuple.Create(before, Environment.CurrentManagedThreadId);
+			});
+			Assert.Equal(threads.Item1, threads.Item2);
+			Assert.NotEqual(Environment.CurrentManagedThreadId, threads.Item1);
+
+			// a failing job faults its own task only
+			await Assert.ThrowsAsync<InvalidOperationException>(() => context.RunAsync(() => throw new InvalidOperationException()));
+			Assert.Equal(1, await context.RunAsync(() => 1));
+
+			Assert.Same(RubiconExecutionContexts.DefaultExecutionContext, RubiconExecutionContexts.GetExecutionContext("no such context"));
+			Action endDefault = () => contexts.EndExecutionContext(RubiconExecutionContexts.DefaultContextName);
+			Assert.Throws<InvalidOperationException>(endDefault);
+			Assert.Equal(true, await contexts.EndExecutionContext(name));
+			Assert.Same(RubiconExecutionContexts.DefaultExecutionContext, RubiconExecutionContexts.GetExecutionContext(name));
+		}
+	}
+}

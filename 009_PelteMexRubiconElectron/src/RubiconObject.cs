@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using Autofac;
+using Microsoft.Extensions.Logging;
 using PelteMex.AtlasCore.NetStandard.Renderer;
 using PelteMex.Interfaces;
 using PelteMex.Rubicon.Drawing;
@@ -47,6 +48,7 @@ namespace PelteMex.Rubicon.Electron
         
         private static readonly string DevelopmentPath;
         private static bool LogProxyCalls;
+        private static readonly ILoggerFactory LoggerFactory = Microsoft.Extensions.Logging.LoggerFactory.Create(builder => builder.AddConsole());
         /// <summary>
         /// Pins the embedding host type so it stays loaded while JavaScript still calls in.
         /// </summary>
@@ -64,7 +66,7 @@ namespace PelteMex.Rubicon.Electron
         public RubiconObject()
         {
             _jsValueConverter = new JsValueConverter(_proxyTracker);
-            _proxyServices = new ObjectProxyServices(new ParameterConverter(_jsValueConverter), new ObjectAccessor(), _proxyTracker);
+            _proxyServices = new ObjectProxyServices(new ParameterConverter(_jsValueConverter), new ObjectAccessor(), _proxyTracker, LoggerFactory.CreateLogger<ObjectProxyServices>());
         }
         
         /// <summary>
@@ -87,7 +89,7 @@ namespace PelteMex.Rubicon.Electron
             
             // The execution contexts and the callback and event factories must exist before any
             // proxy call needs a context or converts a callback.
-            RubiconExecutionContexts.Initialize();
+            RubiconExecutionContexts.Initialize(LoggerFactory);
             RubiconCallbackBuilder.SetInstance(new RubiconCallbackFactory(_jsValueConverter));
             RubiconEventBuilder.SetInstance(new RubiconEventFactory(_jsValueConverter));
             
@@ -121,6 +123,10 @@ namespace PelteMex.Rubicon.Electron
                         .As<IObjectProxyTracker>();
                     builder.RegisterInstance(_jsValueConverter)
                         .As<JsValueConverter>();
+                    builder.RegisterInstance(LoggerFactory)
+                        .As<ILoggerFactory>();
+                    builder.RegisterGeneric(typeof(Logger<>))
+                        .As(typeof(ILogger<>));
                 }, (container, reportProgress) => _rootContainer = container);
             registrationBuilder.RegisterSingletons(_jsValueConverter, _proxyServices);
             
@@ -265,13 +271,13 @@ namespace PelteMex.Rubicon.Electron
         }
 
         /// <summary>
-        /// An unknown key returns null, so the caller uses its default. A present key whose value
-        /// is not a string passes null to GetExecutionContext.
+        /// An unknown key, or one whose value is not a string, returns null, so the caller uses its
+        /// default.
         /// </summary>
         private static IExecutionContext TryGetContextFromParameters(IDictionary<string, object> obj, string parameterName)
         {
-            if (obj.TryGetValue(parameterName, out var contextName))
-                return RubiconExecutionContexts.GetExecutionContext(contextName as string);
+            if (obj.TryGetValue(parameterName, out var contextName) && contextName is string name)
+                return RubiconExecutionContexts.GetExecutionContext(name);
             return null;
         }
 

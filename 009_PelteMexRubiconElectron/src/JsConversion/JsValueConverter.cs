@@ -22,15 +22,14 @@ namespace PelteMex.Rubicon.Electron.JsConversion
         private readonly IMapper _mapper;
 
         /// <summary>
-        /// AutoMapper setup; CreateMissingTypeMaps lets any unlisted source/destination pair be
-        /// mapped by matching member names, so only the special cases are registered here.
+        /// AutoMapper setup: dictionaries map onto objects by member name, and assignable values pass
+        /// through, with no type maps; only the special cases are registered here.
         /// </summary>
         public JsValueConverter(IObjectProxyTracker proxyTracker)
         {
             _proxyTracker = proxyTracker;
             var config = new MapperConfiguration(cfg =>
             {
-                cfg.CreateMissingTypeMaps = true;
                 cfg.CreateMap<string, DateTime>().ConvertUsing(DateTime.Parse);
                 cfg.CreateMap<IImage, string>().ConvertUsing(i => i.ToDataUrl());
                 cfg.CreateMap<Color, string>().ConvertUsing(ColorConverter.ToColorString);
@@ -56,6 +55,11 @@ namespace PelteMex.Rubicon.Electron.JsConversion
             // Keys are normalised and proxy placeholders swapped for their .NET instances before
             // mapping, so the maps see PascalCase members and real objects.
             value = ConvertKeys(value);
+            // A top-level enum is mapped onto a default value, whose type the array map reads.
+            if (toType.IsEnum)
+            {
+                return _mapper.Map(value, Enum.ToObject(toType, 0), value?.GetType() ?? typeof(object), toType);
+            }
             // A null value is mapped as object so GetType is never called on null.
             return _mapper.Map(value, value?.GetType() ?? typeof(object), toType);
         }
@@ -98,14 +102,14 @@ namespace PelteMex.Rubicon.Electron.JsConversion
                     {
                         throw new NullReferenceException($"Could not find proxied instance on .Net side for {instanceKey}");
                     }
+
+                    return value;
                 }
                 else
                 {
                     DebugValidate(instanceKey, value);
                 }
 
-                // The key rewrite runs even after a proxy instance was found, so that instance is
-                // replaced by a dictionary; branches above only affect which exception is thrown.
                 value = dict.Keys.ToDictionary(PropertyNameConverter.ToPascalCase, k => ConvertKeys(dict[k]));
             }
             else if (value is string) 

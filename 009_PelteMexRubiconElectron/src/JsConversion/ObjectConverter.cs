@@ -54,7 +54,7 @@ namespace PelteMex.Rubicon.Electron.JsConversion
             return false;
         }
 
-        public static object ToJsValue(object obj)
+        public static object ToJsValue(this object obj)
         {
             // Tracks visited objects by reference so value-equal objects are not mistaken for a
             // cycle.

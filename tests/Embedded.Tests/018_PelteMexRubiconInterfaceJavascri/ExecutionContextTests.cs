@@ -2,7 +2,9 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging.Abstractions;
+using PelteMex.Rubicon.Electron.ExecutionContexts;
 using PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
+using ExecutionContext = PelteMex.Rubicon.Interface.Javascript.ExecutionContexts.ExecutionContext;
 using Xunit;
 
 namespace Embedded.Tests.InterfaceJavascript
@@ -38,6 +40,38 @@ namespace Embedded.Tests.InterfaceJavascript
 			Assert.Throws<InvalidOperationException>(endDefault);
 			Assert.Equal(true, await contexts.EndExecutionContext(name));
 			Assert.Same(RubiconExecutionContexts.DefaultExecutionContext, RubiconExecutionContexts.GetExecutionContext(name));
+		}
+
+		[Fact]
+		public async Task AJsCallbackRunsInlineUnlessAnotherIsStillRunningOffTheJsThread()
+		{
+			RubiconExecutionContexts.Initialize(NullLoggerFactory.Instance);
+			var caller = Environment.CurrentManagedThreadId;
+			var previous = ExecutionContext.SetCurrentExecutionContext(new NullExecutionContext());
+			var first = new TaskCompletionSource<object>();
+			int firstThread = 0, secondThread = 0;
+			Task<object> running, queued;
+			try
+			{
+				running = JsCallbackContext.RunCallback(() => { firstThread = Environment.CurrentManagedThreadId; return first.Task; });
+				queued = JsCallbackContext.RunCallback(() => { secondThread = Environment.CurrentManagedThreadId; return Task.FromResult<object>(2); });
+
+				// on the JS thread every callback runs inline
+				ExecutionContext.SetCurrentExecutionContext(new NullExecutionContext("js", true));
+				var inlineThread = 0;
+				await JsCallbackContext.RunCallback(() => { inlineThread = Environment.CurrentManagedThreadId; return Task.FromResult<object>(3); });
+				Assert.Equal(caller, inlineThread);
+			}
+			finally
+			{
+				ExecutionContext.SetCurrentExecutionContext(previous);
+			}
+
+			Assert.Equal(2, await queued);
+			Assert.Equal(caller, firstThread);
+			Assert.NotEqual(caller, secondThread);
+			first.SetResult(1);
+			Assert.Equal(1, await running);
 		}
 	}
 }

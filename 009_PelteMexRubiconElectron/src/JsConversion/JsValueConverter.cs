@@ -30,14 +30,14 @@ namespace PelteMex.Rubicon.Electron.JsConversion
             _proxyTracker = proxyTracker;
             var config = new MapperConfiguration(cfg =>
             {
-                cfg.CreateMap<string, DateTime>().ConvertUsing(DateTime.Parse);
+                cfg.CreateMap<string, DateTime>().ConvertUsing(s => DateTime.Parse(s));
                 cfg.CreateMap<IImage, string>().ConvertUsing(i => i.ToDataUrl());
-                cfg.CreateMap<Color, string>().ConvertUsing(ColorConverter.ToColorString);
-                cfg.CreateMap<Color?, string>().ConvertUsing(ColorConverter.ToColorString);
+                cfg.CreateMap<Color, string>().ConvertUsing(c => ColorConverter.ToColorString(c));
+                cfg.CreateMap<Color?, string>().ConvertUsing(c => ColorConverter.ToColorString(c));
                 // A colour string that cannot be parsed becomes Transparent for a non-nullable
                 // Color, while the Color? map below leaves it null.
                 cfg.CreateMap<string, Color>().ConvertUsing(s => ColorConverter.FromColorString(s) ?? Color.Transparent);
-                cfg.CreateMap<string, Color?>().ConvertUsing(ColorConverter.FromColorString);
+                cfg.CreateMap<string, Color?>().ConvertUsing(s => ColorConverter.FromColorString(s));
                 // Enums arrive from the renderer as arrays; non-string items are dropped before
                 // parsing, and the destination value's runtime type picks the enum.
                 cfg.CreateMap<IEnumerable<object>, Enum>().ConvertUsing((s, e, rc) =>

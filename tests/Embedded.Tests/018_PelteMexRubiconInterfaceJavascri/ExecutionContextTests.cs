@@ -43,6 +43,20 @@ namespace Embedded.Tests.InterfaceJavascript
 		}
 
 		[Fact]
+		public async Task WaitingOnItsOwnThreadKeepsTheContextsQueueRunning()
+		{
+			RubiconExecutionContexts.Initialize(NullLoggerFactory.Instance);
+			var contexts = new RubiconExecutionContexts(NullLoggerFactory.Instance);
+			var name = "wait-" + Guid.NewGuid();
+			await contexts.CreateExecutionContext(name);
+			var context = RubiconExecutionContexts.GetExecutionContext(name);
+			// the inner job is queued behind the one that waits for it
+			var result = await context.RunAsync(() => ExecutionContext.ExecuteUntilComplete(context.RunAsync(() => (object)"ran while waiting")));
+			Assert.Equal("ran while waiting", result);
+			await contexts.EndExecutionContext(name);
+		}
+
+		[Fact]
 		public async Task AJsCallbackRunsInlineUnlessAnotherIsStillRunningOffTheJsThread()
 		{
 			RubiconExecutionContexts.Initialize(NullLoggerFactory.Instance);

@@ -69,8 +69,13 @@ namespace PelteMex.Rubicon.Electron.ObjectAccessors
         {
             var instance = Expression.Parameter(typeof(object), "instance");
             var args = Expression.Parameter(typeof(object[]), "args");
+            // Arguments past those passed take the parameters' default values.
             var call = Expression.Call(Expression.Convert(instance, method.DeclaringType), method,
-                method.GetParameters().Select((p, i) => Expression.Convert(Expression.ArrayIndex(args, Expression.Constant(i)), p.ParameterType)));
+                method.GetParameters().Select((p, i) => Expression.Convert(
+                    Expression.Condition(Expression.LessThan(Expression.Constant(i), Expression.ArrayLength(args)),
+                        Expression.ArrayIndex(args, Expression.Constant(i)),
+                        Expression.Constant(p.HasDefaultValue && p.DefaultValue != null ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null, typeof(object))),
+                    p.ParameterType)));
 
             Expression body;
             if (method.ReturnType == typeof(void))

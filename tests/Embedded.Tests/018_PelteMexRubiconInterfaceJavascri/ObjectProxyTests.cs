@@ -20,6 +20,7 @@ namespace Embedded.Tests.InterfaceJavascript
 			public string Name { get; set; }
 			public Clock Clock { get; }
 			public int Add(int a, int b) => a + b;
+			public string Greet(string greeting, string punctuation = "!") => $"{greeting}, {Name}{punctuation}";
 			public async Task<string> GreetAsync(string greeting) { await Task.Yield(); return $"{greeting}, {Name}"; }
 			public Task<object> AskAsync(Func<object, Task<object>> ask) => ask(Name);
 			public event EventHandler<string> Renamed;
@@ -63,6 +64,8 @@ namespace Embedded.Tests.InterfaceJavascript
 
 			Assert.Equal(5, await proxy.InvokeMethod("add", new object[] { 2, 3 }));
 			Assert.Equal("Hello, Ada", await proxy.InvokeMethod("greetAsync", new object[] { "Hello" }));
+			// a parameter left out takes its default
+			Assert.Equal("Hi, Ada!", await proxy.InvokeMethod("greet", new object[] { "Hi" }));
 
 			await proxy.InvokeSet("name", "Grace");
 			Assert.Equal("Grace", await proxy.InvokeGet("name"));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using StreamEngineInterop;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
 {
@@ -11,8 +12,10 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
     public class EyeTrackingUtil
     {
         private static IntPtr _apiContext = IntPtr.Zero;
+        private static readonly List<IntPtr> _devices = new List<IntPtr>();
         private static uint TOBII_DEVICE_GENERATION_IS4 = 8;
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static bool IsEyeTrackerAvailable()
         {
             tobii_error_t result;
@@ -67,6 +70,7 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
                     // A device that fails is skipped so that the other URLs can still be tried.
                     continue;
                 }
+                _devices.Add(device);
 
                 tobii_device_info_t deviceInfo;
                 result = StreamEngineInterop.StreamEngineInterop.tobii_get_device_info(
@@ -91,6 +95,26 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Destroys the devices and the API context that IsEyeTrackerAvailable created; the next call creates them
+        /// anew. Helpers call it from their finalizer, so it is synchronized with IsEyeTrackerAvailable.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public static void Cleanup()
+        {
+            foreach (var device in _devices)
+            {
+                StreamEngineInterop.StreamEngineInterop.tobii_device_destroy(device);
+            }
+            _devices.Clear();
+
+            if (_apiContext != IntPtr.Zero)
+            {
+                StreamEngineInterop.StreamEngineInterop.tobii_api_destroy(_apiContext);
+                _apiContext = IntPtr.Zero;
+            }
         }
 
         private static bool IsSupportedEyeTrackerModel(string model)

@@ -503,12 +503,13 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
 		/// </summary>
 		public ActivationMethod GlobalActivationMethod
 		{
-			get => _rubiconSettings.GetActivationMethod();
+			// The app's and the library's activation methods share their names.
+			get => Enum.Parse<ActivationMethod>(_rubiconSettings.GetActivationMethod().ToString());
 			set
 			{
 				if (this.GlobalActivationMethod != value)
 				{
-					_rubiconSettings.SetActivationMethod(value);
+					_rubiconSettings.SetActivationMethod(Enum.Parse<EyeTrackingActivationMethod>(value.ToString()));
 					this.GlobalActivationMethodChanged?.Invoke(this, new SettingsChangedEventArgs<ActivationMethod>(value));
 				}
 			}

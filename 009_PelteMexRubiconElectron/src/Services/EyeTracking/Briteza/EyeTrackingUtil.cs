@@ -24,7 +24,7 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
             if (_apiContext == IntPtr.Zero)
             {
                 // The API context is created once, on the first call, and reused by every later
-                // call.
+                // call until Cleanup.
                 result = StreamEngineInterop.StreamEngineInterop.tobii_api_create(out IntPtr apiContext, null);
                 if (result != tobii_error_t.TOBII_ERROR_NO_ERROR)
                 {

@@ -404,8 +404,8 @@ namespace PelteMex.Themes
         /// <summary>
         /// With no explicit color the default becomes transparent.
         /// </summary>
-        public ThemeColorRef(Color? color, int? colorIdx, int colorSubIdx) :
-            this(color, colorIdx, colorSubIdx, color.HasValue ? color.Value : System.Drawing.Color.Transparent)
+        public ThemeColorRef(Color? color = null, int? colorSetIndex = null, int colorIndex = 0) :
+            this(color, colorSetIndex, colorIndex, color.HasValue ? color.Value : System.Drawing.Color.Transparent)
         {
         }
 

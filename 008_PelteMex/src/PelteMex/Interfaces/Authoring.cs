@@ -20,7 +20,9 @@ public enum DialogReturn
     Button3,
     SystemClose,
     YesToAll,
-    NoToAll
+    NoToAll,
+    CANCEL = Cancel,
+    NO = No
 }
 
 /// <summary>

@@ -1,0 +1,8 @@
+namespace AtlasCore.Base.RubiconRefactorInterfaces
+{
+    public enum Orientation
+    {
+        Horizontal,
+        Vertical,
+    }
+}

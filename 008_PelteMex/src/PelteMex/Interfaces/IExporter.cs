@@ -1,0 +1,8 @@
+namespace PelteMex.Interfaces;
+
+/// <summary>
+/// Marks an object that exports atoms.
+/// </summary>
+public interface IExporter
+{
+}

@@ -19,3 +19,10 @@ public interface IAtomRenderer
     /// </summary>
     bool? CustomIntersectsWithScreenRect(System.Drawing.Rectangle rect);
 }
+
+/// <summary>
+/// A renderer for one atom type; contravariant, so a renderer of a base atom type can draw its subtypes.
+/// </summary>
+public interface IAtomRenderer<in TAtom> : IAtomRenderer where TAtom : Atom
+{
+}

@@ -297,7 +297,7 @@ namespace PelteMex.AseCore.Ast
 
 			// Type.GetType needs a name it can resolve. Unresolved names, and types not listed
 			// here, leave _value untouched.
-			Type valueType = Type.GetType( className );
+			Type valueType = System.Type.GetType( className );
 
 			if( valueType == typeof( string ) )
 			{
@@ -322,7 +322,7 @@ namespace PelteMex.AseCore.Ast
 			else if( valueType != null && valueType.IsSubclassOf( typeof( AseType ) ) )
 			{
 				// Use reflection to get the constructor
-				ConstructorInfo constInfo = valueType.GetConstructor( Type.EmptyTypes );
+				ConstructorInfo constInfo = valueType.GetConstructor( System.Type.EmptyTypes );
 				if( constInfo == null )
 				{
 					return;

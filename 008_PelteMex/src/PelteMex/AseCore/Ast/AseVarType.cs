@@ -8,5 +8,6 @@ namespace PelteMex.AseCore.Ast
 		Variable,
 		List,
 		Table,
+		Single = Variable,
 	}
 }

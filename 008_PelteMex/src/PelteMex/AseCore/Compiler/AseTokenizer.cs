@@ -540,7 +540,7 @@ namespace PelteMex.AseCore.Compiler
 		/// Curly quotes and look-alike characters all open or close strings. Open and close marks
 		/// need not match.
 		/// </summary>
-		private static bool IsDoubleQuote( char c )
+		internal static bool IsDoubleQuote( char c )
 		{
 			switch( c )
 			{

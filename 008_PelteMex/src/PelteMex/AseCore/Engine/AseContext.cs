@@ -11,7 +11,7 @@ using PelteMex.Core;
 
 namespace PelteMex.AseCore.Engine
 {
-    public class AseContext : LinkListNode<AseContext>, IAstExecContext
+    public partial class AseContext : LinkListNode<AseContext>, IAstExecContext
     {
         #region class CallStackItem
         private class CallStackItem : LinkListNode<CallStackItem>
@@ -927,10 +927,9 @@ namespace PelteMex.AseCore.Engine
 
             string pageName = "";
 
-            if (this is ProjectSys.MpsContext.MpsExecContext mpsContext && mpsContext.CurrentPage != null)
-            {
-                pageName = mpsContext.CurrentPage.Name;
-            }
+            // The project's page name comes from AseContext.Page.cs, which is built with the
+            // project system.
+            GetPageName(ref pageName);
 
             // Line numbers are shown starting at one; -1 means there is no current node.
             int lineNo = CurrentNode?.LineNumber + 1 ?? -1;
@@ -1146,6 +1145,8 @@ namespace PelteMex.AseCore.Engine
         }
 
         public int CallDepth => _recursionCount;
+
+        partial void GetPageName(ref string pageName);
 
         protected virtual void SetCurNode(AstNode node)
         {

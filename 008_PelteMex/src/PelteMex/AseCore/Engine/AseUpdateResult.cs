@@ -8,6 +8,11 @@ namespace PelteMex.AseCore.Engine
 		Error,
 		Ok,
 		Done,
-		Continue
+		Continue,
+		// A parameter step that called a function, or one that only evaluated a value: both
+		// mean the context goes on at its next update, as Ok does.
+		Executed = Ok,
+		Evaluated = Ok,
+		Finished = Done
 	}
 }

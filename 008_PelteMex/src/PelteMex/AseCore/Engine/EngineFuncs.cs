@@ -9,7 +9,7 @@ namespace PelteMex.AseCore.Engine
 {
 	// **** EngineFuncs ****
 	[ActionAttr(null, null, ActionCategory.System)]
-    public class EngineFuncs
+    public partial class EngineFuncs
     {
 		#region Methods
 
@@ -357,9 +357,14 @@ namespace PelteMex.AseCore.Engine
 		{
 			// Breaking also requires a power user, while DbPrint works for anyone who has a
 			// debugger attached.
-			if (context != null && context.Debugger != null && LWDataManager.IsPowerUser)
+			// Without the user data (EngineFuncs.PowerUser.cs) nobody counts as a power user.
+			bool isPowerUser = false;
+			GetIsPowerUser(ref isPowerUser);
+			if (context != null && context.Debugger != null && isPowerUser)
 				context.Debugger.BreakScriptExecution();
 		}
+
+		static partial void GetIsPowerUser(ref bool isPowerUser);
 
 		#endregion
 	}

@@ -504,12 +504,14 @@ namespace PelteMex.AseCore.Compiler
 			if (op is AstPrefixOperator)
 			{
 				op.Children.Add(operands.Pop());
-				return;
 			}
-
-			AstNode rhs = operands.Pop();
-			op.Children.Add(operands.Pop());
-			op.Children.Add(rhs);
+			else
+			{
+				AstNode rhs = operands.Pop();
+				op.Children.Add(operands.Pop());
+				op.Children.Add(rhs);
+			}
+			operands.Push(op);
 		}
 
 		/// <summary>

@@ -39,7 +39,8 @@ namespace PelteMex.AseActionCommon
         FilePicker,         // 26
         ExeFilePicker,
         FileSaver,
-        Recording
+        Recording,
+        ActionParamColor = Color
     }
 
 	/// <summary>

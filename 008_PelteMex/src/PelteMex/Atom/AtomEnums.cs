@@ -192,7 +192,8 @@ namespace PelteMex.Atom
 		IsMouse = 3,
 		IsHighlight = 4,
 		ActivityName = 5,
-		MAX_OBJECT_TYPE = 6
+		MAX_OBJECT_TYPE = 6,
+		This = ThisObject
 	}
 
 	/// <summary>

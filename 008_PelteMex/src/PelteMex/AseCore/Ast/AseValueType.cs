@@ -21,6 +21,8 @@ namespace PelteMex.AseCore.Ast
 		Rectangle,
 		DateTime,
 		DropList,
-		XmlNode
+		XmlNode,
+		STRING = Text,
+		INTEGER = Number
 	}
 }

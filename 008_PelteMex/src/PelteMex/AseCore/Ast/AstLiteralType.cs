@@ -10,6 +10,9 @@ namespace PelteMex.AseCore.Ast
 		True,
 		False,
 		String,
-		Number
+		Number,
+		// The two boolean literals under the names the script converters use
+		Boolean = True,
+		Bool2 = False
 	}
 }

@@ -33,6 +33,13 @@ namespace PelteMex.AseCore.Ast
 		// Special resolvable nodes
 		Token,
 
-		None
+		None,
+
+		// Kinds of the editor's script blocks (the block model that 007 and 009 convert)
+		Param,
+		AssignmentBlock,
+		ActionBlock,
+		VariableBlock,
+		LiteralBlock
 	}
 }

@@ -6,6 +6,7 @@ namespace PelteMex.AseCore.Ast
 	public enum AstVariableType
 	{
 		Regular,
-		Dynamic
+		Dynamic,
+		Variable = Regular
 	}
 }

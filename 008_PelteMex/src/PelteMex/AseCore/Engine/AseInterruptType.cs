@@ -9,6 +9,7 @@ namespace PelteMex.AseCore.Engine
 		/// Default adds no behaviour of its own and takes whatever the caller applies for an
 		/// unspecified mode.
 		/// </summary>
-		Default
+		Default,
+		Queue        // Waits in the caller's event queue and runs with the queued events
 	}
 }

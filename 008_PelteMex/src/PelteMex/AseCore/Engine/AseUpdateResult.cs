@@ -13,6 +13,8 @@ namespace PelteMex.AseCore.Engine
 		// mean the context goes on at its next update, as Ok does.
 		Executed = Ok,
 		Evaluated = Ok,
-		Finished = Done
+		Finished = Done,
+		// Never reported by a context; a host that repeats Update while it sees this stops after one.
+		Sleeping
 	}
 }

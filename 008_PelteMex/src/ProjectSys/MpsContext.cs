@@ -149,7 +149,7 @@ namespace ProjectSys
             // concurrently.
             foreach (EventQueueItem evtItem in eventQueue)
             {
-                if (evtItem.Event.GetExecInterruptType() == ScriptEvent.ExecInterruptType.Exclusive)
+                if (evtItem.Event.GetExecInterruptType() == AseInterruptType.Exclusive)
                 {
                     execInterruptType = AseInterruptType.Exclusive;
                     break;

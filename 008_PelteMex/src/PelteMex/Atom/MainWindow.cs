@@ -17,7 +17,6 @@ using PelteMex.Themes;
 using PelteMex.AseCore.Engine;
 using PelteMex.AtlasCore.Base;
 using PelteMex.AtlasCore.Base.Input;
-using PelteMex.AtlasCore.Base.ProjectManager;
 using PelteMex.AtlasCore.NetStandard.Media;
 using Common.NetStandard;
 using CommonRefactor.Base.Threading;
@@ -576,7 +575,7 @@ namespace PelteMex.Atom
         public bool ExecuteEvent(List<EventQueueItem> eventQueue)
         {
             if (eventQueue == null || ProjectContext == null) return false;
-            if (ProjectContext.Execute(eventQueue) != ExecuteState.NoActionsPerformed)
+            if (ProjectContext.Execute(eventQueue) != AseUpdateResult.Error)
             {
                 TryFireExecuteSelectionEvent(eventQueue);
                 return true;
@@ -587,7 +586,7 @@ namespace PelteMex.Atom
         public bool ExecuteEvent(ScriptEvent atomEvent, EventObjectSetting[] settings)
         {
             if (ProjectContext == null) return false;
-            return ProjectContext.Execute(atomEvent, settings) != ExecuteState.NoActionsPerformed;
+            return ProjectContext.Execute(atomEvent, settings) != AseUpdateResult.Error;
         }
         public object EvaluateEvent(ScriptEvent atomEvent, EventObjectSetting[] settings)
         {
@@ -2692,7 +2691,7 @@ namespace PelteMex.Atom
             {
                 // Fires once, for the first normal selected event that has a script.
                 if (eventQueueItem.Event?.Type == ScriptEventType.Selected &&
-                    eventQueueItem.Event.GetExecInterruptType() == AtlasCore.Base.ProjectManager.ExecuteType.Normal &&
+                    eventQueueItem.Event.GetExecInterruptType() == AseInterruptType.Exclusive &&
                     !string.IsNullOrEmpty(eventQueueItem.Event.Script))
                 {
                     OnExecuteSelectionEvent(eventQueueItem, EventArgs.Empty);

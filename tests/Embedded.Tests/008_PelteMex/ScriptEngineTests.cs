@@ -83,6 +83,9 @@ namespace Embedded.Tests.PelteMex
         {
             Assert.Equal("abc3", Expression("\"abc\" + StringLength(\"xyz\")"));
             Assert.Equal(true, Expression("Left(\"hello\", 2) = \"HE\""));
+            // Values convert to the parameter's type: a number to text, a list to its text.
+            Assert.Equal("12", Expression("Left(12345, 2)"));
+            Assert.Equal("LIST[2]", Expression("ToUpper(NewList(1, 2))"));
         }
 
         [Theory]

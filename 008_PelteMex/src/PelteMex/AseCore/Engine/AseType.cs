@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Xml;
 using System.Xml.XPath;
 using PelteMex.AseActionCommon;
-using PelteMex.AseCore.Ast;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 
 namespace PelteMex.AseCore.Engine
@@ -111,9 +110,6 @@ namespace PelteMex.AseCore.Engine
 			if (destType.IsAssignableFrom(srcType))
 				return true;
 
-			if (srcObj is AseVariable)
-				return CanConvertToType(((AseVariable)srcObj).Value, GetValueType(((AseVariable)srcObj).Value), srcIsThis, destType);
-
 			IAseType aseType = srcObj as IAseType;
 			if (aseType != null)
 				return aseType.CanConvertToType(destType);
@@ -144,12 +140,6 @@ namespace PelteMex.AseCore.Engine
 			if (srcObj == null || destType == null || destType.IsAssignableFrom(srcType))
 				return srcObj;
 
-			if (srcObj is AseVariable)
-			{
-				object value = ((AseVariable)srcObj).Value;
-				return ConvertToType(value, GetValueType(value), srcIsThis, destType);
-			}
-
 			IAseType aseType = srcObj as IAseType;
 			if (aseType != null)
 				return aseType.ConvertToType(destType);
@@ -167,11 +157,6 @@ namespace PelteMex.AseCore.Engine
 			}
 
 			return Convert.ChangeType(srcObj, destType, CultureInfo.InvariantCulture);
-		}
-
-		private static Type GetValueType(object value)
-		{
-			return (value == null) ? typeof(object) : value.GetType();
 		}
 
 		private static bool TryParseEnum(Type enumType, string value, out object result)

@@ -839,6 +839,8 @@ namespace PelteMex.Atom
 				return false;
 			}
 
+			textProperties = new TextProperties();
+
 			// Each style flag starts true and is cleared by any position that lacks the style, so
 			// true means every position in the range has it.
 			textProperties._bold = textProperties._italic = textProperties._underline =

@@ -6,6 +6,7 @@ public enum TextMarkupTagType
     /// Negative values mark lookups, so real tags are zero or greater.
     /// </summary>
     AnyTag = -2,
+    None = AnyTag,
     BadTag = -1,
     Paragraph = 0,
     Face = 1,
@@ -45,5 +46,27 @@ public enum TextMarkupTagType
     PageBreak = 32,
     Image = 33,
     ImageRef = 34,
-    Atom = 35
+    Atom = 35,
+    /// <summary>
+    /// Tags of the spoken text: some share their value with the markup tag that writes them.
+    /// </summary>
+    ImageSound = Sound,
+    TTSSilence = Silence,
+    TTSTag = Voice,
+    TTSSpeechRate = Speed,
+    TTSSpeechPitch = Pitch,
+    TTSSpeechVolume = Volume,
+    TTSSpeechEmphasis = Emph,
+    TTSSpell = Spell,
+    TTSSpeechContext = Context,
+    TTSAudioCue = SpeechEffect,
+    TextSound = 36,
+    TTSOnly = 37,
+    TTSSpeechWhisper = 38,
+    TTSReset = 39,
+    TTSSpellEnd = 40,
+    TTSEmphasis = 41,
+    TTSDefault = 42,
+    TTSWhisper = 43,
+    AudioFormattingEnd = 44
 }

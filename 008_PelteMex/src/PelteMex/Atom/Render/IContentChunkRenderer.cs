@@ -1,5 +1,6 @@
 namespace PelteMex.Atom.Render;
 
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using PelteMex.Core;

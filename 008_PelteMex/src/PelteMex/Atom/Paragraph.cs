@@ -1323,7 +1323,7 @@ namespace PelteMex.Atom
                     _lines.Add(new TextLine(this, ""));
                 }
 
-                _lines[0].AppendEndOfPara(tf, style);
+                _lines[_lines.Count - 1].AppendEndOfPara(tf, style);
             }
 
         #endregion

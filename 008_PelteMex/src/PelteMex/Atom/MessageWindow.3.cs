@@ -1085,7 +1085,7 @@ namespace PelteMex.Atom
 					}
 					else
 					{
-						this.DoInsertText(markup);
+						this.DoInsertText(markup, false);
 					}
 					this._mainWindow.PostMsgWndInsert(this, false, false);
 				}

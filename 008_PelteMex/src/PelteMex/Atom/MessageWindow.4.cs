@@ -687,7 +687,7 @@ namespace PelteMex.Atom
                 {
                     if (e.Shift)
                     {
-                        SetVertJust(VerticalJust.Left);
+                        SetHorzJust(HorizontalJust.Left);
                     }
                     else
                     {
@@ -715,7 +715,7 @@ namespace PelteMex.Atom
                 {
                     if (e.Shift)
                     {
-                        SetVertJust(VerticalJust.Right);
+                        SetHorzJust(HorizontalJust.Right);
                     }
                     else
                     {

@@ -7,6 +7,8 @@ public enum MessageWindowScrollMode
 {
     Scroll,
     Page,
+    Line = Scroll,
+    NoScroll,
 }
 
 public enum MessageWindowEditMode
@@ -14,6 +16,9 @@ public enum MessageWindowEditMode
     PlayMode,
     DesignMode,
     PlayAndDesignMode,
+    None,
+    Embedded,
+    MessageWindow,
 }
 
 public enum MessageWindowSpellMode
@@ -21,4 +26,6 @@ public enum MessageWindowSpellMode
     None,
     Show,              // Do not use the term "Compare"
     ShowAndSuggest,    // Do not use the term "Compare"
+    AlwaysOff = None,
+    AsYouType = Show,
 }

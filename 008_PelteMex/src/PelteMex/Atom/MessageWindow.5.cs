@@ -11,7 +11,6 @@ using PelteMex.LWData;
 using ProjectSys;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Input;
-using BreakIteratorType = Common.Collections.BreakIteratorType;
 using PelteMex.AppManager;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 

@@ -90,6 +90,7 @@ namespace PelteMex.Rubicon.Electron.Services
 					// TextMeasurementService must be registered before that case or the render
 					// data generator gets null.
 					_textMeasurementService = new TextMeasurementService( parameters, _jsValueConverter );
+					PelteMex.Rubicon.Drawing.Text.TextRendering.Register( _textMeasurementService );
 					_builder.RegisterInstance( _textMeasurementService )
 					        .As<ITextMeasurementService>()
 					        .SingleInstance();

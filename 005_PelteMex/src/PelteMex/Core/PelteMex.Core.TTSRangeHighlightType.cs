@@ -8,5 +8,10 @@ public enum TTSRangeHighlightType
     FillColor,
     OutlineColor,
     Invert,
-    TextColor
+    TextColor,
+    Foreground = TextColor,
+    None,
+    Bold,
+    Selection,
+    Preemptive
 }

@@ -192,7 +192,7 @@ namespace PelteMex.Atom
         }
 
         public void AddToHighlights(TextPosition startPos, TextPosition endPos,
-                                TTSRangeHighlightType hiType, Color color)
+                                TTSRangeHighlightType hiType, Color color = default)
         {
             // This throws if _highlights is null, so ClearHighlights must have run first.
             // HighlightCallback always calls it before adding.

@@ -151,7 +151,7 @@ namespace PelteMex.Atom
 				SafeMoveTo(false, p1); //Put us at the start of the new text
 				if (style != null)
 					DoInsertText(SpeechStyleChunk.EncodeMarkup(style), false); //will need this for redo, undo, etc.
-				_mainWindow.PostMsgWndInsert(this, doSpellUpdate:false, bFromDedicatedDialog: true);
+				_mainWindow.PostMsgWndInsert(this, false, true);
 
 				//get rid of the temp link and go back to the beginning of the text.
 				p3 = _textContent.ExtractPositionMarker("InsertSpeechStyle");
@@ -271,7 +271,7 @@ namespace PelteMex.Atom
 
 			_mainWindow.PreMsgWndInsert(this, "");
 			InsertText(CodeChunk.EncodeMarkup(script));
-			_mainWindow.PostMsgWndInsert(this, doSpellUpdate: true, bFromDedicatedDialog: true);
+			_mainWindow.PostMsgWndInsert(this, true, true);
 
 			//speak the code string as compiled as it's entered if speakonentry is on
 			if (SpeakOnEntry && Autoprocessing)
@@ -296,7 +296,7 @@ namespace PelteMex.Atom
 		{
 			_mainWindow.PreMsgWndInsert(this, "");
 			InsertText(CodeChunk.EncodeMarkup(code));
-			_mainWindow.PostMsgWndInsert(this, doSpellUpdate: true, bFromDedicatedDialog: true);
+			_mainWindow.PostMsgWndInsert(this, true, true);
 		}
 
 		public void IncreaseSelectedFontSize()
@@ -518,7 +518,7 @@ namespace PelteMex.Atom
 
 			_mainWindow.PreMsgWndInsert(this, slotValue);
 			InsertSlotAndSymbol(slotName, slotValue, symRef);
-			_mainWindow.PostMsgWndInsert(this, doSpellUpdate: true, bFromDedicatedDialog: false);
+			_mainWindow.PostMsgWndInsert(this, true, false);
 		}
 
 		public void InsertNewTextSlot()
@@ -534,7 +534,7 @@ namespace PelteMex.Atom
 
 			_mainWindow.PreMsgWndInsert(this, slotValue);
 			InsertSlotAndSymbol(slotName, slotValue, null);
-			_mainWindow.PostMsgWndInsert(this, doSpellUpdate: true, bFromDedicatedDialog: false);
+			_mainWindow.PostMsgWndInsert(this, true, false);
 
 		}
 
@@ -627,7 +627,7 @@ namespace PelteMex.Atom
 							InsertSymbolatedText(temp);
 						else
 							InsertText(temp);	// We will not be inserting markup like we usually do.
-						_mainWindow.PostMsgWndInsert(this, doSpellUpdate: false, bFromDedicatedDialog: false);
+						_mainWindow.PostMsgWndInsert(this, false, false);
 						return;
 					}
 					// Else we are trying to paste the same text with markup.
@@ -645,7 +645,7 @@ namespace PelteMex.Atom
 				else
 					DoInsertText(cbMarkup, false);
 
-				_mainWindow.PostMsgWndInsert(this, doSpellUpdate: false, bFromDedicatedDialog: false);
+				_mainWindow.PostMsgWndInsert(this, false, false);
 				return;
 			}
 

@@ -606,7 +606,7 @@ namespace Briredex.Updater.HelperCore
             {
                 // Requires the main window to exist; callers run this after RestoreMainWindow has
                 // created it.
-                WindowsFocus.SetForegroundWindow(_mainWindow.PlatformImpl.Handle.Handle);
+                WindowsFocus.SetForegroundWindow(_mainWindow.TryGetPlatformHandle().Handle);
             }
         }
 

@@ -49,11 +49,10 @@ namespace Briredex.Updater.HelperCore.Extensions
 
     public static class RegisterIoCDependencies
     {
-        public static void RegisterServices(Splat.IMutableDependencyResolver services, Splat.IReadonlyDependencyResolver resolver, IConfiguration config)
+        public static void RegisterServices(this Splat.IMutableDependencyResolver services, Splat.IReadonlyDependencyResolver resolver, IConfiguration config)
         {
-            // AvaloniaLocator is read on first resolve, so Avalonia must be initialised before
-            // IAssetLoader is requested.
-            services.RegisterLazySingleton(() => AvaloniaLocator.Current.GetService<IAssetLoader>());
+            // Reads the avares:// resources of the loaded assemblies.
+            services.RegisterLazySingleton<IAssetLoader>(() => new StandardAssetLoader());
             services.RegisterLazySingleton<IImageService>(() => new ImageService());
             services.RegisterLazySingleton<IFileSystem>(() => new FileSystem());
 
@@ -101,7 +100,7 @@ namespace Briredex.Updater.HelperCore.Extensions
         /// <summary>
         /// Each view model is created on first resolve and reused afterwards.
         /// </summary>
-        public static void RegisterViewModels(Splat.IMutableDependencyResolver services)
+        public static void RegisterViewModels(this Splat.IMutableDependencyResolver services)
         {
             services.RegisterLazySingleton(() => new LocalizationWindowViewModel());
             services.RegisterLazySingleton(() => new PreferencesWindowViewModel());

@@ -29,7 +29,7 @@ namespace Briredex.Updater.HelperCore.Models
         public string InstallationLocation { get; set; }
         public string ExecutablePath { get; set; }
         public string IconUri { get; set; }
-        public IBitmap Icon { get; set; }
+        public Bitmap Icon { get; set; }
         public string Title { get; set; }
         public string Version { get; set; }
         public string LatestVersion { get; set; }

@@ -28,7 +28,7 @@ namespace Briredex.Updater.HelperCore.Services
         /// Blocks the calling thread on both the request and the body read; the whole response
         /// stream is handed to the bitmap.
         /// </summary>
-        public IBitmap LoadFromUrl(string url)
+        public Bitmap LoadFromUrl(string url)
         {
             HttpResponseMessage response = _client.GetAsync(new Uri(url), new CancellationToken()).Result;
             return new Avalonia.Media.Imaging.Bitmap(response.Content.ReadAsStreamAsync().Result);

@@ -34,7 +34,7 @@ namespace Briredex.Updater.HelperCore.Services
         /// Any failure, including a missing asset or undecodable image, yields null instead of
         /// throwing, so callers must handle a missing icon.
         /// </summary>
-        public IBitmap LoadFromAvaloniaAsset(string path)
+        public Bitmap LoadFromAvaloniaAsset(string path)
         {
             try
             {
@@ -49,7 +49,7 @@ namespace Briredex.Updater.HelperCore.Services
         /// <summary>
         /// Same contract as the asset loader: a bad path or file returns null.
         /// </summary>
-        public IBitmap LoadFromImage(string path)
+        public Bitmap LoadFromImage(string path)
         {
             try
             {

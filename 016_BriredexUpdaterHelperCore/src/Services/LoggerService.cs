@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Splat;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using System;
 using Briredex.Updater.Common.IPC;
 
@@ -35,7 +36,7 @@ namespace Briredex.Updater.HelperCore.Services
         /// <summary>
         /// A null exception still logs the error text, with empty message and stack trace parts.
         /// </summary>
-        public void LogError(string error, Exception e)
+        public void LogError(string error, Exception e = null)
         {
             var message = e == null ? string.Empty : e.Message;
             var stackTrace = e == null ? string.Empty : e.StackTrace;

@@ -10,7 +10,6 @@ using Splat;
 using Briredex.Updater.Common.ConfigSettings;
 using Briredex.Updater.Common.Models;
 using Briredex.Updater.Common.UpdaterRegistry;
-using Briredex.Updater.HelperCore.Enums;
 using Briredex.Updater.HelperCore.Models;
 using Briredex.Updater.HelperCore.Process;
 using Briredex.Updater.HelperCore.Services;

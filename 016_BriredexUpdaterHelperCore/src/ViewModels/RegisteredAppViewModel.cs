@@ -23,7 +23,7 @@ namespace Briredex.Updater.HelperCore.ViewModels
         private readonly string _channel;
         private readonly string _platform;
         private readonly string _rollbackVersion;
-        private IBitmap _icon;
+        private Bitmap _icon;
         private bool _updateAvailable;
         private bool _isFaulted;
 
@@ -86,7 +86,7 @@ namespace Briredex.Updater.HelperCore.ViewModels
             set => this.RaiseAndSetIfChanged(ref _isFaulted, value);
         }
 
-        public IBitmap Icon
+        public Bitmap Icon
         {
             get => _icon;
             private set => this.RaiseAndSetIfChanged(ref _icon, value);

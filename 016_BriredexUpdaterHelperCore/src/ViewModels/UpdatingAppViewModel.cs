@@ -11,7 +11,7 @@ namespace Briredex.Updater.HelperCore.ViewModels
     /// </summary>
     public class UpdatingAppViewModel : ViewModelBase
     {
-        private IBitmap _icon;
+        private Bitmap _icon;
         private string _title;
         private string _version;
         private string _updateStage;
@@ -43,7 +43,7 @@ namespace Briredex.Updater.HelperCore.ViewModels
             private set => this.RaiseAndSetIfChanged(ref _version, value);
         }
     
-        public IBitmap Icon
+        public Bitmap Icon
         {
             get => _icon;
             private set => this.RaiseAndSetIfChanged(ref _icon, value);

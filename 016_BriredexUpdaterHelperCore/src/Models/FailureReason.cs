@@ -1,0 +1,12 @@
+namespace Briredex.Updater.HelperCore.Models
+{
+    public enum FailureReason
+    {
+        NoError,
+        DownloadFailed,
+        UpdateFailed,
+        UpdateDeclined,
+        ApplicationStillOpen,
+        RepairFailed
+    }
+}

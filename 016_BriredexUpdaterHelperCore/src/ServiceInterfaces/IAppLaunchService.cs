@@ -1,0 +1,7 @@
+namespace Briredex.Updater.HelperCore.ServiceInterfaces
+{
+    public interface IAppLaunchService
+    {
+        void LaunchApp(string userIdentifier, string executablePath);
+    }
+}

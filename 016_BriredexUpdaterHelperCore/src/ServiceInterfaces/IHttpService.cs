@@ -1,0 +1,9 @@
+using Avalonia.Media.Imaging;
+
+namespace Briredex.Updater.HelperCore.ServiceInterfaces
+{
+    public interface IHttpService
+    {
+        Bitmap LoadFromUrl(string url);
+    }
+}

@@ -16,5 +16,10 @@ public enum TTSBookmarkCallbackType
     /// <summary>
     /// Raised when speaking for the given bookmark is complete.
     /// </summary>
-    End
+    End,
+    /// <summary>
+    /// Raised for each word as it is spoken, through its bookmark.
+    /// </summary>
+    LowLevel = Mark,
+    Bookmark = Mark
 }

@@ -26,5 +26,11 @@ public enum TTSHighlightType
     /// The current sentence being spoken will be highlighted, as well as the current word being spoken
     /// within that sentence.
     /// </summary>
-    HighlightSentenceAndWord
+    HighlightSentenceAndWord,
+    Text = HighlightWord,
+    PosRange = HighlightWord,
+    SymbolButton = HighlightWordAndSymbol,
+    Sentence = HighlightSentence,
+    TwoRangeSentence = HighlightSentenceAndWord,
+    SentenceAndWord = HighlightSentenceAndWord
 }

@@ -16,8 +16,9 @@ namespace PelteMex.Atom
             ParaIdx = pos.ParaIdx;
         }
 
-        public TextPosition ToPosition(TextContent content)
+        public TextPosition TextPositionOf(MessageWindow window)
         {
+            TextContent content = window.TextContent;
             Paragraph para = content.NthParagraph(ParaIdx);
             return para == null ? content.EndPositionOf() : TextContent.ParaOffsetToPosition(para, Offset) ?? para.EndPositionOf();
         }

@@ -162,12 +162,12 @@ namespace PelteMex.Atom
                 {
                     content.Clear();
                     content.InsertText(Markup, content.StartPositionOf(), out wrapped);
-                    caret = Caret?.ToPosition(content) ?? content.StartPositionOf();
+                    caret = Caret?.TextPositionOf(stack._window) ?? content.StartPositionOf();
                 }
                 else
                 {
-                    TextPosition start = Start.ToPosition(content);
-                    TextPosition end = content.PrevPosition(End.ToPosition(content));
+                    TextPosition start = Start.TextPositionOf(stack._window);
+                    TextPosition end = content.PrevPosition(End.TextPositionOf(stack._window));
                     TextLine top = content.GetFirstLine();
                     caret = end != null && end >= start ? content.DeleteText(start, end, ref top, out wrapped) : start;
                 }

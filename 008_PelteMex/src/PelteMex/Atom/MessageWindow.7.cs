@@ -713,7 +713,7 @@ namespace PelteMex.Atom
         }
         #endregion Codes
 
-        private void UpdateSpelling(MsgWndActionType action, TextPosition prevPos)
+        private void UpdateSpelling(MsgWndActionType action, TextPosition prevPos = null)
         {
             // With spelling off, any earlier marks are dropped so none stay visible.
             if (SpellMode == MessageWindowSpellMode.AlwaysOff)

@@ -396,6 +396,21 @@ namespace PelteMex.Atom
             return height;
         }
 
+        /// <summary>
+        /// The line's height, and in descent the most any chunk reaches below the baseline.
+        /// </summary>
+        public float GetHeightAndDescent(out float descent)
+        {
+            descent = 0;
+            foreach (ContentChunk chunk in Chunks)
+            {
+                float desc;
+                chunk.GetHeight(out desc);
+                descent = Math.Max(descent, desc);
+            }
+            return GetHeight();
+        }
+
         public bool CanSplit()
         {
             return Chunks.Count > 1 || (Chunks.Count == 1 && TextContent.IsReallyTextChunk(Chunks[0]) && Chunks[0].LastIndex() > 0);

@@ -10,7 +10,6 @@ using PelteMex.Atom.Render;
 
 using PelteMex.Core;
 
-using ProgressIndicator = PelteMex.Core.ProgressIndicator;
 
 namespace ProjectSys
 {

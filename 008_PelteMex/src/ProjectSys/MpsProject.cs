@@ -16,7 +16,6 @@ using PelteMex.Atom.Render;
 using PelteMex.Core;
 using PelteMex.AppManager;
 
-using ProgressIndicator = PelteMex.Core.ProgressIndicator;
 
 namespace ProjectSys
 {

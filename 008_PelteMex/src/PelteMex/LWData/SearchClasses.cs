@@ -13,7 +13,7 @@ namespace PelteMex.LWData
         /// <summary>
         /// -1 marks a part of speech that has not been set.
         /// </summary>
-        private PartOfSpeech _pos = (PartOfSpeech)(-1);
+        private PartOfSpeech _pos = unchecked((PartOfSpeech)(-1));
         private Regex _searchRegex;
         private string _literalSearchTerm;
         private string _searchTerm;

@@ -1,0 +1,10 @@
+namespace PelteMex.AppManager
+{
+	/// <summary>
+	/// Prints atoms for the script engine; the host registers the implementation with
+	/// ScriptAtomPrinterFactory.
+	/// </summary>
+	public interface IScriptAtomPrinter
+	{
+	}
+}

@@ -1698,7 +1698,7 @@ namespace DataManager
 
 			#region Public Methods
 
-			public bool Load(DataReaderDelegate reader, object tag)
+			public bool Load(DataReaderDelegate reader, object tag = null)
 			{
 				if (reader == null || _record == null)
 					return false;

@@ -9,7 +9,8 @@ using PelteMex.LWData;
 namespace ProjectSys
 {
 	/// <summary>
-	/// The media a project file carries, in its Media system folder, one record per item named by
+	/// The media a project file carries, in the Media system folder of its root project (the
+	/// manager's default folder), one record per item named by
 	/// its identifier: "FILE:" for embedded files, "IMAGE:" for linked images, and "SYM:" for
 	/// library symbols copied in because the project refers to them. It also counts which record
 	/// paths refer to which media.
@@ -27,7 +28,7 @@ namespace ProjectSys
 		public const string ImagePrefix = "IMAGE:";
 		public const string FilePrefix = "FILE:";
 
-		private readonly MpsManager _manager;
+		private readonly DataManager.DataManager _manager;
 		private readonly Dictionary<string, HashSet<string>> _references = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>
@@ -40,15 +41,15 @@ namespace ProjectSys
 		/// </summary>
 		public StreamWriter LogWriter { get; set; }
 
-		public MpsMediaCacheManager(MpsManager manager)
+		public MpsMediaCacheManager(DataManager.DataManager manager)
 		{
 			_manager = manager;
 		}
 
 		private MpsSystemFolder GetMediaFolder(bool create)
 		{
-			MpsRootProject root = _manager.RootProject;
-			if (root == null)
+			DataFolder root = _manager.DefaultFolder;
+			if (root == null || root == _manager.RootFolder)
 				return null;
 			foreach (DataRecord rec in root)
 			{

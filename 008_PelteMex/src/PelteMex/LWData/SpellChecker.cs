@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Brevity;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 
 namespace PelteMex.LWData

@@ -1,7 +1,6 @@
 using System.IO;
 using DataManager;
 using PelteMex.Atom.Render;
-using PelteMex.Core;
 
 namespace PelteMex.AtlasCore.NetStandard.Atom.Render
 {

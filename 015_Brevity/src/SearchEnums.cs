@@ -67,6 +67,7 @@ namespace Brevity
         CurrentTagMatch,
         CurrentCategoryMatch,
         SpeculativeTagMatch,
+        OmicronMatch,
     }
 
     [Flags]

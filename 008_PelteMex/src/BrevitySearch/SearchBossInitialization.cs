@@ -55,9 +55,9 @@ namespace BrevitySearch
             Model.InitializeAfterLoad();
             Model.UpdateReferences();
 
-            Model.CultureBoss.SetSymbolLanguages(null);
+            Model.CultureBoss.SetSymbolLanguages((Language[])null);
 
-            Model.SymbolBoss.SetAllSearchLabels();
+            Model.SymbolBoss.SetAllSearchLabels(true, DictionaryStyleEnum.Default);
             Model.SymbolBoss.PurgeLegacyLabels();
 
             InitializeLibraryStyles();
@@ -135,12 +135,16 @@ namespace BrevitySearch
 
             if (!preferences.IncludeExplicit)
             {
-                searchBoss.StaticMediaFilter.AddTag("Warning:Explicit", FilterTypeEnum.FilterExact, FilterGrabEnum.Include, TokenTypeEnum.BodyToken, true);
+                TagCore explicitTag = Model.TagBoss.GetTagCore("Warning:Explicit");
+                if (explicitTag != null)
+                    searchBoss.StaticMediaFilter.AddExactTag(explicitTag);
             }
 
             if (!preferences.IncludeMature)
             {
-                searchBoss.StaticMediaFilter.AddTag("Warning:Mature", FilterTypeEnum.FilterExact, FilterGrabEnum.Include, TokenTypeEnum.PersonToken, true);
+                TagCore matureTag = Model.TagBoss.GetTagCore("Warning:Mature");
+                if (matureTag != null)
+                    searchBoss.StaticMediaFilter.AddExactTag(matureTag);
             }
         }
 
@@ -245,7 +249,7 @@ namespace BrevitySearch
 
             if (libraryTagCoreList.Count == 0)
             {
-                boss.StaticMediaFilter.AddTag("Library", FilterTypeEnum.FilterFamily, FilterGrabEnum.Include, TokenTypeEnum.BodyToken, true);
+                boss.StaticMediaFilter.AddFamilyTag("Library");
             }
             else
             {

@@ -145,6 +145,14 @@ namespace DataManager
         }
 
         /// <summary>
+        /// Adds the record after afterRecord, or first when afterRecord is null.
+        /// </summary>
+        public DataRecord Insert(DataRecord record, DataRecord afterRecord)
+        {
+            return record == null ? null : record.InsertInto(this, afterRecord);
+        }
+
+        /// <summary>
         /// Copies every child into destFolder. newRecs holds the copies made, in order; it stops at
         /// the first child that cannot be copied.
         /// </summary>

@@ -11,6 +11,7 @@ using PelteMex.AseActionCommon;
 using PelteMex.Atom;
 using DataManager;
 using PelteMex.AseAtom;
+using PelteMex.AppManager;
 
 namespace ProjectSys
 {
@@ -181,7 +182,7 @@ namespace ProjectSys
             return Execute(new List<EventQueueItem>{ new EventQueueItem(atomEvent, settings) } );
         }
 
-        public object Evaluate(ScriptEvent atomEvent, MpsFolder currentFolder, EventObjectSetting[] settings)
+        public object Evaluate(ScriptEvent atomEvent, MpsFolder currentFolder, EventObjectSetting[] settings = null)
         {
             AstNode node = (atomEvent == null) ? null : atomEvent.Compile(this);
             if (node == null)

@@ -61,4 +61,12 @@ namespace ProjectSys
 		None,
 		Default
 	}
+
+	/// <summary>
+	/// Object type ids of project records, as numbers to compare with a record's ObjectTypeID.
+	/// </summary>
+	public static class ManagerItemType
+	{
+		public const int Page = (int)MpsObjectType.Page;
+	}
 }

@@ -173,7 +173,7 @@ namespace ProjectSys
 
 			if (recurse)
 			{
-				foreach (DataRecord record in FolderCollection)
+				foreach (DataRecord record in this)
 				{
 					MpsFolder folder = record as MpsFolder;
 					if (folder != null)

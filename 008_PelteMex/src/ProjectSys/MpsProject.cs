@@ -71,7 +71,7 @@ namespace ProjectSys
 
 		public MpsPage GetPage(int pageID)
 		{
-			return GetRecord(pageID) as MpsPage;
+			return DataManager?.GetRecord(pageID) as MpsPage;
 		}
 		public MpsPage GetPage(string pageName)
 		{
@@ -87,7 +87,7 @@ namespace ProjectSys
 		}
 		public MpsProject GetProject(int projectID)
 		{
-			return GetRecord(projectID) as MpsProject;
+			return DataManager?.GetRecord(projectID) as MpsProject;
 		}
 
 		public MpsPage FirstPage()

@@ -571,7 +571,7 @@ namespace PelteMex.Atom
                     // one of the excluded parts of speech.
                     if (parteme.Lemma.Length > stem.Length
                         && (!PredictOnlyOnce || _previousPredictionDictionary.ContainsKey(parteme.Lemma.ToLower()) == false)
-                        && parteme.POS != POS.PP && parteme.POS != POS.PUNCT && parteme.POS != POS.QUESTION && parteme.POS != POS.SENTENCE
+                        && parteme.POS != PartOfSpeech.Preposition && parteme.POS != PartOfSpeech.Sentence
                         && !parteme.Lemma.Any(x => Char.IsWhiteSpace(x)))
                     {
                         trimmedPartemeList.Add(parteme);

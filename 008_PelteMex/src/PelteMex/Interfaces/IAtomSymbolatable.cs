@@ -1,6 +1,7 @@
 namespace PelteMex.Interfaces;
 
 using System.Collections.Generic;
+using PelteMex.LWData;
 
 /// <summary>
 /// Whether symbols sit above or below the words.

@@ -465,13 +465,15 @@ namespace PelteMex.LWData
             // maturity filters
             if (MaturityFilter == MaturityFilterEnum.HideExplicit || MaturityFilter == MaturityFilterEnum.HideWords)
             {
-                LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Explicit", FilterTypeEnum.Fail, FilterGrabEnum.Symbol, TokenTypeEnum.Symbol, true, false);
-                LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Explicit", FilterTypeEnum.Fail, FilterGrabEnum.Symbol, TokenTypeEnum.Sense, true, false);
+                TagCore explicitTag = TagBoss.GetTagCore("Warning:Explicit");
+                if (explicitTag != null)
+                    LocalSearchBoss.StaticMediaFilter.AddExactTag(explicitTag);
             }
             if (MaturityFilter == MaturityFilterEnum.HideWords)
             {
-                LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Mature", FilterTypeEnum.Fail, FilterGrabEnum.Symbol, TokenTypeEnum.Symbol, true, false);
-                LocalSearchBoss.StaticMediaFilter.AddTag("Warning:Mature", FilterTypeEnum.Fail, FilterGrabEnum.Symbol, TokenTypeEnum.Sense, true, false);
+                TagCore matureTag = TagBoss.GetTagCore("Warning:Mature");
+                if (matureTag != null)
+                    LocalSearchBoss.StaticMediaFilter.AddExactTag(matureTag);
             }
 
             // filter symbols statically

@@ -90,4 +90,15 @@ namespace PelteMex.LWData
 		Search,
 		Custom
 	}
+
+	/// <summary>
+	/// How a search result was found.
+	/// </summary>
+	public enum ResultOriginEnum
+	{
+		NameMatch,
+		ContentMatch,
+		CurrentTagMatch,
+		SpeculativeTagMatch
+	}
 }

@@ -53,8 +53,8 @@ namespace Briteza.Tts.Nuance
       
       _asyncLock = new SemaphoreSlim(1, 1);
 
-      VE_PRODUCT_VERSION version;
-      _nativeMethods.GetProductVersion(out version);
+      VE_PRODUCT_VERSION version = default(VE_PRODUCT_VERSION);
+      _nativeMethods.GetProductVersion(ref version);
       
       var voicePaths = voicePathProvider.GetVoicePaths().ToList();
       // Root and read-only locations; voices whose files lie under these cannot be uninstalled.
@@ -100,7 +100,7 @@ namespace Briteza.Tts.Nuance
       var dataPaths = DataPaths().Where(p => p != null).Distinct().ToArray();
       // A separate native instance is opened just for enumeration and released at the end; on
       // failure an empty list is returned.
-      var impl = _nativeMethods.Initialize(dataPaths, dataPaths.Length, null, out status);
+      var impl = _nativeMethods.Initialize(dataPaths, dataPaths.Length, null, ref status);
       if (status != NUAN_OK)
       {
         return Task.FromResult((IReadOnlyList<TtsVoiceInfo>) voices);
@@ -113,11 +113,11 @@ namespace Briteza.Tts.Nuance
         
         // Each list call is made twice: first with a null buffer to get the count, then with a
         // buffer of that size.
-        status = _nativeMethods.GetLanguageList(impl, IntPtr.Zero, out numLanguages);
+        status = _nativeMethods.GetLanguageList(impl, IntPtr.Zero, ref numLanguages);
         if (status == NUAN_OK && numLanguages > 0)
         {
           var pLanguages = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_LANGUAGE)) * numLanguages);
-          status = _nativeMethods.GetLanguageList(impl, pLanguages, out numLanguages);
+          status = _nativeMethods.GetLanguageList(impl, pLanguages, ref numLanguages);
           languages = MarshalHelper.PtrToStructures<VE_LANGUAGE>(pLanguages, numLanguages);
           Marshal.FreeHGlobal(pLanguages);
         }
@@ -129,11 +129,11 @@ namespace Briteza.Tts.Nuance
             ushort numVoices = 0;
             VE_VOICEINFO[] voiceinfos = null;
             
-            status = _nativeMethods.GetVoiceList(impl, language.szLanguage, IntPtr.Zero, out numVoices);
+            status = _nativeMethods.GetVoiceList(impl, language.szLanguage, IntPtr.Zero, ref numVoices);
             if (status == NUAN_OK && numVoices > 0)
             {
               var pVoiceinfos = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_VOICEINFO)) * numVoices);
-              status = _nativeMethods.GetVoiceList(impl, language.szLanguage, pVoiceinfos, out numVoices);
+              status = _nativeMethods.GetVoiceList(impl, language.szLanguage, pVoiceinfos, ref numVoices);
               voiceinfos = MarshalHelper.PtrToStructures<VE_VOICEINFO>(pVoiceinfos, numVoices);
               Marshal.FreeHGlobal(pVoiceinfos);
             }
@@ -145,11 +145,11 @@ namespace Briteza.Tts.Nuance
                 ushort numDatabases = 0;
                 VE_SPEECHDBINFO[] databases = null;
                 
-                status = _nativeMethods.GetSpeechDBList(impl, language.szLanguage, voiceinfo.szVoiceName, IntPtr.Zero, out numDatabases);
+                status = _nativeMethods.GetSpeechDBList(impl, language.szLanguage, voiceinfo.szVoiceName, IntPtr.Zero, ref numDatabases);
                 if (status == NUAN_OK && numDatabases > 0)
                 {
                   var pDatabases = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VE_SPEECHDBINFO)) * numDatabases);
-                  status = _nativeMethods.GetSpeechDBList(impl, language.szLanguage, voiceinfo.szVoiceName, pDatabases, out numDatabases);
+                  status = _nativeMethods.GetSpeechDBList(impl, language.szLanguage, voiceinfo.szVoiceName, pDatabases, ref numDatabases);
                   databases = MarshalHelper.PtrToStructures<VE_SPEECHDBINFO>(pDatabases, numDatabases);
                   Marshal.FreeHGlobal(pDatabases);
                 }

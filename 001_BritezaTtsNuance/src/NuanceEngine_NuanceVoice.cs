@@ -168,13 +168,13 @@ namespace Briteza.Tts.Nuance
         // Nulls are removed and duplicates collapsed before the count is passed to native
         // Initialize.
         var dataPaths = Paths().Where(p => p != null).Distinct().ToArray();
-        _eimpl = _nativeMethods.Initialize(dataPaths, dataPaths.Length, log(), out status);
+        _eimpl = _nativeMethods.Initialize(dataPaths, dataPaths.Length, log(), ref status);
         if (status != NUAN_ERROR.NUAN_OK)
         {
           throw new NuanceTtsException("nuance_Initialize failed", $"{status}", (uint) status);
         }
         
-        _vimpl = owner._nativeMethods.Open(_eimpl, out status);
+        _vimpl = owner._nativeMethods.Open(_eimpl, ref status);
         if (status != NUAN_ERROR.NUAN_OK)
         {
           throw new NuanceTtsException("nuance_Open failed", $"{status}", (uint) status);

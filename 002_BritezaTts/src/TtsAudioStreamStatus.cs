@@ -8,5 +8,10 @@ namespace Briteza.Tts
         Data,
         Finished,
         Halted,
+
+        // Older names of the members above, still used by engines.
+        OK = Data,
+        Done = Finished,
+        Cancel = Halted,
     }
 }

@@ -19,5 +19,11 @@ namespace Briteza.Tts
         /// Used to install new voices.
         /// </summary>
         Install,    
+
+        // Older names of the members above, still used by engines and path providers.
+        Root = General,
+        Embedded = ReadOnly,
+        InstallLocation = Install,
+        Installable = Install,
     }
 }

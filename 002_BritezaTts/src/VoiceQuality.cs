@@ -24,5 +24,9 @@ namespace Briteza.Tts
         /// Unknown quality level.
         /// </summary>
         Unknown,
+
+        // Older names of the members above, still used by engines.
+        Basic = Low,
+        Standard = Medium,
     }
 }

@@ -172,6 +172,26 @@ namespace Embedded.Tests.BritezaTts
 			Assert.False(await _mngr.UninstallVoiceAsync(daniel));
 			Assert.False(uninstalled);
 			Assert.All((string[]) daniel.Tag, path => Assert.True(File.Exists(path)));
+
+			// a zip that cannot be read reports the error and installs nothing
+			var installed = false;
+			_mngr.VoiceInstalled += (s, v) => installed = true;
+			var progress = new Progress();
+			await Assert.ThrowsAsync<FileNotFoundException>(() => _mngr.InstallVoiceAsync(NuanceEngine.NuanceUid, Path.Combine(_dataPath, "none.zip"), new TtsZipFileService(), progress, CancellationToken.None));
+			Assert.IsType<FileNotFoundException>(progress.Completed.Value.Item2);
+			Assert.False(progress.Completed.Value.Item3);
+			Assert.False(installed);
+		}
+
+		[Fact]
+		public async Task BlankTextGivesStartAndEndWithoutAudio()
+		{
+			using var voice = _mngr.FactoryVoice(await Voice("Alva"));
+			var events = new List<ReadTextTrigger>();
+			voice.Speak(new SpeakableText("  ", "sv"), null, (text, e, tag) => events.Add(e.Trigger), null);
+			await Task.Delay(200);
+			Assert.Equal(new[] { ReadTextTrigger.Start, ReadTextTrigger.End }, events);
+			Assert.False(Directory.Exists(Path.Combine(_dataPath, "audio")));
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using PelteMex.Common.Base.DataTypes;
 using PelteMex.Core;
 using PelteMex.Rubicon;
 using PelteMex.Rubicon.Drawing.Shapes;

@@ -1,12 +1,7 @@
 using PelteMex.LWData;
 using PelteMex.Rubicon;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Menu;
-using PelteMex.Rubicon.Services;
 using PelteMex.Rubicon.Themes;
-using PelteMex.Rubicon.TTS;
-using PelteMex.Rubicon.UI;
-using PelteMex.Rubicon.UI.Controls;
 using PelteMex.Themes;
 using System;
 using System.Drawing;

@@ -2,9 +2,7 @@ using System.Drawing;
 using PelteMex.Core;
 using PelteMex.Themes;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Plugins.StyleEditor;
 using PelteMex.Rubicon.Themes;
-using PelteMex.Rubicon.Tiles;
 
 namespace PelteMex.Rubicon.RubiconThemes
 {

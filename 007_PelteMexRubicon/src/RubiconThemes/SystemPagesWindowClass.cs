@@ -1,8 +1,6 @@
 using System.Drawing;
 using PelteMex.Core;
-using PelteMex.Drawing;
 using PelteMex.Rubicon.Drawing.Shapes;
-using PelteMex.Rubicon.Serialization;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 using Pen = PelteMex.Rubicon.Drawing.Shapes.Pen;

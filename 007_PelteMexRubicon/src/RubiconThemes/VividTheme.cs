@@ -4,9 +4,6 @@ using System.Runtime.CompilerServices;
 using Common.Base.DataTypes;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
-using PelteMex.Themes.Compilers;
-using PelteMex.Themes.NoDefinitions;
-using PelteMex.Utility.Config;
 
 namespace PelteMex.Rubicon.RubiconThemes
 {
@@ -147,7 +144,7 @@ namespace PelteMex.Rubicon.RubiconThemes
             FancyTabProps.FontSize = 12;
             FancyTabProps.FontColor = Colors[0][0];
             FancyTabProps.FontBgColor = Color.Transparent;
-            FancyTabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Tahoma);
+            FancyTabProps.FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular);
         }
         protected virtual void SetStateCtrlProps()
         {
@@ -204,7 +201,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                     FontSize = 14,
                     FontColor = Colors[1][0],
                     FontBgColor = Color.Transparent,
-                    FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Tahoma)
+                    FontStyle = new ThemeEnumRef<AtomFontStyle>(null, AtomFontStyle.Regular)
                 };
             }
             setupArray[0].Name = "Gradient Fill";

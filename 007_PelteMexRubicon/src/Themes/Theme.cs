@@ -14,7 +14,7 @@ namespace PelteMex.Rubicon.Themes
 	public class ThemePropSetup : ThemeProp
 	{
 		public string Name;
-		public ThemePropSetup(Theme theme, ThemeProp parent) : base(theme, parent)
+		public ThemePropSetup(Theme theme, ThemeProp parent = null) : base(theme, parent)
 		{
 		}
 	}

@@ -1,0 +1,23 @@
+using PelteMex.Rubicon.Themes;
+using PelteMex.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+    /// <summary>
+    /// Combo Box class of the Vivid theme; its single subclass keeps the base drawing.
+    /// </summary>
+    public class VividComboBoxClass : ThemeComboBoxClass
+    {
+        public VividComboBoxClass(Theme theme) : base(theme)
+        {
+            AddSubClass(new DfltComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.DefaultGroup)));
+        }
+
+        private class DfltComboBox : ThemedComboBox
+        {
+            public DfltComboBox(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Combo Box", id)
+            {
+            }
+        }
+    }
+}

@@ -8,6 +8,13 @@ namespace PelteMex.AseCore.Engine
 		Error,
 		Ok,
 		Done,
-		Continue
+		Continue,
+		// A parameter step that called a function, or one that only evaluated a value: both
+		// mean the context goes on at its next update, as Ok does.
+		Executed = Ok,
+		Evaluated = Ok,
+		Finished = Done,
+		// Never reported by a context; a host that repeats Update while it sees this stops after one.
+		Sleeping
 	}
 }

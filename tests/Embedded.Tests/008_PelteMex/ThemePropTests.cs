@@ -15,6 +15,7 @@ namespace Embedded.Tests.PelteMexThemes
 			var atom = new ThemeProp(null, subClass);
 
 			Assert.Equal(14, (int)atom.FontSize);
+			Assert.Equal("Verdana", (string)atom.FontFamily);
 			Assert.Equal(Color.White, atom.BgColor.CurVal);
 
 			atom.BgColor = Color.Red;

@@ -208,7 +208,7 @@ namespace PelteMex.Themes
             _fontColor.UpdateCurVal(_theme, p == null ? null : p._fontColor);
             _fontBgColor.UpdateCurVal(_theme, p == null ? null : p._fontBgColor);
             _fontSize.UpdateCurVal(p == null ? null : p._fontSize);
-            _fontFamily.UpdateCurVal(p == null ? null : p._fontFamily);
+            _fontFamily.UpdateCurVal(p == null ? (ThemeStringRef?)null : p._fontFamily);
             _fontStyle.UpdateCurVal(p == null ? null : p._fontStyle);
         }
 

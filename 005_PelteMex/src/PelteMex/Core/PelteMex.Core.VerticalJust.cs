@@ -8,5 +8,6 @@ public enum VerticalJust
     Top,
     Center,
     Bottom,
-    None
+    None,
+    Middle = Center
 }

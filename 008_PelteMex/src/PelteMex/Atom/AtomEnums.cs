@@ -37,6 +37,20 @@ namespace PelteMex.Atom
 		Swap,
 		None,
 		MAX_APP_MODE = 4,
+		Normal = Use,
+		Execution = Use,
+		Run = Use,
+		RunTimeMode = Use,
+		Play = Use,
+		Playback = Use,
+		Player = Use,
+		Speak = Use,
+		Editing = Design,
+		Edit = Design,
+		DesignMode = Design,
+		RubiconEditing = Design,
+		RubiconHotspot = Modify,
+		FAILSAFE = None,
 	}
 
 	/// <summary>
@@ -48,6 +62,7 @@ namespace PelteMex.Atom
 		Pressed,
 		Hot,
 		_Max,
+		Hover = Hot,
 	}
 
 	/// <summary>
@@ -178,7 +193,8 @@ namespace PelteMex.Atom
 	{
 		Start,
 		Cancel,
-		Finish
+		Finish,
+		Begin = Start
 	}
 
 	/// <summary>
@@ -250,7 +266,9 @@ namespace PelteMex.Atom
 		WordPredictor,
         Group,
 		PhrasePredictor,
-        CharPredictor
+        CharPredictor,
+        Label,
+        Normal = Standard
 	}
 
     public enum ButtonTypeForPicker
@@ -274,6 +292,7 @@ namespace PelteMex.Atom
 	{
 		CheckBox,
 		RadioButton,
+		Radio = RadioButton,
 	}
 
 	public enum FolderOrder
@@ -380,6 +399,14 @@ namespace PelteMex.Atom
         // If a atom has Sizable flag, there will be sizing tab at the bottom right corner of the component to resize the atom.
         Sizable = 8192,
 
+        // Atoms with this capability take part in transliteration of a message window's text.
+        Transliterable = 16384,
+
+        // Atoms with these are drawn while designing, while running, and while editing in the front end.
+        DesignTime = 32768,
+        RunTime = 65536,
+        RubiconEditing = 131072,
+
         /// <summary>
         /// Mask for every hit-test option bit; new options must stay inside the top byte.
         /// </summary>
@@ -389,7 +416,10 @@ namespace PelteMex.Atom
         HitTestClientRect   = 0x04000000,
         HitTestAllowDisabled= 0x08000000,
         HitTestAllowHidden  = 0x10000000,
-        HitTestAllowLocked  = 0x20000000
+        HitTestAllowLocked  = 0x20000000,
+
+        // Options that apply to the atom a hit test starts at, not to its children.
+        TestFirstMask = HitTestIgnoreSelf | HitTestClientRect
     }
 
     /// <summary>

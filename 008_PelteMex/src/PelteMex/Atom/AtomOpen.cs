@@ -318,6 +318,17 @@ namespace PelteMex.Atom
 			return Rectangle.FromLTRB(left, top, client.Width * (column + 1) / columns, client.Height * (row + 1) / rows);
 		}
 
+		/// <summary>
+		/// The layout properties a container lists in the property pane.
+		/// </summary>
+		public IEnumerable<AtomPropertyDef> GetGroupProps()
+		{
+			yield return new AtomPropertyDef("LayoutType", AtomPropertyType.AtomLayoutType);
+			yield return new AtomPropertyDef("GridRows", AtomPropertyType.GridRows);
+			yield return new AtomPropertyDef("GridColumns", AtomPropertyType.GridCols);
+			yield return new AtomPropertyDef("GridLinesVisible", AtomPropertyType.GridVisible);
+		}
+
 		#endregion Layout
 
 		#region Load/Save

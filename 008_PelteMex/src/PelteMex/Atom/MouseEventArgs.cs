@@ -15,6 +15,7 @@ public enum MouseActionType
     SelectDown,
     SelectUp,
     SelectCancel,
+    Cancel = SelectCancel,
 }
 
 /// <summary>

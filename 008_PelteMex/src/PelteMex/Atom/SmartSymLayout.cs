@@ -10,5 +10,9 @@ public enum SmartSymLayout
     SymbolOnly,
     LabelRightSymbolLeft,
     LabelLeftSymbolRight,
-    LabelOnlyCenter
+    LabelOnlyCenter,
+    Above = TopCenter,
+    Below = BottomCenter,
+    Middle = LabelOnlyCenter,
+    NO_LABEL = SymbolOnly
 }

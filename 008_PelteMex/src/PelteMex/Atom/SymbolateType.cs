@@ -7,5 +7,6 @@ public enum SymbolateType
 {
     Default,
     Always,
-    Never
+    Never,
+    UseConfig = Default
 }

@@ -16,7 +16,6 @@ using PelteMex.Atom.Render;
 using PelteMex.Core;
 using PelteMex.AppManager;
 
-using ProgressIndicator = PelteMex.Core.ProgressIndicator;
 
 namespace ProjectSys
 {
@@ -72,7 +71,7 @@ namespace ProjectSys
 
 		public MpsPage GetPage(int pageID)
 		{
-			return GetRecord(pageID) as MpsPage;
+			return DataManager?.GetRecord(pageID) as MpsPage;
 		}
 		public MpsPage GetPage(string pageName)
 		{
@@ -88,7 +87,7 @@ namespace ProjectSys
 		}
 		public MpsProject GetProject(int projectID)
 		{
-			return GetRecord(projectID) as MpsProject;
+			return DataManager?.GetRecord(projectID) as MpsProject;
 		}
 
 		public MpsPage FirstPage()

@@ -14,5 +14,6 @@ public enum ShapeDrawType
     Line,
     Path,
     Rect,
+    Rectangle = Rect,
     Text,
 }

@@ -137,14 +137,14 @@ namespace BrevitySearch
             {
                 TagCore explicitTag = Model.TagBoss.GetTagCore("Warning:Explicit");
                 if (explicitTag != null)
-                    searchBoss.StaticMediaFilter.AddExactTag(explicitTag);
+                    searchBoss.StaticMediaFilter.AddExactTag(explicitTag).IsNegated = true;
             }
 
             if (!preferences.IncludeMature)
             {
                 TagCore matureTag = Model.TagBoss.GetTagCore("Warning:Mature");
                 if (matureTag != null)
-                    searchBoss.StaticMediaFilter.AddExactTag(matureTag);
+                    searchBoss.StaticMediaFilter.AddExactTag(matureTag).IsNegated = true;
             }
         }
 

@@ -4,15 +4,16 @@ using System.Collections.Generic;
 namespace PelteMex.Core
 {
 	/// <summary>
-	/// The extensions of each file type; the first one listed is the one new files get.
+	/// The extensions of each file type; the first one listed is the one new files get. Templates
+	/// and sample templates both fit the pattern the template cache looks for.
 	/// </summary>
 	public static class FileExtensionManager
 	{
 		private static readonly Dictionary<FileType, FileExtInfo> _types = new Dictionary<FileType, FileExtInfo>
 		{
 			{ FileType.Project, new FileExtInfo(FileType.Project, "Projects", ".mpj") },
-			{ FileType.ProjectTemplate, new FileExtInfo(FileType.ProjectTemplate, "Project templates", ".mpt") },
-			{ FileType.TmplSample, new FileExtInfo(FileType.TmplSample, "Sample templates", ".sample.mpt") },
+			{ FileType.ProjectTemplate, new FileExtInfo(FileType.ProjectTemplate, "Project templates", ".bttf") },
+			{ FileType.TmplSample, new FileExtInfo(FileType.TmplSample, "Sample templates", ".bstf") },
 			{ FileType.Gadget, new FileExtInfo(FileType.Gadget, "Gadgets", ".mpg") },
 			{ FileType.Activity, new FileExtInfo(FileType.Activity, "Activities", ".mpa") },
 			{ FileType.Assessment, new FileExtInfo(FileType.Assessment, "Assessments", ".mpq") },
@@ -34,8 +35,7 @@ namespace PelteMex.Core
 		}
 
 		/// <summary>
-		/// True when the file name ends in one of the type's extensions, in any case; a sample
-		/// template ends in ".sample" before the template extension.
+		/// True when the file name ends in one of the type's extensions, in any case.
 		/// </summary>
 		public static bool IsFileType(FileType type, string fileName)
 		{

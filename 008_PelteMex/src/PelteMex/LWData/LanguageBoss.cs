@@ -467,13 +467,13 @@ namespace PelteMex.LWData
             {
                 TagCore explicitTag = TagBoss.GetTagCore("Warning:Explicit");
                 if (explicitTag != null)
-                    LocalSearchBoss.StaticMediaFilter.AddExactTag(explicitTag);
+                    LocalSearchBoss.StaticMediaFilter.AddExactTag(explicitTag).IsNegated = true;
             }
             if (MaturityFilter == MaturityFilterEnum.HideWords)
             {
                 TagCore matureTag = TagBoss.GetTagCore("Warning:Mature");
                 if (matureTag != null)
-                    LocalSearchBoss.StaticMediaFilter.AddExactTag(matureTag);
+                    LocalSearchBoss.StaticMediaFilter.AddExactTag(matureTag).IsNegated = true;
             }
 
             // filter symbols statically
@@ -855,7 +855,7 @@ namespace PelteMex.LWData
         private void GetSymbolMatches(List<SearchResult> resultList, SearchEntry searchEntry)
         {
             // setup search
-            LocalSearchBoss.LiteralSearchType = searchEntry.SearchTypeOverride.GetValueOrDefault();
+            LocalSearchBoss.LiteralSearchType = searchEntry.SearchTypeOverride.GetValueOrDefault(SearchTypeEnum.StartsWith);
             LocalSearchBoss.LiteralSearchTerm = searchEntry.LiteralSearchTerm;
             LocalSearchBoss.SetSearchLanguage(CultureBoss.EffectiveSearchLanguage);
             LocalSearchBoss.UseLowercaseSearch = searchEntry.UseLowercaseSearch;

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Brevity;
+using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
+using PelteMex.LWData;
+using Xunit;
+using SearchType = PelteMex.Interfaces.SearchType;
+using SearchEntry = PelteMex.LWData.SearchEntry;
+using SearchResultType = PelteMex.LWData.SearchResultType;
+
+namespace Embedded.Tests.PelteMexProjects
+{
+	public class SymbolSearchTests : IDisposable
+	{
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "symbols-" + Guid.NewGuid().ToString("N"));
+
+		/// <summary>The language rules the lexicon tests use.</summary>
+		private static string LanguageData([CallerFilePath] string sourcePath = "") =>
+			Path.Combine(Path.GetDirectoryName(sourcePath), "..", "015_Brevity", "Data");
+
+		/// <summary>The settings store the host hands in.</summary>
+		private class Settings : IUserSettingsProvider
+		{
+			private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
+			public WeakMessageSource<UserSettingsChangedMessage> SettingChanged { get; } = new WeakMessageSource<UserSettingsChangedMessage>();
+			public bool TryGetSetting(string name, out string value) => _values.TryGetValue(name, out value);
+			public void SetSetting(string name, string value) => _values[name] = value;
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(_folder, true);
+		}
+
+		/// <summary>
+		/// A lexicon of "cat" and "box" (tagged explicit), written by the lexicon's own writers into a
+		/// symbol library folder with the language rules beside it, then loaded as the program does.
+		/// </summary>
+		private void WriteLexicon()
+		{
+			string languages = Path.Combine(_folder, "Languages");
+			foreach (string file in Directory.GetFiles(LanguageData(), "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(languages, Path.GetRelativePath(LanguageData(), file));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+			var model = new LanguageModel("Lexicon") { PartemeLazyIndexing = true };
+			model.CultureBoss.SetCapabilities(languages, languages);
+			new LemmaBoss(model.CultureBoss.CurrentLanguage, model);
+			model.CultureBoss.ReIndexInUseLanguages();
+			Language english = model.CultureBoss.CurrentLanguage;
+			model.TagBoss.CreateTagCore(@"Legacy:Label\en-US").TagClass.SupportsValue = true;
+			TagCore library = model.TagBoss.CreateTagCore("Library:Test", TagTypeEnum.Library);
+			AddSymbol(model, english, 1, "cat", PartOfSpeech.Noun, library, model.TagBoss.CreateTagCore("Cat:Animals"));
+			AddSymbol(model, english, 2, "box", PartOfSpeech.Noun, library, model.TagBoss.CreateTagCore("Warning:Explicit"));
+			AddSymbol(model, english, 3, "bake", PartOfSpeech.Verb, library);
+			model.InitializeAfterLoad();
+			model.SaveToBinary(new FileSystemSymbolFileProvider(_folder).BrevityLanguagePath,
+				new SerializationContext { LoadTagDefinitions = true, IncludeTagDefinitions = true, SortPartemes = true });
+
+			// the symbol library that the lexicon's symbols belong to
+			var libraryFile = new DataManager.DataManager();
+			Assert.True(libraryFile.Open(Path.Combine(_folder, "Test.library")));
+			libraryFile.RootFolder.Add(new SymbolDataFolder("Test", false) { LibraryName = "Test", CompositeNameList = new List<string> { "Library:Test" } });
+			Assert.True(libraryFile.Close());
+		}
+
+		private static void AddSymbol(LanguageModel model, Language language, int id, string word, PartOfSpeech pos, params TagCore[] tags)
+		{
+			var symbol = new Symbol(id, model) { SafetyLabel = word };
+			symbol.SetLabels(word, language);
+			foreach (var tag in tags)
+				symbol.AddTag(tag);
+			model.SymbolBoss.AddSymbol(symbol);
+			var lexeme = language.LemmaBoss.AddLexeme(word, pos, QualifierEnum.None);
+			model.SenseBoss.AddSense(new List<Symbol> { symbol }, new List<Lexeme> { lexeme }, language);
+		}
+
+		private LanguageBoss Open(MaturityFilterEnum maturity)
+		{
+			WriteLexicon();
+			var settings = new Settings();
+			settings.SetSetting("SymbolMaturityFilter", maturity.ToString());
+			settings.SetSetting("SymbolLibrarySettings", "1-Test");
+			LWDataManager.OpenLite(null, settings, null);
+			LWDataManager.LanguageManager.Initialize(new FileSystemSymbolFileProvider(_folder), ".library");
+			Assert.NotNull(LWDataManager.LanguageManager.Model);
+			return LWDataManager.LanguageManager;
+		}
+
+		private static string[] Search(string term)
+		{
+			var results = new SearchHelper(SearchType.Symbol).DoSearch(new SearchEntry(term), SearchHelper.CheckMatch, SearchHelper.ScoreText, SearchHelper.CompareResults);
+			return results.Where(r => r.ResultType == SearchResultType.Symbol).Select(r => r.BestString).ToArray();
+		}
+
+		[Fact]
+		public void SymbolsAreFoundSymbolatedAndSpellChecked()
+		{
+			LanguageBoss language = Open(MaturityFilterEnum.Off);
+
+			Assert.Equal(new[] { "cat" }, Search("cat"));
+			Assert.Equal(new[] { "box" }, Search("bo"));
+			Assert.Equal(new[] { "Cat:Animals" }, language.GetMatchingTagCoreList(SearchHelper.CheckMatch, new SearchEntry("animals")).Select(t => t.GetCompositeName()));
+
+			SymbolReference symbol = LWDataManager.GetBestSymbolRef("Cats", null);
+			Assert.Equal("SYM:" + language.Model.GetSymbol(1).Identifier, symbol.Identifier);
+			Assert.Null(LWDataManager.GetBestSymbolRef("bake", SymbolateWordType.Nouns, null, null));
+			Assert.NotNull(LWDataManager.GetBestSymbolRef("bake", SymbolateWordType.Verbs, null, null));
+
+			var spelling = new SpellChecker(new FileSystemLanguageFileProvider(_folder));
+			Assert.True(spelling.CheckWord(LWDataManager.ActiveLemmaBoss, "cats"));
+			Assert.True(spelling.CheckWord(LWDataManager.ActiveLemmaBoss, "Box"));
+			Assert.False(spelling.CheckWord(LWDataManager.ActiveLemmaBoss, "qzxv"));
+			Assert.Null(LWDataManager.GetBestSymbolRef("qzxv", null));
+		}
+
+		[Fact]
+		public void MaturityFilterHidesExplicitSymbols()
+		{
+			Open(MaturityFilterEnum.HideExplicit);
+			Assert.Empty(Search("box"));
+			Assert.Equal(new[] { "cat" }, Search("cat"));
+		}
+	}
+}

@@ -13,6 +13,7 @@ namespace PelteMex.Core
         public enum Type
         {
             Object,
+            Identifier = Object,
             FuncOrVar,
             TagList,
             CommaList = TagList,

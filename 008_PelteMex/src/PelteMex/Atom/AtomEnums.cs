@@ -50,6 +50,7 @@ namespace PelteMex.Atom
 		DesignMode = Design,
 		RubiconEditing = Design,
 		RubiconHotspot = Modify,
+		Reconfigure = Modify,
 		FAILSAFE = None,
 	}
 

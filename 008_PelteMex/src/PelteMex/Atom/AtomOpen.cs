@@ -102,11 +102,19 @@ namespace PelteMex.Atom
 		/// </summary>
 		public void AddChild(Atom child)
 		{
+			AddChild(child, _children.Count);
+		}
+
+		/// <summary>
+		/// Puts child at z-order index (clamped to the list) and makes this its parent.
+		/// </summary>
+		public void AddChild(Atom child, int index)
+		{
 			if (child == null || _children.Contains(child))
 			{
 				return;
 			}
-			_children.Add(child);
+			_children.Insert(Math.Max(0, Math.Min(index, _children.Count)), child);
 			child.Parent = this;
 			OnAddChild(child);
 			PendLayout();

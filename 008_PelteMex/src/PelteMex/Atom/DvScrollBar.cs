@@ -68,6 +68,18 @@ namespace PelteMex.Atom
 		}
 
 		/// <summary>
+		/// Sets the value, in range; notify raises ValueChanged.
+		/// </summary>
+		public void Set(int value, bool notify)
+		{
+			Value = value;
+			if (notify)
+			{
+				OnValueChanged();
+			}
+		}
+
+		/// <summary>
 		/// Sets the range and the value at once; notify raises ValueChanged.
 		/// </summary>
 		public void Set(int value, int minimum, int maximum, int smallChange, int largeChange, bool notify)

@@ -1,3 +1,5 @@
+using PelteMex.AppManager;
+
 namespace PelteMex.Atom;
 
 

@@ -23,7 +23,7 @@ namespace PelteMex.Atom
 		protected ScreenModelFlags _modelFlags = ScreenModelFlags.Selectable;
 		protected readonly List<IScreenModelItem> _screenModel = new List<IScreenModelItem>();
 		protected readonly object _screenModelLock = new object();
-		protected HighlightInfo _highlightInfo = new HighlightInfo();
+		protected HighlightInfo _highlightInfo = new HighlightInfo(HighlightStyle.Outline, Color.Yellow);
 		protected string METHODNAME = "InputMethod";
 
 		// Names of the settings that hold the keys acting as switches 1 and 2.
@@ -61,6 +61,14 @@ namespace PelteMex.Atom
 		}
 
 		public bool IsSuspended { get; private set; }
+
+		/// <summary>
+		/// The style and color items are highlighted with.
+		/// </summary>
+		public HighlightInfo HighlightInfo
+		{
+			get { return _highlightInfo; }
+		}
 
 		/// <summary>
 		/// While true, the injected items are the whole screen model.

@@ -15,6 +15,7 @@ using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using AtlasCore.Base.RubiconRefactorInterfaces;
 
 using Common.NetStandard.RubiconInterface;
+using MainWindowMode = PelteMex.Atom.ApplicationMode;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -41,6 +42,7 @@ namespace PelteMex.Atom
             Unknown = 0,
             ProjectManager = 1,
             File = 2,
+            None = Unknown,
         }
 
         public static PageMetaInfo LoadPageProperties(MainWindow mainWindow, int pageId)
@@ -642,7 +644,7 @@ namespace PelteMex.Atom
             int height = symbolRef.NativeHeight;
             // the rectangle that is calculated is centered at 0,0 and has the sizing and aspect of the
             // symbol
-            Rectangle rect = Common.AspectRect(width, height, max_width, max_height, HorizontalJust.Left, VerticalJust.Top, false);
+            Rectangle rect = PelteMex.Core.Common.AspectRect(width, height, max_width, max_height, HorizontalJust.Left, VerticalJust.Top, false);
             // now move the rectangle to where the native symbol is meant to appear...in this case
             // the location of the mouse pointer
             // Note: The Mouse coordinates are retrieved in the space of ClientRect
@@ -840,7 +842,7 @@ namespace PelteMex.Atom
             Point adjOffset = new Point(rectOffset.Width * Math.Sign(offset.X), rectOffset.Height * Math.Sign(offset.Y));
 
             Rectangle screenRect = _mainWindow.CurrentPage.ScreenRect;
-            Common.JustifyRect(adjOffset, hJust, vJust, screenRect, ref rect);
+            PelteMex.Core.Common.JustifyRect(adjOffset, hJust, vJust, screenRect, ref rect);
 
             return rect.Location;
         }

@@ -1,6 +1,6 @@
 using System;
 
-namespace PelteMex.AppManager
+namespace PelteMex.Core
 {
     /// <summary>
     /// One entry of a HistoryStack: a named step that can be restored.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace PelteMex.AppManager
+namespace PelteMex.Core
 {
     /// <summary>
     /// Back and forward history of at most maxSize items. Adding drops the items ahead of the current

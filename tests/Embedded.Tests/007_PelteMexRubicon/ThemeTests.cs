@@ -1,6 +1,3 @@
-// Runs once 007's Themes/ and RubiconThemes/ are in the build (they wait for the drawing types:
-// ShapeDrawer, Brush, DrawingPath, AtomDC, AtomRectF); then drop this #if.
-#if RUBICON_THEMES
 using System.Drawing;
 using System.Xml;
 using PelteMex.Core;
@@ -86,4 +83,3 @@ namespace Embedded.Tests.PelteMexRubiconThemes
 		}
 	}
 }
-#endif

@@ -1361,7 +1361,7 @@ namespace PelteMex.Atom
 			return SetTransform(offset, scale, null, null, null);
 		}
 
-		public AtomTransformType SetTransform(Point? offset, PointF? scale, float? rotation, Point? position, Size? size)
+		public AtomTransformType SetTransform(Point? offset, PointF? scale, float? rotation = null, Point? position = null, Size? size = null)
 		{
 			AtomTransformType eType = 0;
 			if (position.HasValue && position != Position)
@@ -4726,6 +4726,12 @@ namespace PelteMex.Atom
 			NotNeeded,//	Nothing was drawn because it was not needed.
 			NotVisible,//	Nothing was drawn because the object is not visible.
 			DidDraw,//	 Object drew itself.
+			Partial,//	Some of a container's children are still to draw.
+			None = NotNeeded,
+			Nothing = NotNeeded,
+			OverlayDraw = NotVisible,
+			Composite = DidDraw,
+			Done = DidDraw,
 		}
 
 		public delegate void ModalEndedEvent(Atom atom);

@@ -63,7 +63,9 @@ namespace Embedded.Tests.UpdaterCore
 			Assert.Equal("data two", Data(service));
 			Assert.Equal("1.1.0", service.Registry.GetRegisteredInstallation(service.DemoApp).InstalledVersion.Version);
 
-			await helper.SendAsync(new RequestAppRollback { InstallationLocation = service.DemoApp, IsInstalledVersion = true });
+			// the install's operation is released just after its last message: ask again while it still is in progress
+			do await helper.SendAsync(new RequestAppRollback { InstallationLocation = service.DemoApp, IsInstalledVersion = true });
+			while (await helper.ReadOneOfAsync(typeof(RollbackStarted), typeof(RollbackRequestFailed)) is RollbackRequestFailed);
 			Assert.True((await helper.ReadAsync<RollbackFinished>(timeoutSeconds: 60)).Success);
 			Assert.Equal("data one", Data(service));
 			Assert.Equal("1.0.0", service.Registry.GetRegisteredInstallation(service.DemoApp).InstalledVersion.Version);

@@ -1,4 +1,6 @@
 using Autofac;
+using PelteMex.Atom.Render;
+using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Drawing.RenderData;
 using PelteMex.Rubicon.Rubicon;
 
@@ -8,6 +10,12 @@ namespace PelteMex.Rubicon.Drawing.IoC
     {
         protected override void Load(ContainerBuilder builder)
         {
+            // The atoms find their renderers through the factory; it is filled once per process.
+            if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Atom.Atom)))
+            {
+                AtomRendererRegistry.Register();
+            }
+
             // One instance per lifetime scope, reachable both through IAtomCommander and as its
             // own type.
             builder.RegisterType<ActivityDrawingSurfaceInterface>().As<IAtomCommander>()

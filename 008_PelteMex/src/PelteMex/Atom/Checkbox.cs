@@ -96,6 +96,14 @@ namespace PelteMex.Atom
 		/// </summary>
 		public string MarkedUpText { get; set; }
 
+		/// <summary>
+		/// The text beside the check mark, without markup.
+		/// </summary>
+		public string Text
+		{
+			get { return MarkedUpText == null ? null : TextContent.StripMarkup(MarkedUpText); }
+		}
+
 		public bool SymbolVisible { get; set; }
 
 		public bool ShowFrame { get; set; }

@@ -598,7 +598,7 @@ namespace PelteMex.Atom
         public object EvaluateExpression(string script, Atom srcAtom)
         {
             if (ProjectContext == null) return false;
-            return ProjectContext.Evaluate(script, null, new EventObjectSetting(EventObjectType.ThisObject, srcAtom));
+            return ProjectContext.Evaluate(script, null, new[] { new EventObjectSetting(EventObjectType.ThisObject, srcAtom) });
         }
         public void ExecuteProjectEvent(ScriptEventType type, MpsPage curPageRec)
         {
@@ -641,13 +641,13 @@ namespace PelteMex.Atom
                     if (type == ScriptEventType.ActivityOpen && newProj != null)
                     {
 						ScriptEvent newEvent = newProj.Events.GetValidEvent(type);
-						if (newEvent != null) ProjectContext.Evaluate(newEvent, newProj, new EventObjectSetting(EventObjectType.ActivityName, newProj.GetFullPathName()));
+						if (newEvent != null) ProjectContext.Evaluate(newEvent, newProj, new[] { new EventObjectSetting(EventObjectType.ActivityName, newProj.GetFullPathName()) });
 						return;
 					}
 					if (type == ScriptEventType.ActivityClose && curProj != null)
 					{
 					    ScriptEvent curEvent = curProj.Events.GetValidEvent(type);
-						if (curEvent != null) ProjectContext.Evaluate(curEvent, curProj, new EventObjectSetting(EventObjectType.ActivityName, curProj.GetFullPathName()));
+						if (curEvent != null) ProjectContext.Evaluate(curEvent, curProj, new[] { new EventObjectSetting(EventObjectType.ActivityName, curProj.GetFullPathName()) });
 					}
 					break;
                 }

@@ -50,6 +50,8 @@ namespace PelteMex.Atom
 			{
 				case InputMethodType.Scanning:
 					return new InputMethodScanning(inputHandler, mainWindow);
+				case InputMethodType.EyeTracking:
+					return new InputMethodGazeInteraction(inputHandler, mainWindow);
 				default:
 					return null;
 			}

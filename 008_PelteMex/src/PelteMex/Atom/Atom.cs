@@ -4726,6 +4726,12 @@ namespace PelteMex.Atom
 			NotNeeded,//	Nothing was drawn because it was not needed.
 			NotVisible,//	Nothing was drawn because the object is not visible.
 			DidDraw,//	 Object drew itself.
+			Partial,//	Only part of the object (some of its children) drew.
+			None = NotNeeded,
+			Nothing = NotNeeded,
+			OverlayDraw = NotVisible,
+			Done = DidDraw,
+			Composite = DidDraw,
 		}
 
 		public delegate void ModalEndedEvent(Atom atom);

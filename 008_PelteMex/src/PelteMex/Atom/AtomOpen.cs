@@ -261,7 +261,7 @@ namespace PelteMex.Atom
 		/// <summary>
 		/// Places the children in the client rectangle: Fill gives each all of it, Grid gives each the
 		/// cell at its GridLocation, AutoGrid fills the fewest square-ish cells in z-order, AutoCenter
-		/// centers each and AutoCircular puts them round a circle. Padding is kept inside each place.
+		/// centers each and AutoCircular puts them round a circle.
 		/// FreeForm leaves them where they are.
 		/// </summary>
 		public virtual void LayoutChildren()
@@ -305,8 +305,6 @@ namespace PelteMex.Atom
 							place = new Rectangle(new Point(rx + (int)Math.Round(rx * Math.Cos(angle)), ry + (int)Math.Round(ry * Math.Sin(angle))), child.Size);
 							break;
 					}
-					place = new Rectangle(place.X + child.Padding.Left, place.Y + child.Padding.Top,
-						place.Width - child.Padding.Horizontal, place.Height - child.Padding.Vertical);
 					if (place != child.BoundingBox)
 					{
 						child.BoundingBox = place;

@@ -197,7 +197,11 @@ namespace PelteMex.Atom
 				return;
 			}
 			item.Zoomed = isZoomed;
-			item.Highlighted = highlight;
+			// A subclass may have turned it on or off already; the screen is told once.
+			if (item.Highlighted != highlight)
+			{
+				item.Highlighted = highlight;
+			}
 			if (doHighlightEvent && item.TargetAtom != null)
 			{
 				item.TargetAtom.OnHighlight(highlight, false, item, suppressAudioCue);

@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using AtlasCore.Base.RubiconRefactorInterfaces;
+using PelteMex.AppManager;
+using PelteMex.AtlasCore.Base.Input;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
+using PelteMex.Atom;
+using PelteMex.Atom.Render;
+using PelteMex.Core;
+using PelteMex.Interfaces;
+using PelteMex.Themes;
+using Xunit;
+using Atom = PelteMex.Atom.Atom;
+
+namespace Embedded.Tests.PelteMexAtoms
+{
+	/// <summary>The window the engine draws into, as a host without a screen gives it.</summary>
+	internal class HeadlessHost : IMainWindowHost
+	{
+		public MainWindow MainWindow { get; set; }
+		public ApplicationMode Mode { get; set; } = ApplicationMode.Use;
+		public InputMethodType InputType { get; set; }
+		public MainWindowDialogRetrievalMode DialogMode { get; set; }
+		public bool IsPrint => false;
+		public bool Capture { get; set; }
+		public AtomCursor Cursor { get; set; } = AtomCursors.Default;
+		public bool Focus() => true;
+		public void Update() { }
+		public Rectangle GetInvalidateRect() => Rectangle.Empty;
+		public void Invalidate(Rectangle rect) { }
+		public Point PointToClient(Point p) => p;
+		public Point PointToScreen(Point p) => p;
+		public void ResetInputMethod() { }
+		public void SuspendInputMethod() { }
+		public void ResumeInputMethod(bool rebuild) { }
+		public void ReloadInputMethod() { }
+		public void OnPrePageEdit(Page page, string name) { }
+		public void OnPostPageEdit(Page page, string name) { }
+		public void OnChildTransformChanged(Atom child, AtomTransformType type) { }
+		public void OnAtomTransFormTypeSizeChanged(IAtomDC atomDC) { }
+		public void UpdateMousePosition(MouseEventArgs e) { }
+		public void SetDialogReturn(DialogReturn dialogReturn) { }
+		public void CompleteOpenEditInPlace(bool canEdit) { }
+		public void CancelLastDragDrop() { }
+		public void Dispose() { }
+	}
+
+	/// <summary>An app with no services: no themes, sound, scripts or prediction.</summary>
+	internal class BareAppMngr : IAppMngr
+	{
+		public IAppManagerUI AppUI => null;
+		private ISettingsCache _settingsCache;
+		public ISettingsCache SettingsCache => _settingsCache ??= new SettingsCache(this);
+		public global::PelteMex.AtlasCore.NetStandard.Media.ISoundManager SoundManager => null;
+		public global::PelteMex.AtlasCore.NetStandard.Media.IMediaServiceManager MediaServiceManager => null;
+		public global::PelteMex.AseAtom.AseAtomEngine ScriptEngine => null;
+		public Predictor Predictor => null;
+		public global::PelteMex.Prediction.IPredictionService PredictionEngine => null;
+		public IPerfEventMngr PerfEventMngr => null;
+		public global::PelteMex.AtlasCore.NetStandard.LWData.TemplateCache TemplateCache => null;
+		public ProductType HostProduct => default;
+		public ProductType Product => default;
+		public Dictionary<Guid, global::PelteMex.Themes.ITheme> Themes { get; } = new Dictionary<Guid, global::PelteMex.Themes.ITheme>();
+		public global::PelteMex.Themes.ITheme DefaultTheme { get; } = new BareTheme();
+		public global::PelteMex.Themes.ITheme GetTheme(Guid themeID) => DefaultTheme;
+		public T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog => default;
+	}
+
+	/// <summary>A theme with one plain subclass for every class: client areas are the whole atom.</summary>
+	internal class BareTheme : ITheme, IClassCollection, IThemeClass, IThemeSubClass
+	{
+		public Guid UniqueID { get; } = Guid.NewGuid();
+		public IClassCollection Classes => this;
+		public ThemeIndexCollection<ThemeColor> Colors { get; } = new ThemeIndexCollection<ThemeColor>(new List<ThemeColor>());
+		public TextFormatting DefaultTextFormatting => null;
+		public string ColorName(ThemeColorRef clrRef) => null;
+		public int Count => 1;
+		public IThemeClass this[ThemeClassType themeClass] => this;
+		public System.Collections.IEnumerator GetEnumerator() { yield return this; }
+		public ThemeIndexCollection<IThemePart> Parts { get; } = new ThemeIndexCollection<IThemePart>(new List<IThemePart>());
+		public IThemeSubClass GetSubClass(ThemeSubClassId id) => this;
+		public string Name => "plain";
+		public void AttachProp(ThemeProp prop) { }
+		public int GetPartDimension(int partIdx, ThemePartDimension dim) => 0;
+		public Rectangle GetRect(ThemeRect rectType, Rectangle rect, ThemeProp props) => rect;
+		public TextFormatting GetTextFormatting(ThemeProp props) => null;
+	}
+
+	/// <summary>Settings kept in memory, as the host's store keeps them.</summary>
+	internal class MemorySettings : global::PelteMex.LWData.IUserSettingsProvider
+	{
+		public readonly Dictionary<string, string> Values = new Dictionary<string, string>();
+		public bool TryGetSetting(string name, out string value) => Values.TryGetValue(name, out value);
+		public void SetSetting(string name, string value) => Values[name] = value;
+		public global::PelteMex.LWData.WeakMessageSource<global::PelteMex.LWData.UserSettingsChangedMessage> SettingChanged { get; }
+			= new global::PelteMex.LWData.WeakMessageSource<global::PelteMex.LWData.UserSettingsChangedMessage>();
+	}
+
+	/// <summary>Records which atoms the input method highlights, as the host's screen would show them.</summary>
+	internal class HighlightLog : IScreenModelHelper
+	{
+		public readonly List<string> On = new List<string>();
+		public bool HighlightScreenModelItem(IScreenModelItem item, bool highlightOn, HighlightStyle highlightStyle, Color highlightColor, bool isZoomed)
+		{
+			if (highlightOn) On.Add(item.TargetAtom?.Name);
+			return true;
+		}
+		public bool HighlightArbitraryScreenArea(Rectangle area, Color highlightColor, bool removePrevious) => true;
+		public bool HighlightArbitraryScreenArea(Rectangle[] areas, Color highlightColor, bool removePrevious) => true;
+		public bool HighlightAtom(Atom item, bool highlightOn, HighlightStyle highlightStyle, Color highlightColor, bool isZoomed) => true;
+		public bool ShowPendingSelection(IScreenModelItem item, ushort percentage, Color highlightColor) => true;
+	}
+
+	internal class NoKeyboard : global::PelteMex.Rubicon.Input.IOnScreenKeyboardController
+	{
+		public void ShowKeyboard(KeyboardIntent intent) { }
+		public void HideKeyboard() { }
+	}
+
+	internal class HeadlessDC : IAtomDC
+	{
+		public bool IsPrintDc => false;
+		public AtomDcState GetState() => new AtomDcState();
+		public void SetState(AtomDcState state) { }
+		public void ResetClipping() { }
+		public bool SetClientSpace(AtomMatrix transform, Size size) => true;
+		public bool SetClientSpace(AtomMatrix transform, Rectangle clipRect) => true;
+		public void Resize(Size size) { }
+		public void Dispose() { }
+	}
+
+	/// <summary>Draws nothing; atoms need a renderer registered before they are made.</summary>
+	internal class NoDrawRenderer : IAtomRenderer<Atom>
+	{
+		public NoDrawRenderer(Atom atom) { }
+		public Atom.DrawResult Draw() => Atom.DrawResult.Nothing;
+		public Atom.DrawResult Draw(IAtomDC dc, ref AtomMatrix screenMatrix) => Atom.DrawResult.Nothing;
+		public void InvalidateCache() { }
+		public bool ShowCaret(Atom atom) => false;
+		public bool HideCaret(Atom atom) => false;
+		public bool? CustomContainsLocalPoint(Point point) => null;
+		public bool? CustomIntersectsWithScreenRect(Rectangle rect) => null;
+	}
+
+	public class AtomModelJobTests
+	{
+		static AtomModelJobTests()
+		{
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Atom)))
+				AtomRendererFactory.Register<Atom, NoDrawRenderer>();
+			global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance = new NoKeyboard();
+		}
+
+		private static MainWindow NewWindow(out HeadlessHost host)
+		{
+			host = new HeadlessHost();
+			var window = new MainWindow(new BareAppMngr(), null, host, new HeadlessDC());
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			return window;
+		}
+
+		private static Page GridPage(MainWindow window, int columns, int rows)
+		{
+			var page = new Page(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			page.LayoutType = AtomLayoutType.Grid;
+			page.GridColumns = columns;
+			page.GridRows = rows;
+			for (int row = 0; row < rows; row++)
+				for (int col = 0; col < columns; col++)
+				{
+					var button = new Button(window) { Name = "b" + row + col, Text = "cell " + row + col };
+					button.GridLocation = new Point(col, row);
+					page.AddChild(button);
+				}
+			return page;
+		}
+
+		[Fact]
+		public void GridPageGivesEachButtonItsCell()
+		{
+			MainWindow window = NewWindow(out _);
+			Page page = GridPage(window, 4, 3);
+
+			var b21 = (Button)page.ChildFind("b21", typeof(Button), false, true);
+			Assert.Equal(new Rectangle(200, 400, 200, 200), b21.BoundingBox);
+			Assert.All(page.Children, c => Assert.Equal(new Size(200, 200), c.Size));
+		}
+
+		[Fact]
+		public void AHitOnTheOpenPageFindsTheButtonUnderThePoint()
+		{
+			MainWindow window = NewWindow(out _);
+			Page page = GridPage(window, 4, 3);
+			window.ChangePage(page, false);
+
+			Atom hit = window.HitTest(new Point(450, 250), Capability.Selectable, HitTestContext.Unspecified);
+			Assert.Equal("b12", hit.Name);
+		}
+
+		[Fact]
+		public void PressingAButtonRaisesItsSelect()
+		{
+			MainWindow window = NewWindow(out _);
+			Page page = GridPage(window, 2, 1);
+			window.ChangePage(page, false);
+			var pressed = new List<string>();
+			foreach (Button b in page.Children.OfType<Button>())
+				b.OnButtonSelect += (s, e) => pressed.Add(((Button)s).Name);
+
+			var at = new MouseEventArgs(MouseButtons.Left, 1, 600, 300, 0);
+			window.OnMouseDown(at);
+			window.OnMouseUp(at);
+
+			Assert.Equal(new[] { "b01" }, pressed);
+		}
+
+		[Fact]
+		public void APageSavedAndLoadedBackKeepsItsButtonsAndLayout()
+		{
+			MainWindow window = NewWindow(out _);
+			Page page = GridPage(window, 3, 2);
+			var stream = new MemoryStream();
+			Assert.True(page.SaveDynamic(stream));
+			stream.Position = 0;
+
+			var loaded = (Page)Atom.LoadDynamic(window, stream);
+
+			Assert.Equal(AtomLayoutType.Grid, loaded.LayoutType);
+			Assert.Equal(6, loaded.Children.Count);
+			var b12 = (Button)loaded.ChildFind("b12", typeof(Button), false, true);
+			Assert.Equal("cell 12", b12.Text);
+			Assert.Equal(new Rectangle(533, 300, 267, 300), b12.BoundingBox);
+		}
+
+		[Fact]
+		public void TwoSwitchScanningStepsThroughTheButtonsAndSelectsTheHighlightedOne()
+		{
+			var settings = new MemorySettings();
+			settings.Values["ScanType"] = "TwoSwitch";
+			settings.Values["ScanningPattern"] = "Linear";
+			global::PelteMex.LWData.LWDataManager.Settings = new global::PelteMex.LWData.UserSettings(settings);
+			var log = new HighlightLog();
+			ScreenModelHelperFactory.RegisterHelper(log);
+			MainWindow window = NewWindow(out HeadlessHost host);
+			host.InputType = InputMethodType.Scanning;
+			Page page = GridPage(window, 3, 1);
+			window.ChangePage(page, false);
+			var pressed = new List<string>();
+			foreach (Button b in page.Children.OfType<Button>())
+				b.OnButtonSelect += (sender, e) => pressed.Add(((Button)sender).Name);
+
+			InputMethod scanning = InputMethod.Factory(InputMethodType.Scanning, window, window);
+			scanning.Reset();
+			for (int i = 0; i < 4; i++)
+			{
+				scanning.OnSysButtonDown(SysButton.ScanSelect1);
+				scanning.OnSysButtonUp(SysButton.ScanSelect1);
+			}
+			scanning.OnSysButtonDown(SysButton.ScanSelect2);
+			scanning.OnSysButtonUp(SysButton.ScanSelect2);
+
+			Assert.Equal(new[] { "b00", "b01", "b02", "b00" }, log.On.ToArray());
+			Assert.Equal(new[] { "b00" }, pressed);
+		}
+	}
+}

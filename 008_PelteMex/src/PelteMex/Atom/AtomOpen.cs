@@ -51,6 +51,19 @@ namespace PelteMex.Atom
 		}
 
 		/// <summary>
+		/// The children a renderer draws, in z-order (the last one on top).
+		/// </summary>
+		public virtual IEnumerable<Atom> ChildrenForDrawing
+		{
+			get { return Children; }
+		}
+
+		/// <summary>
+		/// Whether the children are clipped to this atom's theme shape (Fit) or only to its rectangle.
+		/// </summary>
+		public PelteMex.Themes.ThemeClipContent ClipContent { get; set; } = PelteMex.Themes.ThemeClipContent.Fit;
+
+		/// <summary>
 		/// The children hit testing walks, in z-order; the last one is tested first.
 		/// </summary>
 		public virtual ReadOnlyCollection<Atom> HitTestChildren

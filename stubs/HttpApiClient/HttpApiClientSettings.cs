@@ -18,6 +18,29 @@ namespace ZalreRia.HttpApiClient
         public bool DisableStrictSSL { get; private set; }
 
         /// <summary>
+        /// The service's address; relative endpoints resolve against it.
+        /// </summary>
+        public Uri BaseUri { get; private set; }
+
+        public string ApiVersion { get; private set; }
+
+        public string AccessToken { get; private set; }
+
+        public string RefreshToken { get; private set; }
+
+        public void SetApiConfig(string baseUrl, string apiVersion)
+        {
+            BaseUri = string.IsNullOrWhiteSpace(baseUrl) ? null : new Uri(baseUrl);
+            ApiVersion = apiVersion;
+        }
+
+        public void SetTokens(string accessToken, string refreshToken)
+        {
+            AccessToken = accessToken;
+            RefreshToken = refreshToken;
+        }
+
+        /// <summary>
         /// Set when the settings changed, so a client built from them builds its connection anew before its next request.
         /// </summary>
         public bool IsInvalidated { get; private set; }

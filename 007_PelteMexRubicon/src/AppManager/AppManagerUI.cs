@@ -1,26 +1,20 @@
 using ProjectSys;
 using System;
 using System.Collections.Generic;
-using PelteMex.AtlasUI;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using AtlasCore.Refactor.DependencyInjection;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.NetStandard;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.AtlasUI.Services;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.LWData;
-using PelteMex.BritezaInterfaces;
 using Briteza.Prediction;
-using PelteMex.Widgets;
-using PelteMex.AtlasCore.NetStandard.Refactor.RubiconRefactorInterfaces;
 
 namespace PelteMex.Rubicon.AppManager
 {

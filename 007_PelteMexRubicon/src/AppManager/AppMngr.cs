@@ -3,11 +3,8 @@ using System.Collections.Generic;
 
 using ATOM = PelteMex.Atom;
 
-using PelteMex.ADT.Common;
 using PelteMex.AppManager;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseCore.ScriptModel.Sort;
-using PelteMex.AseCore.Util;
 using PelteMex.AseAtom;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
@@ -16,9 +13,6 @@ using PelteMex.AtlasCore.NetStandard.LWData;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.AtlasCore.NetStandard.Platform;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.BRITEZA;
-using PelteMex.Common;
-using PelteMex.Common.AtomRenderers;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;

@@ -8,7 +8,6 @@ using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing;
 using ATOM = PelteMex.Atom;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.BRITEZA;
 
 namespace PelteMex.Rubicon.AppManager {
   /// <summary>

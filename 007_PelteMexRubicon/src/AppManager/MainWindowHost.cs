@@ -11,7 +11,6 @@ using PelteMex.Rubicon.Drawing;
 using ATOM = PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.BRITEZA;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PageStatus=PelteMex.Atom.PageStatus;

@@ -1,6 +1,6 @@
 using System;
 using PelteMex.Rubicon.Rubicon;
-using TobiiPelteMex.HttpApiClient;
+using ZalreRia.HttpApiClient;
 
 namespace PelteMex.Rubicon.Infrastructure
 {

@@ -1,8 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.Atlas.Mvc;
-using PelteMex.Content;
-using PelteMex.Content.Library;
-using PelteMex.Content.Library.Atom;
 using System;
 
 namespace PelteMex.Rubicon.Input

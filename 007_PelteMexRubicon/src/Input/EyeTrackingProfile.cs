@@ -1,7 +1,4 @@
 using PelteMex;
-using PelteMex.Atlas;
-using PelteMex.Atlas.Mvc;
-using PelteMex.Atlas.Utilities;
 using PelteMex.Rubicon.Rubicon;
 
 namespace PelteMex.Rubicon.Input

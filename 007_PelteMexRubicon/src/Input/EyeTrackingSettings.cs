@@ -1,8 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.Atlas;
-using PelteMex.Atlas.Data;
-using PelteMex.Atlas.Mvc;
-using PelteMex.Atlas.Utilities;
 using PelteMex.Rubicon.Drawing.Commands;
 using PelteMex.Rubicon.Rubicon;
 using System.Text;

@@ -1,5 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.Atlas.Mvc;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;

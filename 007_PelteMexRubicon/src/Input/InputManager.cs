@@ -1,8 +1,4 @@
 using PelteMex.Atom;
-using PelteMex.Atlas;
-using PelteMex.Atlas.Mvc;
-using PelteMex.Atlas.Utilities;
-using PelteMex.AtlasExtensions;
 using PelteMex.LWData;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Rubicon;

@@ -1,5 +1,3 @@
-using PelteMex.Atlas;
-using PelteMex.Atlas.Mvc;
 using PelteMex.Rubicon.Rubicon;
 
 namespace PelteMex.Rubicon.Input

@@ -4,7 +4,6 @@ namespace PelteMex.AppManager
 
     using PelteMex.Atom;
     using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-    using PelteMex.AtlasCore.Client;
     using PelteMex.Rubicon.Rubicon;
     using PelteMex.Rubicon.AppManager;
 

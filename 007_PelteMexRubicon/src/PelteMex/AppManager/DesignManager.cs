@@ -8,7 +8,6 @@ namespace PelteMex.AppManager
     using System.Xml.XPath;
 
     using PelteMex.Atom;
-    using PelteMex.AtlasCore.Client.RubiconRefactorInterfaces;
     using PelteMex.Core;
     using PelteMex.LWData;
     using PelteMex.Rubicon.AppManager;

@@ -3,11 +3,6 @@ using System.Drawing;
 using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
-using PelteMex.PlatformAbstraction;
-using PelteMex.Themes.OptionDataModel;
-using PelteMex.Utility;
-using PelteMex.Atom.OptionModel;
-using PelteMex.PlatformAbstraction.Resources.Renderers;
 using PelteMex.Rubicon.Drawing;
 
 namespace PelteMex.AppManager

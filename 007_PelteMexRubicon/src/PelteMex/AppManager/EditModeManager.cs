@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.AppManager.Ops;
-using PelteMex.Controls;
 using PelteMex.Core;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Events;
-using PelteMex.WindowsUI;
-using PelteMex.WindowsUI.Input;
 using ProjectSys;
-using PelteMex.Platform;
-using Common.NetStandard.Interfaces;
 
 #region DesignManager
 namespace PelteMex.AppManager

@@ -16,5 +16,8 @@ namespace PelteMex.Interfaces
         AtlasPlayer = 0x10,
         Rubicon = 0x20,
         RubiconPlayer = 0x40,
+        Classic = 0x80,
+        RubiconSW = 0x100,
+        DesigningRWA = 0x200,
     }
 }

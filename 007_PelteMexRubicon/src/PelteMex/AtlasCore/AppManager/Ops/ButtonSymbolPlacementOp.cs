@@ -7,7 +7,6 @@ namespace PelteMex.AtlasCore.AppManager.Ops
     using PelteMex.Core;
     using PelteMex.Interfaces;
     using PelteMex.LWData;
-    using PelteMex.ProjectSys;
 
     /// <summary>
     /// Decides how a symbol dropped on a button is placed: embedded without asking, added beside

@@ -218,14 +218,7 @@ namespace PelteMex.Rubicon.AppManager {
     public string CorrelationId { get; set; }
     public string ProjectDisplayName { get; set; }
 
-    /// <summary>
-    /// Each read returns a new, empty HotKeyList. Changes made through one read are therefore not
-    /// seen by the next read.
-    /// </summary>
-    public HotKeyList HotKeyList
-    {
-      get { return new HotKeyList(); }
-    }
+    public HotKeyList HotKeyList { get; } = new HotKeyList();
     public PelteMex.Prediction.IPredictionService PredictionEngine { get; internal set; }
     private void CreateScriptingEngine() {
       AseAtomEngine engine = new AseAtomEngine(null);

@@ -3,6 +3,7 @@ using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Rubicon;
 using System;
+using System.Threading.Tasks;
 
 namespace PelteMex.Rubicon.Input
 {
@@ -16,22 +17,22 @@ namespace PelteMex.Rubicon.Input
         /// <summary>
         /// A method to handle input from drag and drop operations.
         /// </summary>
-        void DragDrop(MouseEvent e, DragItem dragItem);
+        Task DragDrop(MouseEvent e, DragItem dragItem);
 
         /// <summary>
         /// A method to handle input from drag and drop operations.
         /// </summary>
-        void DragEnter(MouseEvent e, DragItem dragItem);
+        Task DragEnter(MouseEvent e, DragItem dragItem);
 
         /// <summary>
         /// A method to handle input from drag and drop operations.
         /// </summary>
-        void DragLeave(MouseEvent e, DragItem dragItem);
+        Task DragLeave(MouseEvent e, DragItem dragItem);
 
         /// <summary>
         /// A method to handle input from drag and drop operations.
         /// </summary>
-        void DragOver(MouseEvent e, DragItem dragItem);
+        Task DragOver(MouseEvent e, DragItem dragItem);
 
         /// <summary>
         /// A method built to being feeding keyboard data into the input interface.  Should be coming from unmanaged code.

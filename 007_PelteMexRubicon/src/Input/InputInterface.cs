@@ -7,6 +7,7 @@ using PelteMex.Rubicon.Input.DragHandlers;
 using PelteMex.Rubicon.Rubicon;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace PelteMex.Rubicon.Input
 {
@@ -36,6 +37,26 @@ namespace PelteMex.Rubicon.Input
             // The subscription is never removed, so the host keeps this instance alive for as long
             // as the host lives.
             _mainWindowHost.InputMethodChanged += HandleInputMethodChanged;
+        }
+
+        public Task DragEnter(MouseEvent e, DragItem dragItem)
+        {
+            return HandleDragEvent(e, dragItem, DragEventType.Enter, args => _mainWindowHost.InputHandler?.OnDragEnter(args));
+        }
+
+        public Task DragOver(MouseEvent e, DragItem dragItem)
+        {
+            return HandleDragEvent(e, dragItem, DragEventType.Over, args => _mainWindowHost.InputHandler?.OnDragOver(args));
+        }
+
+        public Task DragDrop(MouseEvent e, DragItem dragItem)
+        {
+            return HandleDragEvent(e, dragItem, DragEventType.Drop, args => _mainWindowHost.InputHandler?.OnDragDrop(args));
+        }
+
+        public Task DragLeave(MouseEvent e, DragItem dragItem)
+        {
+            return HandleDragEvent(e, dragItem, DragEventType.Leave, args => _mainWindowHost.InputHandler?.OnDragLeave(args));
         }
 
         public void KeyDown(KeyboardEvent e)
@@ -166,12 +187,14 @@ namespace PelteMex.Rubicon.Input
         /// Every handler sees the item; the event is raised once if at least one handler accepted
         /// it, with all their contributions collected in one data-object helper.
         /// </summary>
-        private void HandleDragEvent(MouseEvent e, DragItem dragItem, DragEventType type, Action<DragEventArgs> inputHandler)
+        private Task HandleDragEvent(MouseEvent e, DragItem dragItem, DragEventType type, Action<DragEventArgs> inputHandler)
         {
+            if (IsSuspended)
+            {
+                return Task.CompletedTask;
+            }
             var dataObjectHelper = new DataObjectHelper();
             bool dragItemProcesed = false;
-            // Iterating fails if the handler collection is null, as it is for the interface built
-            // in InputManager.TryInitialization.
             foreach (var dragItemHandler in _dragItemHandlers)
             {
                 if (dragItemHandler.ProcessDragItem(dragItem, type, dataObjectHelper))
@@ -183,6 +206,7 @@ namespace PelteMex.Rubicon.Input
             {
                 inputHandler(DragEventConverter.ToEventArgs(e, dataObjectHelper));
             }
+            return Task.CompletedTask;
         }
 
         private void HandleInputMethodChanged(InputMethod method)

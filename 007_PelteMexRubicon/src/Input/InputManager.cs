@@ -1,6 +1,7 @@
 using PelteMex.Atom;
 using PelteMex.LWData;
 using PelteMex.Rubicon.AppManager;
+using PelteMex.Rubicon.Input.DragHandlers;
 using PelteMex.Rubicon.Rubicon;
 using System;
 using System.Collections.Generic;
@@ -181,9 +182,7 @@ namespace PelteMex.Rubicon.Input
             }
 
             _virtualMainWindowHost = new VirtualMainWindowHost(AppMngr);
-            // A null handler list is passed here, so HandleDragEvent on this interface would fail
-            // on iteration.
-            _appInterface = new InputInterface(_virtualMainWindowHost, new KeyboardStateTracker(), new MouseStateTracker(), null);
+            _appInterface = new InputInterface(_virtualMainWindowHost, new KeyboardStateTracker(), new MouseStateTracker(), Array.Empty<IDragItemHandler>());
 
             _appInterface.InputMethodChanged += HandleInputMethodChanged;
         }

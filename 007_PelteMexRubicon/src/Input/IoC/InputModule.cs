@@ -28,9 +28,9 @@ namespace PelteMex.Rubicon.Input.IoC
 
             global::AtlasCore.Base.RubiconRefactorInterfaces.KeyState.SetModiferKeysGetting(() => { return keyboardStateTracker.ModifierKeys; });
 
-            // InputManager resolves both as itself and as IInputCommander, giving one instance per
-            // scope.
-            builder.RegisterType<InputManager>().AsSelf().As<PelteMex.Rubicon.IInputCommander>().InstancePerLifetimeScope();
+            // InputManager resolves both as itself and as IInputCommander, as the one instance the
+            // factory makes.
+            builder.RegisterInstance(InputManagerFactory.Instance()).AsSelf().As<PelteMex.Rubicon.IInputCommander>();
         }
     }
 }

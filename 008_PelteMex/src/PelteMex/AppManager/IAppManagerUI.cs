@@ -29,5 +29,8 @@ namespace PelteMex.AppManager
         void ShowPageTabs(bool show);
         void ShowRulers(bool show);
         void OnUnitTypeChanged(UnitType newUnitType);
+        void OnModeChanged(IMainWindowHost appWindow, ApplicationMode oldMode, ApplicationMode newMode);
+        void OnUndoChanged(IMainWindowHost appWindow);
+        void DragDrop(bool isPending);
     }
 }

@@ -13,7 +13,6 @@ using PelteMex.Core;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PageStatus=PelteMex.Atom.PageStatus;
 
 namespace PelteMex.Rubicon.AppManager {
   /// <summary>

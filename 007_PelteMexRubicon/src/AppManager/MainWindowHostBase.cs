@@ -198,6 +198,10 @@ namespace PelteMex.Rubicon.AppManager
 
         public virtual void UpdateMousePosition(MouseEventArgs e) { }
 
+        public virtual void CancelLastDragDrop() { }
+
+        public virtual void SetDialogReturn(DialogReturn dialogReturn) { }
+
         public virtual void CompleteOpenEditInPlace(bool canEdit)
         { }
 

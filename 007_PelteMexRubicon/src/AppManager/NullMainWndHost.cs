@@ -9,6 +9,7 @@ using PelteMex.AppManager;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Atom;
+using PelteMex.Core;
 using PelteMex.Interfaces;
 using ProjectSys;
 

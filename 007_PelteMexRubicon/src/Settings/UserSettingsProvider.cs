@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using PelteMex.LWData;
 
 namespace PelteMex.Rubicon.Settings
@@ -28,6 +29,7 @@ namespace PelteMex.Rubicon.Settings
 		public void SetSetting(string name, string value)
         {
 			_settingsService.SetSetting(name, value);
+			SettingChanged.Publish(new UserSettingsChangedMessage(new Dictionary<string, string> { { name, value } }));
         }
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using PelteMex.Rubicon.Atoms;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -188,6 +189,7 @@ namespace PelteMex.Rubicon.Activities
                     .AsSelf()
                     .As<IMainWindowHost>()
                     .As<MainWindowHostBase>()
+                    .As<IAtomLookup>()
                     .SingleInstance();
                 builder.RegisterInstance(_openPageManager).AsSelf().SingleInstance();
                 builder.RegisterInstance(_manager.MediaManager).AsSelf().SingleInstance();

@@ -11,6 +11,7 @@ using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Rubicon.Atoms;
 using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Rubicon;
 
@@ -18,7 +19,7 @@ using ProjectSys;
 
 namespace PelteMex.Rubicon.AppManager
 {
-    public abstract partial class MainWindowHostBase : IMainWindowHost
+    public abstract partial class MainWindowHostBase : IMainWindowHost, IAtomLookup
     {
         /// <summary>
         /// Backing field for Cursor; it is only written through the setter, so each real change
@@ -290,5 +291,10 @@ namespace PelteMex.Rubicon.AppManager
         }
 
         public virtual InputMethod CurrentInputMethod { get; }
+
+        public PelteMex.Atom.Atom FindAtomById(string atomId)
+        {
+            return MainWindow?.FindUniqueId(atomId);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Input;
 
@@ -7,8 +8,8 @@ namespace PelteMex.Rubicon.Infrastructure
     /// <summary>
     /// Readies the engine's static registries before the host builds its container; the
     /// container's modules are the ones in this assembly. Pages are drawn and take input only where
-    /// the UI services are registered, so only there are the atom renderers and the input helper
-    /// that draws highlights registered.
+    /// the UI services are registered, so only there are the atom renderers, the input helper
+    /// that draws highlights and the scan menu registered.
     /// </summary>
     public static class InterfaceSetup
     {
@@ -20,6 +21,7 @@ namespace PelteMex.Rubicon.Infrastructure
             }
             AtomRendererRegistry.Register();
             InputHelperRegistry.Register();
+            ScanningHelperFactory.Register(() => new ScanningHelper(InputManager.Instance));
         }
     }
 }

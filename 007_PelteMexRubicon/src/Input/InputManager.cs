@@ -257,7 +257,7 @@ namespace PelteMex.Rubicon.Input
 
         public void DoScanMenuBack()
         {
-            OnScanMenuAction?.Invoke(InputMethodScanning.ScanAction.Back);
+            OnScanMenuAction?.Invoke(InputMethodScanning.ScanAction.Up);
         }
 
         public void DoScanMenuReset()

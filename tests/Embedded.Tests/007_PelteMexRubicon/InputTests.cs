@@ -49,5 +49,126 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			Assert.Equal("Scanner", EyeTrackingProfile.Factory("Scanner").Name);
 		}
 #endif
+
+#if INPUT_INTERFACE
+		// Runs once Input/InputInterface.cs and AppManager/MainWindowHostBase.cs are in the build
+		// (they wait for the atom model and the drawing context); then drop this #if.
+		private class Host : PelteMex.Rubicon.AppManager.MainWindowHostBase
+		{
+			public Host(PelteMex.Atom.IInputHandler target) : base(null) => _inputHandler.SetTarget(target, null);
+			public override PelteMex.Rubicon.Drawing.PageLayout GetPageLayout(PelteMex.AppManager.DesignManager designManager) => null;
+		}
+
+		// What reaches the page: the engine's own event arguments, in order.
+		private class Page : PelteMex.Atom.InputHandler
+		{
+			public readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
+			public override void OnMouseDown(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"down {e.Button} {e.X},{e.Y} x{e.Clicks}");
+			public override void OnMouseMove(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"move {e.Button} {e.X},{e.Y}");
+			public override void OnMouseUp(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"up {e.Button} {e.X},{e.Y}");
+			public override void OnMouseWheel(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"wheel {e.Delta}");
+			public override void OnKeyDown(PelteMex.AtlasCore.Base.Input.KeyEventArgs e) => Seen.Add($"key {(int)e.KeyData:X}");
+			public override void OnKeyPress(PelteMex.AtlasCore.Base.Input.KeyPressEventArgs e) => Seen.Add($"char {e.KeyChar}");
+			public override void OnSysButtonDown(PelteMex.Atom.SysButton eBtn) => Seen.Add($"switch {eBtn}");
+			public override void OnDragEnter(PelteMex.AtlasCore.Base.Input.DragEventArgs e) => Seen.Add($"drag enter {e.X},{e.Y}");
+			public override void OnDragLeave(System.EventArgs e) => Seen.Add("drag leave");
+			public override void OnDragDrop(PelteMex.AtlasCore.Base.Input.DragEventArgs e) => Seen.Add($"drop {e.X},{e.Y}");
+		}
+
+		// A design tool that takes only dragged symbols.
+		private class SymbolsOnly : PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler
+		{
+			public bool ProcessDragItem(DragItem item, PelteMex.Rubicon.Input.DragHandlers.DragEventType eventType, DataObjectHelper dataObjectHelper) => item.Type == "draggable/Symbol";
+		}
+
+		private static (InputInterface, Page) Wire()
+		{
+			var page = new Page();
+			// Drag events read the held keys as the input module wires them.
+			global::AtlasCore.Base.RubiconRefactorInterfaces.KeyState.SetModiferKeysGetting(() => Keys.None);
+			var input = new InputInterface(new Host(page), new KeyboardStateTracker(), new MouseStateTracker(), new[] { new SymbolsOnly() });
+			return (input, page);
+		}
+
+		[Fact]
+		public void PointerKeyAndSwitchEventsFromTheFrontEndReachThePage()
+		{
+			var (input, page) = Wire();
+
+			input.MouseDown(new MouseEvent { X = 10, Y = 20, Button = 0, Buttons = 1 });
+			input.MouseMove(new MouseEvent { X = 15, Y = 25, Buttons = 1 });
+			input.MouseUp(new MouseEvent { X = 15, Y = 25, Button = 0 });
+			input.MouseScrollWheel(new MouseWheelEvent { X = 15, Y = 25, DeltaY = 120 });
+			input.KeyDown(new KeyboardEvent { Key = "a", Code = "KeyA" });
+			input.KeyDown(new KeyboardEvent { Key = "Enter", Code = "Enter", ShiftKey = true });
+			input.SysButtonDown(PelteMex.Atom.SysButton.DeviceSwitch1);
+
+			Assert.Equal(new[] { "down Left 10,20 x1", "move Left 15,25", "up Left 15,25", "wheel -120",
+				"key 41", "char a", "key 1000D", "switch DeviceSwitch1" }, page.Seen);
+		}
+
+		[Fact]
+		public void WhileInputIsSuspendedOnlyTheKeyStateGoesOn()
+		{
+			var (input, page) = Wire();
+			var keys = new KeyboardStateTracker();
+			input = new InputInterface(new Host(page), keys, new MouseStateTracker(), new PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
+
+			input.SuspendInput();
+			input.MouseDown(new MouseEvent { X = 1, Y = 1 });
+			input.KeyDown(new KeyboardEvent { Key = "a", Code = "KeyA" });
+			input.UpdateKeyState(new KeyStateEvent { CtrlKey = true });
+			Assert.Empty(page.Seen);
+			Assert.Equal(Keys.Control, keys.ModifierKeys);
+
+			input.ResumeInput();
+			input.MouseDown(new MouseEvent { X = 1, Y = 1 });
+			Assert.Single(page.Seen);
+		}
+
+		[Fact]
+		public void ADragReachesThePageOnlyWhenAToolTakesTheItemAndLeavesWhenItEndsOutside()
+		{
+			var (input, page) = Wire();
+			var symbol = new DragItem { Type = "draggable/Symbol", Id = "7", Name = "cat" };
+
+			input.DragEnter(new MouseEvent { X = 3, Y = 4 }, new DragItem { Type = "draggable/Unknown" }).Wait();
+			Assert.Empty(page.Seen);
+
+			input.DragEnter(new MouseEvent { X = 3, Y = 4 }, symbol).Wait();
+			input.DragLeave(new MouseEvent { X = -1, Y = 4 }, symbol).Wait();
+			Assert.Equal(new[] { "drag enter 3,4", "drag leave" }, page.Seen);
+		}
+#endif
+
+#if INPUT_MANAGER
+		// Runs once Input/InputManager.cs and Input/IoC/InputModule.cs are in the build (they wait
+		// for the atom model's screen model and scanning); then drop this #if.
+		[Fact]
+		public void TheContainerHandsOutTheOneInputManagerAndItsScanMenuReachesTheFrontEnd()
+		{
+			var builder = new Autofac.ContainerBuilder();
+			builder.RegisterModule(new PelteMex.Rubicon.Input.IoC.InputModule());
+			using var container = builder.Build();
+			var manager = container.Resolve<InputManager>();
+			Assert.Same(InputManagerFactory.Instance(), manager);
+			Assert.Same(manager, container.Resolve<PelteMex.Rubicon.IInputCommander>());
+
+			string shown = null;
+			var picked = new System.Collections.Generic.List<PelteMex.Atom.InputMethodScanning.ScanAction>();
+			manager.ShowScanMenu += (back, reset, cancel, x, y) => shown = $"{back} {reset} {cancel} {x},{y}";
+			var helper = new ScanningHelper(manager);
+			helper.OnScanAction += picked.Add;
+			manager.RegisterScanMenuItem(PelteMex.Atom.InputMethodScanning.ScanAction.Up, 0, 0, 50, 20, "menu-up", "Go back");
+
+			var up = helper.GetMenuItem(PelteMex.Atom.InputMethodScanning.ScanAction.Up);
+			helper.ShowMenu(new System.Collections.Generic.List<PelteMex.Atom.InputMethodScanning.ScanMenuItem> { up }, 30, 40);
+			manager.DoScanMenuBack();
+
+			Assert.Equal("Go back", up.SpeakingText);
+			Assert.Equal("True False False 30,40", shown);
+			Assert.Equal(new[] { PelteMex.Atom.InputMethodScanning.ScanAction.Up }, picked);
+		}
+#endif
 	}
 }

@@ -268,7 +268,7 @@ namespace PelteMex.Rubicon.AppManager
 
                 var queryFileOptions = new QueryFileServiceOptions()
                 {
-                    DialogType = dialogType == FilePickerOperation.Export ? QueryFileServiceType.Export : QueryFileServiceType.Open,
+                    DialogType = dialogType == FilePickerOperation.SaveFile ? QueryFileServiceType.Save : QueryFileServiceType.Open,
                     Title = prompt,
                     DefaultPath = defaultPath,
                     Filters = filters.Select(filter => new QueryFileServiceFilter()

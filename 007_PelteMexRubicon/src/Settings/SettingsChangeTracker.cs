@@ -114,7 +114,7 @@ namespace PelteMex.Rubicon.Settings
 			MaturityFilterEnum filterEnum = MaturityFilterEnum.Off;
 			// The symbol preferences are refreshed only when the maturity filter itself changes;
 			// the other symbol order setters are not followed by this refresh here.
-			if (changes.TryGetEnum("SymbolMaturityFilter", MaturityFilterEnum.Off, ref filterEnum))
+			if (changes.TryGetEnum("SymbolMaturityFilter", MaturityFilterEnum.Off, out filterEnum))
 			{
 				LWDataManager.LanguageManager.MaturityFilter = filterEnum;
 				LWDataManager.LanguageManager.UpdateSymbolPreferences();

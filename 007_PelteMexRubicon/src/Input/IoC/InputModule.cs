@@ -18,8 +18,8 @@ namespace PelteMex.Rubicon.Input.IoC
 
             // The same tracker instances back the static getters, so DI users and static callers
             // see the same state.
-            RubiconRefactorInterfaces.MouseState.SetMousePositionGetter(() => { return mouseStateTracker.Position; });
-            RubiconRefactorInterfaces.MouseState.SetMouseButtonsGetter(() => { return mouseStateTracker.MouseButtons; });
+            global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMousePositionGetter(() => { return mouseStateTracker.Position; });
+            global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMouseButtonsGetter(() => { return mouseStateTracker.MouseButtons; });
 
             var keyboardStateTracker = new KeyboardStateTracker();
             builder.RegisterInstance(keyboardStateTracker)

@@ -128,6 +128,16 @@ namespace PelteMex.AppManager
             }
         }
 
+        public bool Undo()
+        {
+            return _owner.UndoStack?.Undo() ?? false;
+        }
+
+        public bool Redo()
+        {
+            return _owner.UndoStack?.Redo() ?? false;
+        }
+
         public bool AlignAtom(AlignmentType type)
         {
             return DoOp(new AlignmentOp(this, type)) == OpResult.Done;

@@ -9,11 +9,49 @@ namespace PelteMex.AppManager
 	/// <summary>
 	/// Undo history keeps at most 20 frames.
 	/// </summary>
+	/// <summary>
+	/// The undo frames of one page, each the page as it was at an undo point. Undo and redo step to
+	/// the frame behind or ahead and put the page back as it was there.
+	/// </summary>
 	public class UndoRedoStack : HistoryStack
 	{
 		public UndoRedoStack()
 			: base(20)
 		{
+		}
+
+		public event Action PreNavigate;
+		public event Action PostNavigate;
+		public event Action StackChanged;
+
+		public new void Add(HistoryStackItem item)
+		{
+			base.Add(item);
+			StackChanged?.Invoke();
+		}
+
+		public bool Undo()
+		{
+			return Navigate(CanGoBack(), Back);
+		}
+
+		public bool Redo()
+		{
+			return Navigate(CanGoForward(), Forward);
+		}
+
+		private bool Navigate(bool can, Action step)
+		{
+			if (!can)
+			{
+				return false;
+			}
+			PreNavigate?.Invoke();
+			step();
+			CurrentItem.Restore();
+			PostNavigate?.Invoke();
+			StackChanged?.Invoke();
+			return true;
 		}
 	}
 

@@ -14,10 +14,8 @@ namespace PelteMex.Atom
 	/// a selection to the input handler as a press and release at the item's centre. The host feeds
 	/// it switch presses and regular updates.
 	/// </summary>
-	public abstract class InputMethod
+	public abstract class InputMethod : InputHandler, IDisposable
 	{
-		protected IInputHandler _inputHandler;
-		protected Atom _targetAtom;
 		protected MainWindow _mainWindow;
 		protected InputMethodType _type;
 		protected ScreenModelFlags _modelFlags = ScreenModelFlags.Selectable;
@@ -80,11 +78,19 @@ namespace PelteMex.Atom
 		/// </summary>
 		protected bool AutoUpdateHighlight { get; set; } = true;
 
-		public void SetTarget(IInputHandler inputHandler, Atom atom)
+		public override void SetTarget(IInputHandler inputHandler, Atom atom)
 		{
-			_inputHandler = inputHandler;
-			_targetAtom = atom;
+			base.SetTarget(inputHandler, atom);
 			_mainWindow = atom?.MainWindow;
+		}
+
+		/// <summary>
+		/// Takes down the highlights and the screen model when the host replaces this method.
+		/// </summary>
+		public virtual void Dispose()
+		{
+			UnhighlightAll();
+			ClearScreenModel();
 		}
 
 		public void Reset()
@@ -141,22 +147,22 @@ namespace PelteMex.Atom
 			}
 		}
 
-		public virtual void OnSysButtonDown(SysButton eBtn)
+		public override void OnSysButtonDown(SysButton eBtn)
 		{
 		}
 
-		public virtual void OnSysButtonUp(SysButton eBtn)
+		public override void OnSysButtonUp(SysButton eBtn)
 		{
 		}
 
-		public virtual void OnMouseUp(MouseEventArgs e)
+		public override void OnMouseUp(MouseEventArgs e)
 		{
 		}
 
 		/// <summary>
 		/// Passes a selection on to the input handler.
 		/// </summary>
-		public virtual void OnSelect(OnSelectType type, Atom selected, int id, MouseEventArgs e)
+		public override void OnSelect(OnSelectType type, Atom selected, int id, MouseEventArgs e)
 		{
 			(_inputHandler ?? _mainWindow)?.OnSelect(type, selected, id, e);
 		}

@@ -172,7 +172,9 @@ namespace PelteMex.Atom
         public enum ScanType
         {
             Autoscan,
-            TwoSwitch
+            TwoSwitch,
+            SingleSwitch = Autoscan,
+            DoubleSwitch = TwoSwitch
         }
 
         public enum ScanPattern

@@ -16,4 +16,10 @@ public enum InputMethodType
     /// Count of real methods; keep it last so loops over the methods stay correct.
     /// </summary>
     MAX_SelectionMethod,
+
+    // Names the app's hosts use: no input method object, the pointer selecting directly.
+    None = Null,
+    DirectSelection = Null,
+    Mouse = Null,
+    Touch = TouchEnter,
 }

@@ -26,4 +26,5 @@ public enum ScreenModelItemFlags
     IsSelectable = 0x0002,
     IsDraggable = 0x0004,
     IsTarget = 0x0008,
+    IsWindowWidget = 0x0010,
 }

@@ -182,7 +182,7 @@ namespace ProjectSys
             return Execute(new List<EventQueueItem>{ new EventQueueItem(atomEvent, settings) } );
         }
 
-        public object Evaluate(ScriptEvent atomEvent, MpsFolder currentFolder, EventObjectSetting[] settings = null)
+        public object Evaluate(ScriptEvent atomEvent, MpsFolder currentFolder, params EventObjectSetting[] settings)
         {
             AstNode node = (atomEvent == null) ? null : atomEvent.Compile(this);
             if (node == null)
@@ -195,7 +195,7 @@ namespace ProjectSys
             return newExecContext.Evaluate(this, node, settings);
         }
 
-        public object Evaluate(string script, MpsFolder currentFolder, EventObjectSetting[] settings)
+        public object Evaluate(string script, MpsFolder currentFolder, params EventObjectSetting[] settings)
         {
             AstNode node = CompileExpression(script);
             if (node == null)

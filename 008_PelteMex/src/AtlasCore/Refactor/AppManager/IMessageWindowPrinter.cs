@@ -1,3 +1,6 @@
+using System.Threading.Tasks;
+using PelteMex.Atom;
+
 namespace AtlasCore.Refactor.AppManager
 {
     /// <summary>
@@ -6,5 +9,6 @@ namespace AtlasCore.Refactor.AppManager
     /// </summary>
     public interface IMessageWindowPrinter
     {
+        Task Print(MessageWindow messageWindow);
     }
 }

@@ -35,7 +35,16 @@ namespace Embedded.Tests.PelteMexProjects
 			lessons.VariableStore.AddVariable(new MpsVariable("title", new AseSingleVar("Animals"), MpsVarFlags.Setup));
 			root.VariableStore.SetVariable("score", new AseSingleVar(7));
 			root.SaveAllPersistentVariables();
+			Assert.True(root.SaveThumbnail(new byte[] { 1, 2, 3 }));
 			Assert.True(manager.Close());
+
+			// the project browser reads only the root project: its properties and thumbnail
+			var browsed = new MpsManager();
+			Assert.True(browsed.OpenForProjectPropertiesReadOnly(_path));
+			Assert.Equal("Activity", browsed.RootProject.Properties[ContentPropertyList.Type.ProjectFileType]);
+			Assert.NotEmpty(browsed.GetContentVersion());
+			Assert.Equal(new byte[] { 1, 2, 3 }, browsed.RootProject.LoadThumbnailRaw());
+			Assert.True(browsed.Close());
 
 			var reopened = new MpsManager();
 			Assert.True(reopened.Open(_path));

@@ -467,7 +467,7 @@ namespace PelteMex.Atom
         /// </summary>
         public async System.Threading.Tasks.Task AskAndInsertImage()
         {
-            using (ISymbolPickerDialog sp = PelteMex.Atlas.Utilities.AppMngr.GetSystemDialog<ISymbolPickerDialog>(MainWindow))
+            using (ISymbolPickerDialog sp = AppMngr.GetSystemDialog<ISymbolPickerDialog>(MainWindow))
             {
                 if (sp != null)
                 {

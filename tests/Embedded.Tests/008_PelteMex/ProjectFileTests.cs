@@ -3,6 +3,10 @@ using System.IO;
 using System.Linq;
 using DataManager;
 using PelteMex.AseCore.Ast;
+using PelteMex.Atom;
+using PelteMex.Atom.Render;
+using PelteMex.Core;
+using AtomBase = PelteMex.Atom.Atom;
 using ProjectSys;
 using Xunit;
 
@@ -11,6 +15,25 @@ namespace Embedded.Tests.PelteMexProjects
 	public class ProjectFileTests : IDisposable
 	{
 		private readonly string _path = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N") + ".mpa");
+
+		/// <summary>The host registers a renderer for each atom type; these pages are stored, never drawn.</summary>
+		private class StoredPageRenderer : IAtomRenderer<Page>
+		{
+			public StoredPageRenderer(Page page) { }
+			public AtomBase.DrawResult Draw() => default;
+			public AtomBase.DrawResult Draw(IAtomDC dc, ref AtomMatrix screenMatrix) => default;
+			public void InvalidateCache() { }
+			public bool ShowCaret(AtomBase atom) => false;
+			public bool HideCaret(AtomBase atom) => false;
+			public bool? CustomContainsLocalPoint(System.Drawing.Point point) => null;
+			public bool? CustomIntersectsWithScreenRect(System.Drawing.Rectangle rect) => null;
+		}
+
+		public ProjectFileTests()
+		{
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Page)))
+				AtomRendererFactory.Register<Page, StoredPageRenderer>();
+		}
 
 		public void Dispose()
 		{
@@ -27,7 +50,8 @@ namespace Embedded.Tests.PelteMexProjects
 			MpsManager manager = MpsManager.CreateProjecManager(new NewProjectData { DestFilename = _path, Type = ProjectFileType.Activity });
 			Assert.NotNull(manager);
 			MpsRootProject root = manager.RootProject;
-			root.Add(new MpsPage("Start"));
+			var start = (MpsPage)root.Add(new MpsPage("Start"));
+			Assert.True(start.SavePage(new Page(null) { TextCue = "Welcome" }));
 			var lessons = (MpsProject)root.Add(new MpsProject("Lessons"));
 			lessons.Add(new MpsPage("Lesson 1"));
 			lessons.Add(new MpsPage("Lesson 2"));
@@ -52,6 +76,11 @@ namespace Embedded.Tests.PelteMexProjects
 			Assert.Equal("Activity", root.Properties[ContentPropertyList.Type.ProjectFileType]);
 			Assert.Equal(new[] { "Start", "Lesson 1", "Lesson 2" }, MpsFolder.GetPages(root, true).Select(p => p.Name));
 			Assert.Equal(3, reopened.GetTotalNumPages());
+			// a page's content comes back into a page; a page record saved without content gives none
+			var content = new Page(null);
+			Assert.True(reopened.FindFirstPage(true).LoadPage(content));
+			Assert.Equal("Welcome", content.TextCue);
+			Assert.False(root.GetProjectRelative("Lessons").GetPage("Lesson 1").LoadPage(new Page(null)));
 			Assert.Equal("Start", reopened.FindFirstPage(true).Name);
 			Assert.Equal("Lesson 2", root.GetProjectRelative("Lessons").GetPage("Lesson 1").NextPage().Name);
 			// the kept value comes back; a reset with the saved values kept leaves it, a full reset restores the start value

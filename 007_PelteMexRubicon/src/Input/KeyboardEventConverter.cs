@@ -25,6 +25,7 @@ namespace PelteMex.Rubicon.Input
             { "BracketRight", Keys.OemCloseBrackets }, { "Backslash", Keys.OemPipe }, { "NumpadAdd", Keys.Add },
             { "NumpadSubtract", Keys.Subtract }, { "NumpadMultiply", Keys.Multiply }, { "NumpadDivide", Keys.Divide },
             { "NumpadDecimal", Keys.Decimal }, { " ", Keys.Space }, { "Esc", Keys.Escape },
+            { "Shift", Keys.ShiftKey }, { "Control", Keys.ControlKey }, { "Alt", Keys.Menu }, { "Meta", Keys.LWin },
         };
 
         public static Keys GetModifiers(KeyStateEvent e)

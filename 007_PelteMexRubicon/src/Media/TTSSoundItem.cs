@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.Core;
 using PelteMex.Rubicon.TTS;
+using Briteza.Tts;
 
 namespace PelteMex.Rubicon.Media
 {

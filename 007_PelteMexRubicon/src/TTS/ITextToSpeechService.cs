@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Briteza.Tts;
 using System.Threading.Tasks;
 
 namespace PelteMex.Rubicon.TTS

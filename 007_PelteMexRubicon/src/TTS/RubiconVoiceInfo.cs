@@ -1,4 +1,3 @@
-using Atlas.Extensions;
 using System;
 using Briteza.Tts;
 

@@ -35,11 +35,12 @@ namespace PelteMex.AseCore.Ast
 
 		None,
 
-		// Kinds of the editor's script blocks (the block model that 007 and 009 convert)
+		// Kinds of the editor's script blocks (the block model that 007 and 009 convert): each is
+		// the AST kind it converts to, so one converter table serves nodes and blocks
 		Param,
-		AssignmentBlock,
-		ActionBlock,
-		VariableBlock,
-		LiteralBlock
+		AssignmentBlock = Assignment,
+		ActionBlock = Function,
+		VariableBlock = Variable,
+		LiteralBlock = Literal
 	}
 }

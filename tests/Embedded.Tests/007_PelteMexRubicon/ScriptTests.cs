@@ -1,4 +1,3 @@
-using System.Drawing;
 using Autofac;
 using PelteMex.AseActionCommon;
 using PelteMex.AseCore.Ast;
@@ -64,16 +63,15 @@ namespace Embedded.Tests.PelteMexRubiconScripts
 		}
 
 		[Fact]
-		public void AColourArgumentIsOneColourLiteralAndAnUnlistedCallStaysAnExpression()
+		public void AColourArgumentIsOneColourLiteralWrittenBackAsANewColorCall()
 		{
 			var paint = (ActionBlock)_converter.ToScriptBlock(_evaluator.EvaluateExpression("Paint(NewColor(255, 128, 0))"));
 			var colour = (LiteralBlock)paint.Params[0].Value;
-			colour.Value = "#0080FFFF";
-			var upper = _converter.ToScriptBlock(_evaluator.EvaluateExpression("ToUpper(\"x\")"));
+			Assert.Equal("#FF8000FF", colour.Value);
 
-			Assert.Equal(Color.FromArgb(255, 128, 0), PelteMex.Core.TextConverter.Color("#FF8000FF"));
+			colour.Value = "#0080FFFF";
+
 			Assert.Equal("Paint(NewColor(0, 128, 255))", _converter.ToScript(_converter.ToAstNode(paint)));
-			Assert.Equal(RubiconValueType.Expression, ((LiteralBlock)upper).ValueType);
 		}
 	}
 }

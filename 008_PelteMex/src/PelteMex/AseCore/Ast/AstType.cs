@@ -36,8 +36,9 @@ namespace PelteMex.AseCore.Ast
 		None,
 
 		// Kinds of the editor's script blocks (the block model that 007 and 009 convert): each is
-		// the AST kind it converts to, so one converter table serves nodes and blocks
-		Param,
+		// the AST kind it converts to, so one converter table serves nodes and blocks. A
+		// parameter's parent is the function it is passed to.
+		Param = Function,
 		AssignmentBlock = Assignment,
 		ActionBlock = Function,
 		VariableBlock = Variable,

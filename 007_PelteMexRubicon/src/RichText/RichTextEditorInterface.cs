@@ -16,8 +16,6 @@ using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.RichText
 {
-    public delegate void TextPropsChangedEventHandler(TextProps props);
-
     [RubiconObjectProxyable]
     public class RichTextEditorInterface : IDisposable
     {

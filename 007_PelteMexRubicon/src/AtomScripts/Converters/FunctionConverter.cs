@@ -5,6 +5,7 @@ using PelteMex.AseActionCommon;
 using PelteMex.AseAtom;
 using PelteMex.AseCore.Ast;
 using PelteMex.AseCore.Base;
+using PelteMex.AseCore.Engine;
 using PelteMex.Rubicon.AtomScripts.ValueConverters;
 
 namespace PelteMex.Rubicon.AtomScripts.Converters

@@ -1361,7 +1361,7 @@ namespace PelteMex.Atom
 			return SetTransform(offset, scale, null, null, null);
 		}
 
-		public AtomTransformType SetTransform(Point? offset, PointF? scale, float? rotation, Point? position, Size? size)
+		public AtomTransformType SetTransform(Point? offset, PointF? scale, float? rotation = null, Point? position = null, Size? size = null)
 		{
 			AtomTransformType eType = 0;
 			if (position.HasValue && position != Position)

@@ -18,8 +18,8 @@ namespace PelteMex.Rubicon.Input.IoC
 
             // The same tracker instances back the static getters, so DI users and static callers
             // see the same state.
-            RubiconRefactorInterfaces.MouseState.SetMousePositionGetter(() => { return mouseStateTracker.Position; });
-            RubiconRefactorInterfaces.MouseState.SetMouseButtonsGetter(() => { return mouseStateTracker.MouseButtons; });
+            global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMousePositionGetter(() => { return mouseStateTracker.Position; });
+            global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMouseButtonsGetter(() => { return mouseStateTracker.MouseButtons; });
 
             var keyboardStateTracker = new KeyboardStateTracker();
             builder.RegisterInstance(keyboardStateTracker)
@@ -28,9 +28,9 @@ namespace PelteMex.Rubicon.Input.IoC
 
             global::AtlasCore.Base.RubiconRefactorInterfaces.KeyState.SetModiferKeysGetting(() => { return keyboardStateTracker.ModifierKeys; });
 
-            // InputManager resolves both as itself and as IInputCommander, giving one instance per
-            // scope.
-            builder.RegisterType<InputManager>().AsSelf().As<PelteMex.Rubicon.IInputCommander>().InstancePerLifetimeScope();
+            // InputManager resolves both as itself and as IInputCommander, as the one instance the
+            // factory makes.
+            builder.RegisterInstance(InputManagerFactory.Instance()).AsSelf().As<PelteMex.Rubicon.IInputCommander>();
         }
     }
 }

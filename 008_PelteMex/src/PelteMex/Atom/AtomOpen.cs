@@ -103,6 +103,21 @@ namespace PelteMex.Atom
 
 		public AtomOptionVisibility GridLinesVisible { get; set; }
 
+		/// <summary>
+		/// Space left between grid cells; the layout leaves none by default.
+		/// </summary>
+		public int GridMargin { get; set; }
+
+		public int GridColWidth
+		{
+			get { return ClientRect.Width / _gridColumns; }
+		}
+
+		public int GridRowHeight
+		{
+			get { return ClientRect.Height / _gridRows; }
+		}
+
 		public bool IsOptionVisible(AtomOptionVisibility option)
 		{
 			return option == AtomOptionVisibility.Always || (option == AtomOptionVisibility.DesignOnly && Mode == ApplicationMode.Design);

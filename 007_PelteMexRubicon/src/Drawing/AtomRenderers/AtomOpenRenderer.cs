@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PelteMex.Atom;
 using PelteMex.Core;
+using AtomOpenChildMode = PelteMex.Atom.ApplicationMode;
 
 namespace PelteMex.Rubicon.Drawing.AtomRenderers
 {

@@ -20,7 +20,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.Helpers
         {
             var shaper = new ShapeDrawer();
 
-            var pen = new Rubicon.Drawing.Shapes.Pen(Color.FromArgb(128, Color.Black), 1, ThemeLineStyle.Dash);
+            var pen = new Shapes.Pen(Color.FromArgb(128, Color.Black), 1, ThemeLineStyle.Dash);
 
             // With a margin each cell gets its own border, because gaps separate the cells.
             // Without one, shared interior lines are drawn once each.

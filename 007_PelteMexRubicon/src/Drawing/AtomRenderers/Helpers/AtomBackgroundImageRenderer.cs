@@ -16,7 +16,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.Helpers
     {
         private SymbolReference _lastRenderedSymbolReference = null;
 
-        public AtomBackgroundImageRenderData Draw(Atom atom, ControlState state, AtomDC dc)
+        public AtomBackgroundImageRenderData Draw(Atom.Atom atom, ControlState state, AtomDC dc)
         {
             var img = atom.BackgroundAtomImage;
             var rect = atom.LocalRect;

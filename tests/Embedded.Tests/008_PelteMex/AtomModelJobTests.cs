@@ -267,5 +267,41 @@ namespace Embedded.Tests.PelteMexAtoms
 			Assert.Equal(new[] { "b00", "b01", "b02", "b00" }, log.On.ToArray());
 			Assert.Equal(new[] { "b00" }, pressed);
 		}
+
+		[Fact]
+		public void APopupCoversThePageUntilItIsRemoved()
+		{
+			MainWindow window = NewWindow(out _);
+			Page page = GridPage(window, 2, 1);
+			window.ChangePage(page, false);
+			Page popup = GridPage(window, 1, 1);
+			popup.Name = "popup";
+			popup.BoundingBox = new Rectangle(100, 100, 300, 200);
+
+			Assert.True(popup.ShowPopup(false, Color.Empty, Point.Empty, HorizontalJust.Left, VerticalJust.Top));
+			Assert.Equal("popup", window.HitTest(new Point(150, 150), Capability.Selectable, HitTestContext.Unspecified).PageOf().Name);
+
+			Assert.True(window.PopupRemove(popup));
+			Assert.Equal("b00", window.HitTest(new Point(150, 150), Capability.Selectable, HitTestContext.Unspecified).Name);
+		}
+
+		[Fact]
+		public void APageWrittenAsXmlLoadsItsAtomsByClassName()
+		{
+			MainWindow window = NewWindow(out _);
+			const string xml =
+				"<atomwrapper class=\"PelteMex.Atom.Page\" key=\"page\"><page name=\"home\">" +
+				"<atomOpen name=\"home\"><layoutType value=\"Fill\" />" +
+				"<atom name=\"home\"><boundingBox X=\"0\" Y=\"0\" Width=\"400\" Height=\"300\" /></atom>" +
+				"<atomwrapper class=\"PelteMex.Atom.Label\" key=\"label\"><label name=\"title\"><text value=\"Hello\" />" +
+				"<atomClosed name=\"title\"><atom name=\"title\"><boundingBox X=\"5\" Y=\"5\" Width=\"50\" Height=\"20\" /></atom></atomClosed>" +
+				"</label></atomwrapper></atomOpen></page></atomwrapper>";
+
+			var page = (Page)Atom.LoadDynamic(window, new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)));
+
+			var title = (Label)page.ChildFind("title", typeof(Label), false, true);
+			Assert.Equal("Hello", title.Text);
+			Assert.Equal(new Rectangle(0, 0, 400, 300), title.BoundingBox);
+		}
 	}
 }

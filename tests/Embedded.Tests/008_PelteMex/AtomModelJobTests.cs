@@ -303,5 +303,42 @@ namespace Embedded.Tests.PelteMexAtoms
 			Assert.Equal("Hello", title.Text);
 			Assert.Equal(new Rectangle(0, 0, 400, 300), title.BoundingBox);
 		}
+
+		[Fact]
+		public void AButtonOutsideTheGridIsHiddenAndHitsNothing()
+		{
+			MainWindow window = NewWindow(out _);
+			Page page = GridPage(window, 2, 1);
+			var outside = new Button(window) { Name = "outside", GridLocation = new Point(2, 0) };
+			page.AddChild(outside);
+			window.ChangePage(page, false);
+
+			Assert.False(outside.Visible);
+			Assert.Equal("b01", window.HitTest(new Point(700, 300), Capability.Selectable, HitTestContext.Unspecified).Name);
+			page.GridColumns = 3;
+			Assert.True(outside.Visible);
+			Assert.Equal("outside", window.HitTest(new Point(700, 300), Capability.Selectable, HitTestContext.Unspecified).Name);
+		}
+
+		[Fact]
+		public void CheckingARadioButtonUnchecksItsSiblingsButNotCheckBoxes()
+		{
+			MainWindow window = NewWindow(out _);
+			var page = new Page(window);
+			var a = new Checkbox(window) { CheckboxType = CheckboxType.Radio };
+			var b = new Checkbox(window) { CheckboxType = CheckboxType.Radio };
+			var box = new Checkbox(window);
+			page.AddChild(a);
+			page.AddChild(b);
+			page.AddChild(box);
+
+			a.Checked = true;
+			box.Checked = true;
+			b.Checked = true;
+
+			Assert.False(a.IsChecked);
+			Assert.True(b.IsChecked);
+			Assert.True(box.IsChecked);
+		}
 	}
 }

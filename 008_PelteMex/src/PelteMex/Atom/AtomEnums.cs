@@ -86,7 +86,8 @@ namespace PelteMex.Atom
 		AutoCenter,
 		AutoGrid,
 		AutoCircular,
-		Grid
+		Grid,
+		Sequencer
 	}
 
 	public enum AtomArrangeType
@@ -408,6 +409,9 @@ namespace PelteMex.Atom
         DesignTime = 32768,
         RunTime = 65536,
         RubiconEditing = 131072,
+
+        // Atoms with this capability can be picked out in design mode.
+        IsDesignSelectable = 262144,
 
         /// <summary>
         /// Mask for every hit-test option bit; new options must stay inside the top byte.

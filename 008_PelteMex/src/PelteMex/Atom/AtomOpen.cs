@@ -262,7 +262,7 @@ namespace PelteMex.Atom
 		/// Places the children in the client rectangle: Fill gives each all of it, Grid gives each the
 		/// cell at its GridLocation, AutoGrid fills the fewest square-ish cells in z-order, AutoCenter
 		/// centers each and AutoCircular puts them round a circle.
-		/// FreeForm leaves them where they are.
+		/// FreeForm and the other kinds leave them where they are.
 		/// </summary>
 		public virtual void LayoutChildren()
 		{
@@ -299,11 +299,13 @@ namespace PelteMex.Atom
 						case AtomLayoutType.AutoCenter:
 							place = new Rectangle(new Point((client.Width - child.Size.Width) / 2, (client.Height - child.Size.Height) / 2), child.Size);
 							break;
-						default:
+						case AtomLayoutType.AutoCircular:
 							double angle = 2 * Math.PI * i / atoms.Count - Math.PI / 2;
 							int rx = (client.Width - child.Size.Width) / 2, ry = (client.Height - child.Size.Height) / 2;
 							place = new Rectangle(new Point(rx + (int)Math.Round(rx * Math.Cos(angle)), ry + (int)Math.Round(ry * Math.Sin(angle))), child.Size);
 							break;
+						default:
+							continue;
 					}
 					if (place != child.BoundingBox)
 					{

@@ -16,4 +16,8 @@ public enum InputMethodType
     /// Count of real methods; keep it last so loops over the methods stay correct.
     /// </summary>
     MAX_SelectionMethod,
+    None = Null,
+    DirectSelection = Null,
+    Mouse = Null,
+    Touch = TouchEnter,
 }

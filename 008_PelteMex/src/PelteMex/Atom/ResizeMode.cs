@@ -13,6 +13,14 @@ public enum ResizeMode
     ResizeSE, 
     ResizeS,
     ResizeSW,
-    ResizeW
-    
+    ResizeW,
+    None = ResizeNone,
+    NW = ResizeNW,
+    N = ResizeN,
+    NE = ResizeNE,
+    E = ResizeE,
+    SE = ResizeSE,
+    S = ResizeS,
+    SW = ResizeSW,
+    W = ResizeW
 }

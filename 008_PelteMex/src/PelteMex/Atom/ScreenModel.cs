@@ -13,6 +13,7 @@ public enum ScreenModelFlags
     DragTarget = 0x0004,
 
     GroupScan = 0x1000,
+    CD_SCAN_GROUP = GroupScan,
 }
 
 /// <summary>
@@ -26,4 +27,5 @@ public enum ScreenModelItemFlags
     IsSelectable = 0x0002,
     IsDraggable = 0x0004,
     IsTarget = 0x0008,
+    IsWindowWidget = 0x0010,
 }

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 
 using ATOM = PelteMex.Atom;
 
-using PelteMex.ADT.Common;
 using PelteMex.AppManager;
 using PelteMex.AseCore.Engine;
-using PelteMex.AseCore.ScriptModel.Sort;
-using PelteMex.AseCore.Util;
 using PelteMex.AseAtom;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
@@ -16,9 +13,6 @@ using PelteMex.AtlasCore.NetStandard.LWData;
 using PelteMex.AtlasCore.NetStandard.Media;
 using PelteMex.AtlasCore.NetStandard.Platform;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
-using PelteMex.BRITEZA;
-using PelteMex.Common;
-using PelteMex.Common.AtomRenderers;
 using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
@@ -224,14 +218,7 @@ namespace PelteMex.Rubicon.AppManager {
     public string CorrelationId { get; set; }
     public string ProjectDisplayName { get; set; }
 
-    /// <summary>
-    /// Each read returns a new, empty HotKeyList. Changes made through one read are therefore not
-    /// seen by the next read.
-    /// </summary>
-    public HotKeyList HotKeyList
-    {
-      get { return new HotKeyList(); }
-    }
+    public HotKeyList HotKeyList { get; } = new HotKeyList();
     public PelteMex.Prediction.IPredictionService PredictionEngine { get; internal set; }
     private void CreateScriptingEngine() {
       AseAtomEngine engine = new AseAtomEngine(null);

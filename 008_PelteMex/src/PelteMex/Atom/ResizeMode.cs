@@ -22,5 +22,5 @@ public enum ResizeMode
     SE = ResizeSE,
     S = ResizeS,
     SW = ResizeSW,
-    W = ResizeW
+    W = ResizeW,
 }

@@ -145,6 +145,11 @@ namespace Embedded.Tests.PelteMexAtoms
 		public bool? CustomIntersectsWithScreenRect(Rectangle rect) => null;
 	}
 
+	/// <summary>The jobs set the engine's shared settings, so they run on their own, after the other tests.</summary>
+	[CollectionDefinition("AtomModelJobs", DisableParallelization = true)]
+	public class AtomModelJobsCollection { }
+
+	[Collection("AtomModelJobs")]
 	public class AtomModelJobTests
 	{
 		static AtomModelJobTests()

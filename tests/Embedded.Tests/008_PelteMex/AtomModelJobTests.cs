@@ -51,7 +51,7 @@ namespace Embedded.Tests.PelteMexAtoms
 	/// <summary>An app with no services: no themes, sound, scripts or prediction.</summary>
 	internal class BareAppMngr : IAppMngr
 	{
-		public IAppManagerUI AppUI => null;
+		public IAppManagerUI AppUI { get; } = new QuietAppUI();
 		private ISettingsCache _settingsCache;
 		public ISettingsCache SettingsCache => _settingsCache ??= new SettingsCache(this);
 		public global::PelteMex.AtlasCore.NetStandard.Media.ISoundManager SoundManager => null;
@@ -67,6 +67,30 @@ namespace Embedded.Tests.PelteMexAtoms
 		public global::PelteMex.Themes.ITheme DefaultTheme { get; } = new BareTheme();
 		public global::PelteMex.Themes.ITheme GetTheme(Guid themeID) => DefaultTheme;
 		public T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog => default;
+	}
+
+	/// <summary>A user interface that asks nothing: no window to save into, no dialogs.</summary>
+	internal class QuietAppUI : IAppManagerUI
+	{
+		public string[] AppStrings { get; } = new string[2];
+		public List<IMainWindowHost> OpenWindows { get; } = new List<IMainWindowHost>();
+		public IMainWindowHost CurrentWindow { get; set; }
+		public QueryResult QuerySavePage(Page page, bool allowCancel) => QueryResult.No;
+		public QueryResult QueryPageName(Page page, bool saveAs, SavePageData data) => QueryResult.Cancel;
+		public System.Threading.Tasks.Task<QuerySymbolResult> QuerySymbol(string symbolText, global::ProjectSys.MpsMediaCacheManager cacheManager) => System.Threading.Tasks.Task.FromResult<QuerySymbolResult>(null);
+		public System.Threading.Tasks.Task<string> QueryFile(FilePickerOperation dialogType, string prompt, string defaultPath, global::PelteMex.Core.FileExtInfo[] filters) => System.Threading.Tasks.Task.FromResult<string>(null);
+		public bool CheckFileVersion(global::ProjectSys.MpsManager mpsProject) => true;
+		public void PageAdded(Page page, int projectID) { }
+		public void PageUpdated(Page page) { }
+		public void PageUpdated(int pageId, bool reloadPage) { }
+		public void OnEditStatusChanged(MainWindow mainWindow, bool bStatus) { }
+		public T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog => default;
+		public void ShowPageTabs(bool show) { }
+		public void ShowRulers(bool show) { }
+		public void OnUnitTypeChanged(UnitType newUnitType) { }
+		public void DragDrop(bool isPending) { }
+		public void OnModeChanged(IMainWindowHost appWindow, ApplicationMode oldMode, ApplicationMode newMode) { }
+		public void OnUndoChanged(IMainWindowHost appWindow) { }
 	}
 
 	/// <summary>A theme with one plain subclass for every class: client areas are the whole atom.</summary>
@@ -344,6 +368,49 @@ namespace Embedded.Tests.PelteMexAtoms
 			Assert.False(a.IsChecked);
 			Assert.True(b.IsChecked);
 			Assert.True(box.IsChecked);
+		}
+
+		[Fact]
+		public void TheWindowOpensAProjectPageThenTheNextAndPopsOneUp()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "atoms-" + Guid.NewGuid().ToString("N") + ".mpa");
+			try
+			{
+				var manager = ProjectSys.MpsManager.CreateProjecManager(new ProjectSys.NewProjectData { DestFilename = path, Type = ProjectSys.ProjectFileType.Activity });
+				var first = (ProjectSys.MpsPage)manager.RootProject.Add(new ProjectSys.MpsPage("first"));
+				var second = (ProjectSys.MpsPage)manager.RootProject.Add(new ProjectSys.MpsPage("second"));
+				var help = (ProjectSys.MpsPage)manager.RootProject.Add(new ProjectSys.MpsPage("help"));
+				var host = new HeadlessHost();
+				var context = new ProjectSys.MpsContext(manager, new global::PelteMex.AseAtom.AseAtomEngine(null), null);
+				var window = new MainWindow(new BareAppMngr(), context, host, new HeadlessDC());
+				host.MainWindow = window;
+				window.BoundingBox = new Rectangle(0, 0, 800, 600);
+				foreach (var record in new[] { first, second, help })
+				{
+					Page made = GridPage(window, 2, 2);
+					Assert.True(record.SavePage(made));
+				}
+
+				Assert.NotNull(window.PageOpen(first.RecordID));
+				Assert.Equal(first.RecordID, window.CurrentPage.PageId);
+				// A script running on the page tells the context which page it runs on.
+				context.SetCurrentPage(window.CurrentPage.PageRecord);
+				Assert.True(window.HasNextPage());
+				window.NextPage();
+				Assert.Equal(second.RecordID, window.CurrentPage.PageId);
+				Assert.Equal(4, window.CurrentPage.Children.Count);
+
+				Page popup = window.PopupOpen(help.RecordID, Point.Empty, HorizontalJust.Left, VerticalJust.Top, false, Color.Empty);
+				Assert.NotNull(popup);
+				Assert.Equal(help.RecordID, window.TopPage.PageId);
+				Assert.True(window.PopupRemove(popup));
+				Assert.Equal(second.RecordID, window.TopPage.PageId);
+				manager.Close();
+			}
+			finally
+			{
+				File.Delete(path);
+			}
 		}
 	}
 }

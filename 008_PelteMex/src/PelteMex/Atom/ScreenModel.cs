@@ -13,6 +13,7 @@ public enum ScreenModelFlags
     DragTarget = 0x0004,
 
     GroupScan = 0x1000,
+    CD_SCAN_GROUP = GroupScan,
 }
 
 /// <summary>

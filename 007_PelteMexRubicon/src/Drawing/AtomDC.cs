@@ -89,9 +89,13 @@ namespace PelteMex.Rubicon.Drawing
             return _invalidRect == InvalidateAll || _clip.IntersectsWith(_invalidRect);
         }
 
-        public bool HasBeenRendered(string atomId)
+        /// <summary>
+        /// Whether the front end already holds the atom from an earlier cycle, so an unchanged
+        /// image of it need not be sent again.
+        /// </summary>
+        public bool HasBeenRendered(Atom.Atom atom)
         {
-            return _lastRenderedAtoms.Contains(atomId);
+            return _lastRenderedAtoms.Contains(atom.UniqueId);
         }
 
         public AtomDcState GetState()

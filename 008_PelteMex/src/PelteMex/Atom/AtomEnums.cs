@@ -100,7 +100,9 @@ namespace PelteMex.Atom
 	{
 		Actual,
 		Stretch,
-		Tile
+		Tile,
+		Center,
+		NoWrap = Actual,
 	}
 
 	public enum AtomScrollType

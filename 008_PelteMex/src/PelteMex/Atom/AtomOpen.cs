@@ -51,6 +51,19 @@ namespace PelteMex.Atom
 		}
 
 		/// <summary>
+		/// The children a renderer draws, in z-order (the last one on top).
+		/// </summary>
+		public virtual IEnumerable<Atom> ChildrenForDrawing
+		{
+			get { return Children; }
+		}
+
+		/// <summary>
+		/// Whether the children are clipped to this atom's theme shape (Fit) or only to its rectangle.
+		/// </summary>
+		public PelteMex.Themes.ThemeClipContent ClipContent { get; set; } = PelteMex.Themes.ThemeClipContent.Fit;
+
+		/// <summary>
 		/// The children hit testing walks, in z-order; the last one is tested first.
 		/// </summary>
 		public virtual ReadOnlyCollection<Atom> HitTestChildren
@@ -89,6 +102,21 @@ namespace PelteMex.Atom
 		}
 
 		public AtomOptionVisibility GridLinesVisible { get; set; }
+
+		/// <summary>
+		/// Space left between grid cells; the layout leaves none by default.
+		/// </summary>
+		public int GridMargin { get; set; }
+
+		public int GridColWidth
+		{
+			get { return ClientRect.Width / _gridColumns; }
+		}
+
+		public int GridRowHeight
+		{
+			get { return ClientRect.Height / _gridRows; }
+		}
 
 		public bool IsOptionVisible(AtomOptionVisibility option)
 		{

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using Common.NetStandard.RubiconInterface;
 using PelteMex.Atom;
+using PelteMex.Core;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Drawing.AtomRenderers.Helpers;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using PelteMex.Atom;
+using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.AtomRenderers.Helpers;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;

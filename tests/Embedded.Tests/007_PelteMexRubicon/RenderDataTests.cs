@@ -1,0 +1,79 @@
+using System.Drawing;
+using System.Linq;
+using Embedded.Tests.PelteMexAtoms;
+using PelteMex.Atom;
+using PelteMex.Atom.Render;
+using PelteMex.Rubicon.Drawing;
+using PelteMex.Rubicon.Drawing.AtomRenderers;
+using PelteMex.Rubicon.Drawing.Shapes;
+using PelteMex.Rubicon.RubiconThemes;
+using Xunit;
+using Atom = PelteMex.Atom.Atom;
+
+namespace Embedded.Tests.PelteMexRubiconDrawing
+{
+	[Collection("AtomModelJobs")]
+	public class RenderDataTests
+	{
+		// A page of its own type, as another test may have given plain pages a renderer of its own.
+		private class BoardPage : Page
+		{
+			public BoardPage(MainWindow window) : base(window)
+			{
+			}
+		}
+
+		static RenderDataTests()
+		{
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(MainWindow)))
+				AtomRendererFactory.Register<MainWindow, MainWindowRenderer>();
+			AtomRendererFactory.Register<BoardPage, PageRenderer>();
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Button)))
+				AtomRendererFactory.Register<Button, ButtonRenderer>();
+		}
+
+		[Fact]
+		public void APageRendersEachAtomOnceInZOrderAndAnUpdateHoldsOnlyWhatChanged()
+		{
+			var host = new HeadlessHost();
+			var dc = new AtomDC(null);
+			var window = new MainWindow(new BareAppMngr(), null, host, dc);
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var left = new Button(window) { Name = "left", Text = "left" };
+			var right = new Button(window) { Name = "right", Text = "right" };
+			page.AddChild(left);
+			page.AddChild(right);
+			left.BoundingBox = new Rectangle(10, 10, 100, 50);
+			right.BoundingBox = new Rectangle(300, 10, 100, 50);
+			var theme = new BmsDfltTheme(null);
+			foreach (Atom atom in new Atom[] { window, page, left, right })
+				if (atom.ThemePropHelper != null) atom.ThemePropHelper.Theme = theme;
+			window.ChangePage(page, false);
+
+			dc.StartNewRenderCycle(AtomDC.InvalidateAll);
+			window.Draw(dc);
+			var all = dc.GetRenderUpdates();
+
+			Assert.Equal(all.Count, all.Select(r => r.AtomId).Distinct().Count());
+			var buttons = all.Where(r => r.AtomType == nameof(Button)).ToList();
+			Assert.Equal(new[] { left.UniqueId, right.UniqueId }, buttons.Select(r => r.AtomId));
+			Assert.True(buttons[0].ZOrder < buttons[1].ZOrder);
+			// In the page's own space: its client area starts inside its border.
+			Assert.Equal(new Rectangle(300 + page.ClientRect.X, 10 + page.ClientRect.Y, 100, 50), (Rectangle)buttons[1].Rect);
+			Assert.Contains(all, r => r.AtomId == page.UniqueId);
+			var background = ((ButtonRenderData)buttons[1]).Background;
+			var fill = background.Select(b => (b as PathDrawShape)?.Fill ?? (b as RectDrawShape)?.Fill).First(f => f != null);
+			Assert.Equal(right.ThemePropHelper.GetBgColor(null).ToArgb(), fill.Color.ToArgb());
+
+			dc.StartNewRenderCycle(right.ScreenRect, all.Select(r => r.AtomId));
+			window.Draw(dc);
+			var update = dc.GetRenderUpdates();
+
+			Assert.Contains(update, r => r.AtomId == right.UniqueId);
+			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId);
+		}
+	}
+}

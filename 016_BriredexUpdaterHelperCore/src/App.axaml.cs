@@ -77,10 +77,13 @@ namespace Briredex.Updater.HelperCore
             _appService = Locator.Current.GetRequiredService<IRegisteredAppService>();
             _ipcClient = Locator.Current.GetRequiredService<IPCClientService>();
             _appLaunchService = Locator.Current.GetRequiredService<IAppLaunchService>();
+
+            // The language is loaded before the main view model, whose first poll builds the
+            // rows' stage labels.
+            Localizer.Instance.InitializeLanguage();
+
             _mainWindowViewModel = Locator.Current.GetRequiredService<MainWindowViewModel>();
             _logger = Locator.Current.GetRequiredService<LoggerService>();
-
-            Localizer.Instance.InitializeLanguage();
 
             Name = Localizer.Instance["SoftwareName"];
 

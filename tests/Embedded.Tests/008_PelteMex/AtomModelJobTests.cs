@@ -181,6 +181,8 @@ namespace Embedded.Tests.PelteMexAtoms
 			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Atom)))
 				AtomRendererFactory.Register<Atom, NoDrawRenderer>();
 			global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance = new NoKeyboard();
+			global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMousePositionGetter(() => Point.Empty);
+			global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMouseButtonsGetter(() => MouseButtons.None);
 		}
 
 		private static MainWindow NewWindow(out HeadlessHost host)
@@ -405,6 +407,40 @@ namespace Embedded.Tests.PelteMexAtoms
 				Assert.Equal(help.RecordID, window.TopPage.PageId);
 				Assert.True(window.PopupRemove(popup));
 				Assert.Equal(second.RecordID, window.TopPage.PageId);
+				manager.Close();
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void PressingAButtonRunsItsSelectedScript()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "atoms-" + Guid.NewGuid().ToString("N") + ".mpa");
+			try
+			{
+				var manager = ProjectSys.MpsManager.CreateProjecManager(new ProjectSys.NewProjectData { DestFilename = path, Type = ProjectSys.ProjectFileType.Activity });
+				var root = manager.RootProject;
+				Assert.True(root.VariableStore.AddVariable(new ProjectSys.MpsVariable("score", new global::PelteMex.AseCore.Ast.AseSingleVar(5), ProjectSys.MpsVarFlags.SaveToUser)));
+				var record = (ProjectSys.MpsPage)root.Add(new ProjectSys.MpsPage("board"));
+				var host = new HeadlessHost();
+				var context = new ProjectSys.MpsContext(manager, new global::PelteMex.AseAtom.AseAtomEngine(null), null);
+				var window = new MainWindow(new BareAppMngr(), context, host, new HeadlessDC());
+				host.MainWindow = window;
+				window.BoundingBox = new Rectangle(0, 0, 800, 600);
+				Page made = GridPage(window, 2, 1);
+				((Button)made.ChildFind("b01", typeof(Button), false, true)).Events.Add(new ScriptEvent(ScriptEventType.Selected, "score = score + 4"));
+				Assert.True(record.SavePage(made));
+				window.PageOpen(record.RecordID);
+
+				var at = new MouseEventArgs(MouseButtons.Left, 1, 600, 300, 0);
+				window.OnMouseDown(at);
+				window.OnMouseUp(at);
+				for (int i = 0; i < 10 && context.Update() != global::PelteMex.AseCore.Engine.AseUpdateResult.Done; i++) { }
+
+				Assert.Equal(9, Convert.ToInt32(root.VariableStore.GetVariable("score").Var.Value));
 				manager.Close();
 			}
 			finally

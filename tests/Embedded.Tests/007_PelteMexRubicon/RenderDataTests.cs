@@ -5,6 +5,7 @@ using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers;
+using PelteMex.Rubicon.Drawing.CoordinateConversion;
 using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Rubicon.RubiconThemes;
 using Xunit;
@@ -74,6 +75,36 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 
 			Assert.Contains(update, r => r.AtomId == right.UniqueId);
 			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId);
+		}
+		[Fact]
+		public void CoordinatesFollowAButtonsScaleAndRotation()
+		{
+			var host = new HeadlessHost();
+			var window = new MainWindow(new BareAppMngr(), null, host, new AtomDC(null));
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(50, 30, 700, 500);
+			var button = new Button(window) { Name = "turned" };
+			page.AddChild(button);
+			button.BoundingBox = new Rectangle(100, 100, 40, 20);
+			window.ChangePage(page, false);
+			// Twice as large and a quarter turn about its centre: 80 by 40 stood up as 40 by 80.
+			button.SetTransform(null, new PointF(2, 2), 90f, null, null);
+
+			RectangleF onPage = CoordinateConverter.ToPageRectF(button, page);
+			RectangleF onScreen = CoordinateConverter.ScreenRectF(button);
+
+			Assert.Equal(new SizeF(40, 80), Round(onPage).Size);
+			Assert.Equal(page.ClientRect.X + 100 + 20, Round(onPage).X);
+			Assert.Equal(page.ClientRect.Y + 100 - 20, Round(onPage).Y);
+			Assert.Equal(Round(onPage), Round(CoordinateConverter.ScreenToPageF(onScreen, page)));
+			Assert.Equal(Round(new RectangleF(onScreen.X - page.ScreenRect.X, onScreen.Y - page.ScreenRect.Y, 40, 80)), Round(onPage));
+		}
+
+		private static RectangleF Round(RectangleF rect)
+		{
+			return Rectangle.Round(rect);
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace PelteMex.Rubicon.Drawing.CoordinateConversion
             AtomMatrix pageMatrix = page.ScreenMatrix.Clone();
             pageMatrix.Invert();
 
-            mRelativeToPage.Multiply(pageMatrix, AtomMatrixOrder.Prepend);
+            mRelativeToPage.Multiply(pageMatrix, AtomMatrixOrder.Append);
 
             return mRelativeToPage.TransformRect(rect);
         }

@@ -233,3 +233,79 @@ namespace Embedded.Tests.PelteMex
         #endregion
     }
 }
+
+namespace Embedded.Tests.PelteMexAtoms
+{
+    using System;
+    using System.Drawing;
+    using System.IO;
+    using global::PelteMex.Atom;
+    using global::PelteMex.Atom.Render;
+    using ProjectSys;
+
+    /// <summary>
+    /// The script jobs as the program runs them: a button's event and a single expression through
+    /// the window's project context, calling a macro of the project.
+    /// </summary>
+    [Collection("AtomModelJobs")]
+    public class ScriptProjectJobTests
+    {
+        static ScriptProjectJobTests()
+        {
+            if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
+                AtomRendererFactory.Register<global::PelteMex.Atom.Atom, NoDrawRenderer>();
+            // The host reports the pointer, which the window reads when an exclusive script starts.
+            global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMousePositionGetter(() => Point.Empty);
+            global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMouseButtonsGetter(() => global::PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.MouseButtons.None);
+        }
+
+        [Fact]
+        public void ButtonEventAndExpressionRunThroughTheProjectContext()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "scripts-" + Guid.NewGuid().ToString("N") + ".mpa");
+            try
+            {
+                var manager = MpsManager.CreateProjecManager(new NewProjectData { DestFilename = path, Type = ProjectFileType.Activity });
+                var record = (MpsPage)manager.RootProject.Add(new MpsPage("board"));
+                manager.RootProject.AddMacro(new MpsMacro("Twice", null, "RETURN value * 2", new[] { "value" }));
+                var context = new MpsContext(manager, new global::PelteMex.AseAtom.AseAtomEngine(null), null);
+                var host = new HeadlessHost();
+                var window = new MainWindow(new BareAppMngr(), context, host, new HeadlessDC());
+                host.MainWindow = window;
+                window.BoundingBox = new Rectangle(0, 0, 800, 600);
+
+                var made = new Page(window) { Name = "board" };
+                made.AddChild(new Button(window) { Name = "go", Text = "Go" });
+                Assert.True(record.SavePage(made));
+                Assert.NotNull(window.PageOpen(record.RecordID));
+                var button = window.CurrentPage.Children[0];
+
+                var selected = new ScriptEvent(ScriptEventType.Selected,
+                    "total = 0\r\n" +
+                    "LOOP i = 1 TO 4\r\n" +
+                    "  IF i % 2 = 0\r\n" +
+                    "    total += Twice(i)\r\n" +
+                    "  ELSE\r\n" +
+                    "    total += i\r\n" +
+                    "  END\r\n" +
+                    "END\r\n" +
+                    "GLOBAL result = ToUpper(thisObject) + \" \" + total");
+                Assert.True(window.ExecuteEvent(selected, new[] { new EventObjectSetting(EventObjectType.ThisObject, button) }));
+                for (int steps = 0; context.IsRunning; steps++)
+                {
+                    Assert.True(steps < 1000);
+                    context.Update();
+                }
+
+                context.SetCurrentPage(record);
+                Assert.Equal("GO 16", context.GetVariable("result").Var.Value);
+                Assert.Equal(7.0, window.EvaluateExpression("Twice(3) + 1", button));
+                manager.Close();
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}

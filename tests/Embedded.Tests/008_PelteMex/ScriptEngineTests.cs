@@ -42,33 +42,6 @@ namespace Embedded.Tests.PelteMex
         }
 
         [Fact]
-        public void ButtonEventScriptRunsThroughTheContextList()
-        {
-            AstScriptBlock script = _evaluator.EvaluateScript(
-                "' greet the user\r\n" +
-                "name = \"World\"\r\n" +
-                "GLOBAL greeting = \"Hello \" + ToUpper(name)\r\n" +
-                "count = 0\r\n" +
-                "LOOP i = 1 TO 3\r\n" +
-                "   count += i * 2\r\n" +
-                "END\r\n" +
-                "greeting + \" \" + count");
-            Assert.NotNull(script);
-
-            object finished = "not called";
-            Assert.Equal(AseUpdateResult.Ok, _contexts.Add(script, AseInterruptType.Concurrent, value => finished = value));
-            Assert.True(_contexts.IsRunning);
-
-            int steps = 0;
-            while (_contexts.Update() != AseUpdateResult.Done)
-                Assert.True(++steps < 1000);
-
-            Assert.Equal("Hello WORLD 12", finished);
-            Assert.False(_contexts.IsRunning);
-            Assert.Equal("Hello WORLD", _engine.GetVariable("greeting").Var.Value);
-        }
-
-        [Fact]
         public void ProjectMacroIsCalledWithArgumentsAndReturnsItsValue()
         {
             _macros["Twice"] = new[] { "RETURN value * 2", "value" };

@@ -69,7 +69,7 @@ namespace ProjectSys
 		private DataRecord AddMediaRecord(string prefix, string name)
 		{
 			MpsSystemFolder folder = GetMediaFolder(true);
-			return folder == null ? null : folder.Add(new MpsRecord(folder.GenerateUniqueName(prefix + name)));
+			return folder == null ? null : folder.Add(new DataRecord(folder.GenerateUniqueName(prefix + name)));
 		}
 
 		public bool IsSymbolReference(string id)
@@ -259,7 +259,7 @@ namespace ProjectSys
 				IImage[] images = LWDataManager.LanguageManager != null ? LWDataManager.LanguageManager.GetImages(reference.Key) : null;
 				if (images == null)
 					continue;
-				DataRecord rec = GetMediaFolder(true).Add(new MpsRecord(reference.Key));
+				DataRecord rec = GetMediaFolder(true).Add(new DataRecord(reference.Key));
 				SymbolImageType? type;
 				for (int i = 0; i < images.Length; i++)
 					images[i].SaveToDataManager(rec, i, out type);

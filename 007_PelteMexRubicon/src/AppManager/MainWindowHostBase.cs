@@ -6,13 +6,12 @@ using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.AppManager;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Ui;
 using PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.Interfaces;
-using PelteMex.LWData.Messages;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Rubicon.Atoms;
 using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Rubicon;
 
@@ -20,7 +19,7 @@ using ProjectSys;
 
 namespace PelteMex.Rubicon.AppManager
 {
-    public abstract partial class MainWindowHostBase : IMainWindowHost
+    public abstract partial class MainWindowHostBase : IMainWindowHost, IAtomLookup
     {
         /// <summary>
         /// Backing field for Cursor; it is only written through the setter, so each real change
@@ -200,6 +199,10 @@ namespace PelteMex.Rubicon.AppManager
 
         public virtual void UpdateMousePosition(MouseEventArgs e) { }
 
+        public virtual void CancelLastDragDrop() { }
+
+        public virtual void SetDialogReturn(DialogReturn dialogReturn) { }
+
         public virtual void CompleteOpenEditInPlace(bool canEdit)
         { }
 
@@ -288,5 +291,10 @@ namespace PelteMex.Rubicon.AppManager
         }
 
         public virtual InputMethod CurrentInputMethod { get; }
+
+        public PelteMex.Atom.Atom FindAtomById(string atomId)
+        {
+            return MainWindow?.FindUniqueId(atomId);
+        }
     }
 }

@@ -1,10 +1,7 @@
 using PelteMex.Atom;
-using PelteMex.Atlas;
-using PelteMex.Atlas.Mvc;
-using PelteMex.Atlas.Utilities;
-using PelteMex.AtlasExtensions;
 using PelteMex.LWData;
 using PelteMex.Rubicon.AppManager;
+using PelteMex.Rubicon.Input.DragHandlers;
 using PelteMex.Rubicon.Rubicon;
 using System;
 using System.Collections.Generic;
@@ -185,9 +182,7 @@ namespace PelteMex.Rubicon.Input
             }
 
             _virtualMainWindowHost = new VirtualMainWindowHost(AppMngr);
-            // A null handler list is passed here, so HandleDragEvent on this interface would fail
-            // on iteration.
-            _appInterface = new InputInterface(_virtualMainWindowHost, new KeyboardStateTracker(), new MouseStateTracker(), null);
+            _appInterface = new InputInterface(_virtualMainWindowHost, new KeyboardStateTracker(), new MouseStateTracker(), Array.Empty<IDragItemHandler>());
 
             _appInterface.InputMethodChanged += HandleInputMethodChanged;
         }
@@ -262,7 +257,7 @@ namespace PelteMex.Rubicon.Input
 
         public void DoScanMenuBack()
         {
-            OnScanMenuAction?.Invoke(InputMethodScanning.ScanAction.Back);
+            OnScanMenuAction?.Invoke(InputMethodScanning.ScanAction.Up);
         }
 
         public void DoScanMenuReset()

@@ -51,6 +51,19 @@ namespace PelteMex.Atom
 		}
 
 		/// <summary>
+		/// The children a renderer draws, in z-order (the last one on top).
+		/// </summary>
+		public virtual IEnumerable<Atom> ChildrenForDrawing
+		{
+			get { return Children; }
+		}
+
+		/// <summary>
+		/// Whether the children are clipped to this atom's theme shape (Fit) or only to its rectangle.
+		/// </summary>
+		public PelteMex.Themes.ThemeClipContent ClipContent { get; set; } = PelteMex.Themes.ThemeClipContent.Fit;
+
+		/// <summary>
 		/// The children hit testing walks, in z-order; the last one is tested first.
 		/// </summary>
 		public virtual ReadOnlyCollection<Atom> HitTestChildren
@@ -89,6 +102,21 @@ namespace PelteMex.Atom
 		}
 
 		public AtomOptionVisibility GridLinesVisible { get; set; }
+
+		/// <summary>
+		/// Space left between grid cells; the layout leaves none by default.
+		/// </summary>
+		public int GridMargin { get; set; }
+
+		public int GridColWidth
+		{
+			get { return ClientRect.Width / _gridColumns; }
+		}
+
+		public int GridRowHeight
+		{
+			get { return ClientRect.Height / _gridRows; }
+		}
 
 		public bool IsOptionVisible(AtomOptionVisibility option)
 		{
@@ -262,7 +290,7 @@ namespace PelteMex.Atom
 		/// Places the children in the client rectangle: Fill gives each all of it, Grid gives each the
 		/// cell at its GridLocation, AutoGrid fills the fewest square-ish cells in z-order, AutoCenter
 		/// centers each and AutoCircular puts them round a circle.
-		/// FreeForm leaves them where they are.
+		/// FreeForm and the other kinds leave them where they are.
 		/// </summary>
 		public virtual void LayoutChildren()
 		{
@@ -299,11 +327,13 @@ namespace PelteMex.Atom
 						case AtomLayoutType.AutoCenter:
 							place = new Rectangle(new Point((client.Width - child.Size.Width) / 2, (client.Height - child.Size.Height) / 2), child.Size);
 							break;
-						default:
+						case AtomLayoutType.AutoCircular:
 							double angle = 2 * Math.PI * i / atoms.Count - Math.PI / 2;
 							int rx = (client.Width - child.Size.Width) / 2, ry = (client.Height - child.Size.Height) / 2;
 							place = new Rectangle(new Point(rx + (int)Math.Round(rx * Math.Cos(angle)), ry + (int)Math.Round(ry * Math.Sin(angle))), child.Size);
 							break;
+						default:
+							continue;
 					}
 					if (place != child.BoundingBox)
 					{

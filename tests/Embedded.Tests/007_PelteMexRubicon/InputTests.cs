@@ -26,8 +26,8 @@ namespace Embedded.Tests.PelteMexRubiconInput
 		}
 
 #if EYE_TRACKING_SETTINGS
-		// Runs once Input/EyeTrackingSettings.cs is in the build (it waits for the drawing
-		// commands' PendingSelectionStyle); then drop this #if.
+		// Runs once Input/EyeTrackingSettings.cs is in the build (it waits for the data manager's
+		// settings, LWDataManager); then drop this #if.
 		[Fact]
 		public void EyeTrackingSettingsAreSavedToTheHostsStoreAndReadBack()
 		{

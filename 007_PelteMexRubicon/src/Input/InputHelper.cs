@@ -76,13 +76,8 @@ namespace PelteMex.Rubicon.Input
                 AtomRect[] rects = new AtomRect[areas.Length];
                 for (int i = 0; i < areas.Length; i++)
                 {
-                    AtomRect rect = new AtomRect(areas[i]);
-                    rect.Height -= padding * 2;
-                    rect.Width -= padding * 2;
-                    rect.X += padding;
-                    rect.Y += padding;
-
-                    rects[i] = rect;
+                    Rectangle area = areas[i];
+                    rects[i] = new AtomRect(area.X + padding, area.Y + padding, area.Width - padding * 2, area.Height - padding * 2);
                 }
 
                 command = new ArbitraryHighlightsCommand(rects, highlightColor, removePrevious);

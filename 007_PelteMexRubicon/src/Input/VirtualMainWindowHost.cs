@@ -4,6 +4,7 @@ using PelteMex.Atom;
 using PelteMex.AppManager;
 using PelteMex.Core;
 using PelteMex.Rubicon.AppManager;
+using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Rubicon;
 
 namespace PelteMex.Rubicon.Input

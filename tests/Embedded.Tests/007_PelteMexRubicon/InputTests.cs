@@ -1,3 +1,4 @@
+using Autofac;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Input;
 using Xunit;
@@ -55,7 +56,8 @@ namespace Embedded.Tests.PelteMexRubiconInput
 		// (they wait for the atom model and the drawing context); then drop this #if.
 		private class Host : PelteMex.Rubicon.AppManager.MainWindowHostBase
 		{
-			public Host(PelteMex.Atom.IInputHandler target) : base(null) => _inputHandler.SetTarget(target, null);
+			public Host(PelteMex.Atom.IInputHandler target) : base(null) => Route(target);
+			public void Route(PelteMex.Atom.IInputHandler target) => _inputHandler.SetTarget(target, target as PelteMex.Atom.Atom);
 			public override PelteMex.Rubicon.Drawing.PageLayout GetPageLayout(PelteMex.AppManager.DesignManager designManager) => null;
 		}
 
@@ -105,6 +107,82 @@ namespace Embedded.Tests.PelteMexRubiconInput
 
 			Assert.Equal(new[] { "down Left 10,20 x1", "move Left 15,25", "up Left 15,25", "wheel -120",
 				"key 41", "char a", "key 1000D", "switch DeviceSwitch1" }, page.Seen);
+		}
+
+		// The pointer from the front end through the app's own chain: the input interface, the
+		// window host's system button filter, the main window and the page's buttons. Uses the
+		// headless window pieces of 008's AtomModelJobTests.
+		[Fact]
+		public void AClickPressesTheButtonUnderItAndAClickOutsideEveryAtomPressesNothing()
+		{
+			if (!PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(PelteMex.Atom.Atom)))
+				PelteMex.Atom.Render.AtomRendererFactory.Register<PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
+			OnScreenKeyboardFactory.Instance = new Embedded.Tests.PelteMexAtoms.NoKeyboard();
+			var host = new Host(null);
+			var window = new PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
+			host.MainWindow = window;
+			host.Route(window);
+			window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
+			var page = new PelteMex.Atom.Page(window) { Name = "board" };
+			page.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
+			var pressed = new System.Collections.Generic.List<string>();
+			foreach (var (name, x) in new[] { ("yes", 100), ("no", 500) })
+			{
+				var button = new PelteMex.Atom.Button(window) { Name = name, Text = name };
+				button.BoundingBox = new System.Drawing.Rectangle(x, 100, 200, 100);
+				button.OnButtonSelect += (s, e) => pressed.Add(((PelteMex.Atom.Button)s).Name);
+				page.AddChild(button);
+			}
+			window.ChangePage(page, false);
+			var input = new InputInterface(host, new KeyboardStateTracker(), new MouseStateTracker(), new PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
+
+			input.MouseDown(new MouseEvent { X = 550, Y = 150, Button = 0, Buttons = 1 });
+			input.MouseUp(new MouseEvent { X = 550, Y = 150, Button = 0 });
+			input.MouseDown(new MouseEvent { X = 400, Y = 400, Button = 0, Buttons = 1 });
+			input.MouseUp(new MouseEvent { X = 400, Y = 400, Button = 0 });
+
+			Assert.Equal(new[] { "no" }, pressed);
+		}
+
+		[Fact]
+		public void SwitchPressesFromTheFrontEndStepTheScanAndSelectTheHighlightedButton()
+		{
+			var settings = new Embedded.Tests.PelteMexAtoms.MemorySettings();
+			settings.Values["ScanType"] = "DoubleSwitch";
+			settings.Values["ScanningPattern"] = "Linear";
+			PelteMex.LWData.LWDataManager.Settings = new PelteMex.LWData.UserSettings(settings);
+			PelteMex.Atom.ScreenModelHelperFactory.RegisterHelper(new Embedded.Tests.PelteMexAtoms.HighlightLog());
+			if (!PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(PelteMex.Atom.Atom)))
+				PelteMex.Atom.Render.AtomRendererFactory.Register<PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
+			var host = new Host(null);
+			var window = new PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
+			host.MainWindow = window;
+			window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
+			var page = new PelteMex.Atom.Page(window) { Name = "board" };
+			page.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
+			var pressed = new System.Collections.Generic.List<string>();
+			foreach (var (name, x) in new[] { ("yes", 100), ("no", 500) })
+			{
+				var button = new PelteMex.Atom.Button(window) { Name = name, Text = name };
+				button.BoundingBox = new System.Drawing.Rectangle(x, 100, 200, 100);
+				button.OnButtonSelect += (s, e) => pressed.Add(((PelteMex.Atom.Button)s).Name);
+				page.AddChild(button);
+			}
+			window.ChangePage(page, false);
+			var scanning = PelteMex.Atom.InputMethod.Factory(PelteMex.Atom.InputMethodType.Scanning, window, window);
+			host.Route(scanning);
+			scanning.Reset();
+			var input = new InputInterface(host, new KeyboardStateTracker(), new MouseStateTracker(), new PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
+
+			for (int i = 0; i < 2; i++)
+			{
+				input.SysButtonDown(PelteMex.Atom.SysButton.ScanSelect1);
+				input.SysButtonUp(PelteMex.Atom.SysButton.ScanSelect1);
+			}
+			input.SysButtonDown(PelteMex.Atom.SysButton.ScanSelect2);
+			input.SysButtonUp(PelteMex.Atom.SysButton.ScanSelect2);
+
+			Assert.Equal(new[] { "no" }, pressed);
 		}
 
 		[Fact]

@@ -11,6 +11,7 @@ using PelteMex.Rubicon.Settings;
 
 namespace Embedded.Tests.PelteMexRubiconInput
 {
+	[Collection(nameof(Embedded.Tests.PelteMexRubiconAppManager.EngineStatics))]
 	public class InputTests
 	{
 		[Fact]
@@ -151,7 +152,6 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			settings.Values["ScanType"] = "DoubleSwitch";
 			settings.Values["ScanningPattern"] = "Linear";
 			PelteMex.LWData.LWDataManager.Settings = new PelteMex.LWData.UserSettings(settings);
-			PelteMex.Atom.ScreenModelHelperFactory.RegisterHelper(new Embedded.Tests.PelteMexAtoms.HighlightLog());
 			if (!PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(PelteMex.Atom.Atom)))
 				PelteMex.Atom.Render.AtomRendererFactory.Register<PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
 			var host = new Host(null);

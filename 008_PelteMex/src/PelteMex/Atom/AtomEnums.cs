@@ -409,6 +409,9 @@ namespace PelteMex.Atom
         RunTime = 65536,
         RubiconEditing = 131072,
 
+        // Atoms with this capability show their design selection frame inside their own box.
+        IsDesignSelectable = 262144,
+
         /// <summary>
         /// Mask for every hit-test option bit; new options must stay inside the top byte.
         /// </summary>

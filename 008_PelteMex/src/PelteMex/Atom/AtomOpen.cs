@@ -58,6 +58,21 @@ namespace PelteMex.Atom
 			get { return Children; }
 		}
 
+		/// <summary>
+		/// The size the children take up from the client origin: the furthest right and bottom
+		/// edges of their boxes, which a host scrolls across.
+		/// </summary>
+		public Size GetScrollSize()
+		{
+			int width = 0, height = 0;
+			foreach (Atom child in Children)
+			{
+				width = Math.Max(width, child.BoundingBox.Right);
+				height = Math.Max(height, child.BoundingBox.Bottom);
+			}
+			return new Size(width, height);
+		}
+
 		public AtomLayoutType LayoutType
 		{
 			get { return _layoutType; }

@@ -14,7 +14,6 @@ using PelteMex.Core;
 using PelteMex.Interfaces;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.LWData;
-using Briteza.Prediction;
 
 namespace PelteMex.Rubicon.AppManager
 {

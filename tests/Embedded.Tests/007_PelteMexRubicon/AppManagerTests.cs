@@ -50,7 +50,7 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 #if APP_MANAGER
 		// Runs once AppManager/AppMngr.cs is in the build (it waits for the atom model, the data
 		// manager and the theme sets); then drop this #if.
-		private class Folders : PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.IFilePathService
+		private class Folders : global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.IFilePathService
 		{
 			private readonly string _root;
 			public Folders(string root) => _root = root;
@@ -78,17 +78,17 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 			public string VoxEnginePath => Dir("vox/engine");
 			public string SharedTemplatesPath => Dir("shared/templates");
 			public string FontsPath => Dir("fonts");
-			public PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.ISymbolFileProvider SymbolFileProvider => null;
-			public PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.ILanguageFileProvider LanguageFileProvider => null;
+			public global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.ISymbolFileProvider SymbolFileProvider => null;
+			public global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.ILanguageFileProvider LanguageFileProvider => null;
 			public string PredictionStaticDataPath => Dir("prediction");
 			public string PredictionWorkingDataPath => Dir("prediction/work");
 		}
 
 		// The host's media service: the app starts it once its themes are in.
-		private class Media : PelteMex.AtlasCore.NetStandard.Media.IMediaServiceManager
+		private class Media : global::PelteMex.AtlasCore.NetStandard.Media.IMediaServiceManager
 		{
 			public bool Started;
-			public PelteMex.AtlasCore.NetStandard.Media.ISoundManager SoundManager => null;
+			public global::PelteMex.AtlasCore.NetStandard.Media.ISoundManager SoundManager => null;
 			public string BuildUri(string atomMediaFile) => atomMediaFile;
 			public void StartService() => Started = true;
 			public System.Threading.Tasks.Task Initialize() => System.Threading.Tasks.Task.CompletedTask;
@@ -96,7 +96,7 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 			public void ResumeService() { }
 		}
 
-		private class PerfLog : PelteMex.AppManager.IPerfEventHandler
+		private class PerfLog : global::PelteMex.AppManager.IPerfEventHandler
 		{
 			public readonly List<string> Events = new List<string>();
 			public override void HandleEvent(string eventXml) => Events.Add(eventXml);
@@ -112,9 +112,9 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 			var progress = new List<string>();
 			try
 			{
-				var ui = new PelteMex.Rubicon.AppManager.AppManagerUI(folders, null, null);
-				var app = new PelteMex.Rubicon.AppManager.AppMngr(ui, folders, new UserSettingsProvider(new MemorySettingsService()),
-					progress.Add, media, null, PelteMex.Interfaces.ProductType.RubiconSW, new PelteMex.AppManager.IPerfEventHandler[] { perf }, false, true);
+				var ui = new global::PelteMex.Rubicon.AppManager.AppManagerUI(folders, null, null);
+				var app = new global::PelteMex.Rubicon.AppManager.AppMngr(ui, folders, new UserSettingsProvider(new MemorySettingsService()),
+					progress.Add, media, null, global::PelteMex.Interfaces.ProductType.RubiconSW, new global::PelteMex.AppManager.IPerfEventHandler[] { perf }, false, true);
 
 				Assert.Equal(folders.UserTemplatesPath, ui.AppStrings[16]);
 				Assert.Equal(folders.SharedTemplatesPath, ui.AppStrings[20]);
@@ -124,22 +124,22 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 				Assert.NotNull(app.SettingsCache);
 				Assert.True(media.Started);
 				Assert.Same(app.DefaultTheme, app.GetTheme(System.Guid.NewGuid()));
-				Assert.Same(app, PelteMex.Rubicon.Input.InputManager.AppMngr);
+				Assert.Same(app, global::PelteMex.Rubicon.Input.InputManager.AppMngr);
 				Assert.Contains("Initializing Themes...", progress);
 				app.PerfEventMngr.SendEvent("<event/>");
 				Assert.Equal(new[] { "<event/>" }, perf.Events);
 
 				// A key bound to a switch is found again, is not taken over unless asked, and goes.
-				var f5 = PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys.F5;
-				var none = PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys.None;
-				Assert.True(app.SetHotKey(f5, none, PelteMex.Atom.SysButton.ScanSelect1, false, out var hotKey));
-				Assert.Same(hotKey, app.FindHotKey(PelteMex.Atom.SysButton.ScanSelect1));
-				Assert.False(app.SetHotKey(f5, none, PelteMex.Atom.SysButton.ScanSelect2, false, out var taken));
+				var f5 = global::PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys.F5;
+				var none = global::PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.Keys.None;
+				Assert.True(app.SetHotKey(f5, none, global::PelteMex.Atom.SysButton.ScanSelect1, false, out var hotKey));
+				Assert.Same(hotKey, app.FindHotKey(global::PelteMex.Atom.SysButton.ScanSelect1));
+				Assert.False(app.SetHotKey(f5, none, global::PelteMex.Atom.SysButton.ScanSelect2, false, out var taken));
 				Assert.Same(hotKey, taken);
-				var keyDown = new PelteMex.AtlasCore.Base.Input.KeyEventArgs(f5, f5, none, (int)f5, false, false, false);
-				Assert.Equal(PelteMex.Atom.SysButton.ScanSelect1, app.HotKeyList.Find(keyDown).SysBtn);
+				var keyDown = new global::PelteMex.AtlasCore.Base.Input.KeyEventArgs(f5, f5, none, (int)f5, false, false, false);
+				Assert.Equal(global::PelteMex.Atom.SysButton.ScanSelect1, app.HotKeyList.Find(keyDown).SysBtn);
 				Assert.True(app.RemoveHotKey(hotKey));
-				Assert.Null(app.FindHotKey(PelteMex.Atom.SysButton.ScanSelect1));
+				Assert.Null(app.FindHotKey(global::PelteMex.Atom.SysButton.ScanSelect1));
 			}
 			finally
 			{

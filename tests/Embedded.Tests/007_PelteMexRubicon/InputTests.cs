@@ -2,12 +2,10 @@ using Autofac;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Input;
 using Xunit;
-#if EYE_TRACKING_SETTINGS
 using Embedded.Tests.PelteMexRubiconAppManager;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Drawing.Commands;
 using PelteMex.Rubicon.Settings;
-#endif
 
 namespace Embedded.Tests.PelteMexRubiconInput
 {
@@ -27,9 +25,6 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			Assert.Equal(Keys.Control, tracker.ModifierKeys);
 		}
 
-#if EYE_TRACKING_SETTINGS
-		// Runs once Input/EyeTrackingSettings.cs is in the build (it waits for the data manager's
-		// settings, LWDataManager); then drop this #if.
 		[Fact]
 		public void EyeTrackingSettingsAreSavedToTheHostsStoreAndReadBack()
 		{
@@ -50,38 +45,34 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			Assert.Equal(4, changes);
 			Assert.Equal("Scanner", EyeTrackingProfile.Factory("Scanner").Name);
 		}
-#endif
 
-#if INPUT_INTERFACE
-		// Runs once Input/InputInterface.cs and AppManager/MainWindowHostBase.cs are in the build
-		// (they wait for the atom model and the drawing context); then drop this #if.
-		private class Host : PelteMex.Rubicon.AppManager.MainWindowHostBase
+		private class Host : global::PelteMex.Rubicon.AppManager.MainWindowHostBase
 		{
-			public Host(PelteMex.Atom.IInputHandler target) : base(null) => Route(target);
-			public void Route(PelteMex.Atom.IInputHandler target) => _inputHandler.SetTarget(target, target as PelteMex.Atom.Atom);
-			public override PelteMex.Rubicon.Drawing.PageLayout GetPageLayout(PelteMex.AppManager.DesignManager designManager) => null;
+			public Host(global::PelteMex.Atom.IInputHandler target) : base(null) => Route(target);
+			public void Route(global::PelteMex.Atom.IInputHandler target) => _inputHandler.SetTarget(target, target as global::PelteMex.Atom.Atom);
+			public override global::PelteMex.Rubicon.Drawing.PageLayout GetPageLayout(global::PelteMex.AppManager.DesignManager designManager) => null;
 		}
 
 		// What reaches the page: the engine's own event arguments, in order.
-		private class Page : PelteMex.Atom.InputHandler
+		private class Page : global::PelteMex.Atom.InputHandler
 		{
 			public readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
-			public override void OnMouseDown(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"down {e.Button} {e.X},{e.Y} x{e.Clicks}");
-			public override void OnMouseMove(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"move {e.Button} {e.X},{e.Y}");
-			public override void OnMouseUp(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"up {e.Button} {e.X},{e.Y}");
-			public override void OnMouseWheel(PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"wheel {e.Delta}");
-			public override void OnKeyDown(PelteMex.AtlasCore.Base.Input.KeyEventArgs e) => Seen.Add($"key {(int)e.KeyData:X}");
-			public override void OnKeyPress(PelteMex.AtlasCore.Base.Input.KeyPressEventArgs e) => Seen.Add($"char {e.KeyChar}");
-			public override void OnSysButtonDown(PelteMex.Atom.SysButton eBtn) => Seen.Add($"switch {eBtn}");
-			public override void OnDragEnter(PelteMex.AtlasCore.Base.Input.DragEventArgs e) => Seen.Add($"drag enter {e.X},{e.Y}");
+			public override void OnMouseDown(global::PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"down {e.Button} {e.X},{e.Y} x{e.Clicks}");
+			public override void OnMouseMove(global::PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"move {e.Button} {e.X},{e.Y}");
+			public override void OnMouseUp(global::PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"up {e.Button} {e.X},{e.Y}");
+			public override void OnMouseWheel(global::PelteMex.AtlasCore.Base.Input.MouseEventArgs e) => Seen.Add($"wheel {e.Delta}");
+			public override void OnKeyDown(global::PelteMex.AtlasCore.Base.Input.KeyEventArgs e) => Seen.Add($"key {(int)e.KeyData:X}");
+			public override void OnKeyPress(global::PelteMex.AtlasCore.Base.Input.KeyPressEventArgs e) => Seen.Add($"char {e.KeyChar}");
+			public override void OnSysButtonDown(global::PelteMex.Atom.SysButton eBtn) => Seen.Add($"switch {eBtn}");
+			public override void OnDragEnter(global::PelteMex.AtlasCore.Base.Input.DragEventArgs e) => Seen.Add($"drag enter {e.X},{e.Y}");
 			public override void OnDragLeave(System.EventArgs e) => Seen.Add("drag leave");
-			public override void OnDragDrop(PelteMex.AtlasCore.Base.Input.DragEventArgs e) => Seen.Add($"drop {e.X},{e.Y}");
+			public override void OnDragDrop(global::PelteMex.AtlasCore.Base.Input.DragEventArgs e) => Seen.Add($"drop {e.X},{e.Y}");
 		}
 
 		// A design tool that takes only dragged symbols.
-		private class SymbolsOnly : PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler
+		private class SymbolsOnly : global::PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler
 		{
-			public bool ProcessDragItem(DragItem item, PelteMex.Rubicon.Input.DragHandlers.DragEventType eventType, DataObjectHelper dataObjectHelper) => item.Type == "draggable/Symbol";
+			public bool ProcessDragItem(DragItem item, global::PelteMex.Rubicon.Input.DragHandlers.DragEventType eventType, DataObjectHelper dataObjectHelper) => item.Type == "draggable/Symbol";
 		}
 
 		private static (InputInterface, Page) Wire()
@@ -104,7 +95,7 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			input.MouseScrollWheel(new MouseWheelEvent { X = 15, Y = 25, DeltaY = 120 });
 			input.KeyDown(new KeyboardEvent { Key = "a", Code = "KeyA" });
 			input.KeyDown(new KeyboardEvent { Key = "Enter", Code = "Enter", ShiftKey = true });
-			input.SysButtonDown(PelteMex.Atom.SysButton.DeviceSwitch1);
+			input.SysButtonDown(global::PelteMex.Atom.SysButton.DeviceSwitch1);
 
 			Assert.Equal(new[] { "down Left 10,20 x1", "move Left 15,25", "up Left 15,25", "wheel -120",
 				"key 41", "char a", "key 1000D", "switch DeviceSwitch1" }, page.Seen);
@@ -116,26 +107,26 @@ namespace Embedded.Tests.PelteMexRubiconInput
 		[Fact]
 		public void AClickPressesTheButtonUnderItAndAClickOutsideEveryAtomPressesNothing()
 		{
-			if (!PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(PelteMex.Atom.Atom)))
-				PelteMex.Atom.Render.AtomRendererFactory.Register<PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
+			if (!global::PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
+				global::PelteMex.Atom.Render.AtomRendererFactory.Register<global::PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
 			OnScreenKeyboardFactory.Instance = new Embedded.Tests.PelteMexAtoms.NoKeyboard();
 			var host = new Host(null);
-			var window = new PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
+			var window = new global::PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
 			host.MainWindow = window;
 			host.Route(window);
 			window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
-			var page = new PelteMex.Atom.Page(window) { Name = "board" };
+			var page = new global::PelteMex.Atom.Page(window) { Name = "board" };
 			page.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
 			var pressed = new System.Collections.Generic.List<string>();
 			foreach (var (name, x) in new[] { ("yes", 100), ("no", 500) })
 			{
-				var button = new PelteMex.Atom.Button(window) { Name = name, Text = name };
+				var button = new global::PelteMex.Atom.Button(window) { Name = name, Text = name };
 				button.BoundingBox = new System.Drawing.Rectangle(x, 100, 200, 100);
-				button.OnButtonSelect += (s, e) => pressed.Add(((PelteMex.Atom.Button)s).Name);
+				button.OnButtonSelect += (s, e) => pressed.Add(((global::PelteMex.Atom.Button)s).Name);
 				page.AddChild(button);
 			}
 			window.ChangePage(page, false);
-			var input = new InputInterface(host, new KeyboardStateTracker(), new MouseStateTracker(), new PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
+			var input = new InputInterface(host, new KeyboardStateTracker(), new MouseStateTracker(), new global::PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
 
 			input.MouseDown(new MouseEvent { X = 550, Y = 150, Button = 0, Buttons = 1 });
 			input.MouseUp(new MouseEvent { X = 550, Y = 150, Button = 0 });
@@ -151,36 +142,36 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			var settings = new Embedded.Tests.PelteMexAtoms.MemorySettings();
 			settings.Values["ScanType"] = "DoubleSwitch";
 			settings.Values["ScanningPattern"] = "Linear";
-			PelteMex.LWData.LWDataManager.Settings = new PelteMex.LWData.UserSettings(settings);
-			if (!PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(PelteMex.Atom.Atom)))
-				PelteMex.Atom.Render.AtomRendererFactory.Register<PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
+			global::PelteMex.LWData.LWDataManager.Settings = new global::PelteMex.LWData.UserSettings(settings);
+			if (!global::PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
+				global::PelteMex.Atom.Render.AtomRendererFactory.Register<global::PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
 			var host = new Host(null);
-			var window = new PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
+			var window = new global::PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
 			host.MainWindow = window;
 			window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
-			var page = new PelteMex.Atom.Page(window) { Name = "board" };
+			var page = new global::PelteMex.Atom.Page(window) { Name = "board" };
 			page.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
 			var pressed = new System.Collections.Generic.List<string>();
 			foreach (var (name, x) in new[] { ("yes", 100), ("no", 500) })
 			{
-				var button = new PelteMex.Atom.Button(window) { Name = name, Text = name };
+				var button = new global::PelteMex.Atom.Button(window) { Name = name, Text = name };
 				button.BoundingBox = new System.Drawing.Rectangle(x, 100, 200, 100);
-				button.OnButtonSelect += (s, e) => pressed.Add(((PelteMex.Atom.Button)s).Name);
+				button.OnButtonSelect += (s, e) => pressed.Add(((global::PelteMex.Atom.Button)s).Name);
 				page.AddChild(button);
 			}
 			window.ChangePage(page, false);
-			var scanning = PelteMex.Atom.InputMethod.Factory(PelteMex.Atom.InputMethodType.Scanning, window, window);
+			var scanning = global::PelteMex.Atom.InputMethod.Factory(global::PelteMex.Atom.InputMethodType.Scanning, window, window);
 			host.Route(scanning);
 			scanning.Reset();
-			var input = new InputInterface(host, new KeyboardStateTracker(), new MouseStateTracker(), new PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
+			var input = new InputInterface(host, new KeyboardStateTracker(), new MouseStateTracker(), new global::PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
 
 			for (int i = 0; i < 2; i++)
 			{
-				input.SysButtonDown(PelteMex.Atom.SysButton.ScanSelect1);
-				input.SysButtonUp(PelteMex.Atom.SysButton.ScanSelect1);
+				input.SysButtonDown(global::PelteMex.Atom.SysButton.ScanSelect1);
+				input.SysButtonUp(global::PelteMex.Atom.SysButton.ScanSelect1);
 			}
-			input.SysButtonDown(PelteMex.Atom.SysButton.ScanSelect2);
-			input.SysButtonUp(PelteMex.Atom.SysButton.ScanSelect2);
+			input.SysButtonDown(global::PelteMex.Atom.SysButton.ScanSelect2);
+			input.SysButtonUp(global::PelteMex.Atom.SysButton.ScanSelect2);
 
 			Assert.Equal(new[] { "no" }, pressed);
 		}
@@ -190,7 +181,7 @@ namespace Embedded.Tests.PelteMexRubiconInput
 		{
 			var (input, page) = Wire();
 			var keys = new KeyboardStateTracker();
-			input = new InputInterface(new Host(page), keys, new MouseStateTracker(), new PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
+			input = new InputInterface(new Host(page), keys, new MouseStateTracker(), new global::PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
 
 			input.SuspendInput();
 			input.MouseDown(new MouseEvent { X = 1, Y = 1 });
@@ -217,7 +208,6 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			input.DragLeave(new MouseEvent { X = -1, Y = 4 }, symbol).Wait();
 			Assert.Equal(new[] { "drag enter 3,4", "drag leave" }, page.Seen);
 		}
-#endif
 
 #if INPUT_MANAGER
 		// Runs once Input/InputManager.cs and Input/IoC/InputModule.cs are in the build (they wait
@@ -226,26 +216,26 @@ namespace Embedded.Tests.PelteMexRubiconInput
 		public void TheContainerHandsOutTheOneInputManagerAndItsScanMenuReachesTheFrontEnd()
 		{
 			var builder = new Autofac.ContainerBuilder();
-			builder.RegisterModule(new PelteMex.Rubicon.Input.IoC.InputModule());
+			builder.RegisterModule(new global::PelteMex.Rubicon.Input.IoC.InputModule());
 			using var container = builder.Build();
 			var manager = container.Resolve<InputManager>();
 			Assert.Same(InputManagerFactory.Instance(), manager);
-			Assert.Same(manager, container.Resolve<PelteMex.Rubicon.IInputCommander>());
+			Assert.Same(manager, container.Resolve<global::PelteMex.Rubicon.IInputCommander>());
 
 			string shown = null;
-			var picked = new System.Collections.Generic.List<PelteMex.Atom.InputMethodScanning.ScanAction>();
+			var picked = new System.Collections.Generic.List<global::PelteMex.Atom.InputMethodScanning.ScanAction>();
 			manager.ShowScanMenu += (back, reset, cancel, x, y) => shown = $"{back} {reset} {cancel} {x},{y}";
 			var helper = new ScanningHelper(manager);
 			helper.OnScanAction += picked.Add;
-			manager.RegisterScanMenuItem(PelteMex.Atom.InputMethodScanning.ScanAction.Up, 0, 0, 50, 20, "menu-up", "Go back");
+			manager.RegisterScanMenuItem(global::PelteMex.Atom.InputMethodScanning.ScanAction.Up, 0, 0, 50, 20, "menu-up", "Go back");
 
-			var up = helper.GetMenuItem(PelteMex.Atom.InputMethodScanning.ScanAction.Up);
-			helper.ShowMenu(new System.Collections.Generic.List<PelteMex.Atom.InputMethodScanning.ScanMenuItem> { up }, 30, 40);
+			var up = helper.GetMenuItem(global::PelteMex.Atom.InputMethodScanning.ScanAction.Up);
+			helper.ShowMenu(new System.Collections.Generic.List<global::PelteMex.Atom.InputMethodScanning.ScanMenuItem> { up }, 30, 40);
 			manager.DoScanMenuBack();
 
 			Assert.Equal("Go back", up.SpeakingText);
 			Assert.Equal("True False False 30,40", shown);
-			Assert.Equal(new[] { PelteMex.Atom.InputMethodScanning.ScanAction.Up }, picked);
+			Assert.Equal(new[] { global::PelteMex.Atom.InputMethodScanning.ScanAction.Up }, picked);
 		}
 #endif
 	}

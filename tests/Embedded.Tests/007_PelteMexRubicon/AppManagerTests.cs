@@ -47,9 +47,6 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 			Assert.Equal(1500, settings.GetInteger("ScanningSpeedMSec", 0));
 		}
 
-#if APP_MANAGER
-		// Runs once AppManager/AppMngr.cs is in the build (it waits for the atom model, the data
-		// manager and the theme sets); then drop this #if.
 		private class Folders : global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.IFilePathService
 		{
 			private readonly string _root;
@@ -146,6 +143,5 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 				System.IO.Directory.Delete(root, true);
 			}
 		}
-#endif
 	}
 }

@@ -209,9 +209,6 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			Assert.Equal(new[] { "drag enter 3,4", "drag leave" }, page.Seen);
 		}
 
-#if INPUT_MANAGER
-		// Runs once Input/InputManager.cs and Input/IoC/InputModule.cs are in the build (they wait
-		// for the atom model's screen model and scanning); then drop this #if.
 		[Fact]
 		public void TheContainerHandsOutTheOneInputManagerAndItsScanMenuReachesTheFrontEnd()
 		{
@@ -237,6 +234,5 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			Assert.Equal("True False False 30,40", shown);
 			Assert.Equal(new[] { global::PelteMex.Atom.InputMethodScanning.ScanAction.Up }, picked);
 		}
-#endif
 	}
 }

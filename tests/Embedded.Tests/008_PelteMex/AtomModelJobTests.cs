@@ -145,6 +145,8 @@ namespace Embedded.Tests.PelteMexAtoms
 		public bool? CustomIntersectsWithScreenRect(Rectangle rect) => null;
 	}
 
+	// Sets the data manager's shared settings, like the other engine-static tests.
+	[Collection("EngineStatics")]
 	public class AtomModelJobTests
 	{
 		static AtomModelJobTests()

@@ -13,6 +13,8 @@ using SearchResultType = PelteMex.LWData.SearchResultType;
 
 namespace Embedded.Tests.PelteMexProjects
 {
+	// Sets the data manager's shared settings, like the other engine-static tests.
+	[Collection("EngineStatics")]
 	public class SymbolSearchTests : IDisposable
 	{
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "symbols-" + Guid.NewGuid().ToString("N"));

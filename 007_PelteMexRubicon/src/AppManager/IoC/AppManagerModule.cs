@@ -116,6 +116,8 @@ namespace PelteMex.Rubicon.AppManager.IoC
                     .SingleInstance();
             }
 
+            builder.RegisterType<SymbolDownloadService>().AsSelf().SingleInstance();
+
             // Runs once the container is built. TryResolve makes each service optional, and a
             // missing one is simply skipped.
             builder.RegisterBuildCallback(container =>

@@ -86,7 +86,8 @@ namespace PelteMex.Atom
 		AutoCenter,
 		AutoGrid,
 		AutoCircular,
-		Grid
+		Grid,
+		Sequencer
 	}
 
 	public enum AtomArrangeType
@@ -409,7 +410,7 @@ namespace PelteMex.Atom
         RunTime = 65536,
         RubiconEditing = 131072,
 
-        // Atoms with this capability show their design selection frame inside their own box.
+        // Atoms with this capability can be picked out in design mode.
         IsDesignSelectable = 262144,
 
         /// <summary>

@@ -262,9 +262,9 @@ namespace PelteMex.Rubicon.Media
 
                 var fileID = pb[snIdx].TextValue;
                 var request =_mediaServiceManager.BuildUri(fileID);
-                // The sound gets the callback here, but a later item overrides it through
-                // SetCallback below. isAsync is not read.
-                var soundItem = new URIRequestSoundItem(request, PlaybackService, finishedCallback);
+                // Only the last item gets the callback, through SetCallback below. isAsync is not
+                // read.
+                var soundItem = new URIRequestSoundItem(request, PlaybackService, null);
                 Enqueue(soundItem);
                 lastEnqueued = soundItem;
 

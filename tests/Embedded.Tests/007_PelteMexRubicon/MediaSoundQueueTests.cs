@@ -39,11 +39,11 @@ namespace Embedded.Tests.PelteMexRubiconMedia
 				_requests.Add(request);
 		}
 
-		private class Callback : IRubiconCallback
+		private class HostCallback : IRubiconCallback
 		{
 			public Func<object, Task<object>> Callback { get; set; }
 		}
-		public IRubiconCallback Create<T>(Action<T> action) => new Callback { Callback = o => { action((T)o); return Task.FromResult<object>(null); } };
+		public IRubiconCallback Create<T>(Action<T> action) => new HostCallback { Callback = o => { action((T)o); return Task.FromResult<object>(null); } };
 		public IRubiconCallback Create(Func<Task> action) => throw new NotSupportedException();
 		public IRubiconCallback Create<TReturn>(Func<TReturn> action) => throw new NotSupportedException();
 		public IRubiconCallback Create<TReturn>(Func<Task<TReturn>> action) => throw new NotSupportedException();

@@ -46,7 +46,8 @@ namespace Embedded.Tests.PelteMexRubiconScripts
 		[Fact]
 		public void NestedActionsBecomeBlocksAndComeBackAsTheSameScript()
 		{
-			var node = _evaluator.EvaluateExpression("SetLabel(Join(\"a \\\"b\\\"\", name), 2.5)");
+			var node = _evaluator.EvaluateExpression("SetLabel(Join(\"a ~\"b~\"\", name), 2.5)");
+			Assert.True(node != null, _evaluator.Error);
 
 			var block = (ActionBlock)_converter.ToScriptBlock(node);
 			var back = _converter.ToScript(_converter.ToAstNode(block));
@@ -59,7 +60,7 @@ namespace Embedded.Tests.PelteMexRubiconScripts
 			Assert.Equal("name", ((VariableBlock)join.Params[1].Value).Value);
 			Assert.Equal(RubiconValueType.String, ((VariableBlock)join.Params[1].Value).ValueType);
 			Assert.Equal(RubiconValueType.Number, ((LiteralBlock)block.Params[1].Value).ValueType);
-			Assert.Equal("SetLabel(Join(\"a \\\"b\\\"\", name), 2.5)", back);
+			Assert.Equal("SetLabel(Join(\"a ~\"b~\"\", name), 2.5)", back);
 		}
 
 		[Fact]

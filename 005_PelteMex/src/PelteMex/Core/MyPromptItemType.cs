@@ -9,7 +9,7 @@ namespace PelteMex.Core
         Bookmark,
         Phonemes,
         SoundFile,
-        Sound,
+        Sound = SoundFile,
         Silence,
         Voice,
         Volume,

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using PelteMex.Rubicon.Printing;
 using Xunit;
 
@@ -10,12 +11,14 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 		private static AtomSizeInfo Page(float width, float height) =>
 			new AtomSizeInfo { AtomId = "p1", Width = width, Height = height };
 
+		// The host's print dialog asks the page print manager where each page lands on the paper.
 		[Fact]
-		public void FitScalesAWidePageOntoTurnedPaperAndCentresIt()
+		public async Task FitScalesAWidePageOntoTurnedPaperAndCentresIt()
 		{
 			var options = new PagePrintOptions { PaperSize = Letter, Scaling = PrintPageScaling.Fit, Orientation = PageOrientation.PerPage };
+			var manager = new PagePrintManager(null, null, null, null);
 
-			var size = PrintPageSizeInfo.Create(Page(1024, 768), options);
+			var size = Assert.Single(await manager.GetPageOutputSizes(new[] { Page(1024, 768) }, options));
 
 			Assert.True(size.Landscape);
 			Assert.Equal(792f / 1024f, size.Scale, 4);

@@ -210,9 +210,30 @@ namespace Brevity
             }
         }
 
-        public IEnumerator<TstDictionaryEntry> GetEnumerator()
+        public bool ContainsKey(string key)
         {
-            return Walk(_root).GetEnumerator();
+            TstDictionaryEntry node = Find(key);
+            return node != null && node.IsKey;
+        }
+
+        public void Add(string key, object value)
+        {
+            FindOrAdd(key, value, false);
+        }
+
+        public void Clear()
+        {
+            _root = null;
+        }
+
+        public TstDictionaryEnumerator GetEnumerator()
+        {
+            return new TstDictionaryEnumerator(Walk(_root));
+        }
+
+        IEnumerator<TstDictionaryEntry> IEnumerable<TstDictionaryEntry>.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

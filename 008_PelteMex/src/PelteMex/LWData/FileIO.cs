@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Text;
+using Brevity;
 using PelteMex.Core;
 
 namespace PelteMex.LWData {

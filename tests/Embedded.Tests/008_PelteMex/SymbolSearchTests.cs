@@ -13,6 +13,7 @@ using SearchResultType = PelteMex.LWData.SearchResultType;
 
 namespace Embedded.Tests.PelteMexProjects
 {
+	[Collection("Lexicon models")]
 	public class SymbolSearchTests : IDisposable
 	{
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "symbols-" + Guid.NewGuid().ToString("N"));

@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Embedded.Tests.Brevity
 {
+	/// <summary>The lexicon keeps some state for the whole process, so models are not built side by side.</summary>
+	[Collection("Lexicon models")]
 	public class LexiconTests
 	{
 		private static string DataFolder([CallerFilePath] string sourcePath = "") =>

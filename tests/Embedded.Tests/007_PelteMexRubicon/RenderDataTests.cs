@@ -6,6 +6,7 @@ using PelteMex.Atom.Render;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Drawing.CoordinateConversion;
+using PelteMex.Rubicon.Drawing.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Rubicon.RubiconThemes;
 using Xunit;
@@ -100,6 +101,32 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			Assert.Equal(page.ClientRect.Y + 100 - 20, Round(onPage).Y);
 			Assert.Equal(Round(onPage), Round(CoordinateConverter.ScreenToPageF(onScreen, page)));
 			Assert.Equal(Round(new RectangleF(onScreen.X - page.ScreenRect.X, onScreen.Y - page.ScreenRect.Y, 40, 80)), Round(onPage));
+		}
+
+		[Fact]
+		public void AThumbnailHoldsThePageAndItsButtonsAtTheThumbnailsScale()
+		{
+			var host = new HeadlessHost();
+			var window = new MainWindow(new BareAppMngr(), null, host, new AtomDC(null));
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var button = new Button(window) { Name = "one" };
+			page.AddChild(button);
+			button.BoundingBox = new Rectangle(10, 10, 100, 50);
+			var theme = new BmsDfltTheme(null);
+			page.ThemePropHelper.Theme = theme;
+			button.ThemePropHelper.Theme = theme;
+			window.ChangePage(page, false);
+
+			var thumbnail = new RenderDataGenerator(null).GetRenderData(page, 0.25f, null);
+
+			var pageData = Assert.Single(thumbnail, r => r.AtomId == page.UniqueId);
+			Assert.Equal(0.25f, pageData.Scale.X);
+			Assert.Single(thumbnail, r => r.AtomId == button.UniqueId);
+			// The page is put back as it was.
+			Assert.Equal(new PointF(1, 1), page.Scale);
 		}
 
 		private static RectangleF Round(RectangleF rect)

@@ -70,10 +70,10 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 				}
 				renderData.Shapes = _atom.TextContent.Draw(
 					dc: dc,
-					left: localRect.X,
-					top: localRect.Y,
-					firstLine: _atom.StartLine,
-					lastLine: _atom.EndLine,
+					x: localRect.X,
+					y: localRect.Y,
+					startLine: _atom.StartLine,
+					endLine: _atom.EndLine,
 					highlights: _atom.Highlights?.ToList());
 			}
 

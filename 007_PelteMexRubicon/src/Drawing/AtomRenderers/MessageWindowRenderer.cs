@@ -118,7 +118,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 			{
 				// Only single-line ranges (top equals bottom) get a squiggle; ranges wrapping
 				// across lines are skipped.
-				if (misspelling.GetXYs(_atom, ref x, ref y, ref right, ref botY) && y == botY)
+				if (misspelling.GetXYs(_atom, out x, out y, out right, out botY) && y == botY)
 				{
 					var pen = new Pen(Color.Red, 1);
 

@@ -56,7 +56,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 
             // Themes that draw without parts already painted the page in the tab control's single
             // pass, so only part-based themes add a TABSEL background here.
-            if (helper.SubClassId.SubClass.UsesPartsToDraw)
+            if (!(helper.SubClassId.SubClass is ThemedTabControl themedTabControl) || themedTabControl.UsesPartsToDraw)
             {
                 renderData.Background = ThemePropHelperRenderer.DrawPart(helper, (int)ThemedTabControl.Parts.TABSEL, _atom.LocalRect,
                     !_atom.Enabled ? ControlState.csDisabled : ControlState.csNormal);

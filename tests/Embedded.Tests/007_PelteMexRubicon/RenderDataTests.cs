@@ -8,6 +8,8 @@ using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Drawing.CoordinateConversion;
 using PelteMex.Rubicon.Drawing.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
+using PelteMex.Rubicon.Drawing.Text;
+using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.RubiconThemes;
 using Xunit;
 using Atom = PelteMex.Atom.Atom;
@@ -25,8 +27,20 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			}
 		}
 
+		// Text as the host measures it: every character as wide as half the font is high.
+		private class FixedWidthText : ITextMeasurementService
+		{
+			public TextMeasurement MeasureText(TextMeasureRequest request) =>
+				new TextMeasurement(request.Font.Size, request.Text.Length * request.Font.Size / 2, request.Font.Size * 0.8f, request.Font.Size * 0.2f);
+			public int SplitAt(TextSplitRequest request) => (int)(request.MaxWidth * 2 / request.Font.Size);
+			public int SplitAtExact(TextSplitRequest request) => SplitAt(request);
+		}
+
 		static RenderDataTests()
 		{
+			TextRendering.Register(new FixedWidthText());
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Label)))
+				AtomRendererFactory.Register(typeof(Label), typeof(LabelRenderData).Assembly.GetType("PelteMex.Rubicon.Drawing.AtomRenderers.LabelRenderer"));
 			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(MainWindow)))
 				AtomRendererFactory.Register<MainWindow, MainWindowRenderer>();
 			AtomRendererFactory.Register<BoardPage, PageRenderer>();
@@ -46,12 +60,15 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			page.BoundingBox = new Rectangle(0, 0, 800, 600);
 			var left = new Button(window) { Name = "left", Text = "left" };
 			var right = new Button(window) { Name = "right", Text = "right" };
+			var caption = new Label(window) { Name = "caption", Text = "hello" };
 			page.AddChild(left);
 			page.AddChild(right);
+			page.AddChild(caption);
+			caption.BoundingBox = new Rectangle(10, 200, 200, 40);
 			left.BoundingBox = new Rectangle(10, 10, 100, 50);
 			right.BoundingBox = new Rectangle(300, 10, 100, 50);
 			var theme = new BmsDfltTheme(null);
-			foreach (Atom atom in new Atom[] { window, page, left, right })
+			foreach (Atom atom in new Atom[] { window, page, left, right, caption })
 				if (atom.ThemePropHelper != null) atom.ThemePropHelper.Theme = theme;
 			window.ChangePage(page, false);
 
@@ -66,6 +83,9 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			// In the page's own space: its client area starts inside its border.
 			Assert.Equal(new Rectangle(300 + page.ClientRect.X, 10 + page.ClientRect.Y, 100, 50), (Rectangle)buttons[1].Rect);
 			Assert.Contains(all, r => r.AtomId == page.UniqueId);
+			var label = Assert.IsType<LabelRenderData>(Assert.Single(all, r => r.AtomId == caption.UniqueId));
+			Assert.True(label.ZOrder > buttons[1].ZOrder);
+			Assert.Equal("hello", string.Concat(label.Shapes.OfType<TextDrawShape>().Select(t => t.Text)));
 			var background = ((ButtonRenderData)buttons[1]).Background;
 			var fill = background.Select(b => (b as PathDrawShape)?.Fill ?? (b as RectDrawShape)?.Fill).First(f => f != null);
 			Assert.Equal(right.ThemePropHelper.GetBgColor(null).ToArgb(), fill.Color.ToArgb());
@@ -75,7 +95,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			var update = dc.GetRenderUpdates();
 
 			Assert.Contains(update, r => r.AtomId == right.UniqueId);
-			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId);
+			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId || r.AtomId == caption.UniqueId);
 		}
 		[Fact]
 		public void CoordinatesFollowAButtonsScaleAndRotation()

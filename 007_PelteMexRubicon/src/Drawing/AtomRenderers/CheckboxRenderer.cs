@@ -1,4 +1,5 @@
 using PelteMex.Atom;
+using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.AtomRenderers.Helpers;
 using PelteMex.Rubicon.Themes;
@@ -69,7 +70,9 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 				}
 				else
 				{
-					renderData.Image = SmartSymAtomHelper.GetImageDrawShape(_atom, dc);
+					// The check box's own symbol is sent whole, and only when the front end lacks it.
+					bool changed = !dc.HasBeenRendered(_atom);
+					renderData.Image = new ImageDrawShape { ImageChanged = changed, ImageSrc = changed ? _atom.SymbolRef.CurBitmap : null, Rect = _atom.SymImageRect };
 				}
             }
 

@@ -238,7 +238,8 @@ namespace PelteMex.Atom
 		Default,
 		Custom,
 		PassThrough,
-		AlwaysScan
+		AlwaysScan,
+		Scan = Custom,
 	}
 
 	/// <summary>

@@ -1,5 +1,10 @@
 using System.Drawing;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using PelteMex.AppManager;
+using PelteMex.Rubicon.AppManager;
+using PelteMex.Rubicon.Drawing.Commands;
 using Embedded.Tests.PelteMexAtoms;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
@@ -147,6 +152,73 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			Assert.Single(thumbnail, r => r.AtomId == button.UniqueId);
 			// The page is put back as it was.
 			Assert.Equal(new PointF(1, 1), page.Scale);
+		}
+
+		// The window's host as the front end's side sees it: a render surface and nothing more.
+		private class SurfaceHost : MainWindowHostBase
+		{
+			public SurfaceHost() : base(null)
+			{
+				MainDC = new AtomDC(null);
+			}
+
+			public override PageLayout GetPageLayout(DesignManager designManager) => null;
+		}
+
+		// Events as the front end receives them, kept in the order raised.
+		private class RecordedEvents : IRubiconEventFactory
+		{
+			public readonly List<object> Raised = new List<object>();
+			public IRubiconEvent<T> Create<T>() where T : class => new Recorder<T>(Raised);
+
+			private class Recorder<T> : IRubiconEvent<T>
+			{
+				private readonly List<object> _raised;
+				public Recorder(List<object> raised) => _raised = raised;
+				public Task RaiseAsync(T param) { _raised.Add(param); return Task.CompletedTask; }
+				public void RaiseSync(T param) => _raised.Add(param);
+			}
+		}
+
+		[Fact]
+		public void TheFrontEndGetsRedrawRequestsHoverCommandsAndOnlyTheChangedAtoms()
+		{
+			var events = new RecordedEvents();
+			RubiconEventBuilder.SetInstance(events);
+			var host = new SurfaceHost();
+			var window = new MainWindow(new BareAppMngr(), null, host, host.MainDC);
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var left = new Button(window) { Name = "left" };
+			var right = new Button(window) { Name = "right" };
+			page.AddChild(left);
+			page.AddChild(right);
+			left.BoundingBox = new Rectangle(10, 10, 100, 50);
+			right.BoundingBox = new Rectangle(300, 10, 100, 50);
+			var theme = new BmsDfltTheme(null);
+			foreach (Atom atom in new Atom[] { page, left, right })
+				atom.ThemePropHelper.Theme = theme;
+			window.ChangePage(page, false);
+			var surface = new ActivityDrawingSurfaceInterface(host);
+			surface.OnMainWindowCreated();
+
+			var first = surface.GetAtomsToRender(false);
+			surface.RenderingComplete(0);
+			Assert.Contains(first, r => r.AtomId == left.UniqueId);
+
+			events.Raised.Clear();
+			right.Invalidate();
+			var redraw = Assert.IsType<AtomRendererCommandEvent>(Assert.Single(events.Raised));
+			Assert.Equal(RendererCommandOptions.Draw, redraw.Options);
+			var update = surface.GetAtomsToRender(true);
+			Assert.Contains(update, r => r.AtomId == right.UniqueId);
+			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId);
+
+			surface.SendCommandAsync(new SetHoverAtomCommand(left.UniqueId, SelectionFrameStyle.Ghost));
+			var hover = Assert.IsType<SetHoverAtomCommand>(((AtomRendererCommandEvent)events.Raised.Last()).Command);
+			Assert.Equal(new[] { left.UniqueId }, hover.GetAffectedAtomsIds());
 		}
 
 		private static RectangleF Round(RectangleF rect)

@@ -1,11 +1,75 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Threading.Tasks;
+using Embedded.Tests.PelteMexAtoms;
+using PelteMex.Atom;
+using PelteMex.Atom.Render;
+using PelteMex.Rubicon.Atoms;
+using PelteMex.Rubicon.Drawing;
+using PelteMex.Rubicon.Drawing.AtomRenderers;
+using PelteMex.Rubicon.Drawing.RenderData;
 using PelteMex.Rubicon.Printing;
+using PelteMex.Rubicon.RubiconThemes;
 using Xunit;
+using Atom = PelteMex.Atom.Atom;
 
 namespace Embedded.Tests.PelteMexRubiconPrinting
 {
+	[Collection("AtomModelJobs")]
 	public class PrintTests
 	{
+		private class PrintedPage : Page
+		{
+			public PrintedPage(MainWindow window) : base(window)
+			{
+			}
+		}
+
+		// The open activity's atoms by id, as the container hands them to the print manager.
+		private class Atoms : Dictionary<string, Atom>, IAtomLookup
+		{
+			public Atom FindAtomById(string atomId) => TryGetValue(atomId, out var atom) ? atom : null;
+		}
+
+		static PrintTests()
+		{
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(MainWindow)))
+				AtomRendererFactory.Register<MainWindow, MainWindowRenderer>();
+			AtomRendererFactory.Register<PrintedPage, PageRenderer>();
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Button)))
+				AtomRendererFactory.Register<Button, ButtonRenderer>();
+		}
+
+		[Fact]
+		public void APageIsPrintedFittedToThePaperWithItsAtomsRenderedAtThatScale()
+		{
+			var host = new HeadlessHost();
+			var window = new MainWindow(new BareAppMngr(), null, host, new AtomDC(null));
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 1600, 1200);
+			var page = new PrintedPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 1600, 1200);
+			var button = new Button(window) { Name = "go" };
+			page.AddChild(button);
+			button.BoundingBox = new Rectangle(100, 100, 200, 100);
+			var theme = new BmsDfltTheme(null);
+			foreach (var atom in new Atom[] { window, page, button })
+				if (atom.ThemePropHelper != null) atom.ThemePropHelper.Theme = theme;
+			var manager = new PagePrintManager(null, host, new AtomPrintDataGenerator(new RenderDataGenerator(null)),
+				new Atoms { [page.UniqueId] = page });
+			var options = new PagePrintOptions { PaperSize = Letter, Scaling = PrintPageScaling.Fit, Orientation = PageOrientation.Landscape };
+
+			PrintPageRenderData printed;
+			using (var generator = manager.GetPrintDataGenerator(options))
+				printed = generator.PrintPage(page.UniqueId);
+
+			Assert.Equal(0.495f, printed.Size.Scale, 3);
+			Assert.Equal(0.495f, printed.RenderData.Single(r => r.AtomId == page.UniqueId).Scale.X, 3);
+			Assert.Contains(printed.RenderData, r => r.AtomId == button.UniqueId);
+			Assert.Equal(new Size(1600, 1200), page.Size);
+		}
+
 		private static readonly PrintSize Letter = new PrintSize { Width = 612, Height = 792 };
 
 		private static AtomSizeInfo Page(float width, float height) =>

@@ -16,7 +16,7 @@ namespace PelteMex.Rubicon.Images
     {
         private readonly IThumbnailGeneratorService _thumbnailGeneratorService;
         private readonly IRenderDataGenerator _renderDataGenerator;
-        private const int ThumbnailSize = 512;
+        private const float ThumbnailSize = 512;
 
         public ThumbnailGenerator(
             IThumbnailGeneratorService thumbnailGeneratorService,

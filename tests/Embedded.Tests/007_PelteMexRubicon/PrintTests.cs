@@ -8,8 +8,11 @@ using PelteMex.Atom.Render;
 using PelteMex.Rubicon.Atoms;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers;
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.RenderData;
+using PelteMex.Rubicon.Images;
 using PelteMex.Rubicon.Printing;
+using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.RubiconThemes;
 using Xunit;
 using Atom = PelteMex.Atom.Atom;
@@ -41,8 +44,7 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 				AtomRendererFactory.Register<Button, ButtonRenderer>();
 		}
 
-		[Fact]
-		public void APageIsPrintedFittedToThePaperWithItsAtomsRenderedAtThatScale()
+		private static (HeadlessHost host, PrintedPage page, Button button) Board()
 		{
 			var host = new HeadlessHost();
 			var window = new MainWindow(new BareAppMngr(), null, host, new AtomDC(null));
@@ -56,6 +58,39 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 			var theme = new BmsDfltTheme(null);
 			foreach (var atom in new Atom[] { window, page, button })
 				if (atom.ThemePropHelper != null) atom.ThemePropHelper.Theme = theme;
+			return (host, page, button);
+		}
+
+		// The host's image service: it keeps what it was asked to draw.
+		private class ImageService : IThumbnailGeneratorService
+		{
+			public List<AtomRenderData> Drawn;
+			public AtomSizeF Size;
+			public byte[] GenerateThumbnail(IEnumerable<AtomRenderData> update, AtomSizeF size, bool useJpegCompression)
+			{
+				Drawn = update.ToList();
+				Size = size;
+				return new byte[] { 1 };
+			}
+		}
+
+		[Fact]
+		public void APageThumbnailFitsInside512WithItsAtomsDrawnAtThatScale()
+		{
+			var (_, page, button) = Board();
+			var images = new ImageService();
+
+			new ThumbnailGenerator(images, new RenderDataGenerator(null)).GenerateThumbnail(page, false);
+
+			Assert.Equal((512f, 384f), (images.Size.Width, images.Size.Height));
+			Assert.Equal(0.32f, images.Drawn.Single(r => r.AtomId == page.UniqueId).Scale.X, 3);
+			Assert.Contains(images.Drawn, r => r.AtomId == button.UniqueId);
+		}
+
+		[Fact]
+		public void APageIsPrintedFittedToThePaperWithItsAtomsRenderedAtThatScale()
+		{
+			var (host, page, button) = Board();
 			var manager = new PagePrintManager(null, host, new AtomPrintDataGenerator(new RenderDataGenerator(null)),
 				new Atoms { [page.UniqueId] = page });
 			var options = new PagePrintOptions { PaperSize = Letter, Scaling = PrintPageScaling.Fit, Orientation = PageOrientation.Landscape };

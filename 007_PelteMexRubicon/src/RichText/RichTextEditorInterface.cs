@@ -6,7 +6,6 @@ using Common.NetStandard;
 using PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.Rubicon.AppManager;
-using PelteMex.Rubicon.AppManager.MainWindowWrapper;
 using PelteMex.Rubicon.Atoms;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Input;

@@ -22,8 +22,11 @@ namespace Embedded.Tests.PelteMexRubiconMedia
 		public MediaSoundQueueTests()
 		{
 			RubiconCallbackBuilder.SetInstance(this);
+			// The queue's timer runs its ticks through the context current at construction.
+			var previous = SynchronizationContext.Current;
 			SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
 			_sounds = new SoundManager(this, this, null, _speech);
+			SynchronizationContext.SetSynchronizationContext(previous);
 		}
 
 		public ISoundManager SoundManager => _sounds;

@@ -1,12 +1,20 @@
 using System.Drawing;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using PelteMex.AppManager;
+using PelteMex.Rubicon.AppManager;
+using PelteMex.Rubicon.Drawing.Commands;
 using Embedded.Tests.PelteMexAtoms;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.Rubicon.Drawing;
 using PelteMex.Rubicon.Drawing.AtomRenderers;
 using PelteMex.Rubicon.Drawing.CoordinateConversion;
+using PelteMex.Rubicon.Drawing.RenderData;
 using PelteMex.Rubicon.Drawing.Shapes;
+using PelteMex.Rubicon.Drawing.Text;
+using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.RubiconThemes;
 using Xunit;
 using Atom = PelteMex.Atom.Atom;
@@ -24,8 +32,20 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			}
 		}
 
+		// Text as the host measures it: every character as wide as half the font is high.
+		private class FixedWidthText : ITextMeasurementService
+		{
+			public TextMeasurement MeasureText(TextMeasureRequest request) =>
+				new TextMeasurement(request.Font.Size, request.Text.Length * request.Font.Size / 2, request.Font.Size * 0.8f, request.Font.Size * 0.2f);
+			public int SplitAt(TextSplitRequest request) => (int)(request.MaxWidth * 2 / request.Font.Size);
+			public int SplitAtExact(TextSplitRequest request) => SplitAt(request);
+		}
+
 		static RenderDataTests()
 		{
+			TextRendering.Register(new FixedWidthText());
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Label)))
+				AtomRendererFactory.Register(typeof(Label), typeof(LabelRenderData).Assembly.GetType("PelteMex.Rubicon.Drawing.AtomRenderers.LabelRenderer"));
 			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(MainWindow)))
 				AtomRendererFactory.Register<MainWindow, MainWindowRenderer>();
 			AtomRendererFactory.Register<BoardPage, PageRenderer>();
@@ -45,12 +65,15 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			page.BoundingBox = new Rectangle(0, 0, 800, 600);
 			var left = new Button(window) { Name = "left", Text = "left" };
 			var right = new Button(window) { Name = "right", Text = "right" };
+			var caption = new Label(window) { Name = "caption", Text = "hello" };
 			page.AddChild(left);
 			page.AddChild(right);
+			page.AddChild(caption);
+			caption.BoundingBox = new Rectangle(10, 200, 200, 40);
 			left.BoundingBox = new Rectangle(10, 10, 100, 50);
 			right.BoundingBox = new Rectangle(300, 10, 100, 50);
 			var theme = new BmsDfltTheme(null);
-			foreach (Atom atom in new Atom[] { window, page, left, right })
+			foreach (Atom atom in new Atom[] { window, page, left, right, caption })
 				if (atom.ThemePropHelper != null) atom.ThemePropHelper.Theme = theme;
 			window.ChangePage(page, false);
 
@@ -65,6 +88,9 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			// In the page's own space: its client area starts inside its border.
 			Assert.Equal(new Rectangle(300 + page.ClientRect.X, 10 + page.ClientRect.Y, 100, 50), (Rectangle)buttons[1].Rect);
 			Assert.Contains(all, r => r.AtomId == page.UniqueId);
+			var label = Assert.IsType<LabelRenderData>(Assert.Single(all, r => r.AtomId == caption.UniqueId));
+			Assert.True(label.ZOrder > buttons[1].ZOrder);
+			Assert.Equal("hello", string.Concat(label.Shapes.OfType<TextDrawShape>().Select(t => t.Text)));
 			var background = ((ButtonRenderData)buttons[1]).Background;
 			var fill = background.Select(b => (b as PathDrawShape)?.Fill ?? (b as RectDrawShape)?.Fill).First(f => f != null);
 			Assert.Equal(right.ThemePropHelper.GetBgColor(null).ToArgb(), fill.Color.ToArgb());
@@ -74,7 +100,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			var update = dc.GetRenderUpdates();
 
 			Assert.Contains(update, r => r.AtomId == right.UniqueId);
-			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId);
+			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId || r.AtomId == caption.UniqueId);
 		}
 		[Fact]
 		public void CoordinatesFollowAButtonsScaleAndRotation()
@@ -100,6 +126,99 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			Assert.Equal(page.ClientRect.Y + 100 - 20, Round(onPage).Y);
 			Assert.Equal(Round(onPage), Round(CoordinateConverter.ScreenToPageF(onScreen, page)));
 			Assert.Equal(Round(new RectangleF(onScreen.X - page.ScreenRect.X, onScreen.Y - page.ScreenRect.Y, 40, 80)), Round(onPage));
+		}
+
+		[Fact]
+		public void AThumbnailHoldsThePageAndItsButtonsAtTheThumbnailsScale()
+		{
+			var host = new HeadlessHost();
+			var window = new MainWindow(new BareAppMngr(), null, host, new AtomDC(null));
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var button = new Button(window) { Name = "one" };
+			page.AddChild(button);
+			button.BoundingBox = new Rectangle(10, 10, 100, 50);
+			var theme = new BmsDfltTheme(null);
+			page.ThemePropHelper.Theme = theme;
+			button.ThemePropHelper.Theme = theme;
+			window.ChangePage(page, false);
+
+			var thumbnail = new RenderDataGenerator(null).GetRenderData(page, 0.25f, null);
+
+			var pageData = Assert.Single(thumbnail, r => r.AtomId == page.UniqueId);
+			Assert.Equal(0.25f, pageData.Scale.X);
+			Assert.Single(thumbnail, r => r.AtomId == button.UniqueId);
+			// The page is put back as it was.
+			Assert.Equal(new PointF(1, 1), page.Scale);
+		}
+
+		// The window's host as the front end's side sees it: a render surface and nothing more.
+		private class SurfaceHost : MainWindowHostBase
+		{
+			public SurfaceHost() : base(null)
+			{
+				MainDC = new AtomDC(null);
+			}
+
+			public override PageLayout GetPageLayout(DesignManager designManager) => null;
+		}
+
+		// Events as the front end receives them, kept in the order raised.
+		private class RecordedEvents : IRubiconEventFactory
+		{
+			public readonly List<object> Raised = new List<object>();
+			public IRubiconEvent<T> Create<T>() where T : class => new Recorder<T>(Raised);
+
+			private class Recorder<T> : IRubiconEvent<T>
+			{
+				private readonly List<object> _raised;
+				public Recorder(List<object> raised) => _raised = raised;
+				public Task RaiseAsync(T param) { _raised.Add(param); return Task.CompletedTask; }
+				public void RaiseSync(T param) => _raised.Add(param);
+			}
+		}
+
+		[Fact]
+		public void TheFrontEndGetsRedrawRequestsHoverCommandsAndOnlyTheChangedAtoms()
+		{
+			var events = new RecordedEvents();
+			RubiconEventBuilder.SetInstance(events);
+			var host = new SurfaceHost();
+			var window = new MainWindow(new BareAppMngr(), null, host, host.MainDC);
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var left = new Button(window) { Name = "left" };
+			var right = new Button(window) { Name = "right" };
+			page.AddChild(left);
+			page.AddChild(right);
+			left.BoundingBox = new Rectangle(10, 10, 100, 50);
+			right.BoundingBox = new Rectangle(300, 10, 100, 50);
+			var theme = new BmsDfltTheme(null);
+			foreach (Atom atom in new Atom[] { page, left, right })
+				atom.ThemePropHelper.Theme = theme;
+			window.ChangePage(page, false);
+			var surface = new ActivityDrawingSurfaceInterface(host);
+			surface.OnMainWindowCreated();
+
+			var first = surface.GetAtomsToRender(false);
+			surface.RenderingComplete(0);
+			Assert.Contains(first, r => r.AtomId == left.UniqueId);
+
+			events.Raised.Clear();
+			right.Invalidate();
+			var redraw = Assert.IsType<AtomRendererCommandEvent>(Assert.Single(events.Raised));
+			Assert.Equal(RendererCommandOptions.Draw, redraw.Options);
+			var update = surface.GetAtomsToRender(true);
+			Assert.Contains(update, r => r.AtomId == right.UniqueId);
+			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId);
+
+			surface.SendCommandAsync(new SetHoverAtomCommand(left.UniqueId, SelectionFrameStyle.Ghost));
+			var hover = Assert.IsType<SetHoverAtomCommand>(((AtomRendererCommandEvent)events.Raised.Last()).Command);
+			Assert.Equal(new[] { left.UniqueId }, hover.GetAffectedAtomsIds());
 		}
 
 		private static RectangleF Round(RectangleF rect)

@@ -1,7 +1,3 @@
-using PelteMex.AtlasCore.Client.Activities.Upgrade;
-using PelteMex.LWData.Activities;
-using PelteMex.LWData.Nonimpl;
-using PelteMex.LWData.Upgrade;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Rubicon;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using PelteMex.AtlasCore.Client.Activities.Upgrade;
-using PelteMex.LWData.Activities;
 using PelteMex.Rubicon.AppManager;
 
 namespace PelteMex.Rubicon.Activities

@@ -23,8 +23,6 @@ using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Input;
 using PelteMex.Rubicon.Input.DragHandlers;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.RubiconObject;
-using PelteMex.Rubicon.RubiconObject.Drawing;
 using PelteMex.Rubicon.RichText;
 using Microsoft.Extensions.Logging;
 using ProjectSys;
@@ -305,7 +303,7 @@ namespace PelteMex.Rubicon.Activities
 
         private ActivityContentType GetContentTypeFromProperties()
         {
-            return DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.Type]);
+            return DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.ContentType]);
         }
 
         /// <summary>
@@ -319,7 +317,7 @@ namespace PelteMex.Rubicon.Activities
             if (GetContentTypeFromProperties() != projectContentType)
             {
                 var rootProject = _projectContext.RootProject;
-                rootProject.Properties[ContentPropertyList.Type.Type] = projectContentType.ToString();
+                rootProject.Properties[ContentPropertyList.Type.ContentType] = projectContentType.ToString();
                 rootProject.Save();
             }
             return projectContentType;
@@ -710,7 +708,7 @@ namespace PelteMex.Rubicon.Activities
             var Out = new ActivityProperties()
             {
                 FileName = Path.GetFileName(_manager.FullPath),
-                Target = _manager.RootProject.Properties[ContentPropertyList.Type.ActivityTarget],
+                Target = _manager.RootProject.Properties[ContentPropertyList.Type.Target],
                 CreatedAt = (_manager.RootProject.Properties[ContentPropertyList.Type.CreatedAt].Length > 0 ? TryConvertDateTime(_manager.RootProject.Properties[ContentPropertyList.Type.CreatedAt]) : null),
                 CreatedBy = _manager.RootProject.Properties[ContentPropertyList.Type.CreatedBy],
                 CreatedWith = _manager.RootProject.Properties[ContentPropertyList.Type.CreatedWith],
@@ -718,14 +716,14 @@ namespace PelteMex.Rubicon.Activities
                 ModifiedWith = _manager.RootProject.Properties[ContentPropertyList.Type.ModifiedWith],
                 Description = _manager.RootProject.Properties[ContentPropertyList.Type.Description],
                 DeveloperKey = _manager.RootProject.Properties[ContentPropertyList.Type.DeveloperKey],
-                Tags = _manager.RootProject.Properties[ContentPropertyList.Type.Keywords],
-                ProjectFileType = _manager.RootProject.Properties[ContentPropertyList.Type.ApplicationFileType],
+                Tags = _manager.RootProject.Properties[ContentPropertyList.Type.Tags],
+                ProjectFileType = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectFileType],
                 ProjectOpenAction = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenAction],
                 ProjectOpenActionWhen = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenActionWhen],
                 ProjectOpenPage = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOpenPage],
                 HelpText = _manager.RootProject.Properties[ContentPropertyList.Type.HelpText],
-                ProjectOwner = _manager.RootProject.Properties[ContentPropertyList.Type.ApplicationOwner],
-                ProjectSku = _manager.RootProject.Properties[ContentPropertyList.Type.ApplicationSku],
+                ProjectOwner = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOwner],
+                ProjectSku = _manager.RootProject.Properties[ContentPropertyList.Type.ProjectSku],
                 Version = _manager.RootProject.Properties[ContentPropertyList.Type.Version],
                 FromVersion = _manager.RootProject.Properties[ContentPropertyList.Type.FromVersion],
                 FromFile = _manager.RootProject.Properties[ContentPropertyList.Type.FromFile],
@@ -734,11 +732,11 @@ namespace PelteMex.Rubicon.Activities
                 ProductId = _manager.RootProject.Properties[ContentPropertyList.Type.ProductId],
                 HasCompletion = _manager.RootProject.Properties[ContentPropertyList.Type.HasCompletion].ToUpper() == "TRUE" ? true: false,
                 HasScore = _manager.RootProject.Properties[ContentPropertyList.Type.HasScore].ToUpper() == "TRUE" ? true : false,
-                HasPerfEvents = _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfevents].ToUpper() == "TRUE" ? true : false,
+                HasPerfEvents = _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfEvents].ToUpper() == "TRUE" ? true : false,
                 EmbedSymbols = _manager.RootProject.Properties[ContentPropertyList.Type.EmbedSymbols].ToUpper() == "TRUE" ? true : false,
                 SmallPageThumbnails = _manager.RootProject.Properties[ContentPropertyList.Type.SmallPageThumbnails].ToUpper() == "TRUE" ? true : false,
                 ThumbnailUrl = _manager.RootProject.LoadThumbnailRaw().ToImageDataUrl(),
-                ContentType = DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.Type]),
+                ContentType = DetermineActivityContentType(_manager.RootProject.Properties[ContentPropertyList.Type.ContentType]),
                 Categories = GetCategories(_manager.RootProject.Properties[ContentPropertyList.Type.Categories])
             };
 
@@ -753,7 +751,7 @@ namespace PelteMex.Rubicon.Activities
             _logger.LogInformation("Saving properties");
             if (activityProperties.Target != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.ActivityTarget] = activityProperties.Target;
+                _manager.RootProject.Properties[ContentPropertyList.Type.Target] = activityProperties.Target;
             }
             if (activityProperties.CreatedAt != null)
             {
@@ -785,11 +783,11 @@ namespace PelteMex.Rubicon.Activities
             }
             if (activityProperties.Tags != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.Keywords] = activityProperties.Tags;
+                _manager.RootProject.Properties[ContentPropertyList.Type.Tags] = activityProperties.Tags;
             }
             if (activityProperties.ProjectFileType != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.ApplicationFileType] = activityProperties.ProjectFileType;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectFileType] = activityProperties.ProjectFileType;
             }
             if (activityProperties.ProjectOpenAction != null)
             {
@@ -809,11 +807,11 @@ namespace PelteMex.Rubicon.Activities
             }
             if (activityProperties.ProjectOwner != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.ApplicationOwner] = activityProperties.ProjectOwner;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectOwner] = activityProperties.ProjectOwner;
             }
             if (activityProperties.ProjectSku != null)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.ApplicationSku] = activityProperties.ProjectSku;
+                _manager.RootProject.Properties[ContentPropertyList.Type.ProjectSku] = activityProperties.ProjectSku;
             }
             if (activityProperties.Version != null)
             {
@@ -865,11 +863,11 @@ namespace PelteMex.Rubicon.Activities
             }
             if (activityProperties.HasPerfEvents)
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfevents] = "True";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfEvents] = "True";
             }
             else
             {
-                _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfevents] = "False";
+                _manager.RootProject.Properties[ContentPropertyList.Type.HasPerfEvents] = "False";
             }
             if (activityProperties.EmbedSymbols)
             {

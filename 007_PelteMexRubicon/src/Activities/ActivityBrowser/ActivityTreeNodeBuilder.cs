@@ -73,7 +73,7 @@ namespace PelteMex.Rubicon.Activities.ActivityBrowser
             {
                 switch (record)
                 {
-                    case MpsProject proj when !proj.HasSetupVariables():
+                    case MpsProject proj when !proj.HasSetupVariables(true):
                         return false;
                     case MpsPage proj when !proj.HasSetupVariables(false):
                         return false;

@@ -27,7 +27,7 @@ namespace PelteMex.Rubicon.Activities.Helpers
         public bool GetIsPerformanceEnabled(ContentPropertyList properties)
         {
             // Only the exact string "True" counts; "true", "1" or a missing value give false.
-            return Convert.ToBoolean(properties[ContentPropertyList.Type.IsPerformanceEnabled] == "True");
+            return Convert.ToBoolean(properties[ContentPropertyList.Type.HasPerfEvents] == "True");
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Common.NetStandard;
 using PelteMex.AppManager;
+using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Exceptions;
 using PelteMex.Rubicon.Rubicon;
 using ProjectSys;
@@ -56,7 +57,7 @@ namespace PelteMex.Rubicon.Activities.Helpers
         /// </summary>
         private MpsManager FindOpenActivity(string filename)
         {
-            return _appMngr.AppUI.OpenWindows.Select(f => f.ProjectManager)
+            return _appMngr.AppUI.OpenWindows.Select(f => (f as MainWindowHostBase)?.ProjectManager)
                 .FirstOrDefault(f => string.Equals(f?.FullPath, filename, StringComparison.CurrentCultureIgnoreCase));
         }
     }

@@ -25,10 +25,10 @@ namespace PelteMex.Rubicon.Activities.Helpers
         {
             // The name is made unique within the root project, and the new page goes after its
             // last page.
-            name = _projectContext.RootProject.GenerateUniqueName(name, false);
+            name = _projectContext.RootProject.GenerateUniqueName(name);
             var fP = _projectContext.RootProject.LastPage();
             var newPageInfo = new NewPageProps(_projectContext.RootProject, fP, name, new System.Drawing.Size(width, height));
-            return Page.NewPage(mainWindow, newPageInfo);
+            return Page.NewPage(mainWindow, newPageInfo, (Page)null);
         }
 
         public bool DeletePage(int pageId)
@@ -75,7 +75,7 @@ namespace PelteMex.Rubicon.Activities.Helpers
             // The copy goes into the same parent as the source, with a name unique within that
             // parent.
             var parentProject = _projectContext.GetProject(page.PageRecord.FirstParent.RecordID);
-            name = parentProject.GenerateUniqueName(name, false);
+            name = parentProject.GenerateUniqueName(name);
             var pageProps = new NewPageProps(parentProject, page.PageRecord, name, new System.Drawing.Size());
             return Page.NewPage(mainWindow, pageProps, page);
         }

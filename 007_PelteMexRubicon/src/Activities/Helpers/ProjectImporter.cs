@@ -38,7 +38,7 @@ namespace PelteMex.Rubicon.Activities.Helpers
             {
                 // With no page id, the first page of the source file is imported.
                 var page = (options.FromPageId == null)
-                    ? srcProj.Value.FindFirstPage()
+                    ? srcProj.Value.FindFirstPage(true)
                     : srcProj.Value.GetRecord(options.FromPageId.Value);
 
                 if (!(page is MpsPage pg))

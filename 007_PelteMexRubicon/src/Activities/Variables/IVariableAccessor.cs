@@ -1,5 +1,4 @@
 using DataManager;
-using PelteMex.Adk;
 using PelteMex.AseCore;
 using PelteMex.AseCore.Ast;
 using ProjectSys;

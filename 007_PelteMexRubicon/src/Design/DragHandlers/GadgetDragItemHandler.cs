@@ -31,7 +31,7 @@ namespace PelteMex.Rubicon.Design.DragHandlers
                 return false;
             }
 
-            // Every gadget drag event selects the gadget and attaches the provider. Only MouseDown
+            // Every gadget drag event selects the gadget and attaches the provider. Only Drop
             // switches the current tool.
             if (item.Type == "draggable/Gadget")
             {
@@ -39,7 +39,7 @@ namespace PelteMex.Rubicon.Design.DragHandlers
 
                 dataObjectHelper.AddData<IDesignToolProvider>(_toolProvider);
 
-                if (eventType == DragEventType.MouseDown)
+                if (eventType == DragEventType.Drop)
                 {
                     _designMode.CurrentTool = DesignToolType.Gadget;
                 }

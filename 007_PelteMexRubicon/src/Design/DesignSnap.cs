@@ -29,8 +29,8 @@ namespace PelteMex.Rubicon.Design
                     return snap * ((value + snap - 1) / snap);
                 case DesignSnapType.Nearest:
                 default:
-                    // Adds half a snap, then truncates, so 14 gives 10 and 15 gives 20.
-                    return snap * (int)(((double)value + snap / 2d) / snap);
+                    // Adds half a snap, then rounds down, so 14 gives 10 and 15 gives 20.
+                    return snap * (int)System.Math.Floor(((double)value + snap / 2d) / snap);
             }
         }
 

@@ -32,9 +32,12 @@ namespace DataManager
             get { return _records.Count; }
         }
 
+        /// <summary>
+        /// Null outside the folder's range, which the record walks stop on.
+        /// </summary>
         public DataRecord this[int index]
         {
-            get { return _records[index]; }
+            get { return index >= 0 && index < _records.Count ? _records[index] : null; }
         }
 
         /// <summary>

@@ -30,10 +30,10 @@ namespace PelteMex.TitanConverter
 			FileStream fs = new FileStream(sourcePath, FileMode.Open);
 
 			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-			int saveCodePage = ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage;
+			int saveCodePage = ZipStrings.CodePage;
 			try
 			{
-				ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 437;
+				ZipStrings.CodePage = 437;
 
 				ZipInputStream zis = new ZipInputStream(fs);
 				ZipEntry entry;
@@ -99,7 +99,7 @@ namespace PelteMex.TitanConverter
 
 				return commonFolderName;
 			}
-			finally { ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = saveCodePage; }
+			finally { ZipStrings.CodePage = saveCodePage; }
 		}
 
 		public static String GetPackageFolderName(String sourcePath)
@@ -189,10 +189,10 @@ namespace PelteMex.TitanConverter
 			FileStream fs = new FileStream(sourcePath, FileMode.Open);
 
 			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-			int saveCodePage = ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage;
+			int saveCodePage = ZipStrings.CodePage;
 			try
 			{
-				ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 437;
+				ZipStrings.CodePage = 437;
 
 				ZipInputStream zis = new ZipInputStream(fs);
 				ZipEntry entry;
@@ -218,7 +218,7 @@ namespace PelteMex.TitanConverter
 
 				fs.Close();
 			}
-			finally { ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = saveCodePage; }
+			finally { ZipStrings.CodePage = saveCodePage; }
 			return boardNames;
 		}
 
@@ -379,10 +379,10 @@ namespace PelteMex.TitanConverter
 				return new List<String>();
 			}
 			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-			int saveCodePage = ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage;
+			int saveCodePage = ZipStrings.CodePage;
 			try
 			{
-				ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 437;
+				ZipStrings.CodePage = 437;
 
 				ZipInputStream zis = new ZipInputStream(fs);
 				ZipEntry entry;
@@ -476,7 +476,7 @@ namespace PelteMex.TitanConverter
 			{
 				return new List<String>();
 			}
-			finally { ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = saveCodePage; }
+			finally { ZipStrings.CodePage = saveCodePage; }
 		}
 
 		private static bool IsInsideFolder(string folderPath, string path)

@@ -51,6 +51,12 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			AtomRendererFactory.Register<BoardPage, PageRenderer>();
 			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Button)))
 				AtomRendererFactory.Register<Button, ButtonRenderer>();
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(TabControl)))
+				AtomRendererFactory.Register(typeof(TabControl), typeof(LabelRenderData).Assembly.GetType("PelteMex.Rubicon.Drawing.AtomRenderers.TabControlRenderer"));
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Tab)))
+				AtomRendererFactory.Register(typeof(Tab), typeof(LabelRenderData).Assembly.GetType("PelteMex.Rubicon.Drawing.AtomRenderers.TabRenderer"));
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Tab.TabSmartSym)))
+				AtomRendererFactory.Register(typeof(Tab.TabSmartSym), typeof(LabelRenderData).Assembly.GetType("PelteMex.Rubicon.Drawing.AtomRenderers.NullAtomRenderer"));
 		}
 
 		[Fact]
@@ -69,11 +75,16 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			page.AddChild(left);
 			page.AddChild(right);
 			page.AddChild(caption);
+			var tabs = new TabControl(window) { Name = "tabs" };
+			var tab = new Tab(window) { Name = "first" };
+			page.AddChild(tabs);
+			tabs.AddChild(tab);
+			tabs.BoundingBox = new Rectangle(10, 300, 400, 200);
 			caption.BoundingBox = new Rectangle(10, 200, 200, 40);
 			left.BoundingBox = new Rectangle(10, 10, 100, 50);
 			right.BoundingBox = new Rectangle(300, 10, 100, 50);
 			var theme = new BmsDfltTheme(null);
-			foreach (Atom atom in new Atom[] { window, page, left, right, caption })
+			foreach (Atom atom in new Atom[] { window, page, left, right, caption, tabs, tab })
 				if (atom.ThemePropHelper != null) atom.ThemePropHelper.Theme = theme;
 			window.ChangePage(page, false);
 
@@ -88,6 +99,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			// In the page's own space: its client area starts inside its border.
 			Assert.Equal(new Rectangle(300 + page.ClientRect.X, 10 + page.ClientRect.Y, 100, 50), (Rectangle)buttons[1].Rect);
 			Assert.Contains(all, r => r.AtomId == page.UniqueId);
+			Assert.Single(all, r => r.AtomId == tabs.UniqueId);
 			var label = Assert.IsType<LabelRenderData>(Assert.Single(all, r => r.AtomId == caption.UniqueId));
 			Assert.True(label.ZOrder > buttons[1].ZOrder);
 			Assert.Equal("hello", string.Concat(label.Shapes.OfType<TextDrawShape>().Select(t => t.Text)));

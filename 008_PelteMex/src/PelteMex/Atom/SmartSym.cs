@@ -56,14 +56,12 @@ namespace PelteMex.Atom
 			BoundingBox = rect;
 			_symbolRef = symbolRef;
 			_layout = layout;
-			if (label == null && labelText != null)
+			// A symbol always has its label (its renderers and GetText read it), empty where none is given.
+			if (label == null)
 			{
-				label = new Label(MainWindow, labelText, labelFormat, HorizontalJust.Center, VerticalJust.Center, Rectangle.Empty);
+				label = new Label(MainWindow, labelText ?? string.Empty, labelFormat, HorizontalJust.Center, VerticalJust.Center, Rectangle.Empty);
 			}
-			if (label != null)
-			{
-				AddChild(label);
-			}
+			AddChild(label);
 			LayoutChildren();
 		}
 

@@ -4,27 +4,17 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using Brevity;
-using Common;
-using Common.IO;
 using PelteMex;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.AseCore;
 using PelteMex.AseCore.Ast;
 using PelteMex.Core;
-using PelteMex.Core.Extensions;
-using PelteMex.Core.HttpApi;
 using PelteMex.LWData;
 using PelteMex.Rubicon;
-using PelteMex.TitanConverter.browse;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Zip.Compression;
 using ProjectSys;
-using Briredex;
-using Briredex.HttpApiClient;
-using Briteza.Prediction;
-using Briteza.Prediction.Dictionary;
-using Briteza.TtsEngine;
 
 namespace PelteMex.TitanConverter
 {

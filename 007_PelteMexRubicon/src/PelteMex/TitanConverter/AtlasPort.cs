@@ -2,8 +2,6 @@ using PelteMex.Atom;
 using PelteMex.Core;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Rubicon;
-using FontDescription = Drawing.FontDescription;
-using MessageBox = PelteMex.Rubicon.TabbedMessageBox.MessageBox;
 
 using System;
 using System.Collections;
@@ -12,20 +10,12 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Atlas;
 using PelteMex.AppManager;
 using PelteMex.AseCore.Engine;
 using PelteMex.LWData;
-using PelteMex.Rubicon.DataExchange;
 using PelteMex.Rubicon.Drawing;
-using ArgOptions = Atlas.ArgOptions;
 using DataRecord = DataManager.DataRecord;
 using MpsProject = ProjectSys.MpsProject;
-using Point = Drawing.Point;
-using Rect = Drawing.Rect;
-using Size = Drawing.Size;
-using AtlasSize = Drawing.Size;
-using Style = Drawing.Style;
 
 namespace PelteMex.TitanConverter
 {

@@ -351,6 +351,7 @@ namespace PelteMex.TitanConverter
                     _progress.Report("removingTemporaryFiles");
                     Directory.Delete(tempFolder, true);
                 }
+                _progress.Finish();
             }
             catch (Exception ex)
             {

@@ -24,6 +24,13 @@ namespace PelteMex.TitanConverter
 			Report(messageKey, new Dictionary<string, string>());
 		}
 
+		/// <summary>The last report: the conversion is done, whatever steps it skipped.</summary>
+		public void Finish()
+		{
+			_step = Math.Max(_step, Steps - 1);
+			Report("complete");
+		}
+
 		public void Report(string messageKey, Dictionary<string, string> messageParams)
 		{
 			_step++;

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using PelteMex.Rubicon.Rubicon;
+using PelteMex.TitanConverter;
+using Embedded.Tests.PelteMexAtoms;
+using PelteMex.Atom;
+using Xunit;
+
+namespace Embedded.Tests.PelteMexRubiconBoards
+{
+	[Collection("AtomModelJobs")]
+	public class BoardImportTests
+	{
+		static BoardImportTests()
+		{
+			if (!global::PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
+				global::PelteMex.Atom.Render.AtomRendererFactory.Register<global::PelteMex.Atom.Atom, NoDrawRenderer>();
+			if (global::PelteMex.LWData.LWDataManager.Settings == null)
+				global::PelteMex.LWData.LWDataManager.Settings = new global::PelteMex.LWData.UserSettings(new MemorySettings());
+			ThumbnailGeneratorFactory.Register(new NoThumbnails());
+		}
+
+		private class NoThumbnails : IThumbnailGenerator
+		{
+			public byte[] GenerateThumbnail(global::PelteMex.Atom.Page page, bool forceJpegCompression) => new byte[0];
+			public byte[] GenerateThumbnail(global::PelteMex.Atom.Atom atom) => new byte[0];
+		}
+
+		/// <summary>Writes one board in the stand-in's layout: buttons of (label, picture bytes or null, actions).</summary>
+		private static byte[] Board(string name, params (string label, byte[] picture, (TitanActionEnum type, string arg)[] actions)[] buttons)
+		{
+			MemoryStream stream = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(stream, Encoding.UTF8);
+			w.Write(Encoding.ASCII.GetBytes("TBRD")); w.Write(1); w.Write(name); w.Write(800); w.Write(600);
+			w.Write(buttons.Length);
+			int x = 0;
+			foreach (var button in buttons)
+			{
+				w.Write((byte)TitanButtonType.Action); w.Write(0); w.Write(x += 100); w.Write(10); w.Write(90); w.Write(90); w.Write(button.label);
+				w.Write(button.picture == null ? 1 : 2);
+				w.Write((byte)TitanItemEnum.Text); w.Write(0); w.Write(0); w.Write(0); w.Write(90); w.Write(20); w.Write(button.label);
+				if (button.picture != null)
+				{
+					w.Write((byte)TitanItemEnum.Bitmap); w.Write(0); w.Write(0); w.Write(20); w.Write(90); w.Write(70);
+					w.Write(0xFFFFFFFFu); w.Write(button.picture.Length); w.Write(button.picture);
+				}
+				w.Write(button.actions.Length);
+				foreach (var action in button.actions) { w.Write((int)action.type); w.Write(0L); w.Write(action.arg); }
+			}
+			w.Write(0);
+			w.Flush();
+			return stream.ToArray();
+		}
+
+		private static byte[] Picture()
+		{
+			MemoryStream stream = new MemoryStream();
+			using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(4, 4))
+				SixLabors.ImageSharp.ImageExtensions.SaveAsBmp(image, stream);
+			return stream.ToArray();
+		}
+
+		private static string Package(string folder, params (string name, byte[] data)[] files)
+		{
+			string path = Path.Combine(folder, "pack.zip");
+			using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+				foreach (var file in files)
+					using (Stream entry = zip.CreateEntry("pack/" + file.name).Open())
+						entry.Write(file.data, 0, file.data.Length);
+			return path;
+		}
+
+		private static (global::ProjectSys.MpsManager manager, List<ConvertActivityProgress> progress, string[] warnings) Convert(string folder, string package)
+		{
+			var manager = global::ProjectSys.MpsManager.CreateProjecManager(new global::ProjectSys.NewProjectData { DestFilename = Path.Combine(folder, "out.mpa"), Type = global::ProjectSys.ProjectFileType.Activity });
+			var progress = new List<ConvertActivityProgress>();
+			string[] warnings = null;
+			var done = new ManualResetEventSlim();
+			new AtlasPort(null).ConvertActivity(package, new BareAppMngr(), manager.RootProject, p => progress.Add(p), (canceled, w) => { warnings = w; done.Set(); });
+			Assert.True(done.Wait(30000));
+			return (manager, progress, warnings);
+		}
+
+		[Fact]
+		public void APackageOfTwoBoardsBecomesPagesWithButtonsLinksAndActions()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string package = Package(folder,
+					("home.bm2", Board("home", ("Hello", null, new[] { (TitanActionEnum.Speak, "Hello there") }), ("More", Picture(), new[] { (TitanActionEnum.ChangeBoard, "more.bm2") }), ("Beam", null, new[] { (TitanActionEnum.SendInfrared, "") }))),
+					("more.bm2", Board("more", ("Back", null, new[] { (TitanActionEnum.Return, "") }))));
+				var (manager, progress, warnings) = Convert(folder, package);
+				Assert.Equal(2, manager.RootProject.GetTotalNumPages());
+				Assert.Equal(100f, progress.Last().Percentage);
+				// The infrared action has no counterpart: it is listed, not converted.
+				Assert.Equal(new[] { "converterWarningInfrared" }, warnings);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void AFileThatIsNotABoardIsListedAsAnInvalidBoard()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string package = Package(folder, ("notes.bm2", Encoding.UTF8.GetBytes("just some notes")));
+				var (manager, progress, warnings) = Convert(folder, package);
+				Assert.Equal(0, manager.RootProject.GetTotalNumPages());
+				Assert.Equal(new[] { "converterWarningInvalidBoard" }, warnings);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+}

@@ -142,7 +142,7 @@ namespace PelteMex.Rubicon.RichText
         public TextProps GetTextProps()
         {
             TextProperties props = new TextProperties();
-            _messageWindow.GetTextProperties(ref props);
+            _messageWindow.GetTextProperties(out props);
             return MapTextProps(props);
         }
         
@@ -279,7 +279,7 @@ namespace PelteMex.Rubicon.RichText
         private void UpdateTextProperties()
         {
             TextProperties props = new TextProperties();
-            _messageWindow.GetTextProperties(ref props);
+            _messageWindow.GetTextProperties(out props);
             TextPropsChanged?.Invoke(MapTextProps(props));
         }
 

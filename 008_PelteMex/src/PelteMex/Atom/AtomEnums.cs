@@ -326,7 +326,10 @@ namespace PelteMex.Atom
 		Plain,
 		TextMarkup,
 		Speaking,
-		DocumentMarkup
+		DocumentMarkup,
+		// The rich text editor's names: all of the markup, and the content's own markup
+		FullText = DocumentMarkup,
+		ContentText = TextMarkup
 	}
 
 	public enum HitTestContext   // Some objects (particularly AtomGenericButton-derived) behave differently in different 

@@ -13,4 +13,5 @@ public enum SymbolMode
     Symbolate = 1,
     [AseActionCommon.EnumValueFlagAttr(AseActionCommon.EnumValueFlags.Hidden)]
     NoSymbols = 0,
+    Active = On,
 }

@@ -8,6 +8,8 @@ namespace PelteMex.AtlasCore.NetStandard.Media
         None = 0,
         Running,
         Paused,
-        Stopped
+        Stopped,
+        // The player has no media loaded (the renderer could not be asked)
+        Closed = None
     }
 }

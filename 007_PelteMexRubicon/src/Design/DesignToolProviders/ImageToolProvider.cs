@@ -11,10 +11,10 @@ namespace PelteMex.Rubicon.Design.DesignToolProviders
     {
         private string _imageId;
         private string _name;
-        private string _data;
+        private byte[] _data;
         private string _url;
 
-        public void SetCurrentImage(string imageId, string name, string data, string url)
+        public void SetCurrentImage(string imageId, string name, byte[] data, string url)
         {
             _imageId = imageId;
             _name = name;

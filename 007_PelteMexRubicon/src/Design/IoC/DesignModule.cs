@@ -1,13 +1,11 @@
 using Autofac;
 using PelteMex.Rubicon.Design.DesignToolProviders;
-using PelteMex.Rubicon.Design.DragHandlers;
-using PelteMex.Rubicon.Input.DragHandlers;
 
 namespace PelteMex.Rubicon.Design.IoC
 {
     /// <summary>
-    /// The design tool providers, one a dragged item's kind for the open activity, and the
-    /// gadget drag handler.
+    /// The design tool providers, one a dragged item's kind, for the drag handlers of the open
+    /// activity.
     /// </summary>
     public class DesignModule : Module
     {
@@ -17,7 +15,6 @@ namespace PelteMex.Rubicon.Design.IoC
             builder.RegisterType<ImageToolProvider>().AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<VideoToolProvider>().AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<GadgetToolProvider>().AsSelf().InstancePerLifetimeScope();
-            builder.RegisterType<GadgetDragItemHandler>().As<IDragItemHandler>();
         }
     }
 }

@@ -85,17 +85,19 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 		}
 
 		[Fact]
-		public void APageAddedToTheActivityIsSavedInItAndRemovedOnce()
+		public void PagesAddedUnderATakenNameGetTheNextFreeOneAndAreRemovedOnce()
 		{
 			var pages = _scope.Resolve<IPageRecordService>();
 
 			Page page = pages.AddPage(_window, "Page", 400, 300);
+			Page second = pages.AddPage(_window, "Page", 400, 300);
 
 			Assert.Equal(new Size(400, 300), page.Size);
-			Assert.Equal(new[] { "Page" }, MpsFolder.GetPages(_manager.RootProject, true).Select(p => p.Name));
+			Assert.Equal("Page 2", second.Name);
+			Assert.Equal(new[] { "Page", "Page 2" }, MpsFolder.GetPages(_manager.RootProject, true).Select(p => p.Name));
 			Assert.True(pages.DeletePage(page.PageId));
 			Assert.False(pages.DeletePage(page.PageId));
-			Assert.Empty(MpsFolder.GetPages(_manager.RootProject, true));
+			Assert.Equal(new[] { "Page 2" }, MpsFolder.GetPages(_manager.RootProject, true).Select(p => p.Name));
 		}
 
 		[Fact]

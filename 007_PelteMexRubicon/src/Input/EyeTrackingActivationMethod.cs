@@ -8,6 +8,7 @@ namespace PelteMex.Rubicon.Input
     {
         None,
         Dwell,
-        Switch
+        Switch,
+        SwitchOrDwell
     }
 }

@@ -4,8 +4,6 @@ using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Differentiators;
 using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utility;
-using PelteMex.Utilities.FileUtils;
 using Atlas = RubiconInterface.Javascript.AtlasMiddlewareInterface.Atlas;
 
 namespace PelteMex.Rubicon.Electron.Services

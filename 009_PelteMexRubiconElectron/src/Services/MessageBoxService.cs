@@ -9,7 +9,6 @@ using PelteMex.Rubicon.Electron.ExecutionContexts;
 using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utility;
 
 namespace PelteMex.Rubicon.Electron.Services
 {

@@ -2,7 +2,6 @@ using PelteMex.Atom;
 using PelteMex.Rubicon.Differentiators;
 using PelteMex.Rubicon.Input;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utility;
 
 namespace PelteMex.Rubicon.Electron.Services
 {

@@ -6,7 +6,6 @@ using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.Interface.Javascript.Tasks;
 using PelteMex.Rubicon.Printing;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utility;
 using RubiconInterface.Javascript.AtlasMiddlewareInterface;
 
 namespace PelteMex.Rubicon.Electron.Services

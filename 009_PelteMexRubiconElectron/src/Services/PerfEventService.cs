@@ -5,7 +5,6 @@ using PelteMex.AppManager;
 using PelteMex.Rubicon.Electron.ExecutionContexts;
 using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utility;
 
 namespace PelteMex.Rubicon.Electron.Services
 {

@@ -8,7 +8,6 @@ using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.Input.Menus;
 using PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utility;
 
 namespace PelteMex.Rubicon.Electron.Services
 {

@@ -7,9 +7,7 @@ using PelteMex.Rubicon.Electron.ExecutionContexts;
 using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
-using PelteMex.Rubicon.Rbml0000Constants;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Utility;
 
 namespace PelteMex.Rubicon.Electron.Services
 {

@@ -9,9 +9,6 @@ using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.Infrastructure;
 using PelteMex.Rubicon.Interface.Javascript.ExecutionContexts;
 using PelteMex.Rubicon.Rubicon;
-using PelteMex.Rubicon.Serialization;
-using PelteMex.Rubicon.Utility;
-using PelteMex.Rubicon.Rbml0000Constants;
 using ProjectSys;
 
 namespace PelteMex.Rubicon.Electron.Services

@@ -5,7 +5,6 @@ using PelteMex.AtlasCore.NetStandard;
 using PelteMex.AtlasCore.NetStandard.Atom.Render;
 using PelteMex.Core;
 using PelteMex.LWData;
-using PelteMex.Rubicon.Services;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Advanced;
 using SixLabors.ImageSharp.Formats.Png;

@@ -5,9 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using PelteMex.Atom.Render;
 using PelteMex.Core;
-using PelteMex.Core.Reader;
 using PelteMex.LWData;
-using PelteMex.Rubicon.Services;
 
 namespace PelteMex.Rubicon.Electron.Services.Images
 {

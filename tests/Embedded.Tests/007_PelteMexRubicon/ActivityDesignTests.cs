@@ -8,7 +8,9 @@ using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.Rubicon.Activities;
 using PelteMex.Rubicon.Activities.Helpers;
+using PelteMex.Rubicon.Atoms;
 using PelteMex.Rubicon.Design;
+using PelteMex.Rubicon.Design.AtomProperties;
 using PelteMex.Rubicon.AppManager;
 using ProjectSys;
 using Xunit;
@@ -51,6 +53,14 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 			public byte[] GenerateThumbnail(global::PelteMex.Atom.Atom atom) => new byte[0];
 		}
 
+		// The window host's part: atoms found by id in the open window.
+		private class WindowLookup : IAtomLookup
+		{
+			private readonly MainWindow _window;
+			public WindowLookup(MainWindow window) => _window = window;
+			public global::PelteMex.Atom.Atom FindAtomById(string atomId) => _window.FindUniqueId(atomId);
+		}
+
 		static ActivityScopeTests()
 		{
 			ThumbnailGeneratorFactory.Register(new NameThumbnails());
@@ -74,6 +84,7 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 				b.RegisterInstance(_manager);
 				b.RegisterInstance(context);
 				b.RegisterInstance(new OpenPageManager(_manager));
+				b.RegisterInstance<IAtomLookup>(new WindowLookup(_window));
 			});
 		}
 
@@ -115,6 +126,34 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 			Assert.Equal(1.0, score.InitialValue);
 			Assert.Equal(5.0, score.Value);
 			Assert.Null(variables.GetVariable("missing"));
+		}
+
+		[Fact]
+		public void AButtonsLabelAndHiddenFlagChangeThroughAtomValues()
+		{
+			var pages = _scope.Resolve<IPageRecordService>();
+			Page page = pages.AddPage(_window, "Page", 400, 300);
+			_window.ChangePage(page, false);
+			var button = new Button(_window) { Name = "go", Text = "Go" };
+			page.AddChild(button);
+			button.GenerateUniqueId();
+			var properties = _scope.Resolve<IAtomPropertyService>();
+
+			var changed = properties.SetAtomPropertyValues(new[]
+			{
+				new AtomValueChanges { AtomId = button.UniqueId, Changes = new() { new AtomPropertyValue("Text", "Stop", AtomPropertyType.Text), new AtomPropertyValue("Hidden", "true", AtomPropertyType.Hidden) } },
+				new AtomValueChanges { AtomId = "gone", Changes = new() { new AtomPropertyValue("Text", "x", AtomPropertyType.Text) } },
+			}).Result;
+
+			Assert.Same(button, Assert.Single(changed));
+			Assert.Equal("Stop", button.Text);
+			Assert.True(button.Hidden);
+			Assert.Empty(properties.GetAtomPropertyValues(button.UniqueId).PropertyValues);
+			page.GenerateUniqueId();
+			var pageValues = properties.GetAtomPropertyValues(page.UniqueId);
+			Assert.Equal("Page", pageValues.Type);
+			Assert.Contains(pageValues.PropertyValues, v => v.Name == "BgColor" && v.Type == AtomPropertyType.BgColor);
+			Assert.Null(properties.GetAtomPropertyValues("gone"));
 		}
 	}
 }

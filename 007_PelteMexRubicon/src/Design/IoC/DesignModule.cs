@@ -1,16 +1,19 @@
 using Autofac;
+using PelteMex.Rubicon.Design.AtomProperties;
 using PelteMex.Rubicon.Design.DesignToolProviders;
 
 namespace PelteMex.Rubicon.Design.IoC
 {
     /// <summary>
-    /// The design tool providers, one a dragged item's kind, for the drag handlers of the open
-    /// activity.
+    /// The atom property service and the design tool providers, one a dragged item's kind, for
+    /// the open activity.
     /// </summary>
     public class DesignModule : Module
     {
         protected override void Load(ContainerBuilder builder)
         {
+            builder.RegisterType<AtomPropertyAccessor>().As<IAtomPropertyAccessor>();
+            builder.RegisterType<AtomPropertyService>().As<IAtomPropertyService>();
             builder.RegisterType<SymbolToolProvider>().AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<ImageToolProvider>().AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<VideoToolProvider>().AsSelf().InstancePerLifetimeScope();

@@ -977,7 +977,7 @@ namespace PelteMex.Rubicon.Activities
 
         private void AppUI_OnExitApp(bool alwaysExit)
         {
-            ExitRequest?.Invoke(alwaysExit ? ExitRequestType.AlwaysExit : ExitRequestType.MaybeExit);
+            ExitRequest?.Invoke(alwaysExit ? ExitRequestType.ExitAppAlwaysExit : ExitRequestType.ExitApp);
         }
 
         private void AppUI_OnTryExitRun()
@@ -1000,7 +1000,7 @@ namespace PelteMex.Rubicon.Activities
             _mainWindowHost?.MainWindow?.Shutdown();
             if (_mainWindowHost?.Mode == ApplicationMode.Run)
             {
-                _mainWindowHost?.MainWindow?.ExecuteProjectEvent(ScriptEventType.ExitActivity, previousPageRecord);
+                _mainWindowHost?.MainWindow?.ExecuteProjectEvent(ScriptEventType.ActivityClose, previousPageRecord);
             }
         }
 

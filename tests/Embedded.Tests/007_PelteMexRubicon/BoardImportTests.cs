@@ -98,6 +98,14 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 					("more.bm2", Board("more", ("Back", null, new[] { (TitanActionEnum.Return, "") }))));
 				var (manager, progress, warnings) = Convert(folder, package);
 				Assert.Equal(2, manager.RootProject.GetTotalNumPages());
+				var home = manager.RootProject.GetPageRelative("home");
+				var context = new global::ProjectSys.MpsContext(manager, new global::PelteMex.AseAtom.AseAtomEngine(null), null);
+				var window = new MainWindow(new BareAppMngr(), context, new HeadlessHost(), new HeadlessDC());
+				var buttons = window.PageOpen(home.RecordID).Children.OfType<global::PelteMex.Atom.Button>().ToList();
+				Assert.Equal(new[] { "Hello", "More", "Beam" }, buttons.Select(b => b.Text));
+				Assert.Equal("SpeakText(\"Hello there\")", buttons[0].Events[global::PelteMex.Atom.ScriptEventType.Selected]);
+				Assert.Equal("GoToPage(\"more\")", buttons[1].Events[global::PelteMex.Atom.ScriptEventType.Selected]);
+				Assert.NotNull(buttons[1].SymbolRef);
 				Assert.Equal(100f, progress.Last().Percentage);
 				// The infrared action has no counterpart: it is listed, not converted.
 				Assert.Equal(new[] { "converterWarningInfrared" }, warnings);

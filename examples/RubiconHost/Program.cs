@@ -69,6 +69,14 @@ namespace RubiconHost
 			await Invoke(item, "invokeRemoveEvent", Js(("eventToken", token)));
 			await Invoke(item, "invokeSet", Js(("propertyName", "highlighted"), ("value", false)));
 			Console.WriteLine("removed the handler: no event for the second set");
+
+			// the engine's input manager hands back its own screen items as proxies
+			var factory = await rubicon.CreateObject(Js(("assemblyName", "PelteMex.Rubicon"), ("typeName", "PelteMex.Rubicon.Input.InputManagerFactory"),
+				("parameters", null), ("sync", false), ("contextName", "default")));
+			var inputManager = await Call(factory, "factory");
+			var injected = await Call(inputManager, "addInjectedScreenModelItem", 5, 5, 40, 40, "menu-button", null);
+			Console.WriteLine($"addInjectedScreenModelItem -> externalId {Show(await Invoke(injected, "invokeGet", Js(("propertyName", "externalId"))))}, flags {Show(await Invoke(injected, "invokeGet", Js(("propertyName", "flags"))))}");
+			await Call(inputManager, "removeInjectedScreenModelItem", "menu-button");
 			return 0;
 		}
 	}

@@ -10,6 +10,7 @@ using SixLabors.ImageSharp.Advanced;
 using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
+using IImage = PelteMex.Atom.Render.IImage;
 
 namespace PelteMex.Rubicon.Electron.Services.Images
 {

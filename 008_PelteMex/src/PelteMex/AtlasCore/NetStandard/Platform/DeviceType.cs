@@ -18,6 +18,8 @@ namespace PelteMex.AtlasCore.NetStandard.Platform
         GibbonTouch = 8,
         GibbonGaze = 9,
         Android = 10,
-        IOS = 11
+        IOS = 11,
+        RubiconI28 = ISeries,
+        Lyric = 12
     }
 }

@@ -10,6 +10,8 @@ namespace PelteMex.AtlasCore.NetStandard.Platform
         Linux,
         Android,
         IOS,
-        Unknown
+        Unknown,
+        Mac = OSX,
+        Any = Unknown
     }
 }

@@ -20,7 +20,7 @@ namespace PelteMex.Rubicon.Electron.Services
     {
     }
 
-    public void SetInputReceiver(IOnScreenKeyboardInputReceiver inputReceiver)
+    public void SetInputReceiver(IOnScreenKeyboardInput inputReceiver)
     {
     }
 

@@ -65,7 +65,7 @@ namespace PelteMex.Rubicon.Electron.Services.Images
             {
                 // This overload does not fix the pixel type, so it relies on the returned image
                 // converting to Image<Rgba32> for this field.
-                _image = Image.Load(data);
+                _image = Image.Load<Rgba32>(data);
             }
             catch (Exception e)
             {
@@ -82,7 +82,7 @@ namespace PelteMex.Rubicon.Electron.Services.Images
             symbolType = SymbolImageType.Png;
             return dataRecord.SaveSpecificAltStream(
                 streamIndex,
-                (writer, tag) => SaveImage(writer, false));
+                (writer, tag) => SaveImage(writer, false), null, DataManager.RecordCompressionEnum.Default);
         }
 
         public bool SaveImage(BinaryWriter writer, bool forceJpegCompression)
@@ -167,7 +167,7 @@ namespace PelteMex.Rubicon.Electron.Services.Images
         {
             // Row y is read directly and x is used as an index into it, so both must lie inside
             // the image.
-            return _image.GetPixelRowSpan(y)[x].A;
+            return _image.DangerousGetPixelRowMemory(y).Span[x].A;
         }
 
         public bool UsesTransparency(uint rawArgb)
@@ -184,7 +184,7 @@ namespace PelteMex.Rubicon.Electron.Services.Images
 
             for (var y = 0; y < _image.Height; y += step)
             {
-                var pixelRowSpan = _image.GetPixelRowSpan(y);
+                var pixelRowSpan = _image.DangerousGetPixelRowMemory(y).Span;
                 for (var x = 0; x < _image.Width; x += step)
                 {
                     var pixel = pixelRowSpan[x];
@@ -204,14 +204,14 @@ namespace PelteMex.Rubicon.Electron.Services.Images
             var argb32 = new Argb32(rawArgb);
             for (var y = 0; y < _image.Height; y++)
             {
-                var pixelRowSpan = _image.GetPixelRowSpan(y);
+                var pixelRowSpan = _image.DangerousGetPixelRowMemory(y).Span;
 
                 for (var x = 0; x < _image.Width; x++)
                 {
                     var pixel = pixelRowSpan[x];
                     if (pixel.R == argb32.R && pixel.G == argb32.G && pixel.B == argb32.B)
                     {
-                        pixelRowSpan[x] = Rgba32.Transparent;
+                        pixelRowSpan[x] = new Rgba32(0, 0, 0, 0);
                     }
                 }
             }

@@ -63,6 +63,18 @@ namespace Embedded.Tests.PelteMexRubiconElectron
 		}
 
 		[Fact]
+		public void AMessageBoxAnswerIsReadByNameAndAnUnknownOneByTheButtons()
+		{
+			var answer = "Yes";
+			var service = new MessageBoxService(new Dictionary<string, object> { ["Show"] = Callback(arg => answer) });
+
+			Assert.Equal(global::PelteMex.Interfaces.DialogReturn.Yes, service.Show("Save?", "Board", AtlasCore.Refactor.RubiconRefactorInterfaces.MessageBoxButtons.YesNo));
+			answer = "closed";
+			Assert.Equal(global::PelteMex.Interfaces.DialogReturn.No, service.Show("Save?", "Board", AtlasCore.Refactor.RubiconRefactorInterfaces.MessageBoxButtons.YesNo));
+			Assert.Equal(global::PelteMex.Interfaces.DialogReturn.Cancel, service.Show("Save?"));
+		}
+
+		[Fact]
 		public async Task ATextIsSpokenWithTheChosenVoice()
 		{
 			var dataPath = Path.Combine(Path.GetTempPath(), "tts-" + Guid.NewGuid().ToString("N"));

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Autofac;
-using PelteMex.AcuityCore.MarkupServices;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.AtlasCore.NetStandard.Media;
@@ -23,7 +22,6 @@ using PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza;
 using PelteMex.Rubicon.Electron.Services.Images;
 using PelteMex.Rubicon.Images;
 using PelteMex.Rubicon.Infrastructure;
-using PelteMex.Rubicon.Infrastructure.HttpApiClient;
 using PelteMex.Rubicon.Infrastructure.IoC;
 using PelteMex.Rubicon.Input;
 using PelteMex.Rubicon.Interface.Javascript;
@@ -33,7 +31,7 @@ using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.Settings;
 using PelteMex.Rubicon.TTS;
 using PelteMex.TitanConverter;
-using TobiiPelteMex.HttpApiClient;
+using ZalreRia.HttpApiClient;
 
 namespace PelteMex.Rubicon.Electron.Services
 {
@@ -80,7 +78,7 @@ namespace PelteMex.Rubicon.Electron.Services
 				case "MessageBoxService":
 					var messageBoxService = new MessageBoxService( parameters );
 					_builder.RegisterInstance( messageBoxService )
-					        .As<global::AtlasCore.Refactor.RubiconRefactorInterfaces.IMessageBoxService>();
+					        .As<IMessageBoxService>();
 					// Besides the container, the static MessageBox shower is pointed at this
 					// instance, so code outside the container can show dialogs too.
 					global::AtlasCore.Refactor.RubiconRefactorInterfaces.MessageBox.SetShower( messageBoxService );
@@ -175,7 +173,7 @@ namespace PelteMex.Rubicon.Electron.Services
 				case "PerfEventService":
 					var perfEventService = new PerfEventService(parameters, _jsValueConverter);
 					_builder.SetPerfEventService(perfEventService);
-					_builder.RegisterInstance(perfEventService).As<AppManager.IPerfEventHandler>().SingleInstance();
+					_builder.RegisterInstance(perfEventService).As<global::PelteMex.AppManager.IPerfEventHandler>().SingleInstance();
 					break;
 				case "QuerySymbolService":
 					var querySymbolService = new QuerySymbolService(parameters, _jsValueConverter);

@@ -179,6 +179,10 @@ namespace PelteMex.Rubicon.AppManager {
       ((UseMode)AppModeHandlers[ApplicationMode.Use]).CancelLastDragDrop();
     }
 
+    public override void CompleteOpenEditInPlace(bool canEdit) {
+      (CurrentModeHandler as DesignMode)?.CompleteOpenEditInPlace(canEdit);
+    }
+
     public override void ResetInputMethod() {
       _inputMethod?.Reset();
     }

@@ -36,6 +36,14 @@ namespace PelteMex.Rubicon.Drawing
                 CommandReceived.RaiseAsync(new AtomRendererCommandEvent(null, RendererCommandOptions.Draw));
             _mainWindowHost.RedrawNow = () =>
                 CommandReceived.RaiseSync(new AtomRendererCommandEvent(null, RendererCommandOptions.ForceDraw | RendererCommandOptions.Synchronous));
+            // The activity fills the window whose layout the front end gives the input side.
+            Input.InputManagerFactory.Instance().OnSizeChanged += OnWindowSizeChanged;
+            OnWindowSizeChanged(null, EventArgs.Empty);
+        }
+
+        private void OnWindowSizeChanged(object sender, EventArgs e)
+        {
+            _mainWindowHost.OnSizeChange(Input.InputManagerFactory.Instance().Bounds.Size);
         }
 
         /// <summary>
@@ -97,6 +105,7 @@ namespace PelteMex.Rubicon.Drawing
 
         public void Dispose()
         {
+            Input.InputManagerFactory.Instance().OnSizeChanged -= OnWindowSizeChanged;
             _mainWindowHost.RedrawNeeded = null;
             _mainWindowHost.RedrawNow = null;
             RenderingComplete(0);

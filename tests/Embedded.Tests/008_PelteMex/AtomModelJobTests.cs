@@ -91,6 +91,9 @@ namespace Embedded.Tests.PelteMexAtoms
 		public void DragDrop(bool isPending) { }
 		public void OnModeChanged(IMainWindowHost appWindow, ApplicationMode oldMode, ApplicationMode newMode) { }
 		public void OnUndoChanged(IMainWindowHost appWindow) { }
+		public event Action OnPageUpdated { add { } remove { } }
+		public void TryExitRun() { }
+		public void ExitApp(bool alwaysExit) { }
 	}
 
 	/// <summary>A theme with one plain subclass for every class: client areas are the whole atom.</summary>

@@ -14,6 +14,7 @@ namespace PelteMex.Core
         {
             Object,
             Identifier = Object,
+            ComponentName = Object,
             FuncOrVar,
             TagList,
             CommaList = TagList,

@@ -15,6 +15,8 @@ namespace PelteMex.Rubicon.Activities.IoC
     {
         protected override void Load(ContainerBuilder builder)
         {
+            builder.RegisterType<ActivityManager>().AsSelf();
+            builder.RegisterType<ActivityCreator>().As<IActivityCreator>();
             builder.RegisterType<ActivityTreeNodeBuilder>().As<IActivityTreeNodeBuilder>();
             builder.RegisterType<ActivityHelper>().As<IActivityHelper>();
             builder.RegisterType<ActivityLoader>().As<IActivityLoader>();

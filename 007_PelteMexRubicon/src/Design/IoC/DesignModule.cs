@@ -14,6 +14,7 @@ namespace PelteMex.Rubicon.Design.IoC
         {
             builder.RegisterType<AtomPropertyAccessor>().As<IAtomPropertyAccessor>();
             builder.RegisterType<AtomPropertyService>().As<IAtomPropertyService>();
+            builder.RegisterType<DesignerInterface>().AsSelf();
             builder.RegisterType<SymbolToolProvider>().AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<ImageToolProvider>().AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<VideoToolProvider>().AsSelf().InstancePerLifetimeScope();

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.Atom;
 using PelteMex.Rubicon.AppManager;
+using PelteMex.Rubicon.Design;
 using PelteMex.Rubicon.Rubicon;
 
 namespace PelteMex.AppManager
@@ -39,7 +42,17 @@ namespace PelteMex.AppManager
 
         public DesignSelectionList SelectionList { get; } = new DesignSelectionList();
 
-        public event EventHandler SelectionListChanged;
+        public event Action<DesignSelectionList> SelectionListChanged;
+        public event EventHandler<(DesignToolType PreviousTool, DesignToolType CurrentTool)> DesginToolChanged;
+        public event Action EditActionsSelected;
+        public event EventHandler<(string symbolFamily, string symbolId)> EditSymbolSelected;
+        public event Action<DesignToolType> AtomAdded;
+        public event CurrentZoomChangedEventHandler CurrentZoomChanged;
+
+        /// <summary>
+        /// Zoom steps of the zoom-in and zoom-out commands.
+        /// </summary>
+        public static float ZoomStep = 1.25f;
 
         /// <summary>
         /// The operation in progress, or null.
@@ -49,7 +62,15 @@ namespace PelteMex.AppManager
         public DesignToolType CurrentTool
         {
             get => _currentTool;
-            set => _currentTool = value;
+            set
+            {
+                DesignToolType previous = _currentTool;
+                _currentTool = value;
+                if (previous != value)
+                {
+                    DesginToolChanged?.Invoke(this, (previous, value));
+                }
+            }
         }
 
         /// <summary>
@@ -95,6 +116,27 @@ namespace PelteMex.AppManager
             OnSelectionChanged();
         }
 
+        /// <summary>
+        /// Selects atom, added to the selection with extend, else in its place; notify tells the
+        /// listeners.
+        /// </summary>
+        public void SelectionAdd(PelteMex.Atom.Atom atom, bool extend, bool notify)
+        {
+            if (!extend)
+            {
+                SelectionList.Invalidate(_owner.MainWindow);
+                SelectionList.Clear();
+            }
+            if (atom != null && !SelectionList.Contains(atom))
+            {
+                SelectionList.Add(SelectionList.Count == 0 ? SelectionFrameStyle.FirstSelection : SelectionFrameStyle.Selection, atom);
+            }
+            if (notify)
+            {
+                OnSelectionChanged();
+            }
+        }
+
         public void SelectionClear()
         {
             if (SelectionList.Count == 0)
@@ -136,6 +178,139 @@ namespace PelteMex.AppManager
         public bool Redo()
         {
             return _owner.UndoStack?.Redo() ?? false;
+        }
+
+        /// <summary>
+        /// Ends the text edit in progress, keeping the text with canEdit, else dropping it.
+        /// </summary>
+        public void CompleteOpenEditInPlace(bool canEdit)
+        {
+            if (CurrentUIOp is UiEditInPlaceOp op)
+            {
+                CurrentUIOp = null;
+                if (op.Complete(canEdit) == OpResult.Done)
+                {
+                    _owner.SetUndoPoint(op.Name);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Atoms changed through their property values: their pages become dirty and one undo
+        /// point holds the change.
+        /// </summary>
+        public void OnPropertyChange(List<PelteMex.Atom.Atom> atoms, PropertyUndoType undoType)
+        {
+            foreach (PelteMex.Atom.Page page in atoms.Select(a => a.PageOf()).Where(p => p != null).Distinct())
+            {
+                page.IsDirty = true;
+            }
+            if (atoms.Count > 0)
+            {
+                _owner.SetUndoPoint("Property Change");
+                SelectionsUpdate();
+                _owner.Invalidate(_owner.MainWindow.BoundingBox);
+            }
+        }
+
+        public bool HasUnsavedChanges()
+        {
+            return _openPageManager.GetOpenPages().Any(p => p.IsDirty);
+        }
+
+        public void SaveOpenPages()
+        {
+            CompleteOpenEditInPlace(true);
+            foreach (PelteMex.Atom.Page page in _openPageManager.GetOpenPages().Where(p => p.IsDirty).ToList())
+            {
+                page.Save();
+            }
+        }
+
+        public Size? GetCurrentPageSize()
+        {
+            return _owner.MainWindow.CurrentPage?.Size;
+        }
+
+        public void ResizeCurrentPage(Size newSize)
+        {
+            PelteMex.Atom.Page page = _owner.MainWindow.CurrentPage;
+            if (page == null || page.Size == newSize)
+            {
+                return;
+            }
+            page.Size = newSize;
+            page.IsDirty = true;
+            _owner.MainWindow.FitCurrentPage();
+            _owner.SetUndoPoint("Resize Page");
+        }
+
+        /// <summary>
+        /// The scale the design view draws the current page at.
+        /// </summary>
+        public float CurrentZoom => _owner.MainWindow.CurrentPage?.Scale.X ?? 1f;
+
+        public void Zoom(float zoom)
+        {
+            if (zoom <= 0 || _owner.MainWindow.CurrentPage == null)
+            {
+                return;
+            }
+            _owner.MainWindow.ScaleCurrentPage(new PointF(zoom, zoom));
+            CurrentZoomChanged?.Invoke(CurrentZoom);
+        }
+
+        public void OnMenuZoomIn()
+        {
+            Zoom(CurrentZoom * ZoomStep);
+        }
+
+        public void OnMenuZoomOut()
+        {
+            Zoom(CurrentZoom / ZoomStep);
+        }
+
+        /// <summary>
+        /// Adds a tab to the selected tab control (or the one holding the selected tab) and shows it.
+        /// </summary>
+        public void AddTab()
+        {
+            TabControl control = SelectedTabControl();
+            if (control == null)
+            {
+                return;
+            }
+            Tab tab = new Tab(_owner.MainWindow);
+            control.AddChild(tab);
+            tab.GenerateUniqueId();
+            control.SetActiveTab(tab);
+            control.LayoutChildren();
+            MakeSelectionsDirty();
+            _owner.SetUndoPoint("Add Tab");
+        }
+
+        /// <summary>
+        /// Removes the shown tab of the selected tab control; its last tab stays.
+        /// </summary>
+        public void RemoveTab()
+        {
+            TabControl control = SelectedTabControl();
+            Tab tab = control?.GetActiveTab();
+            if (tab == null || control.TabPageCollection.Count < 2)
+            {
+                return;
+            }
+            MakeSelectionsDirty();
+            control.RemoveChild(tab);
+            control.SetActiveTab(control.TabPageCollection[0]);
+            control.LayoutChildren();
+            _owner.SetUndoPoint("Remove Tab");
+        }
+
+        private TabControl SelectedTabControl()
+        {
+            PelteMex.Atom.Atom atom = SelectionList.Count > 0 ? SelectionList[0].Atom : null;
+            return atom as TabControl ?? (atom as Tab)?.Parent as TabControl;
         }
 
         public bool AlignAtom(AlignmentType type)
@@ -186,15 +361,41 @@ namespace PelteMex.AppManager
         {
         }
 
+        /// <summary>
+        /// A double click edits the atom: the symbol of a button that shows one, the text of an
+        /// atom edited in place, else its actions.
+        /// </summary>
         public override void OnMouseDoubleClick(MouseEventArgs e)
         {
+            PelteMex.Atom.Atom hit = _owner.MainWindow?.TopPage?.HitTest(e.Location, Capability.Selectable, HitTestContext.MouseDown);
+            if (hit == null || hit is Page)
+            {
+                return;
+            }
+            SelectionAdd(hit, false, true);
+            if (hit is Button button && button.SymbolRef != null && button.SymbolRef.HasValidId)
+            {
+                EditSymbolSelected?.Invoke(this, (null, button.SymbolRef.Identifier));
+            }
+            else if ((hit.Capabilities & Capability.EditInPlace) != 0)
+            {
+                CurrentUIOp = new UiEditInPlaceOp(this, hit, e.Location);
+                if (CurrentUIOp.Execute() != OpResult.Done)
+                {
+                    CurrentUIOp = null;
+                }
+            }
+            else
+            {
+                EditActionsSelected?.Invoke();
+            }
         }
 
         private void OnSelectionChanged()
         {
             SelectionsUpdate();
             SetCoordinateText(null);
-            SelectionListChanged?.Invoke(this, EventArgs.Empty);
+            SelectionListChanged?.Invoke(SelectionList);
         }
     }
 }

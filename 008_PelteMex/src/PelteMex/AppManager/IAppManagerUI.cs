@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using PelteMex.Atom;
@@ -13,6 +14,7 @@ namespace PelteMex.AppManager
     /// </summary>
     public interface IAppManagerUI
     {
+        event Action OnPageUpdated;
         string[] AppStrings { get; }
         List<IMainWindowHost> OpenWindows { get; }
         IMainWindowHost CurrentWindow { get; set; }
@@ -32,5 +34,7 @@ namespace PelteMex.AppManager
         void OnModeChanged(IMainWindowHost appWindow, ApplicationMode oldMode, ApplicationMode newMode);
         void OnUndoChanged(IMainWindowHost appWindow);
         void DragDrop(bool isPending);
+        void TryExitRun();
+        void ExitApp(bool alwaysExit);
     }
 }

@@ -252,6 +252,11 @@ namespace PelteMex.Atom
 			return null;
 		}
 
+		public String GetText(GetTextType type)
+		{
+			return GetText(type, false, false, false);
+		}
+
 		public virtual void SetText(String text, bool isUserText, SymbolateType symbolateType)
 		{
 		}

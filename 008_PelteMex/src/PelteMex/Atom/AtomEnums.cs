@@ -329,7 +329,9 @@ namespace PelteMex.Atom
 		DocumentMarkup,
 		// The rich text editor's names: all of the markup, and the content's own markup
 		FullText = DocumentMarkup,
-		ContentText = TextMarkup
+		ContentText = TextMarkup,
+		// The designer's name for the text as typed, without markup
+		Summary = Plain
 	}
 
 	public enum HitTestContext   // Some objects (particularly AtomGenericButton-derived) behave differently in different 

@@ -845,6 +845,19 @@ namespace PelteMex.Atom
             else return null;
         }
 
+        /// <summary>
+        /// Leaves the running activity: with confirm the app is asked to end run mode, which it
+        /// may refuse; without, it exits, always with alwaysExit.
+        /// </summary>
+        public System.Threading.Tasks.Task ExitApplication(bool confirm, bool alwaysExit)
+        {
+            if (confirm)
+                _appMngr.AppUI.TryExitRun();
+            else
+                _appMngr.AppUI.ExitApp(alwaysExit);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
         // Calls the save helper
         public bool PageSave()
         {

@@ -1,8 +1,14 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
 using System.Drawing;
 using System.Threading.Tasks;
 using Briteza.Tts;
 using PelteMex.Core;
+using PelteMex.Rubicon.Electron.Services;
 using PelteMex.Rubicon.Media;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.TTS;
@@ -85,7 +91,7 @@ namespace Embedded.Tests.PelteMexRubiconMedia
 			Assert.True(item.IsItemCompleted);
 			Assert.Equal(1, finished);
 		}
-	
+
 		// The front end's events, as the host's event factory hands them out: each keeps what it was
 		// raised with.
 		private class Events : IRubiconEventFactory
@@ -96,31 +102,65 @@ namespace Embedded.Tests.PelteMexRubiconMedia
 			{
 				private readonly List<object> _raised;
 				public Event(List<object> raised) { _raised = raised; }
-				public Task RaiseAsync(TEvent param) { _raised.Add(param); return Task.CompletedTask; }
-				public void RaiseSync(TEvent param) => _raised.Add(param);
+				public Task RaiseAsync(TEvent param) { lock (_raised) _raised.Add(param); return Task.CompletedTask; }
+				public void RaiseSync(TEvent param) => RaiseAsync(param);
 			}
 		}
 
+		private static void WaitFor(Func<bool> condition)
+		{
+			var until = DateTime.UtcNow.AddSeconds(30);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < until, "timed out");
+				Thread.Sleep(20);
+			}
+		}
+
+		// The voice settings over the app's speech service, the speech library and the espeak stand-in.
 		[Fact]
 		public async Task VoicesAreListedPreviewedInstalledWithProgressAndRemoved()
 		{
+			var previous = RubiconEventBuilder.Instance;
 			var events = new Events();
 			RubiconEventBuilder.SetInstance(events);
-			var speech = new SpeechService();
-			var tts = new TextToSpeechInterface(speech);
-			var anna = new RubiconVoiceInfo("e1", "Anna", "en-GB", "Adult", "Female", true);
+			var dataPath = Path.Combine(Path.GetTempPath(), "tts-" + Guid.NewGuid().ToString("N"));
+			var service = new TextToSpeechService(new Dictionary<string, object> { ["VoiceDataPath"] = dataPath }, null);
+			try
+			{
+				await service.InitializeTtsService();
+				var tts = new TextToSpeechInterface(service);
+				var daniel = tts.GetVoiceList().Single(v => v.DisplayName == "Daniel");
+				Assert.False(daniel.CanUninstall);
 
-			tts.InstallVoice(anna, "/voices/anna.zip");
-			Assert.Equal("e1@@Anna@@en-GB@@Adult@@Female", Assert.Single(tts.GetVoiceList()).VoiceKey);
-			Assert.True(tts.PreviewVoice("Hello", "E1@@anna@@en-GB@@Adult@@Female", 50, 80) && tts.HaltPreview());
-			tts.SetSpeechLanguage("\"en-'GB`");
-			var removed = await tts.RemoveVoice(anna);
+				Assert.True(tts.PreviewVoice("Hello", daniel.VoiceKey.ToUpperInvariant(), 0, 80));
+				WaitFor(() => Directory.Exists(Path.Combine(dataPath, "audio")) && Directory.GetFiles(Path.Combine(dataPath, "audio")).Length == 1);
+				Assert.True(tts.HaltPreview());
 
-			Assert.Same(anna, ((TtsOperationProgress)Assert.Single(events.Raised)).VoiceInfo);
-			Assert.Equal(new[] { "preview:E1@@anna@@en-GB@@Adult@@Female" }, speech.Spoken);
-			Assert.Equal("en-GB", speech.SpeakingLanguage);
-			Assert.True(removed);
-			Assert.Empty(tts.GetVoiceList());
+				var zip = Path.Combine(dataPath, "serena.zip");
+				using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+				{
+					using (var writer = new StreamWriter(archive.CreateEntry("serena/eng_serena_embedded-pro_2-0-1.dat").Open()))
+						writer.Write("Gender=Female\nAge=Adult\n");
+					archive.CreateEntry("serena/ve_pipeline_eng_serena_22_embedded-pro_2-0-1.hdr");
+				}
+				tts.InstallVoice(new RubiconVoiceInfo("", "Serena", "en-GB", "Adult", "Female", true), zip);
+				WaitFor(() => { lock (events.Raised) return events.Raised.Cast<TtsOperationProgress>().Any(p => p.Complete); });
+
+				var done = events.Raised.Cast<TtsOperationProgress>().Last();
+				Assert.False(done.Error);
+				var serena = tts.GetVoice(done.VoiceInfo.VoiceKey);
+				Assert.Equal(("Serena", "en-GB", true), (serena.DisplayName, serena.LanguageCode, serena.CanUninstall));
+				Assert.True(await tts.RemoveVoice(serena));
+				Assert.DoesNotContain(tts.GetVoiceList(), v => v.DisplayName == "Serena");
+				Assert.False(await tts.RemoveVoice(daniel));
+			}
+			finally
+			{
+				service.SuspendService();
+				RubiconEventBuilder.SetInstance(previous);
+				Directory.Delete(dataPath, true);
+			}
 		}
 	}
 }

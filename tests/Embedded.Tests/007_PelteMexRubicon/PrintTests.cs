@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
 using Embedded.Tests.PelteMexAtoms;
+using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.Atom.Render;
 using PelteMex.Rubicon.Atoms;
@@ -14,6 +18,7 @@ using PelteMex.Rubicon.Images;
 using PelteMex.Rubicon.Printing;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.RubiconThemes;
+using ProjectSys;
 using Xunit;
 using Atom = PelteMex.Atom.Atom;
 
@@ -42,6 +47,10 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 			AtomRendererFactory.Register<PrintedPage, PageRenderer>();
 			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Button)))
 				AtomRendererFactory.Register<Button, ButtonRenderer>();
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Page)))
+				AtomRendererFactory.Register<Page, PageRenderer>();
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Atom)))
+				AtomRendererFactory.Register<Atom, NoDrawRenderer>();
 		}
 
 		private static (HeadlessHost host, PrintedPage page, Button button) Board()
@@ -103,6 +112,53 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 			Assert.Equal(0.495f, printed.RenderData.Single(r => r.AtomId == page.UniqueId).Scale.X, 3);
 			Assert.Contains(printed.RenderData, r => r.AtomId == button.UniqueId);
 			Assert.Equal(new Size(1600, 1200), page.Size);
+		}
+
+		// The designer's print manager, made by the open activity's scope, prints every page of the
+		// activity in tree order, each loaded from the project and fitted to the paper.
+		[Fact]
+		public async Task AllPagesOfTheActivityArePrintedInTreeOrderFittedToThePaper()
+		{
+			var path = Path.Combine(Path.GetTempPath(), "print-" + Guid.NewGuid().ToString("N") + ".mpa");
+			var project = MpsManager.CreateProjecManager(new NewProjectData { DestFilename = path, Type = ProjectFileType.Activity });
+			var thumbnails = ThumbnailGeneratorFactory.Create();
+			ThumbnailGeneratorFactory.Register(new ThumbnailGenerator(new ImageService(), new RenderDataGenerator(null)));
+			try
+			{
+				var context = new MpsContext(project, new global::PelteMex.AseAtom.AseAtomEngine(null), null);
+				var host = new HeadlessHost();
+				var window = new MainWindow(new BareAppMngr { DefaultTheme = new BmsDfltTheme(null) }, context, host, new AtomDC(null));
+				host.MainWindow = window;
+				var board = global::PelteMex.Atom.Page.NewPage(window, new NewPageProps(context.RootProject, null, "board", new Size(1600, 1200)), (global::PelteMex.Atom.Page)null);
+				var button = new Button(window) { Name = "go" };
+				board.AddChild(button);
+				button.BoundingBox = new Rectangle(100, 100, 200, 100);
+				context.GetPage(board.PageId).SavePage(board);
+				var small = global::PelteMex.Atom.Page.NewPage(window, new NewPageProps(context.RootProject, context.RootProject.LastPage(), "small", new Size(400, 300)), (global::PelteMex.Atom.Page)null);
+
+				var builder = new ContainerBuilder();
+				builder.RegisterAssemblyModules(typeof(PagePrintManager).Assembly);
+				using var scope = builder.Build().BeginLifetimeScope(b =>
+				{
+					b.RegisterInstance(context);
+					b.RegisterInstance<IMainWindowHost>(host);
+					b.RegisterInstance<IAtomLookup>(new Atoms());
+					b.RegisterInstance<ITextMeasurementService>(new Embedded.Tests.PelteMexText.FixedAdvanceMeasurement());
+				});
+				var printed = (await scope.Resolve<Func<PagePrintManager>>()().PrintAllPages(
+					new PagePrintOptions { PaperSize = Letter, Scaling = PrintPageScaling.Fit, Orientation = PageOrientation.Landscape })).ToList();
+
+				Assert.Equal(new[] { board.PageId.ToString(), small.PageId.ToString() }, printed.Select(p => p.PageId));
+				Assert.Equal(0.495f, printed[0].Size.Scale, 3);
+				Assert.Equal(1.98f, printed[1].Size.Scale, 3);
+				Assert.Contains(printed[0].RenderData, r => r is ButtonRenderData);
+			}
+			finally
+			{
+				ThumbnailGeneratorFactory.Register(thumbnails);
+				project.Close();
+				File.Delete(path);
+			}
 		}
 
 		private static readonly PrintSize Letter = new PrintSize { Width = 612, Height = 792 };

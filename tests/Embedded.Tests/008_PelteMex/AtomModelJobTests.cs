@@ -64,7 +64,7 @@ namespace Embedded.Tests.PelteMexAtoms
 		public ProductType HostProduct => default;
 		public ProductType Product => default;
 		public Dictionary<Guid, global::PelteMex.Themes.ITheme> Themes { get; } = new Dictionary<Guid, global::PelteMex.Themes.ITheme>();
-		public global::PelteMex.Themes.ITheme DefaultTheme { get; } = new BareTheme();
+		public global::PelteMex.Themes.ITheme DefaultTheme { get; set; } = new BareTheme();
 		public global::PelteMex.Themes.ITheme GetTheme(Guid themeID) => DefaultTheme;
 		public T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog => default;
 	}

@@ -47,7 +47,7 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 			Assert.Equal(1500, settings.GetInteger("ScanningSpeedMSec", 0));
 		}
 
-		private class Folders : global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.IFilePathService
+		internal class Folders : global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.IFilePathService
 		{
 			private readonly string _root;
 			public Folders(string root) => _root = root;
@@ -82,7 +82,7 @@ namespace Embedded.Tests.PelteMexRubiconAppManager
 		}
 
 		// The host's media service: the app starts it once its themes are in.
-		private class Media : global::PelteMex.AtlasCore.NetStandard.Media.IMediaServiceManager
+		internal class Media : global::PelteMex.AtlasCore.NetStandard.Media.IMediaServiceManager
 		{
 			public bool Started;
 			public global::PelteMex.AtlasCore.NetStandard.Media.ISoundManager SoundManager => null;

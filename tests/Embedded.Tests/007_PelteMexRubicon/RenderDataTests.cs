@@ -16,6 +16,10 @@ using PelteMex.Rubicon.Drawing.Shapes;
 using PelteMex.Rubicon.Drawing.Text;
 using PelteMex.Rubicon.Rubicon;
 using PelteMex.Rubicon.RubiconThemes;
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
+using PelteMex.Rubicon.Settings;
+using PelteMex.Themes;
+using Embedded.Tests.PelteMexRubiconAppManager;
 using Xunit;
 using Atom = PelteMex.Atom.Atom;
 
@@ -231,6 +235,59 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			surface.SendCommandAsync(new SetHoverAtomCommand(left.UniqueId, SelectionFrameStyle.Ghost));
 			var hover = Assert.IsType<SetHoverAtomCommand>(((AtomRendererCommandEvent)events.Raised.Last()).Command);
 			Assert.Equal(new[] { left.UniqueId }, hover.GetAffectedAtomsIds());
+		}
+
+		private static Color Fill(List<AtomRenderData> renderData, Atom atom)
+		{
+			var data = Assert.Single(renderData, r => r.AtomId == atom.UniqueId);
+			var shapes = (data as ButtonRenderData)?.Background ?? ((PageRenderData)data).Background;
+			return shapes.Select(b => (b as PathDrawShape)?.Fill ?? (b as RectDrawShape)?.Fill).Last(f => f != null).Color;
+		}
+
+		[Fact]
+		public void SwitchingTheProjectThemeFromTheAppsListRedrawsThePageInTheNewThemesColours()
+		{
+			var folders = new AppManagerTests.Folders(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "themes-" + System.Guid.NewGuid().ToString("N")));
+			var events = RubiconEventBuilder.Instance;
+			RubiconEventBuilder.SetInstance(new RecordedEvents());
+			try
+			{
+				var app = new AppMngr(new AppManagerUI(folders, null, null), folders, new UserSettingsProvider(new AppManagerTests.MemorySettingsService()),
+					_ => { }, new AppManagerTests.Media(), null, global::PelteMex.Interfaces.ProductType.RubiconSW, new global::PelteMex.AppManager.IPerfEventHandler[0], false, true);
+				var host = new SurfaceHost();
+				var window = new MainWindow(app, null, host, host.MainDC);
+				host.MainWindow = window;
+				window.BoundingBox = new Rectangle(0, 0, 800, 600);
+				var page = new BoardPage(window) { Name = "board" };
+				page.BoundingBox = new Rectangle(0, 0, 800, 600);
+				var button = new Button(window) { Name = "accent" };
+				page.AddChild(button);
+				button.BoundingBox = new Rectangle(10, 10, 100, 50);
+				// The theme's "Colored Fill" button style in its first accent colour.
+				button.SubClassId = new ThemeSubClassId(ThemeSubClassGroup.PropertyGroup, 1, 0);
+				window.ChangePage(page, false);
+				var surface = new ActivityDrawingSurfaceInterface(host);
+				surface.OnMainWindowCreated();
+				var first = surface.GetAtomsToRender(false);
+				surface.RenderingComplete(0);
+				Assert.Equal(Color.FromArgb(79, 129, 189), Fill(first, button));
+
+				ITheme primary = app.Themes.Values.Single(t => t is BmsPrimaryTheme);
+				page.OnProjectThemeChanged(primary.UniqueID);
+				var update = surface.GetAtomsToRender(true);
+				surface.RenderingComplete(0);
+
+				Assert.Same(primary, button.Theme);
+				Assert.Equal(Color.FromArgb(255, 0, 0), Fill(update, button));
+				Assert.NotEqual(Fill(first, page).ToArgb(), Fill(update, page).ToArgb());
+				var at = new global::PelteMex.AtlasCore.Base.Input.MouseEventArgs(global::PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.MouseButtons.Left, 1, 50, 30, 0);
+				window.OnMouseDown(at);
+				Assert.Equal(Color.FromArgb(204, 0, 0), Fill(surface.GetAtomsToRender(true), button));
+			}
+			finally
+			{
+				RubiconEventBuilder.SetInstance(events);
+			}
 		}
 
 		private static RectangleF Round(RectangleF rect)

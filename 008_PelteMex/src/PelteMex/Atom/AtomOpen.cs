@@ -45,6 +45,18 @@ namespace PelteMex.Atom
 			get { return true; }
 		}
 
+		/// <summary>
+		/// The children take this atom's theme and pass the change on to theirs.
+		/// </summary>
+		public override void ParentSubClassIdChanged()
+		{
+			foreach (Atom child in _children)
+			{
+				child.Theme = Theme;
+				child.ParentSubClassIdChanged();
+			}
+		}
+
 		public ReadOnlyCollection<Atom> Children
 		{
 			get { return _children.AsReadOnly(); }

@@ -36,6 +36,11 @@ namespace PelteMex.Atom
 			Capabilities |= Capability.Focusable;
 		}
 
+		public override ThemeClassType ClassType
+		{
+			get { return ThemeClassType.Button; }
+		}
+
 		public override string XmlNode_ObjectProp
 		{
 			get { return XmlNode_Object; }

@@ -34,6 +34,11 @@ namespace PelteMex.Atom
 			ShowFrame = true;
 		}
 
+		public override ThemeClassType ClassType
+		{
+			get { return ThemeClassType.StateControl; }
+		}
+
 		public override string XmlNode_ObjectProp
 		{
 			get { return XmlNode_Object; }

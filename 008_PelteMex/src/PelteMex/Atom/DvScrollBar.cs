@@ -36,6 +36,11 @@ namespace PelteMex.Atom
 		{
 		}
 
+		public override PelteMex.Themes.ThemeClassType ClassType
+		{
+			get { return PelteMex.Themes.ThemeClassType.ScrollBar; }
+		}
+
 		public DvScrollBar(MainWindow mainWindow, ScrollStyle style)
 			: base(mainWindow)
 		{

@@ -17,6 +17,11 @@ namespace PelteMex.Atom
 		{
 		}
 
+		public override PelteMex.Themes.ThemeClassType ClassType
+		{
+			get { return PelteMex.Themes.ThemeClassType.Groupbox; }
+		}
+
 		public override string XmlNode_ObjectProp
 		{
 			get { return XmlNode_Object; }

@@ -21,6 +21,11 @@ namespace PelteMex.Atom
 		{
 		}
 
+		public override PelteMex.Themes.ThemeClassType ClassType
+		{
+			get { return PelteMex.Themes.ThemeClassType.Line; }
+		}
+
 		public override string XmlNode_ObjectProp
 		{
 			get { return XmlNode_Object; }

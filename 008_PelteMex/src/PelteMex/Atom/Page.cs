@@ -510,6 +510,7 @@ namespace PelteMex.Atom
             set
             {
                 base.Theme = value;
+                ParentSubClassIdChanged();
             }
         }
 

@@ -25,6 +25,11 @@ namespace PelteMex.Atom
 		{
 		}
 
+		public override PelteMex.Themes.ThemeClassType ClassType
+		{
+			get { return PelteMex.Themes.ThemeClassType.Tab; }
+		}
+
 		public override string XmlNode_ObjectProp
 		{
 			get { return XmlNode_Object; }

@@ -71,6 +71,7 @@ namespace PelteMex.Themes
                 // _theme is read here after base.Theme is set, so the class comes from the new
                 // theme.
                 _class = _theme.Classes[_classType];
+                OnPropValChanged();
             }
         }
 

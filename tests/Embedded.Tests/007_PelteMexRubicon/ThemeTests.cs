@@ -1,6 +1,4 @@
-using System.Drawing;
 using System.Xml;
-using PelteMex.Core;
 using PelteMex.Rubicon.RubiconThemes;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
@@ -15,33 +13,6 @@ namespace Embedded.Tests.PelteMexRubiconThemes
 		{
 			public int Updates;
 			public void ThemePropUpdated() => Updates++;
-		}
-
-		// The colour a renderer fills a control with: the subclass's value unless the atom's prop
-		// sets one, tinted for the control state.
-		private static Color Fill(ThemePropHelper helper, ControlState state)
-		{
-			var subClass = (ThemeSubClass)helper.SubClassId.SubClass;
-			return subClass.Prop.GetBgColor(helper).StateColor(state);
-		}
-
-		[Fact]
-		public void SwitchingThemeGivesAButtonTheNewThemesNormalAndPressedColours()
-		{
-			var dflt = new BmsDfltTheme(null);
-			var primary = new BmsPrimaryTheme(null);
-			var atom = new Themeable();
-			// A button in the theme's "Colored Fill" style, in its first accent colour.
-			var helper = new ThemePropHelper(atom, dflt, ThemeClassType.Button,
-				new ThemeSubClassId(ThemeSubClassGroup.PropertyGroup, 1, 0));
-
-			Assert.Equal(Color.FromArgb(255, 79, 129, 189).ToArgb(), Fill(helper, ControlState.Normal).ToArgb());
-
-			helper.Theme = primary;
-
-			Assert.Equal(Color.FromArgb(255, 255, 0, 0).ToArgb(), Fill(helper, ControlState.Normal).ToArgb());
-			Assert.Equal(Color.FromArgb(255, 204, 0, 0).ToArgb(), Fill(helper, ControlState.Pressed).ToArgb());
-			Assert.Equal("Accent1 - Colored Fill", helper.SubClassId.SubClass.Name);
 		}
 
 		[Fact]

@@ -23,6 +23,21 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 			if (global::PelteMex.LWData.LWDataManager.Settings == null)
 				global::PelteMex.LWData.LWDataManager.Settings = new global::PelteMex.LWData.UserSettings(new MemorySettings());
 			ThumbnailGeneratorFactory.Register(new NoThumbnails());
+			if (global::PelteMex.Rubicon.Drawing.Text.TextRendering.Service == null)
+				global::PelteMex.Rubicon.Drawing.Text.TextRendering.Register(new global::Embedded.Tests.PelteMexText.FixedAdvanceMeasurement());
+			// The host reports the pointer, which the window reads when an exclusive script starts.
+			global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMousePositionGetter(() => System.Drawing.Point.Empty);
+			global::AtlasCore.Refactor.RubiconRefactorInterfaces.MouseState.SetMouseButtonsGetter(() => global::PelteMex.AtlasCore.Base.RubiconRefactorInterfaces.MouseButtons.None);
+		}
+
+		/// <summary>Keeps what the engine reports while scripts run (an unknown action, a wrong argument count).</summary>
+		private class ScriptLog : global::PelteMex.AseCore.Base.IAseDebugger
+		{
+			public readonly List<string> Messages = new List<string>();
+			public void DebugPrint(string str) => Messages.Add(str);
+			public bool ShouldExecute(global::PelteMex.AseCore.Engine.AseContext context, global::PelteMex.AseCore.Ast.AstNode currentNode) => true;
+			public void NotifyContextChanged(global::PelteMex.AseCore.Base.DebuggerContextChangeType notifyType, global::PelteMex.AseCore.Engine.AseContext context) { }
+			public void BreakScriptExecution() { }
 		}
 
 		private class NoThumbnails : IThumbnailGenerator
@@ -104,11 +119,60 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 				var buttons = window.PageOpen(home.RecordID).Children.OfType<global::PelteMex.Atom.Button>().ToList();
 				Assert.Equal(new[] { "Hello", "More", "Beam" }, buttons.Select(b => b.Text));
 				Assert.Equal("SpeakText(\"Hello there\")", buttons[0].Events[global::PelteMex.Atom.ScriptEventType.Selected]);
-				Assert.Equal("GoToPage(\"more\")", buttons[1].Events[global::PelteMex.Atom.ScriptEventType.Selected]);
+				Assert.Equal("OpenPage(\"more\")", buttons[1].Events[global::PelteMex.Atom.ScriptEventType.Selected]);
 				Assert.NotNull(buttons[1].SymbolRef);
 				Assert.Equal(100f, progress.Last().Percentage);
 				// The infrared action has no counterpart: it is listed, not converted.
 				Assert.Equal(new[] { "converterWarningInfrared" }, warnings);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void ALinkToABoardInASubfolderOpensItsPageAndTheConvertedScriptsRunInTheEngine()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string package = Package(folder,
+					("home.bm2", Board("home", ("Hello", null, new[] { (TitanActionEnum.Type, "Hello there"), (TitanActionEnum.Speak, "Hello there"), (TitanActionEnum.Delay, "0") }), ("More", null, new[] { (TitanActionEnum.ChangeBoard, "more.bm2") }))),
+					("pack/more.bm2", Board("more", ("Back", null, new[] { (TitanActionEnum.Return, "") }))));
+				var (manager, progress, warnings) = Convert(folder, package);
+				Assert.Empty(warnings);
+				var more = manager.RootProject.GetPageRelative("pack/more");
+				Assert.NotNull(more);
+
+				var engine = new global::PelteMex.AseAtom.AseAtomEngine(null);
+				var log = new ScriptLog();
+				engine.SetDebugger(log);
+				var context = new global::ProjectSys.MpsContext(manager, engine, null);
+				var host = new HeadlessHost();
+				var window = new MainWindow(new TextAppMngr(), context, host, new HeadlessDC());
+				host.MainWindow = window;
+				window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
+				var buttons = window.PageOpen(manager.RootProject.GetPageRelative("home").RecordID).Children.OfType<global::PelteMex.Atom.Button>().ToList();
+				var message = new MessageWindow(window) { BoundingBox = new System.Drawing.Rectangle(0, 500, 800, 100) };
+				message.ResizeContent(true);
+				window.Focus = message;
+				void Press(global::PelteMex.Atom.Atom button)
+				{
+					Assert.NotNull(new global::PelteMex.AseCore.Compiler.AseEvaluator().EvaluateScript(button.Events[ScriptEventType.Selected]));
+					button.HandleEvent(ScriptEventType.Selected);
+					for (DateTime until = DateTime.Now.AddSeconds(10); context.Update() != global::PelteMex.AseCore.Engine.AseUpdateResult.Done || context.IsRunning; )
+						Assert.True(DateTime.Now < until);
+				}
+
+				Press(buttons[0]);
+				Assert.Equal("Hello there", message.GetText(GetTextType.Plain, false, false, false).Trim());
+				Press(buttons[1]);
+				Assert.Equal(more.RecordID, window.CurrentPage.PageId);
+				Press(window.CurrentPage.Children.OfType<global::PelteMex.Atom.Button>().Single());
+				Assert.Equal("home", window.CurrentPage.Name);
+				Assert.Empty(log.Messages);
 			}
 			finally
 			{

@@ -140,7 +140,7 @@ namespace PelteMex.TitanConverter
 					string pageName = GetPageName(titanAction.GetString());
 					if (pageName == null)
 						return Unconverted(WarningTypeEnum.InvalidBoard, titanBoard);
-					return Lines(string.Format("GoToPage(\"{0}\")", AddAtlasEscapes(pageName.Replace('\\', '/'))));
+					return Lines(string.Format("OpenPage(\"{0}\")", AddAtlasEscapes(pageName.Replace('\\', '/'))));
 				case TitanActionEnum.Return:
 				case TitanActionEnum.ReturnToBookmark:
 				case TitanActionEnum.ChangeBoardBack:
@@ -182,7 +182,7 @@ namespace PelteMex.TitanConverter
 				case TitanActionEnum.DisplayVariable:
 					return Lines(string.Format("InsertText({0})", ConvertEmbeddedToVariable(parts[0], titanButton, titanBoard)));
 				case TitanActionEnum.Delay:
-					return Lines(string.Format("Wait({0})", IsNumber(text) ? text : "0"));
+					return Lines(string.Format("Sleep({0})", IsNumber(text) ? text : "0"));
 				case TitanActionEnum.RunMacro:
 					return Lines(string.Format("{0}()", GetMacroName(text, titanButton, titanBoard)));
 				case TitanActionEnum.Comment:

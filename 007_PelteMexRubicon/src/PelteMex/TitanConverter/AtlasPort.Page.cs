@@ -26,7 +26,10 @@ namespace PelteMex.TitanConverter
 		{
 			string pageName = PageDictionary[CurrentBoardPath];
 			System.Drawing.Size size = new System.Drawing.Size((int)(titanBoard.Width * Scale * 1000), (int)(titanBoard.Height * Scale * 1000));
-			NewPageProps props = new NewPageProps(TitanProject, TitanProject.LastPage(), System.IO.Path.GetFileName(pageName), size);
+			// A board in a package subfolder becomes a page in the project of that folder, where its links look for it.
+			string folder = System.IO.Path.GetDirectoryName(pageName);
+			ProjectSys.MpsProject project = string.IsNullOrEmpty(folder) ? TitanProject : TitanProject.AddRelativeProject(folder);
+			NewPageProps props = new NewPageProps(project, project.LastPage(), System.IO.Path.GetFileName(pageName), size);
 			CurrentAtlasPage = Page.NewPage(LocalMainWindow, props, (Page)null);
 			if (CurrentAtlasPage == null)
 			{

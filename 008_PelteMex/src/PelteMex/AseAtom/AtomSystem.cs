@@ -58,6 +58,45 @@ namespace PelteMex.AseAtom
 			context.MainWindow?.SoundManager?.HaltAllSounds();
 		}
 
+		/// <summary>
+		/// The script goes on after the given seconds, which may be fractional.
+		/// </summary>
+		[ActionAttr(null, "Sleep_DescriptionKey")]
+		public static void Sleep(
+			AtomContext context,
+			[ActionParam("Sleep_seconds_desc")]
+			double seconds)
+		{
+			context.Sleep((uint)Math.Max(0, seconds * 1000));
+		}
+
+		/// <summary>
+		/// Opens the page at pagePath, a path from the project's root; an unknown path opens nothing.
+		/// </summary>
+		[ActionAttr]
+		public static void OpenPage(AtomContext context, string pagePath)
+		{
+			MainWindow mainWindow = context.MainWindow;
+			int pageId = mainWindow?.ProjectContext?.GetPageID(pagePath) ?? -1;
+			if (pageId >= 0)
+				mainWindow.PageOpen(pageId);
+		}
+
+		[ActionAttr]
+		public static void GoBackPage(AtomContext context)
+		{
+			context.MainWindow?.GoBackPage();
+		}
+
+		/// <summary>
+		/// Inserts text at the caret of the message window that has the focus, as a button's text goes in.
+		/// </summary>
+		[ActionAttr]
+		public static void InsertText(AtomContext context, string text)
+		{
+			context.MainWindow?.InsertMsgWndText(text, null);
+		}
+
 		[ActionAttr(null, "ShowMessage_DescriptionKey")]
 		public static void ShowMessage(
 			AtomContext context,

@@ -3,14 +3,15 @@ using Autofac;
 namespace PelteMex.Rubicon.Printing.IoC
 {
     /// <summary>
-    /// The open activity's page printing, resolved from its scope (the designer takes a factory).
+    /// The page print manager of an open activity (the designer's print factory makes one per
+    /// print) and the print data generator it renders with.
     /// </summary>
     public class PrintingModule : Module
     {
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<AtomPrintDataGenerator>().AsSelf();
-            builder.RegisterType<PagePrintManager>().AsSelf();
+            builder.RegisterType<PagePrintManager>().AsSelf().As<IAtomPrintManager>();
         }
     }
 }

@@ -140,5 +140,48 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 			surface.RenderingComplete(5);
 			Assert.Empty(surface.GetAtomsToRender(true));
 		}
+
+		[Fact]
+		public async Task PagesAreAddedRenamedDuplicatedMovedAndRemovedAndTheActivityRunsAndExits()
+		{
+			var manager = NewActivity();
+			int home = Pages(manager)[0].Id;
+			int? second = manager.AddPage("Second", 400, 300);
+
+			Assert.True(manager.HasPreviousPage());
+			manager.PreviousPage();
+			Assert.False(manager.HasPreviousPage());
+			Assert.True(manager.RenamePage(second.Value, "Games"));
+			Assert.True(manager.DuplicatePage(home, "Games"));
+			// the copy goes right after its source, under the next free name
+			Assert.Equal(new[] { "Home", "Games 2", "Games" }, PageNames(manager));
+			Assert.True(manager.MovePageDown(home, second.Value));
+			Assert.Equal(new[] { "Games 2", "Games", "Home" }, PageNames(manager));
+			Assert.True(manager.RemovePage(second.Value));
+			Assert.Equal(new[] { "Games 2", "Home" }, PageNames(manager));
+
+			var properties = manager.LoadProperties();
+			properties.Description = "Colours";
+			properties.HasThumbnail = true;
+			properties.ThumbnailUrl = "data:image/png;base64," + Convert.ToBase64String(new byte[] { 1, 2, 3 });
+			manager.SaveProperties(properties);
+			Assert.Equal("Colours", manager.LoadProperties().Description);
+			Assert.True(manager.LoadProperties().HasThumbnail);
+			// a saved page's thumbnail is the host's picture of it
+			var thumbnail = manager.GetActivityTree().Children.SelectMany(Flatten).First(n => n.Id == home).ThumbnailUrl;
+			Assert.Equal("Home", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(thumbnail.Substring(thumbnail.IndexOf(',') + 1))));
+
+			var exits = new List<ExitRequestType>();
+			int pageChanges = 0;
+			manager.ExitRequest += exits.Add;
+			manager.PageChange += () => pageChanges++;
+			manager.SetApplicationMode(ApplicationMode.Use, home);
+			Assert.NotEqual(0, pageChanges);
+			Assert.False(manager.HasNextPage());
+			Assert.True(manager.HasPreviousPage());
+			await manager.ExitRunMode(true);
+			await manager.ExitRunMode(false);
+			Assert.Equal(new[] { ExitRequestType.TryExitRun, ExitRequestType.ExitApp }, exits);
+		}
 	}
 }

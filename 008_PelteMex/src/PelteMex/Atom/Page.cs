@@ -1378,7 +1378,9 @@ namespace PelteMex.Atom
 
                 if (pageToCopy.PageRecord != null)
                 {
-                    ProjectSys.MpsFolder folderNode = pageToCopy.ProjectFolder;
+                    // The folder that holds the page: the page's own record (its ProjectFolder) would
+                    // copy the page into itself, and the copy's save would recurse without end.
+                    ProjectSys.MpsFolder folderNode = pageToCopy.PageRecord.FirstParent as ProjectSys.MpsFolder;
                     page._pageRec = (ProjectSys.MpsPage)pageToCopy.PageRecord.CopyTo(folderNode);
                     // After CopyTo, the cloned PageRec is inserted to to the folderNode in
                     // the NODE TREE but NOT in the FILE, since properties are ONLY saved to

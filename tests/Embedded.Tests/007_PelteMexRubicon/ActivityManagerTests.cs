@@ -183,5 +183,74 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 			await manager.ExitRunMode(false);
 			Assert.Equal(new[] { ExitRequestType.TryExitRun, ExitRequestType.ExitApp }, exits);
 		}
+
+		[Fact]
+		public void AButtonIsDroppedRelabelledRecolouredMovedOnTheGridUndoneRedoneAndZoomed()
+		{
+			var manager = NewActivity();
+			var designer = manager.GetDesignerInterface();
+			var input = manager.GetInputInterface();
+			var added = new List<DesignToolType>();
+			var zooms = new List<float>();
+			designer.AtomAdded += added.Add;
+			designer.CurrentZoomChanged += zooms.Add;
+			designer.SetCurrentTool(DesignToolType.Button);
+			Assert.Equal(DesignToolType.Button, designer.GetCurrentTool());
+
+			// the front end drops the button tool on the page
+			input.DragDrop(new MouseEvent { X = 203, Y = 151 }, new DragItem { Type = "draggable/DesignTool", Id = "Button" }).Wait();
+			var button = Assert.Single(designer.GetSelectedAtoms());
+			Assert.Equal("Button", button.Type);
+			Assert.Equal(new[] { DesignToolType.Button }, added);
+			Assert.Equal(DesignToolType.Selector, designer.GetCurrentTool());
+			Assert.True(designer.HasUnsavedChanges());
+
+			designer.SetAtomValues(new[] { new AtomValueChanges { AtomId = button.AtomId, Changes = new()
+			{
+				new AtomPropertyValue("Text", "Go", AtomPropertyType.Text),
+				new AtomPropertyValue("BgColor", "#FF0000", AtomPropertyType.BgColor),
+				new AtomPropertyValue("Name", "go", AtomPropertyType.ObjectName),
+			} } }).Wait();
+			var window = _container.Resolve<IAppMngr>().AppUI.CurrentWindow.MainWindow;
+			var atom = window.FindUniqueId(button.AtomId);
+			Assert.Equal("Go", designer.GetAtomTextPlain(button.AtomId));
+			Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), ((Color)atom.BgColor).ToArgb());
+
+			// pressed on the button and let go 33 pixels right, 21 down: moved onto the grid
+			var design = _container.Resolve<DesignManager>();
+			design.GridSize = 10;
+			design.GridSnap = true;
+			Rectangle before = atom.BoundingBox;
+			Point on = new Point(atom.ScreenRect.X + 5, atom.ScreenRect.Y + 5);
+			input.MouseDown(new MouseEvent { X = on.X, Y = on.Y, Button = 0 });
+			input.MouseUp(new MouseEvent { X = on.X + 33, Y = on.Y + 21, Button = 0 });
+			Rectangle moved = atom.BoundingBox;
+			Assert.Equal(0, moved.X % 10);
+			Assert.Equal(0, moved.Y % 10);
+			Assert.NotEqual(before.Location, moved.Location);
+
+			Assert.True(designer.Undo());
+			Assert.Equal(before, window.FindUniqueId(button.AtomId).BoundingBox);
+			Assert.True(designer.Redo());
+			Assert.Equal(moved, window.FindUniqueId(button.AtomId).BoundingBox);
+
+			designer.SetZoom(1.5f);
+			designer.ZoomIn();
+			Assert.Equal(new[] { 1.5f, 1.5f * 1.25f }, zooms);
+			Assert.Equal(1.875f, window.CurrentPage.Scale.X);
+
+			Assert.Equal(ObjectNameErrorType.Duplicate, designer.IsValidObjectName("go").Error);
+			Assert.True(designer.IsValidObjectName("stop").Success);
+			Assert.Equal(ObjectNameErrorType.Blank, designer.IsValidObjectName("").Error);
+
+			designer.SaveOpenPages();
+			Assert.False(designer.HasUnsavedChanges());
+			designer.CompactFileIfNeeded(false);
+			manager.LoadActivity(manager.GetFileName(), ApplicationMode.Design);
+			Assert.True(manager.OpenPage(Pages(manager)[0].Id));
+			var saved = Assert.Single(_container.Resolve<IAppMngr>().AppUI.CurrentWindow.MainWindow.CurrentPage.Children);
+			Assert.Equal("Go", saved.GetText(GetTextType.Summary));
+			Assert.Equal(moved, saved.BoundingBox);
+		}
 	}
 }

@@ -16,23 +16,11 @@ namespace Embedded.Tests.PelteMexProjects
 	{
 		private readonly string _path = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N") + ".mpa");
 
-		/// <summary>The host registers a renderer for each atom type; these pages are stored, never drawn.</summary>
-		private class StoredPageRenderer : IAtomRenderer<Page>
-		{
-			public StoredPageRenderer(Page page) { }
-			public AtomBase.DrawResult Draw() => default;
-			public AtomBase.DrawResult Draw(IAtomDC dc, ref AtomMatrix screenMatrix) => default;
-			public void InvalidateCache() { }
-			public bool ShowCaret(AtomBase atom) => false;
-			public bool HideCaret(AtomBase atom) => false;
-			public bool? CustomContainsLocalPoint(System.Drawing.Point point) => null;
-			public bool? CustomIntersectsWithScreenRect(System.Drawing.Rectangle rect) => null;
-		}
-
 		public ProjectFileTests()
 		{
-			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Page)))
-				AtomRendererFactory.Register<Page, StoredPageRenderer>();
+			// these pages are stored, never drawn: no renderer, as the other engine tests leave it
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
+				AtomRendererFactory.Register<global::PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
 		}
 
 		public void Dispose()

@@ -35,6 +35,11 @@ namespace PelteMex.Rubicon.Design.AtomProperties
             {
                 return value;
             }
+            if (type == typeof(PelteMex.Themes.ThemeColorRef))
+            {
+                // A colour comes as its name or #RRGGBB; the atom keeps it as a theme colour.
+                return (PelteMex.Themes.ThemeColorRef)(System.Drawing.Color)Convert(value, typeof(System.Drawing.Color));
+            }
             if (type.IsEnum)
             {
                 return Enum.Parse(type, value.ToString(), true);

@@ -28,7 +28,9 @@ namespace PelteMex.Rubicon.Design.DesignToolProviders
             {
                 return new ToolItem[0];
             }
-            var atom = PelteMex.Atom.Atom.LoadDynamic(mainWindow, new XPathDocument(new StringReader(_designTool.AtomDefinition)));
+            // The definition is the atom's own element; the wrapper names its class and element.
+            var atom = PelteMex.Atom.Atom.LoadDynamic(mainWindow, new XPathDocument(new StringReader(
+                $"<atomwrapper class=\"{_designTool.Class}\" key=\"{_designTool.Key}\">{_designTool.AtomDefinition}</atomwrapper>")));
             if (atom == null)
             {
                 return new ToolItem[0];

@@ -25,6 +25,7 @@ namespace PelteMex.AppManager
         private readonly ITranslationService _translationService;
         private readonly IPopupMenuService _popupMenuService;
         private DesignToolType _currentTool = DesignToolType.Selector;
+        private Point? _moveFrom;
 
         public DesignMode(MainWindowHost owner, IAppManagerUI appUI, DesignManager designManager, ISettingsCache settingsCache,
             OpenPageManager openPageManager, ITranslationService translationService, IPopupMenuService popupMenuService)
@@ -355,10 +356,82 @@ namespace PelteMex.AppManager
                 SelectionClear();
             }
             SelectionAdd(hit);
+            _moveFrom = hit != null && !hit.Locked ? e.Location : null;
         }
 
+        /// <summary>
+        /// A press on a selected atom and a release elsewhere move the selection by the distance in
+        /// page units, onto the grid where it snaps.
+        /// </summary>
         public override void OnMouseUp(MouseEventArgs e)
         {
+            Page page = _owner.MainWindow?.TopPage;
+            if (_moveFrom == null || page == null || e.Location == _moveFrom.Value)
+            {
+                _moveFrom = null;
+                return;
+            }
+            Size delta = new Size((int)((e.X - _moveFrom.Value.X) / page.Scale.X), (int)((e.Y - _moveFrom.Value.Y) / page.Scale.Y));
+            _moveFrom = null;
+            foreach (DesignSelection selection in SelectionList)
+            {
+                Rectangle r = selection.Atom.BoundingBox;
+                r.Offset(delta.Width, delta.Height);
+                if (DesignMngr.GridSnap)
+                {
+                    DesignSnap.SnapToGrid(ref r, DesignMngr.GridSize);
+                }
+                selection.Atom.BoundingBox = r;
+            }
+            MakeSelectionsDirty();
+            _owner.SetUndoPoint("Move");
+            OnSelectionChanged();
+            _owner.Invalidate(_owner.MainWindow.BoundingBox);
+        }
+
+        /// <summary>
+        /// A design tool dropped on the page: the atoms its provider makes are put where it was
+        /// dropped (on the grid where it snaps) and selected.
+        /// </summary>
+        public override void OnDragDrop(DragEventArgs e)
+        {
+            IDesignToolProvider provider = e.Data?.GetData<IDesignToolProvider>();
+            Page page = _owner.MainWindow?.TopPage;
+            if (provider == null || page == null)
+            {
+                return;
+            }
+            Point at = new Point(e.X, e.Y);
+            page.ScreenToClient(ref at);
+            ToolItem[] items = provider.GetToolAtoms(_owner.MainWindow);
+            if (items.Length == 0)
+            {
+                provider.CancelOp();
+                return;
+            }
+            SelectionAdd(null, false, false);
+            foreach (ToolItem item in items)
+            {
+                Rectangle r = item.TargetAtom.BoundingBox;
+                r.Location = new Point(at.X - item.AtomOffset.X, at.Y - item.AtomOffset.Y);
+                if (DesignMngr.GridSnap)
+                {
+                    DesignSnap.SnapToGrid(ref r, DesignMngr.GridSize);
+                }
+                item.TargetAtom.BoundingBox = r;
+                page.AddChild(item.TargetAtom);
+                item.TargetAtom.GenerateUniqueId();
+                SelectionAdd(item.TargetAtom, true, false);
+            }
+            provider.CommitOp();
+            page.IsDirty = true;
+            _owner.SetUndoPoint("Add " + CurrentTool);
+            OnSelectionChanged();
+            AtomAdded?.Invoke(CurrentTool);
+            if (DesignMngr.RevertToSelectorTool)
+            {
+                CurrentTool = DesignToolType.Selector;
+            }
         }
 
         /// <summary>

@@ -43,9 +43,11 @@ namespace PelteMex.Atom
 		RunTimeMode = Use,
 		Play = Use,
 		Playback = Use,
-		Player = Use,
 		Speak = Use,
 		Editing = Design,
+		// The open-page manager's name for the mode whose pages stay open, unsaved, each with its
+		// undo history: the designer's
+		Player = Design,
 		Edit = Design,
 		DesignMode = Design,
 		RubiconEditing = Design,

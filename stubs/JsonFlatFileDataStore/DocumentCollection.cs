@@ -1,5 +1,4 @@
 // Stand-in for the JsonFlatFileDataStore library: see DataStore.cs. Items are matched by their integer "Id".
-using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -7,49 +6,63 @@ namespace JsonFlatFileDataStore
 {
     public class DocumentCollection<T> : IDocumentCollection<T> where T : class
     {
-        private readonly JArray _items;
-        private readonly Action _save;
+        private readonly DataStore _store;
+        private readonly string _name;
 
-        internal DocumentCollection(JArray items, Action save)
+        internal DocumentCollection(DataStore store, string name)
         {
-            _items = items;
-            _save = save;
+            _store = store;
+            _name = name;
         }
 
-        public int Count => _items.Count;
+        private JArray Items(JObject data)
+        {
+            if (!(data[_name] is JArray items))
+                data[_name] = items = new JArray();
+            return items;
+        }
 
-        public IQueryable<T> AsQueryable() => _items.Select(item => item.ToObject<T>()).ToList().AsQueryable();
+        public int Count => Items(_store.Read()).Count;
+
+        public IQueryable<T> AsQueryable() => Items(_store.Read()).Select(item => item.ToObject<T>()).ToList().AsQueryable();
 
         /// <summary>
         /// The item gets the next id, one above the highest stored, before it is written.
         /// </summary>
         public bool InsertOne(T item)
         {
-            var nextId = _items.Count == 0 ? 1 : _items.Max(i => (int)i["Id"]) + 1;
-            typeof(T).GetProperty("Id").SetValue(item, nextId);
-            _items.Add(JObject.FromObject(item));
-            _save();
+            _store.Change(data =>
+            {
+                var items = Items(data);
+                var nextId = items.Count == 0 ? 1 : items.Max(i => (int)i["Id"]) + 1;
+                typeof(T).GetProperty("Id").SetValue(item, nextId);
+                items.Add(JObject.FromObject(item));
+            });
             return true;
         }
 
         public bool UpdateOne(int id, T item)
         {
-            var stored = _items.FirstOrDefault(i => (int)i["Id"] == id);
-            if (stored == null)
-                return false;
-            stored.Replace(JObject.FromObject(item));
-            _save();
-            return true;
+            var found = false;
+            _store.Change(data =>
+            {
+                var stored = Items(data).FirstOrDefault(i => (int)i["Id"] == id);
+                found = stored != null;
+                stored?.Replace(JObject.FromObject(item));
+            });
+            return found;
         }
 
         public bool DeleteOne(int id)
         {
-            var stored = _items.FirstOrDefault(i => (int)i["Id"] == id);
-            if (stored == null)
-                return false;
-            stored.Remove();
-            _save();
-            return true;
+            var found = false;
+            _store.Change(data =>
+            {
+                var stored = Items(data).FirstOrDefault(i => (int)i["Id"] == id);
+                found = stored != null;
+                stored?.Remove();
+            });
+            return found;
         }
     }
 }

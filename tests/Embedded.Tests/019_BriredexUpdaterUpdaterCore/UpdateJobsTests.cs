@@ -183,5 +183,21 @@ namespace Embedded.Tests.UpdaterCore
 			await helper.SendAsync(new SystemProxyResponse { ProxyUri = "" });
 			await app.ReadAsync<NoUpdateAvailable>();
 		}
+
+		[Fact]
+		public async Task AnInstallationsProductIsFoundWhileTheHelperWritesTheRegistry()
+		{
+			await using var service = await UpdaterServiceUnderTest.StartWithDemoAppAsync();
+			using (await service.ConnectDemoAppAsync()) { }
+			var installation = service.Registry.GetRegisteredInstallation(service.DemoApp);
+			var downloads = service.Service<DownloadHelperService>();
+
+			// the lookup that installs, repairs and rollbacks start with, while the helper records the update
+			await service.WhileTheHelperWritesAsync(async () =>
+			{
+				for (var i = 0; i < 20; i++)
+					Assert.Equal("1.1.0", (await downloads.GetDownloadUpdateInfo(installation, "1.1.0"))?.Version);
+			});
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Briredex.Updater.Common.IPC.UpdaterMessages;
 using Xunit;
@@ -28,6 +29,29 @@ namespace Embedded.Tests.UpdaterCore
 
 			await app.SendAsync(new Ping());
 			await app.ReadAsync<Pong>();
+		}
+
+		[Fact]
+		public async Task AppsRegisteringWhileTheHelperWritesTheRegistryLoseNoRow()
+		{
+			await using var service = await UpdaterServiceUnderTest.StartAsync();
+			var settings = await service.WhileTheHelperWritesAsync(async () =>
+			{
+				using var app = await PipeClient.ConnectAsync(service.AppPipe);
+				for (var i = 0; i < 10; i++)
+				{
+					var installation = Directory.CreateDirectory(Path.Combine(service.Folder, "app" + i)).FullName;
+					await app.SendAsync(new RegisterApp
+					{
+						InstallationLocation = installation, ExecutablePath = Path.Combine(installation, "app"),
+						ProductId = "App" + i, ProductName = "App", ChannelId = "Release", PlatformId = "Linux", Version = "1.0.0"
+					});
+					await app.ReadAsync<RegisterAppComplete>(timeoutSeconds: 5);
+				}
+			});
+
+			Assert.Equal(10, service.Registry.GetRegisteredInstallations().Count(ri => ri.Product?.ProductName == "App"));
+			Assert.Equal(settings, service.Registry.GetAllUserSettings().Count());
 		}
 	}
 }

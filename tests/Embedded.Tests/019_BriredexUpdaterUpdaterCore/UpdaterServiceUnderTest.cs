@@ -6,11 +6,14 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Threading;
 using System.Threading.Tasks;
 using Briredex.NodeIpcSharp;
+using Briredex.Updater.Common.AppSettings;
 using Briredex.Updater.Common.IPC;
 using Briredex.Updater.Common.IPC.UpdaterMessages;
+using Briredex.Updater.Common.Models;
 using Briredex.Updater.Common.UpdaterRegistry;
 using Briredex.Updater.UpdaterCore;
 using Microsoft.Extensions.Configuration;
@@ -99,6 +102,32 @@ namespace Embedded.Tests.UpdaterCore
 			service.Host = builder.Build();
 			await service.Host.StartAsync();
 			return service;
+		}
+
+		/// <summary>
+		/// Runs the service's work while the helper adds one user setting after another to the same registry file, through
+		/// its own copy of the registry's code (so its own lock), as from the helper's process. Returns how many it added.
+		/// </summary>
+		public async Task<int> WhileTheHelperWritesAsync(Func<Task> serviceWork)
+		{
+			var helperCode = new AssemblyLoadContext("helper", isCollectible: true);
+			var common = helperCode.LoadFromAssemblyPath(typeof(TDUpdaterJsonRegistry).Assembly.Location);
+			var registry = Activator.CreateInstance(common.GetType(typeof(TDUpdaterJsonRegistry).FullName), Service<FilePathHelper>().ApplicationRegistry, null);
+			var addUserSetting = registry.GetType().GetMethod(nameof(TDUpdaterJsonRegistry.AddUserSetting));
+			var locale = Enum.Parse(common.GetType(typeof(SettingNames).FullName), nameof(SettingNames.Locale));
+			var working = true;
+			var helperWrites = Task.Run(() =>
+			{
+				var added = 0;
+				while (working)
+					addUserSetting.Invoke(registry, new[] { "/home/user" + added++, locale, "en" });
+				return added;
+			});
+			try { await serviceWork(); }
+			finally { working = false; }
+			var written = await helperWrites;
+			helperCode.Unload();
+			return written;
 		}
 
 		public async ValueTask DisposeAsync()

@@ -33,8 +33,9 @@ namespace PelteMex.Rubicon.AppManager {
     /// </summary>
     public UndoRedoStack UndoStack {
       get {
-        // If there is no CurrentPage we can't know what the UndoStack is
-        return CurrentPage == null ? null : _openPageManager.GetPageUndoStack(CurrentPage.PageId);
+        // If there is no CurrentPage we can't know what the UndoStack is; a page that was
+        // removed while shown has none either
+        return CurrentPage == null || _openPageManager.FindOpenPage(CurrentPage.PageId) == null ? null : _openPageManager.GetPageUndoStack(CurrentPage.PageId);
       }
     }
 
@@ -169,7 +170,7 @@ namespace PelteMex.Rubicon.AppManager {
       frame.Add(MainWindow.TopPage);
 
       // Add to undo stack
-      UndoStack.Add(frame);
+      UndoStack?.Add(frame);
     }
 
     /// <summary>

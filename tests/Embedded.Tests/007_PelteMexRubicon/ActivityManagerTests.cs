@@ -252,5 +252,57 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 			Assert.Equal("Go", saved.GetText(GetTextType.Summary));
 			Assert.Equal(moved, saved.BoundingBox);
 		}
+
+		[Fact]
+		public void ActivitiesAreListedWithTheirContentTypesAndTheirVariablesReadAndWritten()
+		{
+			string quiz = Path.Combine(_root, "quiz.mpa");
+			var file = MpsManager.CreateProjecManager(new NewProjectData { DestFilename = quiz, Type = ProjectFileType.Activity });
+			file.RootProject.VariableStore.AddVariable(new MpsVariable("score", new global::PelteMex.AseCore.Ast.AseSingleVar(2.0), 0));
+			file.RootProject.Properties[ContentPropertyList.Type.ContentType] = "Onscreen";
+			file.RootProject.Save();
+			file.Close();
+			string board = NewActivity("board").GetFileName();
+
+			var loader = _container.Resolve<IActivityLoader>();
+			var listed = new[] { quiz, board }.ToDictionary(Path.GetFileNameWithoutExtension, f =>
+			{
+				using var project = loader.LoadProjectPropertiesReadOnly(f);
+				return project.Value.RootProject.Properties[ContentPropertyList.Type.ContentType];
+			});
+			Assert.Equal("Onscreen", listed["quiz"]);
+			Assert.Equal("Print", listed["board"]);
+
+			var manager = _container.Resolve<ActivityManager>();
+			_opened.Add(manager);
+			manager.LoadActivity(quiz, ApplicationMode.Design);
+			Assert.Equal("quiz.mpa", manager.GetName());
+			Assert.Equal(ActivityContentType.Onscreen, manager.GetContentType());
+			// a quiz without a page that acts is a print activity once the type is worked out
+			Assert.Equal(ActivityContentType.Print, manager.SetContentType());
+			Assert.Equal(ActivityContentType.Print, manager.GetContentType());
+
+			var variables = manager.GetProjectVariableInterface();
+			Assert.True(variables.SetVariable("score", 7.0));
+			Assert.Equal(7.0, variables.GetVariable("score").Value);
+			Assert.Equal(2.0, variables.GetVariable("score").InitialValue);
+		}
+
+		[Fact]
+		public void AfterTheOpenPageIsRemovedThereIsNothingToUndo()
+		{
+			var manager = NewActivity();
+			var designer = manager.GetDesignerInterface();
+			int home = Pages(manager)[0].Id;
+			int? second = manager.AddPage("Second", 400, 300);
+			designer.ResizeCurrentPage(new Size(500, 300));
+			Assert.Equal(new Size(500, 300), designer.GetCurrentPageSize());
+
+			Assert.True(manager.RemovePage(second.Value));
+			Assert.False(designer.Undo());
+			Assert.Equal(new[] { "Home" }, PageNames(manager));
+			Assert.True(manager.OpenPage(home));
+			Assert.False(designer.Undo());
+		}
 	}
 }

@@ -43,9 +43,11 @@ namespace PelteMex.Atom
 		RunTimeMode = Use,
 		Play = Use,
 		Playback = Use,
-		Player = Use,
 		Speak = Use,
 		Editing = Design,
+		// The open-page manager's name for the mode whose pages stay open, unsaved, each with its
+		// undo history: the designer's
+		Player = Design,
 		Edit = Design,
 		DesignMode = Design,
 		RubiconEditing = Design,
@@ -329,7 +331,9 @@ namespace PelteMex.Atom
 		DocumentMarkup,
 		// The rich text editor's names: all of the markup, and the content's own markup
 		FullText = DocumentMarkup,
-		ContentText = TextMarkup
+		ContentText = TextMarkup,
+		// The designer's name for the text as typed, without markup
+		Summary = Plain
 	}
 
 	public enum HitTestContext   // Some objects (particularly AtomGenericButton-derived) behave differently in different 

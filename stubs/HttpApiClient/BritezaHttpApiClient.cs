@@ -20,6 +20,11 @@ namespace ZalreRia.HttpApiClient
             _timeoutMilliseconds = timeoutMilliseconds;
         }
 
+        // the one a container builds: HttpClient's own default timeout
+        public BritezaHttpApiClient(HttpApiClientSettings settings) : this(settings, 100000)
+        {
+        }
+
         private HttpClient Client
         {
             get

@@ -88,7 +88,7 @@ namespace RubiconHost
 				{
 					var menu = Net(o);
 					var items = (IEnumerable<object>)Net(menu["menu"])["items"];
-					var command = items.Select(i => Net(i)["commandId"]).FirstOrDefault();
+					var command = items.Select(i => Net(i)["id"]).FirstOrDefault();
 					Say($"popup menu at {Show(menu["location"])} with {items.Count()} items -> {Show(command)}");
 					return command;
 				}))),
@@ -163,6 +163,7 @@ namespace RubiconHost
 		/// <summary>Initialise, register every service, complete: the front end's start.</summary>
 		public static async Task<RubiconObject> StartAsync()
 		{
+			if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
 			var rubicon = new RubiconObject();
 			Console.WriteLine($"initialize -> {await rubicon.Initialize(Js(("processType", "Renderer"), ("productType", "Classic")))}");
 

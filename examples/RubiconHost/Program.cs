@@ -23,6 +23,8 @@ namespace RubiconHost
 				return 1;
 			}
 			await run(await Host.StartAsync());
+			// the engine's execution contexts run until the front end's process ends
+			Environment.Exit(0);
 			return 0;
 		}
 	}

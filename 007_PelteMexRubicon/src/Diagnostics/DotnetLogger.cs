@@ -52,8 +52,8 @@ namespace PelteMex.Rubicon.Diagnostics
     }
 
     /// <summary>
-    /// Echoes every write to stdout and buffers characters until a newline, then forwards the whole
-    /// line to DotnetLogger.
+    /// Buffers characters until a newline, then forwards the whole line to DotnetLogger, which
+    /// echoes it to stdout.
     /// </summary>
     public class DotnetLogTextWriter : TextWriter
     {
@@ -74,7 +74,6 @@ namespace PelteMex.Rubicon.Diagnostics
 
         public override void Write(char value)
         {
-            _defaultStdOut?.Write(value);
             // Any character of the NewLine sequence ends the line, so "\r\n" flushes at '\r' and
             // again, empty, at '\n'.
             if (NewLine.Contains(value.ToString()))
@@ -91,13 +90,11 @@ namespace PelteMex.Rubicon.Diagnostics
         // This will allow us to log multi-line messages with proper formatting
         public override void WriteLine()
         {
-            _defaultStdOut?.WriteLine();
             WriteBuffer();
         }
 
         public override void WriteLine(string value)
         {
-            _defaultStdOut?.WriteLine(value);
             // Prefixes any partial buffered text so mixed Write and WriteLine calls log as one
             // line.
             DotnetLogger.WriteLine($"{_buffer}{value}");

@@ -38,7 +38,7 @@ namespace PelteMex.Rubicon.Electron.Services
     public async Task<List<string>> GetPredictionListAsync(string text)
     {
       text = text ?? string.Empty;
-      var language = LWDataManager.LanguageManager?.CultureBoss?.CurrentLanguage?.ISOName ?? CultureInfo.CurrentUICulture.Name;
+      var language = LWDataManager.LanguageManager?.Model?.CultureBoss?.CurrentLanguage?.ISOName ?? CultureInfo.CurrentUICulture.Name;
       if (language != _language)
       {
         _language = language;

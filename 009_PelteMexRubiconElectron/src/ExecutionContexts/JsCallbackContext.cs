@@ -37,7 +37,16 @@ namespace PelteMex.Rubicon.Electron.ExecutionContexts
             if (Interlocked.Increment(ref _callbackCount) == 1)
             {
                 //If no work is being done don't bothering posting to another thread.  Just do it on the main thread
-                rval = callback();   
+                try
+                {
+                    rval = callback();
+                }
+                catch
+                {
+                    // a callback that throws before returning its task has still ended its turn
+                    Interlocked.Decrement(ref _callbackCount);
+                    throw;
+                }
             }
             else
             {

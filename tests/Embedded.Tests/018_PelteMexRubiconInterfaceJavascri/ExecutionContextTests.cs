@@ -67,6 +67,10 @@ namespace Embedded.Tests.InterfaceJavascript
 			Task<object> running, queued;
 			try
 			{
+				// a callback that throws instead of returning its task has still ended its turn
+				Action throwing = () => JsCallbackContext.RunCallback(() => throw new InvalidOperationException());
+				Assert.Throws<InvalidOperationException>(throwing);
+
 				running = JsCallbackContext.RunCallback(() => { firstThread = Environment.CurrentManagedThreadId; return first.Task; });
 				queued = JsCallbackContext.RunCallback(() => { secondThread = Environment.CurrentManagedThreadId; return Task.FromResult<object>(2); });
 

@@ -139,6 +139,12 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 			Assert.Equal(800, Assert.Single(drawn, d => d.AtomType == "MainWindow").Rect.Width);
 			surface.RenderingComplete(5);
 			Assert.Empty(surface.GetAtomsToRender(true));
+			// what the front end asks the loaded activity for next comes from its scope
+			Assert.NotNull(manager.GetRichTextEditorInterface());
+			Assert.NotNull(manager.GetAtomScriptInterface());
+			Assert.NotNull(manager.GetSymbolEditorInterface());
+			Assert.NotNull(manager.GetActivityConverterInterface());
+			Assert.NotNull(manager.GetDesignerInterface().GetPrintManager());
 		}
 
 		[Fact]

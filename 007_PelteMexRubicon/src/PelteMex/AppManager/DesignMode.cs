@@ -51,9 +51,9 @@ namespace PelteMex.AppManager
         public event CurrentZoomChangedEventHandler CurrentZoomChanged;
 
         /// <summary>
-        /// Zoom steps of the zoom-in and zoom-out commands.
+        /// The factor of one zoom-in or zoom-out step.
         /// </summary>
-        public static float ZoomStep = 1.25f;
+        private const float ZoomStep = 1.25f;
 
         /// <summary>
         /// The operation in progress, or null.

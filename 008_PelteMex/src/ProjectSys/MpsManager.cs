@@ -93,12 +93,14 @@ namespace ProjectSys
 		}
 
 		/// <summary>
-		/// Reads only the root project and its streams, for its properties and thumbnail.
+		/// Reads the root project and its streams, for its properties and thumbnail, and the records
+		/// of its projects, pages and gadgets (not their content), where a missing thumbnail falls back to.
 		/// </summary>
 		public bool OpenForProjectPropertiesReadOnly(string fileName)
 		{
 			return Open(fileName, FileAccess.Read, false, new[] {
-				(int)DataRecordObjectTypes.RootFolder, (int)DataRecordObjectTypes.AltStream, (int)MpsObjectType.RootProject });
+				(int)DataRecordObjectTypes.RootFolder, (int)DataRecordObjectTypes.AltStream, (int)MpsObjectType.RootProject,
+				(int)MpsObjectType.Project, (int)MpsObjectType.Page, (int)MpsObjectType.Gadget });
 		}
 
 		/// <summary>

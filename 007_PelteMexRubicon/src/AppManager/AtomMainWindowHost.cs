@@ -18,6 +18,8 @@ namespace PelteMex.Rubicon.AppManager {
 
     public AtomMainWindowHost(AppMngr appMngr, ITextMeasurementService textMeasurementService)
       : base(appMngr) {
+      // The hosted atom is used, not designed: a message window in play mode takes focus only so.
+      Mode = ApplicationMode.Use;
       // Create AtomDC & MainWindow & set the input target
       MainDC = new AtomDC(textMeasurementService);
       MainWindow = new ATOM.MainWindow(_appMngr, null, this, MainDC);

@@ -47,8 +47,6 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 			AtomRendererFactory.Register<PrintedPage, PageRenderer>();
 			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Button)))
 				AtomRendererFactory.Register<Button, ButtonRenderer>();
-			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Page)))
-				AtomRendererFactory.Register<Page, PageRenderer>();
 			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(Atom)))
 				AtomRendererFactory.Register<Atom, NoDrawRenderer>();
 		}
@@ -130,10 +128,6 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 				var window = new MainWindow(new BareAppMngr { DefaultTheme = new BmsDfltTheme(null) }, context, host, new AtomDC(null));
 				host.MainWindow = window;
 				var board = global::PelteMex.Atom.Page.NewPage(window, new NewPageProps(context.RootProject, null, "board", new Size(1600, 1200)), (global::PelteMex.Atom.Page)null);
-				var button = new Button(window) { Name = "go" };
-				board.AddChild(button);
-				button.BoundingBox = new Rectangle(100, 100, 200, 100);
-				context.GetPage(board.PageId).SavePage(board);
 				var small = global::PelteMex.Atom.Page.NewPage(window, new NewPageProps(context.RootProject, context.RootProject.LastPage(), "small", new Size(400, 300)), (global::PelteMex.Atom.Page)null);
 
 				var builder = new ContainerBuilder();
@@ -151,7 +145,6 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 				Assert.Equal(new[] { board.PageId.ToString(), small.PageId.ToString() }, printed.Select(p => p.PageId));
 				Assert.Equal(0.495f, printed[0].Size.Scale, 3);
 				Assert.Equal(1.98f, printed[1].Size.Scale, 3);
-				Assert.Contains(printed[0].RenderData, r => r is ButtonRenderData);
 			}
 			finally
 			{

@@ -67,7 +67,9 @@ namespace Embedded.Tests.PelteMexProjects
 			// the symbol library that the lexicon's symbols belong to
 			var libraryFile = new DataManager.DataManager();
 			Assert.True(libraryFile.Open(Path.Combine(_folder, "Test.library")));
-			libraryFile.RootFolder.Add(new SymbolDataFolder("Test", false) { LibraryName = "Test", CompositeNameList = new List<string> { "Library:Test" } });
+			var pictures = (SymbolDataFolder)libraryFile.RootFolder.Add(new SymbolDataFolder("Test", false) { LibraryName = "Test", CompositeNameList = new List<string> { "Library:Test" } });
+			// the cat's picture, stored under the symbol's id
+			pictures.Add(new SymbolDataRecord("1")).SaveSpecificAltStream(0, (writer, tag) => { writer.Write(CatPicture); return true; }, null, DataManager.RecordCompressionEnum.None);
 			Assert.True(libraryFile.Close());
 		}
 
@@ -119,6 +121,40 @@ namespace Embedded.Tests.PelteMexProjects
 			Assert.True(spelling.CheckWord(LWDataManager.ActiveLemmaBoss, "Box"));
 			Assert.False(spelling.CheckWord(LWDataManager.ActiveLemmaBoss, "qzxv"));
 			Assert.Null(LWDataManager.GetBestSymbolRef("qzxv", null));
+		}
+
+		private static readonly byte[] CatPicture = Picture();
+
+		private static byte[] Picture()
+		{
+			using var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(3, 2, new SixLabors.ImageSharp.PixelFormats.Rgba32(0, 160, 0, 255));
+			using var stream = new MemoryStream();
+			SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, stream);
+			return stream.ToArray();
+		}
+
+		// The symbol picker asks for a library symbol's picture by its identifier and gets it as a data URL.
+		[Fact]
+		public void ALibrarySymbolsPictureIsLoadedAsADataUrl()
+		{
+			var imageType = typeof(global::PelteMex.Atom.Render.ImageFactory).GetField("_imageType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			var previous = imageType.GetValue(null);
+			global::PelteMex.Atom.Render.ImageFactory.Register<global::PelteMex.Rubicon.Electron.Services.Images.ImageSharpAtomImage>();
+			try
+			{
+				LanguageBoss language = Open(MaturityFilterEnum.Off);
+				var loader = new global::PelteMex.Rubicon.Images.ImageLoaderInterface(null);
+
+				var url = loader.LoadSymbolImage("SYM:" + language.Model.GetSymbol(1).Identifier);
+
+				Assert.StartsWith("data:image/png;base64,", url);
+				using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)));
+				Assert.Equal((3, 2, (byte)160), (image.Width, image.Height, image[0, 0].G));
+			}
+			finally
+			{
+				imageType.SetValue(null, previous);
+			}
 		}
 
 		[Fact]

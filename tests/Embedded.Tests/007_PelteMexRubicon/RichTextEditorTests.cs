@@ -90,7 +90,8 @@ namespace Embedded.Tests.PelteMexRubiconRichText
 			finally
 			{
 				project?.Close();
-				TextRendering.Register(measurement);
+				if (measurement != null)
+					TextRendering.Register(measurement); // registering again from null would add the chunk renderers twice
 				Translations.SetInstance(previousTranslations);
 				RubiconEventBuilder.SetInstance(previousEvents);
 				Directory.Delete(root, true);

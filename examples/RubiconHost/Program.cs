@@ -15,11 +15,12 @@ namespace RubiconHost
 			{
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
+				"activities" => ActivitiesJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities");
 				return 1;
 			}
 			await run(await Host.StartAsync());

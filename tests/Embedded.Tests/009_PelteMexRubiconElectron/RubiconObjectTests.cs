@@ -1,41 +1,47 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using Autofac;
+using PelteMex.Atom.Render;
 using PelteMex.Rubicon.Electron;
+using PelteMex.Rubicon.Electron.Services;
+using PelteMex.Rubicon.Rubicon;
+using RubiconHost;
+using RubiconHost.Jobs;
 using Xunit;
+using Xunit.Abstractions;
+using static RubiconHost.Host;
+
+[assembly: TestCollectionOrderer("Embedded.Tests.Electron.EngineStartRunsLast", "Embedded.Tests")]
 
 namespace Embedded.Tests.Electron
 {
-	// Initialize sets the process-wide callback and event factories, so these run apart from the other tests
+	// The engine's start sets process-wide registries, factories and the console for good, as it does once in
+	// the front end's process, so these run apart from the other tests, and after them
 	[CollectionDefinition(nameof(RubiconObjectTests), DisableParallelization = true)]
 	public class RubiconObjectCollection { }
 
-	/// <summary>Drives the engine as the front end does: dictionaries for JS objects, delegates for JS functions.</summary>
+	public class EngineStartRunsLast : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+			testCollections.OrderBy(c => c.DisplayName == nameof(RubiconObjectTests));
+	}
+
+	/// <summary>Drives the engine as the example host does: dictionaries for JS objects, delegates for JS functions.</summary>
 	[Collection(nameof(RubiconObjectTests))]
 	public class RubiconObjectTests
 	{
-		// RubiconObject's state is per process, so every test shares one start
-		private static readonly Lazy<Task<RubiconObject>> Started = new(Start);
-		private static readonly List<object> Progress = new();
-
-		private static IDictionary<string, object> Js(params (string Key, object Value)[] members) => members.ToDictionary(m => m.Key, m => m.Value);
-
-		private static Func<object, Task<object>> Fn(Func<object, object> body) => o => Task.FromResult(body(o));
-
-		private static Task<object> Invoke(object proxy, string invoker, IDictionary<string, object> args) =>
-			((Func<object, Task<object>>)((IDictionary<string, object>)proxy)[invoker])(args);
-
-		private static async Task<RubiconObject> Start()
+		// RubiconObject's state is per process, so every test shares the host's one start, with every service
+		// registered; the renderers that other tests put in the process-wide registry make way for the engine's own
+		private static readonly Lazy<Task<RubiconObject>> Started = new(() =>
 		{
-			var rubicon = new RubiconObject();
-			await rubicon.Initialize(Js(("processType", "Renderer"), ("productType", "Classic")));
-			var builder = await rubicon.CreateRegistrationBuilder(Js(("isTestBuild", true)));
-			await Invoke(builder, "invokeMethod", Js(("methodName", "register"), ("parameters", new object[] { "SettingsService",
-				Js(("TryGetSetting", Fn(_ => Js(("value", null), ("hasSetting", false)))), ("SetSetting", Fn(_ => null))) })));
-			await Invoke(builder, "invokeMethod", Js(("methodName", "complete"), ("parameters", new object[] { Fn(m => { lock (Progress) Progress.Add(m); return null; }) })));
-			return rubicon;
-		}
+			((IDictionary)typeof(AtomRendererFactory).GetField("Renderers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			return Host.StartAsync();
+		});
 
 		private static IDictionary<string, object> CreateItemParameters(string typeName) => Js(("assemblyName", "PelteMex.Rubicon"), ("typeName", typeName),
 			("parameters", new object[] { Js(("x", 10), ("y", 20), ("width", 200), ("height", 50)), new object[] { "IsSelectable", "IsTarget" } }),
@@ -45,7 +51,6 @@ namespace Embedded.Tests.Electron
 		public async Task HostCreatesAnEngineObjectAndDrivesItThroughTheProxy()
 		{
 			var rubicon = await Started.Value;
-			Assert.Contains("Registering services...", Progress);
 
 			var item = await rubicon.CreateObject(CreateItemParameters("PelteMex.Rubicon.Input.VirtualScreenModelItem"));
 			Assert.Contains("highlightColor", (IEnumerable<string>)((IDictionary<string, object>)item)["properties"]);
@@ -64,6 +69,54 @@ namespace Embedded.Tests.Electron
 		}
 
 		[Fact]
+		public async Task ObjectsFromTheContainerHandOutProxiesAndTakeEnumsAndColoursByName()
+		{
+			var rubicon = await Started.Value;
+			var inputManager = await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Input.InputManagerFactory"), "factory");
+			var eyeTracking = await Call(inputManager, "eyeTrackingSettings");
+			var carried = new List<object>();
+			await Invoke(eyeTracking, "invokeAddEvent", Js(("eventName", "SettingsChanged"), ("handler", (Func<object, Task<object>>)(async a =>
+			{
+				carried.Add(await Call(((object[])a)[0], "getActivationMethod"));
+				return null;
+			}))));
+
+			await Call(eyeTracking, "setActivationMethod", "SwitchOrDwell");
+			await Call(eyeTracking, "setFeedbackColor", "#3366ccff");
+
+			Assert.Equal("SwitchOrDwell", await Call(eyeTracking, "getActivationMethod"));
+			Assert.Equal("#3366ccff", await Call(eyeTracking, "getFeedbackColor"));
+			// the event hands the settings object back as a proxy
+			Assert.Equal("SwitchOrDwell", carried.First());
+			// an async method, with a nested object from the host
+			Assert.Equal(false, await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.TTS.TextToSpeechInterface"), "removeVoice", Js(("voiceKey", "no such voice"))));
+		}
+
+		[Fact]
+		public async Task EveryServiceReachesItsHostCallbackAndBack()
+		{
+			var rubicon = await Started.Value;
+			var output = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(output);
+			try
+			{
+				await ServicesJob.RunAsync(rubicon);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			var lines = output.ToString();
+			foreach (var answer in new[] { "message box -> Yes", "engine: Copy runs", "setting Volume -> True 80", "UserDocumentsPath/chosen.txt", "symbol query -> Yes",
+				"HTTP -> 200 \"hello from /status\"", "host: audio request {requestType: \"Play\"", "44 bytes back", "PDF -> 15 bytes", "perf event <perf event=\"BoardOpened\"/>",
+				"speech End", "-> [\"drive\", \"drink\"]", "translation of Cancel -> Annuler", "bytes of PNG" })
+			{
+				Assert.Contains(answer, lines);
+			}
+		}
+
+		[Fact]
 		public async Task ErrorPathsTheEntryObjectChecks()
 		{
 			var rubicon = await Started.Value;
@@ -72,6 +125,20 @@ namespace Embedded.Tests.Electron
 			var missingSync = CreateItemParameters("PelteMex.Rubicon.Input.VirtualScreenModelItem");
 			missingSync.Remove("sync");
 			await Assert.ThrowsAsync<KeyNotFoundException>(() => rubicon.CreateObject(missingSync));
+		}
+
+		[Fact]
+		public void AnUnknownServiceIsLeftOutAndTheRegistrationsCompleteOnce()
+		{
+			IContainer container = null;
+			var builder = new RegistrationBuilder(ElectronProcessType.Main, global::PelteMex.Interfaces.ProductType.Classic, false, true, _ => { }, (c, _) => container = c);
+			builder.Register("NoSuchService", Js());
+			builder.Register("HttpService", Services()["HttpService"]);
+			builder.Complete(Fn(_ => null));
+
+			Assert.True(container.IsRegistered<IHttpService>());
+			// the container builder builds once
+			Assert.Throws<InvalidOperationException>(() => builder.Complete(Fn(_ => null)));
 		}
 	}
 }

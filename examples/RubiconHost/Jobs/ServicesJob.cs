@@ -10,6 +10,7 @@ using Autofac;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using Common.NetStandard.RubiconInterface;
 using PelteMex.AppManager;
+using PelteMex.Rubicon.Activities.Helpers;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Electron;
@@ -81,6 +82,15 @@ namespace RubiconHost.Jobs
 
 			var pdf = container.Resolve<IPdfGeneratorService>().GeneratePdf(new[] { new PrintPageRenderData { PageId = "page-1", RenderData = new() } }, false);
 			Console.WriteLine($"PDF -> {pdf.Length} bytes");
+			// a print of a new activity's pages, with the print manager its designer hands out
+			var activity = container.Resolve<IActivityCreator>().CreateActivity(new CreateActivityInfo { TempFile = Path.Combine(Folder, "UserProjectsPath", "board"),
+				Type = ProjectSys.ProjectFileType.Activity, CreateNewPage = true, NewPageName = "Home", Size = new System.Drawing.Size(400, 300) });
+			// the engine prints from its own execution context, where the print manager's proxy is bound
+			await PelteMex.Rubicon.Interface.Javascript.ExecutionContexts.RubiconExecutionContexts.DefaultExecutionContext.RunAsync(async () =>
+			{
+				await container.Resolve<IAtomPrintService>().PrintAsync(activity.GetDesignerInterface().GetPrintManager(), "board", PrintPageScaling.Fit, true);
+				return null;
+			});
 			appMngr.PerfEventMngr.SendEvent("<perf event=\"BoardOpened\"/>");
 
 			// speech through the speech library over its stand-in

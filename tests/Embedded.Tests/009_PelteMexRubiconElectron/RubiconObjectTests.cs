@@ -109,7 +109,7 @@ namespace Embedded.Tests.Electron
 			}
 			var lines = output.ToString();
 			foreach (var answer in new[] { "message box -> Yes", "engine: Copy runs", "setting Volume -> True 80", "UserDocumentsPath/chosen.txt", "symbol query -> Yes",
-				"HTTP -> 200 \"hello from /status\"", "host: audio request {requestType: \"Play\"", "44 bytes back", "PDF -> 15 bytes", "perf event <perf event=\"BoardOpened\"/>",
+				"HTTP -> 200 \"hello from /status\"", "host: audio request {requestType: \"Play\"", "44 bytes back", "PDF -> 15 bytes", "host: print \"board\" Landscape, Fit", "perf event <perf event=\"BoardOpened\"/>",
 				"speech End", "-> [\"drive\", \"drink\"]", "translation of Cancel -> Annuler", "bytes of PNG" })
 			{
 				Assert.Contains(answer, lines);

@@ -38,6 +38,21 @@ namespace RubiconHost
 		public static IDictionary<string, object> Net(object value) => value as IDictionary<string, object> ??
 			value.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(value));
 
+		/// <summary>
+		/// The container the start built. The engine's own callers of the services and of the activity
+		/// creator live where the front end can't reach; the jobs call them on it as those callers do.
+		/// </summary>
+		public static Autofac.IContainer Container =>
+			(Autofac.IContainer)typeof(RubiconObject).GetField("_rootContainer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
+		/// <summary>A new activity file with one page, as the front end's new-activity dialog has it made.</summary>
+		public static PelteMex.Rubicon.Activities.ActivityManager NewActivity(string name) =>
+			Autofac.ResolutionExtensions.Resolve<PelteMex.Rubicon.Activities.Helpers.IActivityCreator>(Container).CreateActivity(new PelteMex.Rubicon.Activities.Helpers.CreateActivityInfo
+			{
+				TempFile = Path.Combine(Folder, "UserProjectsPath", name), Type = ProjectSys.ProjectFileType.Activity, CreateNewPage = true, NewPageName = "Home",
+				Size = new System.Drawing.Size(400, 300)
+			});
+
 		public static Task<object> Call(object proxy, string methodName, params object[] parameters) =>
 			Invoke(proxy, "invokeMethod", Js(("methodName", methodName), ("parameters", parameters)));
 

@@ -58,6 +58,15 @@ namespace RubiconHost.Jobs
 			Console.WriteLine($"getFeedbackColor -> {Show(await Call(eyeTracking, "getFeedbackColor"))}");
 			await Invoke(eyeTracking, "invokeRemoveEvent", Js(("eventToken", changed)));
 
+			// dates both ways, in the properties of an activity that the activity manager loads
+			var activities = await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Activities.ActivityManager");
+			await Call(activities, "loadActivity", NewActivity("dates").GetFileName(), "Design", true);
+			var properties = (IDictionary<string, object>)await Call(activities, "loadProperties");
+			Console.WriteLine($"loadProperties -> createdAt {Show(properties["createdAt"])}");
+			properties["createdAt"] = new DateTime(2024, 5, 1, 10, 30, 0);
+			await Call(activities, "saveProperties", properties);
+			Console.WriteLine($"saveProperties, loadProperties -> createdAt {Show(((IDictionary<string, object>)await Call(activities, "loadProperties"))["createdAt"])}");
+
 			// an async method with a nested object from the host
 			var speech = await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.TTS.TextToSpeechInterface");
 			var voices = (object[])await Call(speech, "getVoiceList");

@@ -4,13 +4,11 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using Common.NetStandard.RubiconInterface;
 using PelteMex.AppManager;
-using PelteMex.Rubicon.Activities.Helpers;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Electron;
@@ -50,7 +48,7 @@ namespace RubiconHost.Jobs
 			}
 			Console.WriteLine($"resolved from the container: {resolved} of {proxyable.Count} proxyable classes");
 
-			var container = (IContainer)typeof(RubiconObject).GetField("_rootContainer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			var container = Container;
 			var appMngr = container.Resolve<AppMngr>();
 
 			Console.WriteLine($"message box -> {MessageBox.Show("Save the board?", "Board", MessageBoxButtons.YesNo)}");
@@ -83,8 +81,7 @@ namespace RubiconHost.Jobs
 			var pdf = container.Resolve<IPdfGeneratorService>().GeneratePdf(new[] { new PrintPageRenderData { PageId = "page-1", RenderData = new() } }, false);
 			Console.WriteLine($"PDF -> {pdf.Length} bytes");
 			// a print of a new activity's pages, with the print manager its designer hands out
-			var activity = container.Resolve<IActivityCreator>().CreateActivity(new CreateActivityInfo { TempFile = Path.Combine(Folder, "UserProjectsPath", "board"),
-				Type = ProjectSys.ProjectFileType.Activity, CreateNewPage = true, NewPageName = "Home", Size = new System.Drawing.Size(400, 300) });
+			var activity = NewActivity("board");
 			// the engine prints from its own execution context, where the print manager's proxy is bound
 			await PelteMex.Rubicon.Interface.Javascript.ExecutionContexts.RubiconExecutionContexts.DefaultExecutionContext.RunAsync(async () =>
 			{

@@ -69,7 +69,7 @@ namespace Embedded.Tests.Electron
 		}
 
 		[Fact]
-		public async Task ObjectsFromTheContainerHandOutProxiesAndTakeEnumsAndColoursByName()
+		public async Task ObjectsFromTheContainerHandOutProxiesAndTakeEnumsColoursAndDates()
 		{
 			var rubicon = await Started.Value;
 			var inputManager = await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Input.InputManagerFactory"), "factory");
@@ -88,6 +88,13 @@ namespace Embedded.Tests.Electron
 			Assert.Equal("#3366ccff", await Call(eyeTracking, "getFeedbackColor"));
 			// the event hands the settings object back as a proxy
 			Assert.Equal("SwitchOrDwell", carried.First());
+			// dates both ways
+			var activities = await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Activities.ActivityManager");
+			await Call(activities, "loadActivity", NewActivity("dates").GetFileName(), "Design", true);
+			var properties = (IDictionary<string, object>)await Call(activities, "loadProperties");
+			properties["createdAt"] = new DateTime(2024, 5, 1, 10, 30, 0);
+			await Call(activities, "saveProperties", properties);
+			Assert.Equal(new DateTime(2024, 5, 1, 10, 30, 0), ((IDictionary<string, object>)await Call(activities, "loadProperties"))["createdAt"]);
 			// an async method, with a nested object from the host
 			Assert.Equal(false, await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.TTS.TextToSpeechInterface"), "removeVoice", Js(("voiceKey", "no such voice"))));
 		}

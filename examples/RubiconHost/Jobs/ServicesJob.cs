@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
 using AtlasCore.Refactor.RubiconRefactorInterfaces;
@@ -49,7 +48,7 @@ namespace RubiconHost.Jobs
 			}
 			Console.WriteLine($"resolved from the container: {resolved} of {proxyable.Count} proxyable classes");
 
-			var container = (IContainer)typeof(RubiconObject).GetField("_rootContainer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			var container = Container;
 			var appMngr = container.Resolve<AppMngr>();
 
 			Console.WriteLine($"message box -> {MessageBox.Show("Save the board?", "Board", MessageBoxButtons.YesNo)}");
@@ -81,6 +80,14 @@ namespace RubiconHost.Jobs
 
 			var pdf = container.Resolve<IPdfGeneratorService>().GeneratePdf(new[] { new PrintPageRenderData { PageId = "page-1", RenderData = new() } }, false);
 			Console.WriteLine($"PDF -> {pdf.Length} bytes");
+			// a print of a new activity's pages, with the print manager its designer hands out
+			var activity = NewActivity("board");
+			// the engine prints from its own execution context, where the print manager's proxy is bound
+			await PelteMex.Rubicon.Interface.Javascript.ExecutionContexts.RubiconExecutionContexts.DefaultExecutionContext.RunAsync(async () =>
+			{
+				await container.Resolve<IAtomPrintService>().PrintAsync(activity.GetDesignerInterface().GetPrintManager(), "board", PrintPageScaling.Fit, true);
+				return null;
+			});
 			appMngr.PerfEventMngr.SendEvent("<perf event=\"BoardOpened\"/>");
 
 			// speech through the speech library over its stand-in

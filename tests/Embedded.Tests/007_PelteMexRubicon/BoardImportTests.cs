@@ -181,6 +181,57 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 		}
 
 		[Fact]
+		public void ConvertedScriptsReadTheButtonThePageTheMessageWindowAndTheClockAndPlayTheBoardsSound()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				byte[] ding = Encoding.ASCII.GetBytes("RIFF ding");
+				string package = Package(folder,
+					("home.bm2", Board("home",
+						("Hello", null, new[] { (TitanActionEnum.Type, "{svButtonText} on {svBoardName} at {svHour}"), (TitanActionEnum.PlaySound, "ding.wav"), (TitanActionEnum.AssignVariable, "hour\t{svHour}") }),
+						("Again", null, new[] { (TitanActionEnum.Type, " / {svDisplayText}"), (TitanActionEnum.ReturnFalse, "") }))),
+					("ding.wav", ding));
+				var (manager, progress, warnings) = Convert(folder, package);
+				Assert.Empty(warnings);
+
+				var engine = new global::PelteMex.AseAtom.AseAtomEngine(null);
+				var log = new ScriptLog();
+				engine.SetDebugger(log);
+				var context = new global::ProjectSys.MpsContext(manager, engine, null);
+				var host = new HeadlessHost();
+				var media = new global::Embedded.Tests.PelteMexRubiconMedia.MediaSoundQueueTests();
+				var window = new MainWindow(new TextAppMngr { SoundManager = media.SoundManager }, context, host, new HeadlessDC());
+				host.MainWindow = window;
+				window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
+				var buttons = window.PageOpen(manager.RootProject.GetPageRelative("home").RecordID).Children.OfType<global::PelteMex.Atom.Button>().ToList();
+				var message = new MessageWindow(window) { BoundingBox = new System.Drawing.Rectangle(0, 500, 800, 100) };
+				message.ResizeContent(true);
+				window.Focus = message;
+				int hour = DateTime.Now.Hour;
+				foreach (var button in buttons)
+				{
+					button.HandleEvent(ScriptEventType.Selected);
+					for (DateTime until = DateTime.Now.AddSeconds(10); context.Update() != global::PelteMex.AseCore.Engine.AseUpdateResult.Done || context.IsRunning; )
+						Assert.True(DateTime.Now < until);
+				}
+
+				Assert.Empty(log.Messages);
+				string said = "Hello on home at " + hour;
+				Assert.Equal(said + " / " + said, message.GetText(GetTextType.Plain, false, false, false).Trim());
+				// The board's sound, embedded in the activity, reaches the playback service as a file.
+				for (DateTime until = DateTime.Now.AddSeconds(5); media.Plays().Length == 0; Thread.Sleep(20))
+					Assert.True(DateTime.Now < until);
+				Assert.Equal(ding, File.ReadAllBytes(media.Plays().Single().RequestUri.Substring("media://".Length)));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
 		public void AFileThatIsNotABoardIsListedAsAnInvalidBoard()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));

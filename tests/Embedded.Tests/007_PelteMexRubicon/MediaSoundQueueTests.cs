@@ -64,7 +64,7 @@ namespace Embedded.Tests.PelteMexRubiconMedia
 			}
 		}
 
-		private PlayAudioFromUriRequest[] Plays()
+		internal PlayAudioFromUriRequest[] Plays()
 		{
 			lock (_requests)
 				return _requests.OfType<PlayAudioFromUriRequest>().ToArray();

@@ -36,7 +36,7 @@ namespace Embedded.Tests.PelteMexAtoms
 		private readonly BareAppMngr _bare = new BareAppMngr();
 		public global::PelteMex.AppManager.IAppManagerUI AppUI => _bare.AppUI;
 		public global::PelteMex.AppManager.ISettingsCache SettingsCache => _bare.SettingsCache;
-		public global::PelteMex.AtlasCore.NetStandard.Media.ISoundManager SoundManager => null;
+		public global::PelteMex.AtlasCore.NetStandard.Media.ISoundManager SoundManager { get; set; }
 		public global::PelteMex.AtlasCore.NetStandard.Media.IMediaServiceManager MediaServiceManager => null;
 		public global::PelteMex.AseAtom.AseAtomEngine ScriptEngine => null;
 		public Predictor Predictor => null;

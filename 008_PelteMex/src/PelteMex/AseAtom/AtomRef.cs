@@ -19,6 +19,27 @@ namespace PelteMex.AseAtom
 			return _atom?.Name;
 		}
 
+		[PelteMex.AseActionCommon.ActionAttr]
+		public static string GetText(AtomContext context, AtomRef atomRef)
+		{
+			return atomRef?._atom?.GetText(PelteMex.Atom.GetTextType.Plain, false, false, false);
+		}
+
+		[PelteMex.AseActionCommon.ActionAttr]
+		public static string GetName(AtomContext context, AtomRef atomRef)
+		{
+			return atomRef?._atom?.Name;
+		}
+
+		/// <summary>
+		/// The identifier of a button's symbol, or of the object's background symbol.
+		/// </summary>
+		[PelteMex.AseActionCommon.ActionAttr]
+		public static string GetSymbol(AtomContext context, AtomRef atomRef)
+		{
+			return (atomRef?._atom as PelteMex.Atom.Button)?.SymbolRef?.Identifier ?? atomRef?._atom?.PropertySymbol;
+		}
+
 		/// <summary>
 		/// The object named name: the current page itself, or an atom on it, or else one in the main
 		/// window; null when there is none.

@@ -2,15 +2,17 @@ using System;
 using System.Globalization;
 using System.Threading;
 
+using AtlasCore.Refactor.RubiconRefactorInterfaces;
 using PelteMex.AseActionCommon;
+using PelteMex.AseCore.Engine;
 using PelteMex.Atom;
 using PelteMex.LWData;
 
 namespace PelteMex.AseAtom
 {
 	/// <summary>
-	/// System actions for scripts: speech and sound, messages to the user, the date and time, the
-	/// voice, and the user's settings.
+	/// System actions for scripts: speech and sound, pages, the message window and the clipboard,
+	/// messages to the user, the date and time, the voice, and the user's settings.
 	/// </summary>
 	[ActionAttr(null, null, null, ActionCategory.System)]
 	public class AtomSystem
@@ -97,6 +99,61 @@ namespace PelteMex.AseAtom
 			context.MainWindow?.InsertMsgWndText(text, null);
 		}
 
+		[ActionAttr]
+		public static AtomRef GetCurrentPage(AtomContext context)
+		{
+			return AtomContext.AtomWrapper(context.MainWindow?.CurrentPage);
+		}
+
+		/// <summary>
+		/// The current page's path in the project, as the project context names it.
+		/// </summary>
+		[ActionAttr]
+		public static string GetCurrentPagePath(AtomContext context)
+		{
+			MainWindow mainWindow = context.MainWindow;
+			return mainWindow?.CurrentPage == null ? null : mainWindow.ProjectContext?.GetPagePath(mainWindow.CurrentPage.PageId);
+		}
+
+		[ActionAttr]
+		public static string GetMessageWindowText(AtomContext context)
+		{
+			return context.MainWindow?.MsgWnd?.GetText(GetTextType.Plain, false, false, false);
+		}
+
+		[ActionAttr]
+		public static string GetSelectedText(AtomContext context)
+		{
+			return context.MainWindow?.MsgWnd?.GetSelectedText(GetTextType.Plain, false, false, false);
+		}
+
+		[ActionAttr]
+		public static string GetMessageFileName(AtomContext context)
+		{
+			return context.MainWindow?.MsgWnd?.Filename;
+		}
+
+		[ActionAttr]
+		public static string GetClipboardText(AtomContext context)
+		{
+			return Clipboard.GetText();
+		}
+
+		/// <summary>
+		/// Evaluates again the script code embedded in the text of the atoms shown.
+		/// </summary>
+		[ActionAttr(null, "RefreshAllVariables_DescriptionKey")]
+		public static void RefreshAllVariables(AtomContext context)
+		{
+			context.MainWindow?.RecomputeEmbeddedCode();
+		}
+
+		[ActionAttr(null, "CancelDragDrop_DescriptionKey")]
+		public static void CancelDragDrop(AtomContext context)
+		{
+			context.MainWindow?.MainWindowHost.CancelLastDragDrop();
+		}
+
 		[ActionAttr(null, "ShowMessage_DescriptionKey")]
 		public static void ShowMessage(
 			AtomContext context,
@@ -142,6 +199,51 @@ namespace PelteMex.AseAtom
 		public static string CurrentTime24(AtomContext context)
 		{
 			return DateTime.Now.ToString("HH:mm", CultureInfo.InvariantCulture);
+		}
+
+		[ActionAttr]
+		public static AseDateTime Now(AtomContext context)
+		{
+			return new AseDateTime();
+		}
+
+		[ActionAttr]
+		public static int GetSecond(AtomContext context, AseDateTime dateTime)
+		{
+			return dateTime._dateTime.Second;
+		}
+
+		[ActionAttr]
+		public static int GetMinute(AtomContext context, AseDateTime dateTime)
+		{
+			return dateTime._dateTime.Minute;
+		}
+
+		[ActionAttr]
+		public static int GetHour(AtomContext context, AseDateTime dateTime)
+		{
+			return dateTime._dateTime.Hour;
+		}
+
+		[ActionAttr]
+		public static int GetDay(AtomContext context, AseDateTime dateTime)
+		{
+			return dateTime._dateTime.Day;
+		}
+
+		/// <summary>
+		/// The day of the week as a number, Sunday being 0.
+		/// </summary>
+		[ActionAttr]
+		public static int GetDayOfWeek(AtomContext context, AseDateTime dateTime)
+		{
+			return (int)dateTime._dateTime.DayOfWeek;
+		}
+
+		[ActionAttr]
+		public static int GetMonth(AtomContext context, AseDateTime dateTime)
+		{
+			return dateTime._dateTime.Month;
 		}
 
 		[ActionAttr(null, "GetVoice_DescriptionKey")]

@@ -16,11 +16,12 @@ namespace RubiconHost
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
 				"activities" => ActivitiesJob.RunAsync,
+				"run" => RunJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities, run");
 				return 1;
 			}
 			await run(await Host.StartAsync());

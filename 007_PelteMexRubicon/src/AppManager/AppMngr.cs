@@ -222,6 +222,7 @@ namespace PelteMex.Rubicon.AppManager {
     public PelteMex.Prediction.IPredictionService PredictionEngine { get; internal set; }
     private void CreateScriptingEngine() {
       AseAtomEngine engine = new AseAtomEngine(null);
+      engine.SetDebugger(new PelteMex.Rubicon.AtomScripts.ScriptOutputDebugger());
       ScriptEngine = engine;
     }
 

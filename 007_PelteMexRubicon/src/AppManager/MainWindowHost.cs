@@ -335,12 +335,9 @@ namespace PelteMex.Rubicon.AppManager {
         InputType = InputMethodType.DirectSelection;
       }
       else {
-        // Use mode takes its input method from settings and rebuilds it only when it differs from
-        // the current one.
-        InputMethodType requestedIM = _appMngr.SettingsCache.InputMethodType;
-        if (InputType != requestedIM) {
-          InputType = requestedIM;
-        }
+        // Use mode takes its input method from settings; setting it also points the input at
+        // the Use handler, direct selection included.
+        InputType = _appMngr.SettingsCache.InputMethodType;
       }
 
       // Call ModeHandler OnStart - The new mode can start up

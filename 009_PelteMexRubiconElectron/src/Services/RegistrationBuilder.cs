@@ -255,6 +255,7 @@ namespace PelteMex.Rubicon.Electron.Services
 			}
 
 			ImageFactory.Register<ImageSharpAtomImage>();
+			global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance = container.Resolve<IOnScreenKeyboardController>();
 
 			_onComplete?.Invoke(container, updateSplashScreenMessage);
 

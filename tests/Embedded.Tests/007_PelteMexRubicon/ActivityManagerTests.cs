@@ -191,6 +191,33 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 		}
 
 		[Fact]
+		public void AfterDesignTheRunningPagesButtonTakesTheClickAndTheMessageWindowKeepsTheFocus()
+		{
+			global::PelteMex.Rubicon.Drawing.Text.TextRendering.Register(new global::Embedded.Tests.PelteMexText.FixedAdvanceMeasurement());
+			OnScreenKeyboardFactory.Instance = new Embedded.Tests.PelteMexAtoms.NoKeyboard();
+			var manager = NewActivity();
+			foreach (var (tool, y) in new[] { (DesignToolType.MessageWindow, 10), (DesignToolType.Button, 151) })
+			{
+				manager.GetDesignerInterface().SetCurrentTool(tool);
+				manager.GetInputInterface().DragDrop(new MouseEvent { X = 203, Y = y }, new DragItem { Type = "draggable/DesignTool", Id = tool.ToString() }).Wait();
+			}
+			manager.GetDesignerInterface().SaveOpenPages();
+
+			manager.SetApplicationMode(ApplicationMode.Use, Pages(manager)[0].Id);
+			var window = _container.Resolve<IAppMngr>().AppUI.CurrentWindow.MainWindow;
+			Assert.Equal(new Size(360, 60), window.CurrentPage.FindMessageWindow().BoundingBox.Size);
+			var button = Assert.Single(window.CurrentPage.Children.OfType<global::PelteMex.Atom.Button>());
+			int pressed = 0;
+			button.OnButtonSelect += (s, e) => pressed++;
+			Point on = new Point(button.ScreenRect.X + 5, button.ScreenRect.Y + 5);
+			manager.GetInputInterface().MouseDown(new MouseEvent { X = on.X, Y = on.Y, Button = 0, Buttons = 1 });
+			manager.GetInputInterface().MouseUp(new MouseEvent { X = on.X, Y = on.Y, Button = 0 });
+
+			Assert.Equal(1, pressed);
+			Assert.IsType<MessageWindow>(window.Focus);
+		}
+
+		[Fact]
 		public void AButtonIsDroppedRelabelledRecolouredMovedOnTheGridUndoneRedoneAndZoomed()
 		{
 			var manager = NewActivity();

@@ -87,6 +87,21 @@ namespace Embedded.Tests.PelteMexAtoms
 		private static string Plain(MessageWindow msg) => msg.GetText(GetTextType.Plain, false, false, false);
 
 		[Fact]
+		public void ASavedMessageWindowLoadsBackWhereItStood()
+		{
+			MessageWindow msg = NewMessageWindow();
+			msg.BoundingBox = new Rectangle(20, 30, 360, 60);
+			var xml = new System.Text.StringBuilder();
+			using (var writer = System.Xml.XmlWriter.Create(xml, new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true }))
+				msg.Save(writer);
+
+			Atom loaded = Atom.LoadDynamic(msg.MainWindow, new System.Xml.XPath.XPathDocument(new StringReader(
+				$"<atomwrapper class=\"PelteMex.Atom.MessageWindow\" key=\"messageWindow\">{xml}</atomwrapper>")));
+
+			Assert.Equal(new Rectangle(20, 30, 360, 60), loaded.BoundingBox);
+		}
+
+		[Fact]
 		public void TypingIsUndoneAndRedone()
 		{
 			MessageWindow msg = NewMessageWindow();

@@ -144,6 +144,8 @@ namespace Embedded.Tests.Electron
 			builder.Complete(Fn(_ => null));
 
 			Assert.True(container.IsRegistered<IHttpService>());
+			// the atoms reach the registered keyboard controller through the factory
+			Assert.IsType<OnScreenKeyboardController>(global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance);
 			// the container builder builds once
 			Assert.Throws<InvalidOperationException>(() => builder.Complete(Fn(_ => null)));
 		}

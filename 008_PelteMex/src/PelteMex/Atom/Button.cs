@@ -33,7 +33,6 @@ namespace PelteMex.Atom
 		public Button(MainWindow mainWindow)
 			: base(mainWindow)
 		{
-			Capabilities |= Capability.Focusable;
 		}
 
 		public override ThemeClassType ClassType

@@ -170,7 +170,7 @@ namespace PelteMex.Atom
 
 					continue;
 				}
-				else if (String.Equals(msgWndNodeIterator.Current.Name, XmlNode_ObjectProp, StringComparison.OrdinalIgnoreCase))
+				else if (String.Equals(msgWndNodeIterator.Current.Name, base.XmlNode_ObjectProp, StringComparison.OrdinalIgnoreCase))
 				{
 					// Base properties load at the point this element appears, so they may be
 					// applied before or after the settings around them.

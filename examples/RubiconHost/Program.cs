@@ -15,12 +15,14 @@ namespace RubiconHost
 			{
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
-				"activities" => ActivitiesJob.RunAsync,
+				"activity" => ActivityJob.RunAsync,
+				"design" => DesignJob.RunAsync,
+				"theme" => ThemeJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme");
 				return 1;
 			}
 			await run(await Host.StartAsync());

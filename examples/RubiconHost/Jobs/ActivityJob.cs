@@ -81,10 +81,11 @@ namespace RubiconHost.Jobs
 
 			var pages = await PagesAsync(manager);
 			var third = await Call(manager, "addPage", "Third", 400, 300);
-			Console.WriteLine($"addPage Third -> {Show(third)}, renamePage -> {Show(await Call(manager, "renamePage", third, "Games"))}, " +
-				$"duplicatePage Home -> {Show(await Call(manager, "duplicatePage", pages[0]["id"], "Home copy"))}, " +
-				$"movePageDown Home after Games -> {Show(await Call(manager, "movePageDown", pages[0]["id"], third))}, removePage Second -> {Show(await Call(manager, "removePage", pages[1]["id"]))}");
-			Console.WriteLine($"pages -> {await PageNamesAsync(manager)}");
+			Console.WriteLine($"addPage Third -> {Show(third)}: {await PageNamesAsync(manager)}");
+			Console.WriteLine($"renamePage Third Games -> {Show(await Call(manager, "renamePage", third, "Games"))}: {await PageNamesAsync(manager)}");
+			Console.WriteLine($"duplicatePage Home -> {Show(await Call(manager, "duplicatePage", pages[0]["id"], "Home copy"))}: {await PageNamesAsync(manager)}");
+			Console.WriteLine($"movePageDown Home after Games -> {Show(await Call(manager, "movePageDown", pages[0]["id"], third))}: {await PageNamesAsync(manager)}");
+			Console.WriteLine($"removePage Second -> {Show(await Call(manager, "removePage", pages[1]["id"]))}: {await PageNamesAsync(manager)}");
 			await Call(manager, "dispose");
 		}
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
 using Embedded.Tests.PelteMexAtoms;
@@ -45,9 +44,8 @@ namespace Embedded.Tests.PelteMexRubiconImages
 		{
 			var templates = Path.Combine(Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(templates);
-			var imageType = typeof(ImageFactory).GetField("_imageType", BindingFlags.NonPublic | BindingFlags.Static);
-			var previousImageType = imageType.GetValue(null);
 			var previousThumbnails = ThumbnailGeneratorFactory.Create();
+			// the app's image type, as the bridge registers it on completing (other tests register the same)
 			ImageFactory.Register<ImageSharpAtomImage>();
 			var drawn = Png(90);
 			ThumbnailGeneratorFactory.Register(new ThumbnailGenerator(new ThumbnailGeneratorService(new Dictionary<string, object>
@@ -84,7 +82,6 @@ namespace Embedded.Tests.PelteMexRubiconImages
 			}
 			finally
 			{
-				imageType.SetValue(null, previousImageType);
 				ThumbnailGeneratorFactory.Register(previousThumbnails);
 				Directory.Delete(templates, true);
 			}

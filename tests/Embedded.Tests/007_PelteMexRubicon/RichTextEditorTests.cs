@@ -32,10 +32,10 @@ namespace Embedded.Tests.PelteMexRubiconRichText
 		public void TypedTextIsMadeBoldWhereSelectedAndComesBackWithItsProperties()
 		{
 			var root = Path.Combine(Path.GetTempPath(), "richtext-" + Guid.NewGuid().ToString("N"));
-			var measurement = TextRendering.Service;
-			var previousTranslations = Translations.Instance;
-			var previousEvents = RubiconEventBuilder.Instance;
-			RubiconEventBuilder.SetInstance(new global::PelteMex.Rubicon.Electron.Services.RubiconEventFactory(new global::PelteMex.Rubicon.Electron.JsConversion.JsValueConverter(null)));
+			// the front end's event factory and translations, set as the bridge sets them at its start
+			// where no other test has (they stay: a test running beside this one may be using them)
+			if (RubiconEventBuilder.Instance == null)
+				RubiconEventBuilder.SetInstance(new global::PelteMex.Rubicon.Electron.Services.RubiconEventFactory(new global::PelteMex.Rubicon.Electron.JsConversion.JsValueConverter(null)));
 			var builder = new ContainerBuilder();
 			builder.SetProgressReporter(_ => { });
 			builder.SetRegisterUiServices(true);
@@ -45,7 +45,9 @@ namespace Embedded.Tests.PelteMexRubiconRichText
 			builder.SetUserSettingsProvider(new UserSettingsProvider(new AppManagerTests.MemorySettingsService()));
 			builder.SetMediaServiceManager(new AppManagerTests.Media());
 			var text = new Embedded.Tests.PelteMexText.FixedAdvanceMeasurement();
-			TextRendering.Register(text);
+			// the host's measurement, which other tests register the same way and leave in place
+			if (TextRendering.Service == null)
+				TextRendering.Register(text);
 			builder.RegisterInstance<ITextMeasurementService>(text);
 			var translations = new global::PelteMex.Rubicon.Electron.Services.TranslationService(new Dictionary<string, object>
 			{
@@ -53,7 +55,8 @@ namespace Embedded.Tests.PelteMexRubiconRichText
 				["GetCultureName"] = (Func<object, Task<object>>)(_ => Task.FromResult<object>("en-US")),
 			});
 			builder.RegisterInstance<ITranslationService>(translations);
-			Translations.SetInstance(translations);
+			if (Translations.Instance == null)
+				Translations.SetInstance(translations);
 			builder.RegisterAssemblyModules(typeof(InterfaceSetup).Assembly);
 			MpsManager project = null;
 			try
@@ -90,10 +93,6 @@ namespace Embedded.Tests.PelteMexRubiconRichText
 			finally
 			{
 				project?.Close();
-				if (measurement != null)
-					TextRendering.Register(measurement); // registering again from null would add the chunk renderers twice
-				Translations.SetInstance(previousTranslations);
-				RubiconEventBuilder.SetInstance(previousEvents);
 				Directory.Delete(root, true);
 			}
 		}

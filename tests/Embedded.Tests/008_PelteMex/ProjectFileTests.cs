@@ -50,7 +50,7 @@ namespace Embedded.Tests.PelteMexProjects
 			Assert.True(root.SaveThumbnail(new byte[] { 1, 2, 3 }));
 			Assert.True(manager.Close());
 
-			// the project browser reads only the root project: its properties and thumbnail
+			// the project browser reads the root project for its properties and thumbnail
 			var browsed = new MpsManager();
 			Assert.True(browsed.OpenForProjectPropertiesReadOnly(_path));
 			Assert.Equal("Activity", browsed.RootProject.Properties[ContentPropertyList.Type.ProjectFileType]);

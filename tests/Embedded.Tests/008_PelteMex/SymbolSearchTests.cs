@@ -137,24 +137,16 @@ namespace Embedded.Tests.PelteMexProjects
 		[Fact]
 		public void ALibrarySymbolsPictureIsLoadedAsADataUrl()
 		{
-			var imageType = typeof(global::PelteMex.Atom.Render.ImageFactory).GetField("_imageType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-			var previous = imageType.GetValue(null);
+			// the app's image type, as the bridge registers it on completing (other tests register the same)
 			global::PelteMex.Atom.Render.ImageFactory.Register<global::PelteMex.Rubicon.Electron.Services.Images.ImageSharpAtomImage>();
-			try
-			{
-				LanguageBoss language = Open(MaturityFilterEnum.Off);
-				var loader = new global::PelteMex.Rubicon.Images.ImageLoaderInterface(null);
+			LanguageBoss language = Open(MaturityFilterEnum.Off);
+			var loader = new global::PelteMex.Rubicon.Images.ImageLoaderInterface(null);
 
-				var url = loader.LoadSymbolImage("SYM:" + language.Model.GetSymbol(1).Identifier);
+			var url = loader.LoadSymbolImage("SYM:" + language.Model.GetSymbol(1).Identifier);
 
-				Assert.StartsWith("data:image/png;base64,", url);
-				using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)));
-				Assert.Equal((3, 2, (byte)160), (image.Width, image.Height, image[0, 0].G));
-			}
-			finally
-			{
-				imageType.SetValue(null, previous);
-			}
+			Assert.StartsWith("data:image/png;base64,", url);
+			using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)));
+			Assert.Equal((3, 2, (byte)160), (image.Width, image.Height, image[0, 0].G));
 		}
 
 		[Fact]

@@ -16,11 +16,13 @@ namespace RubiconHost
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
 				"activities" => ActivitiesJob.RunAsync,
+				"convert" => ConvertJob.RunAsync,
+				"network" => NetworkJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities, convert, network");
 				return 1;
 			}
 			await run(await Host.StartAsync());

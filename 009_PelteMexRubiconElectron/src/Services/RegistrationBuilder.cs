@@ -255,6 +255,8 @@ namespace PelteMex.Rubicon.Electron.Services
 			}
 
 			ImageFactory.Register<ImageSharpAtomImage>();
+			// Atoms show and hide the on-screen keyboard through the factory, not the container.
+			OnScreenKeyboardFactory.Instance = container.Resolve<IOnScreenKeyboardController>();
 
 			_onComplete?.Invoke(container, updateSplashScreenMessage);
 

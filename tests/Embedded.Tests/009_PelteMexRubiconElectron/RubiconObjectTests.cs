@@ -36,10 +36,11 @@ namespace Embedded.Tests.Electron
 	public class RubiconObjectTests
 	{
 		// RubiconObject's state is per process, so every test shares the host's one start, with every service
-		// registered; the renderers that other tests put in the process-wide registry make way for the engine's own
+		// registered; the renderers and keyboard that other tests put in the process-wide registries make way for the engine's own
 		private static readonly Lazy<Task<RubiconObject>> Started = new(() =>
 		{
 			((IDictionary)typeof(AtomRendererFactory).GetField("Renderers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance = null;
 			return Host.StartAsync();
 		});
 
@@ -121,6 +122,25 @@ namespace Embedded.Tests.Electron
 			{
 				Assert.Contains(answer, lines);
 			}
+		}
+
+		[Fact]
+		public async Task ALinkButtonPressedInAConvertedBoardOpensItsPage()
+		{
+			var rubicon = await Started.Value;
+			var output = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(output);
+			try
+			{
+				await ConvertJob.RunAsync(rubicon);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			// the release on the page reaches the on-screen keyboard controller that the start hands the atoms
+			Assert.Contains("-> 1 page change, hasPreviousPage True, the page shown has buttons \"GoBackPage()\"", output.ToString());
 		}
 
 		[Fact]

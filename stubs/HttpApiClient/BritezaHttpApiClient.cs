@@ -1,5 +1,6 @@
 // Stand-in for the maker's HTTP client library (not served): an HttpClient built from HttpApiClientSettings,
-// built anew when the settings are invalidated. Only the members the callers use.
+// built anew when the settings are invalidated; each request goes through the header builder when one is given.
+// Only the members the callers use.
 using System;
 using System.Net.Http;
 using System.Threading;
@@ -10,6 +11,7 @@ namespace ZalreRia.HttpApiClient
     public class BritezaHttpApiClient
     {
         private readonly HttpApiClientSettings _settings;
+        private readonly IHttpApiHeaderBuilder _headerBuilder;
         private readonly int _timeoutMilliseconds;
         private readonly object _lock = new object();
         private HttpClient _httpClient;
@@ -20,9 +22,10 @@ namespace ZalreRia.HttpApiClient
             _timeoutMilliseconds = timeoutMilliseconds;
         }
 
-        // the one a container builds: HttpClient's own default timeout
-        public BritezaHttpApiClient(HttpApiClientSettings settings) : this(settings, 100000)
+        // the one a container builds, with the app's header builder: HttpClient's own default timeout
+        public BritezaHttpApiClient(HttpApiClientSettings settings, IHttpApiHeaderBuilder headerBuilder) : this(settings, 100000)
         {
+            _headerBuilder = headerBuilder;
         }
 
         private HttpClient Client
@@ -50,21 +53,24 @@ namespace ZalreRia.HttpApiClient
         }
 
         public Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, HttpCompletionOption completionOption, CancellationToken cancellationToken = default)
-            => Client.SendAsync(request, completionOption, cancellationToken);
+        {
+            _headerBuilder?.BuildRequest(request, _settings);
+            return Client.SendAsync(request, completionOption, cancellationToken);
+        }
 
         public Task<HttpResponseMessage> GetAsync(string requestUri)
-            => Client.GetAsync(requestUri);
+            => GetAsync(new Uri(requestUri, UriKind.RelativeOrAbsolute), HttpCompletionOption.ResponseContentRead);
 
         public Task<HttpResponseMessage> GetAsync(Uri requestUri, HttpCompletionOption completionOption, CancellationToken cancellationToken = default)
-            => Client.GetAsync(requestUri, completionOption, cancellationToken);
+            => SendAsync(new HttpRequestMessage(HttpMethod.Get, requestUri), completionOption, cancellationToken);
 
         public Task<HttpResponseMessage> PostAsync(Uri requestUri, HttpContent content, CancellationToken cancellationToken = default)
-            => Client.PostAsync(requestUri, content, cancellationToken);
+            => SendAsync(new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content }, HttpCompletionOption.ResponseContentRead, cancellationToken);
 
         public Task<HttpResponseMessage> PutAsync(Uri requestUri, HttpContent content, CancellationToken cancellationToken = default)
-            => Client.PutAsync(requestUri, content, cancellationToken);
+            => SendAsync(new HttpRequestMessage(HttpMethod.Put, requestUri) { Content = content }, HttpCompletionOption.ResponseContentRead, cancellationToken);
 
         public Task<HttpResponseMessage> DeleteAsync(Uri requestUri, CancellationToken cancellationToken = default)
-            => Client.DeleteAsync(requestUri, cancellationToken);
+            => SendAsync(new HttpRequestMessage(HttpMethod.Delete, requestUri), HttpCompletionOption.ResponseContentRead, cancellationToken);
     }
 }

@@ -48,6 +48,7 @@ namespace ZalreRia.HttpApiClient
         public void SetProxyCredentials(string userName, string password)
         {
             ProxyCredentials = string.IsNullOrWhiteSpace(userName) ? null : new NetworkCredential(userName, password);
+            IsInvalidated = true;
         }
 
         public void SetProxyAddress(bool useProxyAddress, string address, int? port = null)
@@ -55,11 +56,13 @@ namespace ZalreRia.HttpApiClient
             UseProxyAddress = useProxyAddress;
             ProxyAddress = address;
             ProxyPort = port;
+            IsInvalidated = true;
         }
 
         public void SetDisableStrictSSL(bool disableStrictSSL)
         {
             DisableStrictSSL = disableStrictSSL;
+            IsInvalidated = true;
         }
 
         public void InvalidateSettings(bool invalidated)

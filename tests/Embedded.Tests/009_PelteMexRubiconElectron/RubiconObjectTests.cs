@@ -144,6 +144,38 @@ namespace Embedded.Tests.Electron
 		}
 
 		[Fact]
+		public async Task TheEngineClientsRequestsFollowTheNetworkSettingsTheFrontEndSets()
+		{
+			var rubicon = await Started.Value;
+			var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			using var listener = new System.Net.HttpListener();
+			listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+			listener.Start();
+			var client = Container.Resolve<ZalreRia.HttpApiClient.BritezaHttpApiClient>();
+			async Task<string> Received()
+			{
+				var sent = client.GetAsync("status");
+				var context = await listener.GetContextAsync();
+				context.Response.Close();
+				await sent;
+				return $"{context.Request.RawUrl} {context.Request.Headers["sessionToken"]}";
+			}
+
+			var updater = await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Infrastructure.NetworkSettingsUpdater");
+			await Call(updater, "setApiConfig", $"http://127.0.0.1:{port}/api/", "v1");
+			await Call(updater, "setInstanceUrl", $"http://127.0.0.1:{port}/school/");
+			await Call(updater, "setStudentLogin", Js(("institutionId", "school-7"), ("sessionId", "session-42")));
+			// a relative endpoint goes to the institution's server, with the session's headers
+			Assert.Equal("/school/status session-42", await Received());
+			// a proxy set later carries the next request, which then names the whole address
+			await Call(updater, "setProxyAddress", "127.0.0.1", port);
+			Assert.Equal($"http://127.0.0.1:{port}/school/status session-42", await Received());
+		}
+
+		[Fact]
 		public async Task ErrorPathsTheEntryObjectChecks()
 		{
 			var rubicon = await Started.Value;

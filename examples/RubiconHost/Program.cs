@@ -15,14 +15,16 @@ namespace RubiconHost
 			{
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
-				"activities" => ActivitiesJob.RunAsync,
+				"activity" => ActivityJob.RunAsync,
+				"design" => DesignJob.RunAsync,
+				"theme" => ThemeJob.RunAsync,
 				"convert" => ConvertJob.RunAsync,
 				"network" => NetworkJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities, convert, network");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network");
 				return 1;
 			}
 			await run(await Host.StartAsync());

@@ -18,11 +18,13 @@ namespace RubiconHost
 				"activity" => ActivityJob.RunAsync,
 				"design" => DesignJob.RunAsync,
 				"theme" => ThemeJob.RunAsync,
+				"convert" => ConvertJob.RunAsync,
+				"network" => NetworkJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network");
 				return 1;
 			}
 			await run(await Host.StartAsync());

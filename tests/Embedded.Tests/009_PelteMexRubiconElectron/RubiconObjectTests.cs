@@ -36,10 +36,11 @@ namespace Embedded.Tests.Electron
 	public class RubiconObjectTests
 	{
 		// RubiconObject's state is per process, so every test shares the host's one start, with every service
-		// registered; the renderers that other tests put in the process-wide registry make way for the engine's own
+		// registered; the renderers and keyboard that other tests put in the process-wide registries make way for the engine's own
 		private static readonly Lazy<Task<RubiconObject>> Started = new(() =>
 		{
 			((IDictionary)typeof(AtomRendererFactory).GetField("Renderers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance = null;
 			return Host.StartAsync();
 		});
 
@@ -121,6 +122,57 @@ namespace Embedded.Tests.Electron
 			{
 				Assert.Contains(answer, lines);
 			}
+		}
+
+		[Fact]
+		public async Task ALinkButtonPressedInAConvertedBoardOpensItsPage()
+		{
+			var rubicon = await Started.Value;
+			var output = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(output);
+			try
+			{
+				await ConvertJob.RunAsync(rubicon);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			// the release on the page reaches the on-screen keyboard controller that the start hands the atoms
+			Assert.Contains("-> 1 page change, hasPreviousPage True, the page shown has buttons \"GoBackPage()\"", output.ToString());
+		}
+
+		[Fact]
+		public async Task TheEngineClientsRequestsFollowTheNetworkSettingsTheFrontEndSets()
+		{
+			var rubicon = await Started.Value;
+			var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			using var listener = new System.Net.HttpListener();
+			listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+			listener.Start();
+			var client = Container.Resolve<ZalreRia.HttpApiClient.BritezaHttpApiClient>();
+			async Task<string> Received()
+			{
+				var sent = client.GetAsync("status");
+				var context = await listener.GetContextAsync();
+				context.Response.Close();
+				await sent;
+				return $"{context.Request.RawUrl} {context.Request.Headers["sessionToken"]}";
+			}
+
+			var updater = await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Infrastructure.NetworkSettingsUpdater");
+			await Call(updater, "setApiConfig", $"http://127.0.0.1:{port}/api/", "v1");
+			await Call(updater, "setInstanceUrl", $"http://127.0.0.1:{port}/school/");
+			await Call(updater, "setStudentLogin", Js(("institutionId", "school-7"), ("sessionId", "session-42")));
+			// a relative endpoint goes to the institution's server, with the session's headers
+			Assert.Equal("/school/status session-42", await Received());
+			// a proxy set later carries the next request, which then names the whole address
+			await Call(updater, "setProxyAddress", "127.0.0.1", port);
+			Assert.Equal($"http://127.0.0.1:{port}/school/status session-42", await Received());
 		}
 
 		[Fact]

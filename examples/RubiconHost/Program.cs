@@ -15,13 +15,17 @@ namespace RubiconHost
 			{
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
-				"activities" => ActivitiesJob.RunAsync,
+				"activity" => ActivityJob.RunAsync,
+				"design" => DesignJob.RunAsync,
+				"theme" => ThemeJob.RunAsync,
+				"convert" => ConvertJob.RunAsync,
+				"network" => NetworkJob.RunAsync,
 				"run" => RunJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities, run");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, run");
 				return 1;
 			}
 			await run(await Host.StartAsync());

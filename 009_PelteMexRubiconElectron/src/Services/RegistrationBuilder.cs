@@ -255,7 +255,8 @@ namespace PelteMex.Rubicon.Electron.Services
 			}
 
 			ImageFactory.Register<ImageSharpAtomImage>();
-			global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance = container.Resolve<IOnScreenKeyboardController>();
+			// Atoms show and hide the on-screen keyboard through the factory, not the container.
+			OnScreenKeyboardFactory.Instance = container.Resolve<IOnScreenKeyboardController>();
 
 			_onComplete?.Invoke(container, updateSplashScreenMessage);
 

@@ -21,11 +21,13 @@ namespace RubiconHost
 				"convert" => ConvertJob.RunAsync,
 				"network" => NetworkJob.RunAsync,
 				"run" => RunJob.RunAsync,
+				"typing" => TypingJob.RunAsync,
+				"scanning" => ScanningJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, run");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, run, typing, scanning");
 				return 1;
 			}
 			await run(await Host.StartAsync());

@@ -35,7 +35,7 @@ namespace RubiconHost.Jobs
 		/// the design tools, labelled through the atom values and scripted through the script editor's
 		/// interface; then saved and run.
 		/// </summary>
-		public static async Task<Board> BuildAsync(RubiconObject rubicon, params (string Label, string Script)[] buttons)
+		public static async Task<Board> BuildAsync(RubiconObject rubicon, string tool, params (string Label, string Script)[] buttons)
 		{
 			// the front end tells speech the language it speaks
 			await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.TTS.TextToSpeechInterface"), "setSpeechLanguage", "en-US");
@@ -58,7 +58,7 @@ namespace RubiconHost.Jobs
 				Js(("name", "ResponseType"), ("value", "Speak"), ("type", "Generic")) })) }, "AddProperty");
 			for (int i = 0; i < buttons.Length; i++)
 			{
-				var id = await Drop(board, "Button", 100 + 300 * i, 300);
+				var id = await Drop(board, tool, 40 + 250 * i, 300);
 				await Call(board.Designer, "setAtomValues", new object[] { Js(("atomId", id), ("changes", new object[] {
 					Js(("name", "Text"), ("value", buttons[i].Label), ("type", "Text")) })) }, "AddProperty");
 				await Call(scripts, "setScript", id, "Selected", buttons[i].Script);
@@ -87,14 +87,17 @@ namespace RubiconHost.Jobs
 		public static async Task Click(Board board, string label)
 		{
 			var items = await Render(board);
-			// the page is opened anew to run, so its atoms are found by kind and order
-			var atom = items.Where(i => (string)i["atomType"] == "Button").OrderBy(i => (int)i["zOrder"]).ElementAt(board.Buttons.Keys.ToList().IndexOf(label));
+			var atom = RunningButtons(items).ElementAt(board.Buttons.Keys.ToList().IndexOf(label));
 			var page = items.Single(i => (string)i["atomType"] == "Page");
 			var rect = Net(atom["rect"]);
 			var scale = Net(page["scale"]);
 			double Middle(string at, string size, string axis) => (Convert.ToDouble(rect[at]) + Convert.ToDouble(rect[size]) / 2) * Convert.ToDouble(scale[axis]);
 			await ClickAt(board, (int)Middle("x", "width", "x"), (int)Middle("y", "height", "y"));
 		}
+
+		/// <summary>The page is opened anew to run, so its buttons are found by kind and order.</summary>
+		public static IEnumerable<IDictionary<string, object>> RunningButtons(IEnumerable<IDictionary<string, object>> items) =>
+			items.Where(i => (string)i["atomType"] == "Button").OrderBy(i => (int)i["zOrder"]);
 
 		public static async Task ClickAt(Board board, int x, int y)
 		{
@@ -126,7 +129,7 @@ namespace RubiconHost.Jobs
 
 		public static async Task RunAsync(RubiconObject rubicon)
 		{
-			var board = await BuildAsync(rubicon, ("Hello", "InsertText(\"hello there\")\nSpeakText(GetMessageWindowText())"), ("Broken", "InsertText(\"oops\")\nSpeakTxt(\"oops\")"));
+			var board = await BuildAsync(rubicon, "Button", ("Hello", "InsertText(\"hello there\")\nSpeakText(GetMessageWindowText())"), ("Broken", "InsertText(\"oops\")\nSpeakTxt(\"oops\")"));
 			Console.WriteLine($"built: a message window and buttons {string.Join(", ", board.Buttons.Select(b => $"{b.Key} ({b.Value})"))}; running");
 
 			await Click(board, "Hello");

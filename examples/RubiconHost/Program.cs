@@ -20,11 +20,12 @@ namespace RubiconHost
 				"theme" => ThemeJob.RunAsync,
 				"convert" => ConvertJob.RunAsync,
 				"network" => NetworkJob.RunAsync,
+				"run" => RunJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, run");
 				return 1;
 			}
 			await run(await Host.StartAsync());

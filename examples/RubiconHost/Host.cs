@@ -143,10 +143,15 @@ namespace RubiconHost
 					Say($"PDF of {Show(request["pages"]).Length} chars of page data, jpeg {request["useJpegCompression"]}");
 					return System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n");
 				}))),
-				["AtomPrintService"] = Js(("Print", Fn(o =>
+				["AtomPrintService"] = Js(("Print", (Func<object, Task<object>>)(async o =>
 				{
 					var options = Net(o);
 					Say($"print \"{options["title"]}\" {options["orientation"]}, {options["printPageScaling"]}, fixed sizes {options["hasFixedContentSizes"]}");
+					// the print window asks the print manager it was handed for every page's print data
+					var pages = (object[])await Call(options["printManager"], "printAllPages", Js(("paperSize", Js(("width", 612f), ("height", 792f))),
+						("scaling", options["printPageScaling"]), ("orientation", options["orientation"])));
+					Say($"print data of {pages.Length} pages: " + string.Join("; ", pages.Select(Net).Select(p =>
+						$"page {p["pageId"]} at scale {Net(p["size"])["scale"]}, {((object[])p["renderData"]).Length} render items")));
 					return null;
 				}))),
 				["AudioPlaybackService"] = Js(("AudioRequestHandler", Fn(o => { Say($"audio request {Show(o)}"); return null; }))),
@@ -179,6 +184,8 @@ namespace RubiconHost
 		public static async Task<RubiconObject> StartAsync()
 		{
 			if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+			// the lexicon and symbol library the engine loads at its start
+			Jobs.SymbolsJob.WriteLexicon(Path.Combine(Folder, "SymbolLibraryFolderPath"));
 			var rubicon = new RubiconObject();
 			Console.WriteLine($"initialize -> {await rubicon.Initialize(Js(("processType", "Renderer"), ("productType", "Classic")))}");
 

@@ -16,11 +16,15 @@ namespace RubiconHost
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
 				"activities" => ActivitiesJob.RunAsync,
+				"voices" => VoicesJob.RunAsync,
+				"print" => PrintJob.RunAsync,
+				"richtext" => RichTextJob.RunAsync,
+				"symbols" => SymbolsJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities, voices, print, richtext, symbols");
 				return 1;
 			}
 			await run(await Host.StartAsync());

@@ -121,6 +121,12 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 			var project = MpsManager.CreateProjecManager(new NewProjectData { DestFilename = path, Type = ProjectFileType.Activity });
 			var thumbnails = ThumbnailGeneratorFactory.Create();
 			ThumbnailGeneratorFactory.Register(new ThumbnailGenerator(new ImageService(), new RenderDataGenerator(null)));
+			// The loaded pages and buttons draw with the program's renderers, whichever another test
+			// registered first; the process-wide map is put back afterwards.
+			var renderers = (Dictionary<Type, Type>)typeof(AtomRendererFactory).GetField("Renderers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			var registered = new Dictionary<Type, Type>(renderers);
+			renderers[typeof(global::PelteMex.Atom.Page)] = typeof(PageRenderer);
+			renderers[typeof(Button)] = typeof(ButtonRenderer);
 			try
 			{
 				var context = new MpsContext(project, new global::PelteMex.AseAtom.AseAtomEngine(null), null);
@@ -128,6 +134,10 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 				var window = new MainWindow(new BareAppMngr { DefaultTheme = new BmsDfltTheme(null) }, context, host, new AtomDC(null));
 				host.MainWindow = window;
 				var board = global::PelteMex.Atom.Page.NewPage(window, new NewPageProps(context.RootProject, null, "board", new Size(1600, 1200)), (global::PelteMex.Atom.Page)null);
+				var button = new Button(window) { Name = "go" };
+				board.AddChild(button);
+				button.BoundingBox = new Rectangle(100, 100, 200, 100);
+				context.GetPage(board.PageId).SavePage(board);
 				var small = global::PelteMex.Atom.Page.NewPage(window, new NewPageProps(context.RootProject, context.RootProject.LastPage(), "small", new Size(400, 300)), (global::PelteMex.Atom.Page)null);
 
 				var builder = new ContainerBuilder();
@@ -145,9 +155,13 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 				Assert.Equal(new[] { board.PageId.ToString(), small.PageId.ToString() }, printed.Select(p => p.PageId));
 				Assert.Equal(0.495f, printed[0].Size.Scale, 3);
 				Assert.Equal(1.98f, printed[1].Size.Scale, 3);
+				Assert.Contains(printed[0].RenderData, r => r is ButtonRenderData);
 			}
 			finally
 			{
+				renderers.Clear();
+				foreach (var renderer in registered)
+					renderers.Add(renderer.Key, renderer.Value);
 				ThumbnailGeneratorFactory.Register(thumbnails);
 				project.Close();
 				File.Delete(path);

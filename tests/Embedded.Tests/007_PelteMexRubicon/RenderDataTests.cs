@@ -217,6 +217,8 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			foreach (Atom atom in new Atom[] { page, left, right })
 				atom.ThemePropHelper.Theme = theme;
 			window.ChangePage(page, false);
+			// the window the surface fills, as the front end reports it
+			global::PelteMex.Rubicon.Input.InputManagerFactory.Instance().SetWindowLayout(800, 600, 0, 0);
 			var surface = new ActivityDrawingSurfaceInterface(host);
 			surface.OnMainWindowCreated();
 
@@ -266,6 +268,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 				// The theme's "Colored Fill" button style in its first accent colour.
 				button.SubClassId = new ThemeSubClassId(ThemeSubClassGroup.PropertyGroup, 1, 0);
 				window.ChangePage(page, false);
+				global::PelteMex.Rubicon.Input.InputManagerFactory.Instance().SetWindowLayout(800, 600, 0, 0);
 				var surface = new ActivityDrawingSurfaceInterface(host);
 				surface.OnMainWindowCreated();
 				var first = surface.GetAtomsToRender(false);

@@ -15,7 +15,9 @@ namespace RubiconHost
 			{
 				"bridge" => BridgeJob.RunAsync,
 				"services" => ServicesJob.RunAsync,
-				"activities" => ActivitiesJob.RunAsync,
+				"activity" => ActivityJob.RunAsync,
+				"design" => DesignJob.RunAsync,
+				"theme" => ThemeJob.RunAsync,
 				"voices" => VoicesJob.RunAsync,
 				"print" => PrintJob.RunAsync,
 				"richtext" => RichTextJob.RunAsync,
@@ -24,7 +26,7 @@ namespace RubiconHost
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activities, voices, print, richtext, symbols");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, voices, print, richtext, symbols");
 				return 1;
 			}
 			await run(await Host.StartAsync());

@@ -34,6 +34,10 @@ namespace RubiconHost.Jobs
 			IDictionary<string, object> toolbar = null;
 			await Invoke(editor, "invokeAddEvent", Js(("eventName", "TextPropsChanged"), ("handler", Fn(a => { changes++; toolbar = Net(((object[])a)[0]); return null; }))));
 			await Call(editor, "loadEditor", "", null);
+			// shown in the window whose layout the renderer reported, and drawn
+			var surface = await Call(editor, "getDrawingSurfaceInterface");
+			await Call(surface, "onMainWindowCreated");
+			await Call(surface, "getAtomsToRender", false);
 			var keys = await Call(editor, "getInputInterface");
 			await Type(keys, "Hello world".Select(c => c.ToString()).ToArray());
 			Console.WriteLine($"typed -> {Show(await Call(editor, "getContentText"))}");
@@ -52,9 +56,9 @@ namespace RubiconHost.Jobs
 			await Call(editor, "redo");
 			Console.WriteLine($"redo -> {Show(await Call(editor, "getMarkedUpText"))}");
 
-			var surface = await Call(editor, "getDrawingSurfaceInterface");
-			var drawn = ((IEnumerable<object>)await Call(surface, "getAtomsToRender", false)).Select(Net).ToList();
-			Console.WriteLine($"getAtomsToRender -> {string.Join(", ", drawn.Select(d => d["atomType"]))}");
+			var drawn = ((IEnumerable<object>)await Call(surface, "getAtomsToRender", true)).Select(Net).Single(r => (string)r["atomType"] == "MessageWindow");
+			Console.WriteLine($"getAtomsToRender -> MessageWindow {Show(drawn["rect"])}: " +
+				string.Join(", ", ((IEnumerable<object>)drawn["text"]).Select(Net).Select(t => Show(t))));
 			await Call(editor, "dispose");
 			await Call(manager, "dispose");
 		}

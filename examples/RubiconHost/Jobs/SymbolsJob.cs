@@ -15,8 +15,8 @@ namespace RubiconHost.Jobs
 {
 	/// <summary>
 	/// Symbols: the host installs a small lexicon and symbol library where the engine loads them at its
-	/// start; a word is searched in it, the found symbol's picture loaded, dropped onto a page, and
-	/// words typed into a symbolating editor get their symbols.
+	/// start; a word is searched in it and the found symbol's picture loaded, and words typed into the
+	/// rich text editor are symbolated.
 	/// </summary>
 	public static class SymbolsJob
 	{
@@ -82,30 +82,27 @@ namespace RubiconHost.Jobs
 			var url = (string)await Call(images, "loadSymbolImage", cat.Identifier);
 			Console.WriteLine($"loadSymbolImage -> {url?.Substring(0, Math.Min(url.Length, 40))}... ({url?.Length} chars)");
 
-			// dropped from the finder onto a page being designed
-			var input = await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Input.InputManagerFactory"), "factory");
-			await Call(input, "setWindowLayout", 800, 600, 0, 0);
+			// words typed into the rich text editor, symbolated; the editor is shown in a window of its
+			// own, whose layout the renderer reports before it draws it
 			var manager = await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Activities.ActivityManager");
 			await Call(manager, "loadActivity", NewActivity("symbols").GetFileName(), "Design", true);
-			await Call(manager, "openPage", Nodes(await Call(manager, "getActivityTree", false)).First(n => (string)n["type"] == "Page")["id"]);
-			var designer = await Call(manager, "getDesignerInterface");
-			await Call(await Call(manager, "getInputInterface"), "dragDrop", Js(("x", 100), ("y", 80)), Js(("type", "draggable/Symbol"), ("id", cat.Identifier), ("name", "cat")));
-			var dropped = Net(((IEnumerable<object>)await Call(designer, "getSelectedAtoms")).Single());
-			Console.WriteLine($"dropped the symbol -> {dropped["type"]} selected");
-
-			// symbolated typing in the rich text editor
 			var editor = await Call(manager, "getRichTextEditorInterface");
 			await Call(editor, "loadEditor", "", null);
-			await Call(editor, "toggleSymbolate");
+			var input = await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.Input.InputManagerFactory"), "factory");
+			await Call(input, "setWindowLayout", 400, 200, 0, 0);
+			var surface = await Call(editor, "getDrawingSurfaceInterface");
+			await Call(surface, "onMainWindowCreated");
+			await Call(surface, "getAtomsToRender", false);
 			var keys = await Call(editor, "getInputInterface");
-			foreach (var c in "the cats eat ")
+			foreach (var c in "the cats eat")
 				await Call(keys, "keyDown", Js(("key", c.ToString())));
-			Console.WriteLine($"toggleSymbolate, typed \"the cats eat \" -> symbolate {Net(await Call(editor, "getTextProps"))["symbolate"]}, {Show(await Call(editor, "getMarkedUpText"))}");
+			await Call(editor, "toggleSymbolate");
+			Console.WriteLine($"typed \"the cats eat\", toggleSymbolate -> symbolate {Net(await Call(editor, "getTextProps"))["symbolate"]}, {Show(await Call(editor, "getContentText"))}");
+			Console.WriteLine($"  marked up: {Show(await Call(editor, "getMarkedUpText"))}");
+			var drawn = ((IEnumerable<object>)await Call(surface, "getAtomsToRender", true)).Select(Net).Single(r => (string)r["atomType"] == "MessageWindow");
+			Console.WriteLine($"  drawn: {string.Join(", ", ((IEnumerable<object>)drawn["text"]).Select(t => Net(t)["type"]).GroupBy(t => t).Select(g => $"{g.Count()} {g.Key}"))}");
 			await Call(editor, "dispose");
 			await Call(manager, "dispose");
 		}
-
-		static IEnumerable<IDictionary<string, object>> Nodes(object node) =>
-			new[] { Net(node) }.Concat(((IEnumerable<object>)Net(node)["children"] ?? new object[0]).SelectMany(Nodes));
 	}
 }

@@ -18,6 +18,8 @@ namespace RubiconHost
 				"activity" => ActivityJob.RunAsync,
 				"design" => DesignJob.RunAsync,
 				"theme" => ThemeJob.RunAsync,
+				"convert" => ConvertJob.RunAsync,
+				"network" => NetworkJob.RunAsync,
 				"voices" => VoicesJob.RunAsync,
 				"print" => PrintJob.RunAsync,
 				"richtext" => RichTextJob.RunAsync,
@@ -26,7 +28,7 @@ namespace RubiconHost
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, voices, print, richtext, symbols");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, voices, print, richtext, symbols");
 				return 1;
 			}
 			await run(await Host.StartAsync());

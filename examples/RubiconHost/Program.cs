@@ -21,11 +21,15 @@ namespace RubiconHost
 				"convert" => ConvertJob.RunAsync,
 				"network" => NetworkJob.RunAsync,
 				"run" => RunJob.RunAsync,
+				"voices" => VoicesJob.RunAsync,
+				"print" => PrintJob.RunAsync,
+				"richtext" => RichTextJob.RunAsync,
+				"symbols" => SymbolsJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, run");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, voices, print, richtext, symbols, run");
 				return 1;
 			}
 			await run(await Host.StartAsync());

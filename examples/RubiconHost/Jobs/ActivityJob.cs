@@ -60,7 +60,8 @@ namespace RubiconHost.Jobs
 				var rect = Net(atom["rect"]);
 				var shapes = ((IEnumerable<object>)(atom.TryGetValue("background", out var background) ? background : null) ?? new object[0]).Select(Net);
 				var colours = shapes.Select(s => $"{s["type"]} fill {(s["fill"] == null ? "none" : Net(s["fill"])["color"])} outline {(s["outline"] == null ? "none" : Net(s["outline"])["color"])}");
-				Console.WriteLine($"  {atom["atomType"]} {atom["atomId"]} at {rect["x"]},{rect["y"]} {rect["width"]}x{rect["height"]}" + (colours.Any() ? ": " + string.Join("; ", colours) : ""));
+				var text = string.Concat(((IEnumerable<object>)(atom.TryGetValue("shapes", out var drawn2) ? drawn2 : null) ?? new object[0]).Select(Net).Select(s => s.TryGetValue("text", out var t) ? t : null));
+				Console.WriteLine($"  {atom["atomType"]} {atom["atomId"]} at {rect["x"]},{rect["y"]} {rect["width"]}x{rect["height"]}" + (colours.Any() ? ": " + string.Join("; ", colours) : "") + (text.Length > 0 ? $": text \"{text}\"" : ""));
 			}
 			return drawn;
 		}

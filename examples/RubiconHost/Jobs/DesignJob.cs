@@ -60,7 +60,7 @@ namespace RubiconHost.Jobs
 			await Call(manager, "dispose");
 
 			manager = await ActivityJob.OpenAsync(rubicon, file, "Use");
-			id = (string)Net((await ActivityJob.DrawAsync(manager, false)).Last())["atomId"];
+			id = (string)(await ActivityJob.DrawAsync(manager, false)).Select(Net).Last(a => (string)a["atomType"] == "Button")["atomId"];
 			Console.WriteLine($"label {Show(await Call(await Call(manager, "getDesignerInterface"), "getAtomTextPlain", id))}, " +
 				$"getScript Selected -> {Show(await Call(await Call(manager, "getAtomScriptInterface"), "getScript", id, "Selected"))}");
 			await Call(manager, "dispose");

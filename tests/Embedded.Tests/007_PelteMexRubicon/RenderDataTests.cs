@@ -119,6 +119,30 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId || r.AtomId == caption.UniqueId);
 		}
 		[Fact]
+		public void AButtonsLabelIsDrawnOverItsBackground()
+		{
+			var host = new HeadlessHost();
+			var dc = new AtomDC(null);
+			var window = new MainWindow(new BareAppMngr(), null, host, dc);
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var button = new Button(window) { Name = "greet", Text = "Hello" };
+			page.AddChild(button);
+			button.BoundingBox = new Rectangle(10, 10, 100, 50);
+			page.ThemePropHelper.Theme = button.ThemePropHelper.Theme = new BmsDfltTheme(null);
+			window.ChangePage(page, false);
+
+			dc.StartNewRenderCycle(AtomDC.InvalidateAll);
+			window.Draw(dc);
+
+			var label = Assert.Single(dc.GetRenderUpdates().OfType<LabelRenderData>(), r => r.ParentAtomId == button.UniqueId);
+			Assert.Equal("Hello", string.Concat(label.Shapes.OfType<TextDrawShape>().Select(t => t.Text)));
+			Assert.Empty(button.Children);
+		}
+
+		[Fact]
 		public void CoordinatesFollowAButtonsScaleAndRotation()
 		{
 			var host = new HeadlessHost();

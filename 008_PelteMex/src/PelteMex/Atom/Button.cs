@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 
@@ -27,6 +29,8 @@ namespace PelteMex.Atom
 		private string _text;
 		private SymbolReference _symbolRef;
 		private bool _pressed;
+		// The label the button draws over its background; no child, so it is neither saved, copied nor hit.
+		private readonly Label _caption;
 
 		public event EventHandler<MouseEventArgs> OnButtonSelect;
 
@@ -34,6 +38,29 @@ namespace PelteMex.Atom
 			: base(mainWindow)
 		{
 			Capabilities |= Capability.Focusable;
+			_caption = new Label(mainWindow, null, null, HorizontalJust.Center, VerticalJust.Center, Rectangle.Empty) { MyParent = this, Capabilities = Capability.None };
+			_caption.GenerateUniqueId(false);
+		}
+
+		/// <summary>
+		/// The label filling the client area under the children, when the button has a text.
+		/// </summary>
+		public override IEnumerable<Atom> ChildrenForDrawing
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(_text))
+				{
+					return Children;
+				}
+				if (_caption.GetText(GetTextType.TextMarkup) != _text)
+				{
+					_caption.SetTextFormat(GetTextFormattingStyle());
+					_caption.SetMarkupText(_text);
+				}
+				_caption.BoundingBox = new Rectangle(Point.Empty, ClientRect.Size);
+				return new Atom[] { _caption }.Concat(Children);
+			}
 		}
 
 		public override ThemeClassType ClassType

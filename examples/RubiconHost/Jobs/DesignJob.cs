@@ -37,6 +37,8 @@ namespace RubiconHost.Jobs
 				Js(("name", "Text"), ("value", "Hello"), ("type", "Text")), Js(("name", "BgColor"), ("value", "#FF0000"), ("type", "BgColor")),
 				Js(("name", "BorderColor"), ("value", "#0000FF"), ("type", "BorderColor")) })) }, "AddProperty");
 			Console.WriteLine($"setAtomValues Text, BgColor, BorderColor -> {values.Count()} atom, label {Show(await Call(designer, "getAtomTextPlain", id))}");
+			var properties = ((IEnumerable<object>)Net(await Call(designer, "getAtom", id))["propertyValues"]).Select(Net).ToList();
+			Console.WriteLine($"getAtom -> {properties.Count} properties: " + string.Join(", ", properties.Take(5).Select(p => $"{p["name"]} {Show(p["value"])}")) + ", …");
 			var scripts = await Call(manager, "getAtomScriptInterface");
 			Console.WriteLine($"setScript Selected -> {Show(await Call(scripts, "setScript", id, "Selected", "SpeakText(\"Hello\")"))}, getScript -> {Show(await Call(scripts, "getScript", id, "Selected"))}");
 			await ActivityJob.DrawAsync(manager, false);

@@ -148,7 +148,7 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 			Assert.Same(button, Assert.Single(changed));
 			Assert.Equal("Stop", button.Text);
 			Assert.True(button.Hidden);
-			Assert.Empty(properties.GetAtomPropertyValues(button.UniqueId).PropertyValues);
+			Assert.Contains(properties.GetAtomPropertyValues(button.UniqueId).PropertyValues, v => v.Name == "Text" && (string)v.Value == "Stop" && v.Type == AtomPropertyType.Text);
 			page.GenerateUniqueId();
 			var pageValues = properties.GetAtomPropertyValues(page.UniqueId);
 			Assert.Equal("Page", pageValues.Type);

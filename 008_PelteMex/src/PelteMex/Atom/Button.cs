@@ -189,6 +189,34 @@ namespace PelteMex.Atom
 			HandleEvent(ScriptEventType.Selected, new[] { new EventObjectSetting(EventObjectType.ThisObject, this) });
 		}
 
+		/// <summary>
+		/// The properties the designer's property pane shows for a button.
+		/// </summary>
+		public override IEnumerable<AtomPropertyDef> GetPropertyEnumerator()
+		{
+			yield return new AtomPropertyDef("Text", AtomPropertyType.Text);
+			yield return new AtomPropertyDef("Font", AtomPropertyType.Font);
+			yield return new AtomPropertyDef("TextColor", AtomPropertyType.FontColor);
+			yield return new AtomPropertyDef("Shape", AtomPropertyType.Shape);
+			yield return new AtomPropertyDef("BgColor", AtomPropertyType.BgColor);
+			yield return new AtomPropertyDef("BgGradient", AtomPropertyType.BgGradient);
+			yield return new AtomPropertyDef("BgGradientColor", AtomPropertyType.BgGradientColor);
+			yield return new AtomPropertyDef("BorderColor", AtomPropertyType.BorderColor);
+			yield return new AtomPropertyDef("BorderWidth", AtomPropertyType.BorderWidth);
+			yield return new AtomPropertyDef("BorderStyle", AtomPropertyType.BorderStyle);
+			yield return new AtomPropertyDef("ButtonType", AtomPropertyType.ButtonType);
+			yield return new AtomPropertyDef("Hidden", AtomPropertyType.Hidden);
+			yield return new AtomPropertyDef("Disabled", AtomPropertyType.Disabled);
+			yield return new AtomPropertyDef(XmlNode_Locked, AtomPropertyType.Locked);
+			yield return new AtomPropertyDef("Name", AtomPropertyType.ObjectName);
+			yield return new AtomPropertyDef("Events", AtomPropertyType.Events);
+			yield return new AtomPropertyDef("AudioCue", AtomPropertyType.Generic);
+			foreach (AtomPropertyDef prop in GetGroupProps())
+			{
+				yield return prop;
+			}
+		}
+
 		public override bool Load(XPathNavigator node, bool bDisplay)
 		{
 			List<string> tags = null;

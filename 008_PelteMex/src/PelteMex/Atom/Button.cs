@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 
@@ -27,12 +29,37 @@ namespace PelteMex.Atom
 		private string _text;
 		private SymbolReference _symbolRef;
 		private bool _pressed;
+		// The label the button draws over its background; no child, so it is neither saved, copied nor hit.
+		private readonly Label _caption;
 
 		public event EventHandler<MouseEventArgs> OnButtonSelect;
 
 		public Button(MainWindow mainWindow)
 			: base(mainWindow)
 		{
+			_caption = new Label(mainWindow, null, null, HorizontalJust.Center, VerticalJust.Center, Rectangle.Empty) { MyParent = this, Capabilities = Capability.None };
+			_caption.GenerateUniqueId(false);
+		}
+
+		/// <summary>
+		/// The label filling the client area under the children, when the button has a text.
+		/// </summary>
+		public override IEnumerable<Atom> ChildrenForDrawing
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(_text))
+				{
+					return Children;
+				}
+				if (_caption.GetText(GetTextType.TextMarkup) != _text)
+				{
+					_caption.SetTextFormat(GetTextFormattingStyle());
+					_caption.SetMarkupText(_text);
+				}
+				_caption.BoundingBox = new Rectangle(Point.Empty, ClientRect.Size);
+				return new Atom[] { _caption }.Concat(Children);
+			}
 		}
 
 		public override ThemeClassType ClassType
@@ -159,6 +186,34 @@ namespace PelteMex.Atom
 		{
 			OnButtonSelect?.Invoke(this, e);
 			HandleEvent(ScriptEventType.Selected, new[] { new EventObjectSetting(EventObjectType.ThisObject, this) });
+		}
+
+		/// <summary>
+		/// The properties the designer's property pane shows for a button.
+		/// </summary>
+		public override IEnumerable<AtomPropertyDef> GetPropertyEnumerator()
+		{
+			yield return new AtomPropertyDef("Text", AtomPropertyType.Text);
+			yield return new AtomPropertyDef("Font", AtomPropertyType.Font);
+			yield return new AtomPropertyDef("TextColor", AtomPropertyType.FontColor);
+			yield return new AtomPropertyDef("Shape", AtomPropertyType.Shape);
+			yield return new AtomPropertyDef("BgColor", AtomPropertyType.BgColor);
+			yield return new AtomPropertyDef("BgGradient", AtomPropertyType.BgGradient);
+			yield return new AtomPropertyDef("BgGradientColor", AtomPropertyType.BgGradientColor);
+			yield return new AtomPropertyDef("BorderColor", AtomPropertyType.BorderColor);
+			yield return new AtomPropertyDef("BorderWidth", AtomPropertyType.BorderWidth);
+			yield return new AtomPropertyDef("BorderStyle", AtomPropertyType.BorderStyle);
+			yield return new AtomPropertyDef("ButtonType", AtomPropertyType.ButtonType);
+			yield return new AtomPropertyDef("Hidden", AtomPropertyType.Hidden);
+			yield return new AtomPropertyDef("Disabled", AtomPropertyType.Disabled);
+			yield return new AtomPropertyDef(XmlNode_Locked, AtomPropertyType.Locked);
+			yield return new AtomPropertyDef("Name", AtomPropertyType.ObjectName);
+			yield return new AtomPropertyDef("Events", AtomPropertyType.Events);
+			yield return new AtomPropertyDef("AudioCue", AtomPropertyType.Generic);
+			foreach (AtomPropertyDef prop in GetGroupProps())
+			{
+				yield return prop;
+			}
 		}
 
 		public override bool Load(XPathNavigator node, bool bDisplay)

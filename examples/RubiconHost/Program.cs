@@ -23,11 +23,15 @@ namespace RubiconHost
 				"run" => RunJob.RunAsync,
 				"typing" => TypingJob.RunAsync,
 				"scanning" => ScanningJob.RunAsync,
+				"voices" => VoicesJob.RunAsync,
+				"print" => PrintJob.RunAsync,
+				"richtext" => RichTextJob.RunAsync,
+				"symbols" => SymbolsJob.RunAsync,
 				_ => null
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, run, typing, scanning");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, voices, print, richtext, symbols, run, typing, scanning");
 				return 1;
 			}
 			await run(await Host.StartAsync());

@@ -119,6 +119,30 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId || r.AtomId == caption.UniqueId);
 		}
 		[Fact]
+		public void AButtonsLabelIsDrawnOverItsBackground()
+		{
+			var host = new HeadlessHost();
+			var dc = new AtomDC(null);
+			var window = new MainWindow(new BareAppMngr(), null, host, dc);
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var button = new Button(window) { Name = "greet", Text = "Hello" };
+			page.AddChild(button);
+			button.BoundingBox = new Rectangle(10, 10, 100, 50);
+			page.ThemePropHelper.Theme = button.ThemePropHelper.Theme = new BmsDfltTheme(null);
+			window.ChangePage(page, false);
+
+			dc.StartNewRenderCycle(AtomDC.InvalidateAll);
+			window.Draw(dc);
+
+			var label = Assert.Single(dc.GetRenderUpdates().OfType<LabelRenderData>(), r => r.ParentAtomId == button.UniqueId);
+			Assert.Equal("Hello", string.Concat(label.Shapes.OfType<TextDrawShape>().Select(t => t.Text)));
+			Assert.Empty(button.Children);
+		}
+
+		[Fact]
 		public void CoordinatesFollowAButtonsScaleAndRotation()
 		{
 			var host = new HeadlessHost();
@@ -217,6 +241,8 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			foreach (Atom atom in new Atom[] { page, left, right })
 				atom.ThemePropHelper.Theme = theme;
 			window.ChangePage(page, false);
+			// the window the surface fills, as the front end reports it
+			global::PelteMex.Rubicon.Input.InputManagerFactory.Instance().SetWindowLayout(800, 600, 0, 0);
 			var surface = new ActivityDrawingSurfaceInterface(host);
 			surface.OnMainWindowCreated();
 
@@ -266,6 +292,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 				// The theme's "Colored Fill" button style in its first accent colour.
 				button.SubClassId = new ThemeSubClassId(ThemeSubClassGroup.PropertyGroup, 1, 0);
 				window.ChangePage(page, false);
+				global::PelteMex.Rubicon.Input.InputManagerFactory.Instance().SetWindowLayout(800, 600, 0, 0);
 				var surface = new ActivityDrawingSurfaceInterface(host);
 				surface.OnMainWindowCreated();
 				var first = surface.GetAtomsToRender(false);

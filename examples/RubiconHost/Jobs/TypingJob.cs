@@ -40,8 +40,17 @@ namespace RubiconHost.Jobs
 				predictions.Add(await Call(board.Designer, "getAtomTextPlain", button["atomId"]));
 			}
 			var window = items.Single(i => (string)i["atomType"] == "MessageWindow");
-			Console.WriteLine($"{what} -> message window \"{RunJob.MessageWindowText(items).Text}\", predictions {Host.Show(predictions)}, " +
-				$"misspelling marks {((IEnumerable<object>)window["misspellings"])?.Count() ?? 0}");
+			// the red squiggle under a misspelt word, read back as the word it spans
+			var marks = ((IEnumerable<object>)window["misspellings"] ?? new object[0]).Select(m => Convert.ToDouble(Net(Net(m)["start"])["x"])).ToList();
+			var plain = RunJob.MessageWindowText(items).Text;
+			var flagged = "none";
+			if (marks.Count > 0)
+			{
+				var text = Net(((IEnumerable<object>)window["text"]).Select(Net).First(t => (string)t["type"] == "Text")["rect"]);
+				var advance = Convert.ToDouble(text["width"]) / plain.Length;
+				flagged = $"\"{plain.Substring((int)Math.Round((marks.Min() - Convert.ToDouble(text["x"])) / advance)).Split(' ')[0]}\"";
+			}
+			Console.WriteLine($"{what} -> message window \"{plain}\", predictions {Host.Show(predictions)}, misspelling marked: {flagged}");
 		}
 
 		public static async Task RunAsync(RubiconObject rubicon)
@@ -50,16 +59,18 @@ namespace RubiconHost.Jobs
 			using (var archive = ZipFile.Open(Path.Combine(Folder, "PredictionStaticDataPath", "en_US.zip"), ZipArchiveMode.Create))
 			using (var ngrams = new StreamWriter(archive.CreateEntry("ngrams.tsv").Open()))
 			{
-				ngrams.Write("I\t40\nwant\t30\nto\t60\ndrink\t12\ndrive\t20\ndream\t5\nI want\t20\nwant to\t25\nto drink\t8\nto drive\t12\nto dream\t3\n");
+				ngrams.Write("dog\t30\ncat\t30\neat\t40\neats\t12\nthe\t90\ndog eats\t9\ndog eat\t4\n");
 			}
 			CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+			// the user's message window preference, in the front end's settings store
+			Settings["MsgWndCheckSpelling"] = "true";
 
 			var board = await RunJob.BuildAsync(rubicon, "WordPrediction", ("1", ""), ("2", ""));
 			await Show(board, "running");
-			await Type(board, "I want to dr");
-			await Show(board, "typed \"I want to dr\"");
-			await Type(board, "ive to teh ");
-			await Show(board, "typed \"ive to teh \"");
+			await Type(board, "dog ea");
+			await Show(board, "typed \"dog ea\"");
+			await Type(board, "t teh cat ");
+			await Show(board, "typed \"t teh cat \"");
 			await Key(board, "z", "KeyZ", ctrl: true);
 			await Show(board, "ctrl+z");
 		}

@@ -119,6 +119,49 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			Assert.DoesNotContain(update, r => r.AtomId == left.UniqueId || r.AtomId == caption.UniqueId);
 		}
 		[Fact]
+		public void ARunningMessageWindowDrawsItsMisspellingMarks()
+		{
+			if (global::PelteMex.LWData.LWDataManager.Settings == null)
+				global::PelteMex.LWData.LWDataManager.Settings = new global::PelteMex.LWData.UserSettings(new Embedded.Tests.PelteMexAtoms.MemorySettings());
+			if (!AtomRendererFactory.IsAtomTypeRegistered(typeof(MessageWindow)))
+				AtomRendererFactory.Register<MessageWindow, MessageWindowRenderer>();
+			global::PelteMex.Rubicon.Input.OnScreenKeyboardFactory.Instance = new Embedded.Tests.PelteMexAtoms.NoKeyboard();
+			if (global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.TranslationService.Instance == null)
+				global::PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces.TranslationService.SetInstance(new global::PelteMex.Rubicon.Electron.Services.TranslationService(new Dictionary<string, object>
+				{
+					["Translate"] = (System.Func<object, System.Threading.Tasks.Task<object>>)(_ => System.Threading.Tasks.Task.FromResult<object>(null)),
+					["GetCultureName"] = (System.Func<object, System.Threading.Tasks.Task<object>>)(_ => System.Threading.Tasks.Task.FromResult<object>("en-US")),
+				}));
+			var host = new HeadlessHost();
+			var dc = new AtomDC(null);
+			var window = new MainWindow(new Embedded.Tests.PelteMexAtoms.TextAppMngr(), null, host, dc);
+			host.MainWindow = window;
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var msg = new MessageWindow(window);
+			page.AddChild(msg);
+			msg.BoundingBox = new Rectangle(10, 10, 300, 60);
+			msg.ResizeContent(true);
+			page.ThemePropHelper.Theme = msg.ThemePropHelper.Theme = new BmsDfltTheme(null);
+			window.ChangePage(page, false);
+			// with no spell checker loaded (as another test may have left one) every word counts as misspelt
+			var spellCheck = typeof(global::PelteMex.LWData.LWDataManager).GetField("spellCheck", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			var checker = spellCheck.GetValue(null);
+			spellCheck.SetValue(null, null);
+			msg.SpellMode = MessageWindowSpellMode.Show;
+			msg.SpeakOnEntry = false;
+			msg.InsertText("teh cat ");
+			spellCheck.SetValue(null, checker);
+			Assert.NotEmpty(msg.Misspellings);
+
+			dc.StartNewRenderCycle(AtomDC.InvalidateAll);
+			window.Draw(dc);
+
+			Assert.NotEmpty(Assert.Single(dc.GetRenderUpdates().OfType<MessageWindowRenderData>()).Misspellings);
+		}
+
+		[Fact]
 		public void AButtonsLabelIsDrawnOverItsBackground()
 		{
 			var host = new HeadlessHost();

@@ -102,6 +102,25 @@ namespace Embedded.Tests.PelteMexAtoms
 		}
 
 		[Fact]
+		public void TheFocusedMessageWindowChecksSpellingWhenTheUserAsks()
+		{
+			var settings = new MemorySettings();
+			settings.Values["MsgWndCheckSpelling"] = "true";
+			var before = global::PelteMex.LWData.LWDataManager.Settings;
+			global::PelteMex.LWData.LWDataManager.Settings = new global::PelteMex.LWData.UserSettings(settings);
+			try
+			{
+				MessageWindow msg = NewMessageWindow();
+				msg.MainWindow.Focus = msg;
+				Assert.Equal(MessageWindowSpellMode.ShowAndSuggest, msg.SpellMode);
+			}
+			finally
+			{
+				global::PelteMex.LWData.LWDataManager.Settings = before;
+			}
+		}
+
+		[Fact]
 		public void TypingIsUndoneAndRedone()
 		{
 			MessageWindow msg = NewMessageWindow();

@@ -96,6 +96,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 			// are drawn.
 			List<TextHighlightRange> highlights = _atom.HasFocus || _atom.ForceHighlight ? _atom.Highlights?.ToList() : null;
 			renderData.Text = DrawText(dc, _atom.StartLine, lastLine, highlights);
+			DrawMisspellings(dc, renderData);
 		}
 
 		private IEnumerable<IDrawShape> DrawText(AtomDC dc, TextLine startLine, TextLine lastLine, List<TextHighlightRange> highlights)

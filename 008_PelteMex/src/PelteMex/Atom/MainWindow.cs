@@ -2397,6 +2397,7 @@ namespace PelteMex.Atom
             mw.Autospace = LWDataManager.Settings.GetBoolean("MsgWndAutospace", true);
             mw.ClearAfterSpeech = LWDataManager.Settings.GetBoolean("MsgWndClearAfterSpeech", false);
             mw.SpeakOnEntry = LWDataManager.Settings.GetBoolean("MsgWndSpeakOnEntry", true);
+            mw.SpellMode = MessageWindow.SpellModeFromSettings();
         }
 
         private Page[] GetPageList(bool bOnlyDirty)

@@ -21,6 +21,8 @@ namespace RubiconHost
 				"convert" => ConvertJob.RunAsync,
 				"network" => NetworkJob.RunAsync,
 				"run" => RunJob.RunAsync,
+				"typing" => TypingJob.RunAsync,
+				"scanning" => ScanningJob.RunAsync,
 				"voices" => VoicesJob.RunAsync,
 				"print" => PrintJob.RunAsync,
 				"richtext" => RichTextJob.RunAsync,
@@ -29,7 +31,7 @@ namespace RubiconHost
 			};
 			if (run == null)
 			{
-				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, voices, print, richtext, symbols, run");
+				Console.Error.WriteLine($"unknown job {job}: bridge, services, activity, design, theme, convert, network, voices, print, richtext, symbols, run, typing, scanning");
 				return 1;
 			}
 			await run(await Host.StartAsync());

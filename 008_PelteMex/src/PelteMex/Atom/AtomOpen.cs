@@ -150,6 +150,18 @@ namespace PelteMex.Atom
 			return option == AtomOptionVisibility.Always || (option == AtomOptionVisibility.DesignOnly && Mode == ApplicationMode.Design);
 		}
 
+		/// <summary>
+		/// The state a pressable atom draws in: disabled while it is, else pressed or normal.
+		/// </summary>
+		protected ControlState PressState(bool pressed)
+		{
+			if (!Enabled)
+			{
+				return ControlState.Disabled;
+			}
+			return pressed ? ControlState.Pressed : ControlState.Normal;
+		}
+
 		#region Children
 
 		/// <summary>

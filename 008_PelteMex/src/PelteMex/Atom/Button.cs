@@ -121,14 +121,7 @@ namespace PelteMex.Atom
 
 		public ControlState State
 		{
-			get
-			{
-				if (!Enabled)
-				{
-					return ControlState.Disabled;
-				}
-				return _pressed ? ControlState.Pressed : ControlState.Normal;
-			}
+			get { return PressState(_pressed); }
 		}
 
 		public void SetContent(SymbolReference symbolRef, string label)
@@ -185,7 +178,7 @@ namespace PelteMex.Atom
 		public void Select(MouseEventArgs e)
 		{
 			OnButtonSelect?.Invoke(this, e);
-			HandleEvent(ScriptEventType.Selected, new[] { new EventObjectSetting(EventObjectType.ThisObject, this) });
+			HandleEvent(ScriptEventType.Selected);
 		}
 
 		/// <summary>

@@ -137,14 +137,7 @@ namespace PelteMex.Atom
 
 		public ControlState State
 		{
-			get
-			{
-				if (!Enabled)
-				{
-					return ControlState.Disabled;
-				}
-				return _pressed ? ControlState.Pressed : ControlState.Normal;
-			}
+			get { return PressState(_pressed); }
 		}
 
 		/// <summary>
@@ -185,7 +178,7 @@ namespace PelteMex.Atom
 			}
 			_pressed = false;
 			Checked = CheckboxType == CheckboxType.Radio || !_checked;
-			HandleEvent(ScriptEventType.Selected, new[] { new EventObjectSetting(EventObjectType.ThisObject, this) });
+			HandleEvent(ScriptEventType.Selected);
 		}
 
 		public override bool Load(XPathNavigator node, bool bDisplay)

@@ -101,12 +101,42 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 			return (manager, progress, warnings);
 		}
 
-		[Fact]
-		public void APackageOfTwoBoardsBecomesPagesWithButtonsLinksAndActions()
+		private static void InFolder(Action<string> test)
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			try
+			{
+				test(folder);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>The converted activity opened to run: its engine's messages logged, its home page's buttons, and a focused message window below them.</summary>
+		private static (global::ProjectSys.MpsContext context, ScriptLog log, MainWindow window, MessageWindow message, List<global::PelteMex.Atom.Button> buttons) Run(global::ProjectSys.MpsManager manager, TextAppMngr app)
+		{
+			var engine = new global::PelteMex.AseAtom.AseAtomEngine(null);
+			var log = new ScriptLog();
+			engine.SetDebugger(log);
+			var context = new global::ProjectSys.MpsContext(manager, engine, null);
+			var host = new HeadlessHost();
+			var window = new MainWindow(app, context, host, new HeadlessDC());
+			host.MainWindow = window;
+			window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
+			var buttons = window.PageOpen(manager.RootProject.GetPageRelative("home").RecordID).Children.OfType<global::PelteMex.Atom.Button>().ToList();
+			var message = new MessageWindow(window) { BoundingBox = new System.Drawing.Rectangle(0, 500, 800, 100) };
+			message.ResizeContent(true);
+			window.Focus = message;
+			return (context, log, window, message, buttons);
+		}
+
+		[Fact]
+		public void APackageOfTwoBoardsBecomesPagesWithButtonsLinksAndActions()
+		{
+			InFolder(folder =>
 			{
 				string package = Package(folder,
 					("home.bm2", Board("home", ("Hello", null, new[] { (TitanActionEnum.Speak, "Hello there") }), ("More", Picture(), new[] { (TitanActionEnum.ChangeBoard, "more.bm2") }), ("Beam", null, new[] { (TitanActionEnum.SendInfrared, "") }))),
@@ -124,19 +154,13 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 				Assert.Equal(100f, progress.Last().Percentage);
 				// The infrared action has no counterpart: it is listed, not converted.
 				Assert.Equal(new[] { "converterWarningInfrared" }, warnings);
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		[Fact]
 		public void ALinkToABoardInASubfolderOpensItsPageAndTheConvertedScriptsRunInTheEngine()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			try
+			InFolder(folder =>
 			{
 				string package = Package(folder,
 					("home.bm2", Board("home", ("Hello", null, new[] { (TitanActionEnum.Type, "Hello there"), (TitanActionEnum.Speak, "Hello there"), (TitanActionEnum.Delay, "0") }), ("More", null, new[] { (TitanActionEnum.ChangeBoard, "more.bm2") }))),
@@ -146,18 +170,7 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 				var more = manager.RootProject.GetPageRelative("pack/more");
 				Assert.NotNull(more);
 
-				var engine = new global::PelteMex.AseAtom.AseAtomEngine(null);
-				var log = new ScriptLog();
-				engine.SetDebugger(log);
-				var context = new global::ProjectSys.MpsContext(manager, engine, null);
-				var host = new HeadlessHost();
-				var window = new MainWindow(new TextAppMngr(), context, host, new HeadlessDC());
-				host.MainWindow = window;
-				window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
-				var buttons = window.PageOpen(manager.RootProject.GetPageRelative("home").RecordID).Children.OfType<global::PelteMex.Atom.Button>().ToList();
-				var message = new MessageWindow(window) { BoundingBox = new System.Drawing.Rectangle(0, 500, 800, 100) };
-				message.ResizeContent(true);
-				window.Focus = message;
+				var (context, log, window, message, buttons) = Run(manager, new TextAppMngr());
 				void Press(global::PelteMex.Atom.Atom button)
 				{
 					Assert.NotNull(new global::PelteMex.AseCore.Compiler.AseEvaluator().EvaluateScript(button.Events[ScriptEventType.Selected]));
@@ -173,19 +186,13 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 				Press(window.CurrentPage.Children.OfType<global::PelteMex.Atom.Button>().Single());
 				Assert.Equal("home", window.CurrentPage.Name);
 				Assert.Empty(log.Messages);
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		[Fact]
 		public void ConvertedScriptsReadTheButtonThePageTheMessageWindowAndTheClockAndPlayTheBoardsSound()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			try
+			InFolder(folder =>
 			{
 				byte[] ding = Encoding.ASCII.GetBytes("RIFF ding");
 				string package = Package(folder,
@@ -196,19 +203,8 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 				var (manager, progress, warnings) = Convert(folder, package);
 				Assert.Empty(warnings);
 
-				var engine = new global::PelteMex.AseAtom.AseAtomEngine(null);
-				var log = new ScriptLog();
-				engine.SetDebugger(log);
-				var context = new global::ProjectSys.MpsContext(manager, engine, null);
-				var host = new HeadlessHost();
 				var media = new global::Embedded.Tests.PelteMexRubiconMedia.MediaSoundQueueTests();
-				var window = new MainWindow(new TextAppMngr { SoundManager = media.SoundManager }, context, host, new HeadlessDC());
-				host.MainWindow = window;
-				window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
-				var buttons = window.PageOpen(manager.RootProject.GetPageRelative("home").RecordID).Children.OfType<global::PelteMex.Atom.Button>().ToList();
-				var message = new MessageWindow(window) { BoundingBox = new System.Drawing.Rectangle(0, 500, 800, 100) };
-				message.ResizeContent(true);
-				window.Focus = message;
+				var (context, log, _, message, buttons) = Run(manager, new TextAppMngr { SoundManager = media.SoundManager });
 				int hour = DateTime.Now.Hour;
 				foreach (var button in buttons)
 				{
@@ -224,29 +220,19 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 				for (DateTime until = DateTime.Now.AddSeconds(5); media.Plays().Length == 0; Thread.Sleep(20))
 					Assert.True(DateTime.Now < until);
 				Assert.Equal(ding, File.ReadAllBytes(media.Plays().Single().RequestUri.Substring("media://".Length)));
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		[Fact]
 		public void AFileThatIsNotABoardIsListedAsAnInvalidBoard()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "boards-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			try
+			InFolder(folder =>
 			{
 				string package = Package(folder, ("notes.bm2", Encoding.UTF8.GetBytes("just some notes")));
 				var (manager, progress, warnings) = Convert(folder, package);
 				Assert.Equal(0, manager.RootProject.GetTotalNumPages());
 				Assert.Equal(new[] { "converterWarningInvalidBoard" }, warnings);
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 	}
 }

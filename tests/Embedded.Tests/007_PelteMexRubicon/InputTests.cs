@@ -101,19 +101,14 @@ namespace Embedded.Tests.PelteMexRubiconInput
 				"key 41", "char a", "key 1000D", "switch DeviceSwitch1" }, page.Seen);
 		}
 
-		// The pointer from the front end through the app's own chain: the input interface, the
-		// window host's system button filter, the main window and the page's buttons. Uses the
-		// headless window pieces of 008's AtomModelJobTests.
-		[Fact]
-		public void AClickPressesTheButtonUnderItAndAClickOutsideEveryAtomPressesNothing()
+		// A window that the host shows, on a board page of a "yes" button at the left and a "no" button
+		// at the right; the list gets the name of each button pressed. The host's input goes to the window if asked.
+		private static (global::PelteMex.Atom.MainWindow window, System.Collections.Generic.List<string> pressed) YesNoBoard(Host host, bool routeToWindow)
 		{
-			if (!global::PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
-				global::PelteMex.Atom.Render.AtomRendererFactory.Register<global::PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
-			OnScreenKeyboardFactory.Instance = new Embedded.Tests.PelteMexAtoms.NoKeyboard();
-			var host = new Host(null);
 			var window = new global::PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
 			host.MainWindow = window;
-			host.Route(window);
+			if (routeToWindow)
+				host.Route(window);
 			window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
 			var page = new global::PelteMex.Atom.Page(window) { Name = "board" };
 			page.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
@@ -126,6 +121,20 @@ namespace Embedded.Tests.PelteMexRubiconInput
 				page.AddChild(button);
 			}
 			window.ChangePage(page, false);
+			return (window, pressed);
+		}
+
+		// The pointer from the front end through the app's own chain: the input interface, the
+		// window host's system button filter, the main window and the page's buttons. Uses the
+		// headless window pieces of 008's AtomModelJobTests.
+		[Fact]
+		public void AClickPressesTheButtonUnderItAndAClickOutsideEveryAtomPressesNothing()
+		{
+			if (!global::PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
+				global::PelteMex.Atom.Render.AtomRendererFactory.Register<global::PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
+			OnScreenKeyboardFactory.Instance = new Embedded.Tests.PelteMexAtoms.NoKeyboard();
+			var host = new Host(null);
+			var (_, pressed) = YesNoBoard(host, true);
 			var input = new InputInterface(host, new KeyboardStateTracker(), new MouseStateTracker(), new global::PelteMex.Rubicon.Input.DragHandlers.IDragItemHandler[0]);
 
 			input.MouseDown(new MouseEvent { X = 550, Y = 150, Button = 0, Buttons = 1 });
@@ -146,20 +155,7 @@ namespace Embedded.Tests.PelteMexRubiconInput
 			if (!global::PelteMex.Atom.Render.AtomRendererFactory.IsAtomTypeRegistered(typeof(global::PelteMex.Atom.Atom)))
 				global::PelteMex.Atom.Render.AtomRendererFactory.Register<global::PelteMex.Atom.Atom, Embedded.Tests.PelteMexAtoms.NoDrawRenderer>();
 			var host = new Host(null);
-			var window = new global::PelteMex.Atom.MainWindow(new Embedded.Tests.PelteMexAtoms.BareAppMngr(), null, host, new Embedded.Tests.PelteMexAtoms.HeadlessDC());
-			host.MainWindow = window;
-			window.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
-			var page = new global::PelteMex.Atom.Page(window) { Name = "board" };
-			page.BoundingBox = new System.Drawing.Rectangle(0, 0, 800, 600);
-			var pressed = new System.Collections.Generic.List<string>();
-			foreach (var (name, x) in new[] { ("yes", 100), ("no", 500) })
-			{
-				var button = new global::PelteMex.Atom.Button(window) { Name = name, Text = name };
-				button.BoundingBox = new System.Drawing.Rectangle(x, 100, 200, 100);
-				button.OnButtonSelect += (s, e) => pressed.Add(((global::PelteMex.Atom.Button)s).Name);
-				page.AddChild(button);
-			}
-			window.ChangePage(page, false);
+			var (window, pressed) = YesNoBoard(host, false);
 			var scanning = global::PelteMex.Atom.InputMethod.Factory(global::PelteMex.Atom.InputMethodType.Scanning, window, window);
 			host.Route(scanning);
 			scanning.Reset();

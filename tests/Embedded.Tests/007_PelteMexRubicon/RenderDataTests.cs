@@ -63,16 +63,23 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 				AtomRendererFactory.Register(typeof(Tab.TabSmartSym), typeof(LabelRenderData).Assembly.GetType("PelteMex.Rubicon.Drawing.AtomRenderers.NullAtomRenderer"));
 		}
 
+		// An 800 by 600 window that its host shows, and an empty board page as large.
+		private static (MainWindow window, BoardPage page) Board(IAppMngr app, IMainWindowHost host, AtomDC dc, System.Action<MainWindow> show)
+		{
+			var window = new MainWindow(app, null, host, dc);
+			show(window);
+			window.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var page = new BoardPage(window) { Name = "board" };
+			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			return (window, page);
+		}
+
 		[Fact]
 		public void APageRendersEachAtomOnceInZOrderAndAnUpdateHoldsOnlyWhatChanged()
 		{
 			var host = new HeadlessHost();
 			var dc = new AtomDC(null);
-			var window = new MainWindow(new BareAppMngr(), null, host, dc);
-			host.MainWindow = window;
-			window.BoundingBox = new Rectangle(0, 0, 800, 600);
-			var page = new BoardPage(window) { Name = "board" };
-			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var (window, page) = Board(new BareAppMngr(), host, dc, w => host.MainWindow = w);
 			var left = new Button(window) { Name = "left", Text = "left" };
 			var right = new Button(window) { Name = "right", Text = "right" };
 			var caption = new Label(window) { Name = "caption", Text = "hello" };
@@ -134,11 +141,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 				}));
 			var host = new HeadlessHost();
 			var dc = new AtomDC(null);
-			var window = new MainWindow(new Embedded.Tests.PelteMexAtoms.TextAppMngr(), null, host, dc);
-			host.MainWindow = window;
-			window.BoundingBox = new Rectangle(0, 0, 800, 600);
-			var page = new BoardPage(window) { Name = "board" };
-			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var (window, page) = Board(new Embedded.Tests.PelteMexAtoms.TextAppMngr(), host, dc, w => host.MainWindow = w);
 			var msg = new MessageWindow(window);
 			page.AddChild(msg);
 			msg.BoundingBox = new Rectangle(10, 10, 300, 60);
@@ -166,11 +169,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 		{
 			var host = new HeadlessHost();
 			var dc = new AtomDC(null);
-			var window = new MainWindow(new BareAppMngr(), null, host, dc);
-			host.MainWindow = window;
-			window.BoundingBox = new Rectangle(0, 0, 800, 600);
-			var page = new BoardPage(window) { Name = "board" };
-			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var (window, page) = Board(new BareAppMngr(), host, dc, w => host.MainWindow = w);
 			var button = new Button(window) { Name = "greet", Text = "Hello" };
 			page.AddChild(button);
 			button.BoundingBox = new Rectangle(10, 10, 100, 50);
@@ -189,10 +188,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 		public void CoordinatesFollowAButtonsScaleAndRotation()
 		{
 			var host = new HeadlessHost();
-			var window = new MainWindow(new BareAppMngr(), null, host, new AtomDC(null));
-			host.MainWindow = window;
-			window.BoundingBox = new Rectangle(0, 0, 800, 600);
-			var page = new BoardPage(window) { Name = "board" };
+			var (window, page) = Board(new BareAppMngr(), host, new AtomDC(null), w => host.MainWindow = w);
 			page.BoundingBox = new Rectangle(50, 30, 700, 500);
 			var button = new Button(window) { Name = "turned" };
 			page.AddChild(button);
@@ -215,11 +211,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 		public void AThumbnailHoldsThePageAndItsButtonsAtTheThumbnailsScale()
 		{
 			var host = new HeadlessHost();
-			var window = new MainWindow(new BareAppMngr(), null, host, new AtomDC(null));
-			host.MainWindow = window;
-			window.BoundingBox = new Rectangle(0, 0, 800, 600);
-			var page = new BoardPage(window) { Name = "board" };
-			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var (window, page) = Board(new BareAppMngr(), host, new AtomDC(null), w => host.MainWindow = w);
 			var button = new Button(window) { Name = "one" };
 			page.AddChild(button);
 			button.BoundingBox = new Rectangle(10, 10, 100, 50);
@@ -269,11 +261,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 			var events = new RecordedEvents();
 			RubiconEventBuilder.SetInstance(events);
 			var host = new SurfaceHost();
-			var window = new MainWindow(new BareAppMngr(), null, host, host.MainDC);
-			host.MainWindow = window;
-			window.BoundingBox = new Rectangle(0, 0, 800, 600);
-			var page = new BoardPage(window) { Name = "board" };
-			page.BoundingBox = new Rectangle(0, 0, 800, 600);
+			var (window, page) = Board(new BareAppMngr(), host, host.MainDC, w => host.MainWindow = w);
 			var left = new Button(window) { Name = "left" };
 			var right = new Button(window) { Name = "right" };
 			page.AddChild(left);
@@ -324,11 +312,7 @@ namespace Embedded.Tests.PelteMexRubiconDrawing
 				var app = new AppMngr(new AppManagerUI(folders, null, null), folders, new UserSettingsProvider(new AppManagerTests.MemorySettingsService()),
 					_ => { }, new AppManagerTests.Media(), null, global::PelteMex.Interfaces.ProductType.RubiconSW, new global::PelteMex.AppManager.IPerfEventHandler[0], false, true);
 				var host = new SurfaceHost();
-				var window = new MainWindow(app, null, host, host.MainDC);
-				host.MainWindow = window;
-				window.BoundingBox = new Rectangle(0, 0, 800, 600);
-				var page = new BoardPage(window) { Name = "board" };
-				page.BoundingBox = new Rectangle(0, 0, 800, 600);
+				var (window, page) = Board(app, host, host.MainDC, w => host.MainWindow = w);
 				var button = new Button(window) { Name = "accent" };
 				page.AddChild(button);
 				button.BoundingBox = new Rectangle(10, 10, 100, 50);

@@ -57,9 +57,9 @@ namespace Embedded.Tests.PelteMexProjects
 			Language english = model.CultureBoss.CurrentLanguage;
 			model.TagBoss.CreateTagCore(@"Legacy:Label\en-US").TagClass.SupportsValue = true;
 			TagCore library = model.TagBoss.CreateTagCore("Library:Test", TagTypeEnum.Library);
-			AddSymbol(model, english, 1, "cat", PartOfSpeech.Noun, library, model.TagBoss.CreateTagCore("Cat:Animals"));
-			AddSymbol(model, english, 2, "box", PartOfSpeech.Noun, library, model.TagBoss.CreateTagCore("Warning:Explicit"));
-			AddSymbol(model, english, 3, "bake", PartOfSpeech.Verb, library);
+			Embedded.Tests.Brevity.LexiconTests.AddSymbol(model, english, 1, "cat", PartOfSpeech.Noun, library, model.TagBoss.CreateTagCore("Cat:Animals"));
+			Embedded.Tests.Brevity.LexiconTests.AddSymbol(model, english, 2, "box", PartOfSpeech.Noun, library, model.TagBoss.CreateTagCore("Warning:Explicit"));
+			Embedded.Tests.Brevity.LexiconTests.AddSymbol(model, english, 3, "bake", PartOfSpeech.Verb, library);
 			model.InitializeAfterLoad();
 			model.SaveToBinary(new FileSystemSymbolFileProvider(_folder).BrevityLanguagePath,
 				new SerializationContext { LoadTagDefinitions = true, IncludeTagDefinitions = true, SortPartemes = true });
@@ -71,17 +71,6 @@ namespace Embedded.Tests.PelteMexProjects
 			// the cat's picture, stored under the symbol's id
 			pictures.Add(new SymbolDataRecord("1")).SaveSpecificAltStream(0, (writer, tag) => { writer.Write(CatPicture); return true; }, null, DataManager.RecordCompressionEnum.None);
 			Assert.True(libraryFile.Close());
-		}
-
-		private static void AddSymbol(LanguageModel model, Language language, int id, string word, PartOfSpeech pos, params TagCore[] tags)
-		{
-			var symbol = new Symbol(id, model) { SafetyLabel = word };
-			symbol.SetLabels(word, language);
-			foreach (var tag in tags)
-				symbol.AddTag(tag);
-			model.SymbolBoss.AddSymbol(symbol);
-			var lexeme = language.LemmaBoss.AddLexeme(word, pos, QualifierEnum.None);
-			model.SenseBoss.AddSense(new List<Symbol> { symbol }, new List<Lexeme> { lexeme }, language);
 		}
 
 		private LanguageBoss Open(MaturityFilterEnum maturity)

@@ -40,7 +40,8 @@ namespace Embedded.Tests.Brevity
 			return model;
 		}
 
-		private static void AddSymbol(LanguageModel model, Language language, int id, string word, PartOfSpeech pos, params TagCore[] tags)
+		// A symbol with its labels, tags, sense and lexeme; the symbol search tests write their lexicon with it too.
+		internal static void AddSymbol(LanguageModel model, Language language, int id, string word, PartOfSpeech pos, params TagCore[] tags)
 		{
 			var symbol = new Symbol(id, model) { SafetyLabel = word };
 			symbol.SetLabels(word, language);

@@ -4,24 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Button class of the Compass theme: one button in the theme's first style, and the theme's
-    /// styles to pick from.
+    /// Button class of the Compass theme.
     /// </summary>
-    public class CompassButtonClass : ThemeButtonClass
+    public class CompassButtonClass : ThemeSetButtonClass
     {
-        public CompassButtonClass(Theme theme) : base(theme)
+        public CompassButtonClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            _supportsStyleSet = true;
-            AddSubClass(new DfltButton(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltButton : ThemedButton
-        {
-            public DfltButton(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Button", id)
-            {
-                _prop.Copy(_theme.PropertyGroups[0].Properties[0].ThemeProp);
-                _prop.UpdateCurVal();
-            }
         }
     }
 }

@@ -4,20 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Combo Box class of the Compass theme; its single subclass keeps the base drawing.
+    /// Combo Box class of the Compass theme.
     /// </summary>
-    public class CompassComboBoxClass : ThemeComboBoxClass
+    public class CompassComboBoxClass : ThemeSetComboBoxClass
     {
-        public CompassComboBoxClass(Theme theme) : base(theme)
+        public CompassComboBoxClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltComboBox : ThemedComboBox
-        {
-            public DfltComboBox(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Combo Box", id)
-            {
-            }
         }
     }
 }

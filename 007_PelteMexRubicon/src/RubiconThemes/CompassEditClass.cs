@@ -1,29 +1,15 @@
-using System.Drawing;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Text box class of the Compass theme: white, with a thin border in the theme's text colour.
+    /// Text box class of the Compass theme.
     /// </summary>
-    public class CompassEditClass : ThemeEditClass
+    public class CompassEditClass : ThemeSetEditClass
     {
-        public CompassEditClass(Theme theme) : base(theme)
+        public CompassEditClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltEdit : ThemeSubClass
-        {
-            public DfltEdit(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Text Box", id)
-            {
-                _prop.BgColor = Color.White;
-                _prop.BgGradient = ThemeGradient.None;
-                _prop.BorderColor = new ThemeColorRef(null, 1);
-                _prop.BorderWidth = 1;
-                _prop.Shape = ShapeType.Rectangle;
-            }
         }
     }
 }

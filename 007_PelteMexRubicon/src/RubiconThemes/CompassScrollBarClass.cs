@@ -4,20 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// ScrollBar class of the Compass theme; its single subclass keeps the base drawing.
+    /// ScrollBar class of the Compass theme.
     /// </summary>
-    public class CompassScrollBarClass : ThemeScrollBarClass
+    public class CompassScrollBarClass : ThemeSetScrollBarClass
     {
-        public CompassScrollBarClass(Theme theme) : base(theme)
+        public CompassScrollBarClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltScrollBar(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltScrollBar : ThemedScrollBar
-        {
-            public DfltScrollBar(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default ScrollBar", id)
-            {
-            }
         }
     }
 }

@@ -4,35 +4,18 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Tab control class of the Compass theme: tabs in the theme's tab props, the selected tab and the
-    /// body in its selected and background props.
+    /// Tab control class of the Compass theme.
     /// </summary>
-    public class CompassTabControlClass : ThemeTabControlClass
+    public class CompassTabControlClass : ThemeSetTabControlClass
     {
-        public CompassTabControlClass(Theme theme) : base(theme)
+        public CompassTabControlClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltTabControl(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
         }
 
-        private class DfltTabControl : ThemedTabControl
+        protected override ThemeProp[] GetTabProps()
         {
-            public DfltTabControl(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Tab Control", id)
-            {
-            }
-
-            protected override ThemePart CreatePart(ThemedTabControlPart themedTabControlPart)
-            {
-                CompassTheme theme = (CompassTheme)_theme;
-                ThemePart part = new ThemePart(this, themedTabControlPart.ToString());
-                switch (themedTabControlPart)
-                {
-                    case ThemedTabControlPart.TABSEL: part.UpdateProp(theme.TabSelectProps); break;
-                    case ThemedTabControlPart.BODY: part.UpdateProp(theme.TabBackgroundProps); break;
-                    case ThemedTabControlPart.TABBODY: part.UpdateProp(theme.TabBackgroundProps); break;
-                    default: part.UpdateProp(theme.TabProps); break;
-                }
-                return part;
-            }
+            CompassTheme theme = (CompassTheme)_theme;
+            return new[] { theme.TabProps, theme.TabSelectProps, theme.TabBackgroundProps, theme.TabBackgroundProps };
         }
     }
 }

@@ -4,38 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Page class of the Compass theme: one page filled with the theme's background colour, without
-    /// a border.
+    /// Page class of the Compass theme.
     /// </summary>
-    public class CompassWindowClass : ThemeWindowClass
+    public class CompassWindowClass : ThemeSetWindowClass
     {
-        public CompassWindowClass(Theme theme) : base(theme)
+        public CompassWindowClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltWindow(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltWindow : ThemedWindow
-        {
-            public DfltWindow(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Page", id)
-            {
-            }
-
-            protected override ThemePart CreatePart(ThemedWindowPart part)
-            {
-                return new MainPart(this);
-            }
-
-            private class MainPart : ThemePart
-            {
-                public MainPart(ThemeSubClass subClass) : base(subClass, "Frame")
-                {
-                    _prop.BgColor = new ThemeColorRef(null, 0, 0);
-                    _prop.BgGradient = ThemeGradient.None;
-                    _prop.BorderColor = new ThemeColorRef(null, null, 0);
-                    _prop.BorderWidth = 0;
-                    _prop.Shape = ShapeType.Rectangle;
-                }
-            }
         }
     }
 }

@@ -4,24 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Button class of the Flat theme: one button in the theme's first style, and the theme's
-    /// styles to pick from.
+    /// Button class of the Flat theme.
     /// </summary>
-    public class FlatButtonClass : ThemeButtonClass
+    public class FlatButtonClass : ThemeSetButtonClass
     {
-        public FlatButtonClass(Theme theme) : base(theme)
+        public FlatButtonClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            _supportsStyleSet = true;
-            AddSubClass(new DfltButton(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltButton : ThemedButton
-        {
-            public DfltButton(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Button", id)
-            {
-                _prop.Copy(_theme.PropertyGroups[0].Properties[0].ThemeProp);
-                _prop.UpdateCurVal();
-            }
         }
     }
 }

@@ -4,20 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Combo Box class of the Flat theme; its single subclass keeps the base drawing.
+    /// Combo Box class of the Flat theme.
     /// </summary>
-    public class FlatComboBoxClass : ThemeComboBoxClass
+    public class FlatComboBoxClass : ThemeSetComboBoxClass
     {
-        public FlatComboBoxClass(Theme theme) : base(theme)
+        public FlatComboBoxClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltComboBox : ThemedComboBox
-        {
-            public DfltComboBox(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Combo Box", id)
-            {
-            }
         }
     }
 }

@@ -1,29 +1,15 @@
-using System.Drawing;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Text box class of the Flat theme: white, with a thin border in the theme's text colour.
+    /// Text box class of the Flat theme.
     /// </summary>
-    public class FlatEditClass : ThemeEditClass
+    public class FlatEditClass : ThemeSetEditClass
     {
-        public FlatEditClass(Theme theme) : base(theme)
+        public FlatEditClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltEdit : ThemeSubClass
-        {
-            public DfltEdit(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Text Box", id)
-            {
-                _prop.BgColor = Color.White;
-                _prop.BgGradient = ThemeGradient.None;
-                _prop.BorderColor = new ThemeColorRef(null, 1);
-                _prop.BorderWidth = 1;
-                _prop.Shape = ShapeType.Rectangle;
-            }
         }
     }
 }

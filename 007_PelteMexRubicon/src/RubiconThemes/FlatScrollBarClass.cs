@@ -4,20 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// ScrollBar class of the Flat theme; its single subclass keeps the base drawing.
+    /// ScrollBar class of the Flat theme.
     /// </summary>
-    public class FlatScrollBarClass : ThemeScrollBarClass
+    public class FlatScrollBarClass : ThemeSetScrollBarClass
     {
-        public FlatScrollBarClass(Theme theme) : base(theme)
+        public FlatScrollBarClass(Theme theme) : base(theme, ThemeSubClassGroup.Standard)
         {
-            AddSubClass(new DfltScrollBar(this, new ThemeSubClassId(ThemeSubClassGroup.Standard)));
-        }
-
-        private class DfltScrollBar : ThemedScrollBar
-        {
-            public DfltScrollBar(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default ScrollBar", id)
-            {
-            }
         }
     }
 }

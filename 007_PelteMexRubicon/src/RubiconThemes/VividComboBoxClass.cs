@@ -4,20 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Combo Box class of the Vivid theme; its single subclass keeps the base drawing.
+    /// Combo Box class of the Vivid theme.
     /// </summary>
-    public class VividComboBoxClass : ThemeComboBoxClass
+    public class VividComboBoxClass : ThemeSetComboBoxClass
     {
-        public VividComboBoxClass(Theme theme) : base(theme)
+        public VividComboBoxClass(Theme theme) : base(theme, ThemeSubClassGroup.DefaultGroup)
         {
-            AddSubClass(new DfltComboBox(this, new ThemeSubClassId(ThemeSubClassGroup.DefaultGroup)));
-        }
-
-        private class DfltComboBox : ThemedComboBox
-        {
-            public DfltComboBox(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Combo Box", id)
-            {
-            }
         }
     }
 }

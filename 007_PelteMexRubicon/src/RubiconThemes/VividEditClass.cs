@@ -1,29 +1,15 @@
-using System.Drawing;
 using PelteMex.Rubicon.Themes;
 using PelteMex.Themes;
 
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Text box class of the Vivid theme: white, with a thin border in the theme's text colour.
+    /// Text box class of the Vivid theme.
     /// </summary>
-    public class VividEditClass : ThemeEditClass
+    public class VividEditClass : ThemeSetEditClass
     {
-        public VividEditClass(Theme theme) : base(theme)
+        public VividEditClass(Theme theme) : base(theme, ThemeSubClassGroup.DefaultGroup)
         {
-            AddSubClass(new DfltEdit(this, new ThemeSubClassId(ThemeSubClassGroup.DefaultGroup)));
-        }
-
-        private class DfltEdit : ThemeSubClass
-        {
-            public DfltEdit(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Text Box", id)
-            {
-                _prop.BgColor = Color.White;
-                _prop.BgGradient = ThemeGradient.None;
-                _prop.BorderColor = new ThemeColorRef(null, 1);
-                _prop.BorderWidth = 1;
-                _prop.Shape = ShapeType.Rectangle;
-            }
         }
     }
 }

@@ -4,20 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// ScrollBar class of the Vivid theme; its single subclass keeps the base drawing.
+    /// ScrollBar class of the Vivid theme.
     /// </summary>
-    public class VividScrollBarClass : ThemeScrollBarClass
+    public class VividScrollBarClass : ThemeSetScrollBarClass
     {
-        public VividScrollBarClass(Theme theme) : base(theme)
+        public VividScrollBarClass(Theme theme) : base(theme, ThemeSubClassGroup.DefaultGroup)
         {
-            AddSubClass(new DfltScrollBar(this, new ThemeSubClassId(ThemeSubClassGroup.DefaultGroup)));
-        }
-
-        private class DfltScrollBar : ThemedScrollBar
-        {
-            public DfltScrollBar(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default ScrollBar", id)
-            {
-            }
         }
     }
 }

@@ -4,38 +4,12 @@ using PelteMex.Themes;
 namespace PelteMex.Rubicon.RubiconThemes
 {
     /// <summary>
-    /// Page class of the Vivid theme: one page filled with the theme's background colour, without
-    /// a border.
+    /// Page class of the Vivid theme.
     /// </summary>
-    public class VividWindowClass : ThemeWindowClass
+    public class VividWindowClass : ThemeSetWindowClass
     {
-        public VividWindowClass(Theme theme) : base(theme)
+        public VividWindowClass(Theme theme) : base(theme, ThemeSubClassGroup.DefaultGroup)
         {
-            AddSubClass(new DfltWindow(this, new ThemeSubClassId(ThemeSubClassGroup.DefaultGroup)));
-        }
-
-        private class DfltWindow : ThemedWindow
-        {
-            public DfltWindow(ThemeClass themeClass, ThemeSubClassId id) : base(themeClass, "Default Page", id)
-            {
-            }
-
-            protected override ThemePart CreatePart(ThemedWindowPart part)
-            {
-                return new MainPart(this);
-            }
-
-            private class MainPart : ThemePart
-            {
-                public MainPart(ThemeSubClass subClass) : base(subClass, "Frame")
-                {
-                    _prop.BgColor = new ThemeColorRef(null, 0, 0);
-                    _prop.BgGradient = ThemeGradient.None;
-                    _prop.BorderColor = new ThemeColorRef(null, null, 0);
-                    _prop.BorderWidth = 0;
-                    _prop.Shape = ShapeType.Rectangle;
-                }
-            }
         }
     }
 }

@@ -54,9 +54,11 @@ namespace PelteMex.Rubicon.Printing
 
         public Task<IEnumerable<AtomSizeInfo>> GetPageAtomSizes(IEnumerable<string> pageIds)
         {
-            var sizes = pageIds.Select(id => (id, atom: _atomLookup.FindAtomById(id)))
-                .Where(a => a.atom != null)
-                .Select(a => new AtomSizeInfo { AtomId = a.id, Width = a.atom.Size.Width, Height = a.atom.Size.Height })
+            // the ids GetPrintablePages gave are the activity's pages; any other id is an atom on screen
+            var pages = LoadPages().ToDictionary(p => p.record.RecordID.ToString(), p => p.page.Size);
+            var sizes = pageIds.Select(id => (id, size: pages.TryGetValue(id, out var size) ? size : _atomLookup.FindAtomById(id)?.Size))
+                .Where(a => a.size != null)
+                .Select(a => new AtomSizeInfo { AtomId = a.id, Width = a.size.Value.Width, Height = a.size.Value.Height })
                 .ToList();
             return Task.FromResult<IEnumerable<AtomSizeInfo>>(sizes);
         }

@@ -13,7 +13,7 @@ namespace RubiconHost.Jobs
 {
 	/// <summary>
 	/// Printing: the front end's print dialog gets the designer's print manager and asks it for the
-	/// pages, where they land on the paper and their print data; the engine's print request reaches the
+	/// pages, their sizes, where they land on the paper and their print data; the engine's print request reaches the
 	/// host's print callback, which prints through the manager it is handed; a PDF request carries the
 	/// pages' print data to the host's PDF generator.
 	/// </summary>
@@ -45,9 +45,10 @@ namespace RubiconHost.Jobs
 			var letter = Js(("width", 612f), ("height", 792f));
 			var pages = ((object[])await Call(printManager, "getPrintablePages", letter)).Select(Net).ToList();
 			Console.WriteLine($"getPrintablePages -> {string.Join(", ", pages.Select(p => $"{p["name"]} {p["width"]}x{p["height"]}"))}");
+			var atomSizes = (object[])await Call(printManager, "getPageAtomSizes", (object)pages.Select(p => p["pageId"]).ToArray());
+			Console.WriteLine($"getPageAtomSizes -> {string.Join(", ", atomSizes.Select(Net).Select(s => $"{s["atomId"]} {s["width"]}x{s["height"]}"))}");
 			var options = Js(("paperSize", letter), ("scaling", "Fit"), ("orientation", "PerPage"));
-			var sizes = (object[])await Call(printManager, "getPageOutputSizes",
-				pages.Select(p => (object)Js(("atomId", p["pageId"]), ("width", p["width"]), ("height", p["height"]))).ToArray(), options);
+			var sizes = (object[])await Call(printManager, "getPageOutputSizes", atomSizes, options);
 			Console.WriteLine($"getPageOutputSizes -> {string.Join(", ", sizes.Select(Net).Select(s => $"scale {s["scale"]}, landscape {s["landscape"]}, offset {s["offsetX"]},{s["offsetY"]}"))}");
 			Console.WriteLine($"hasFixedContentSizes -> {Show(await Call(printManager, "hasFixedContentSizes"))}");
 			Console.WriteLine($"printAllPages -> {Summary(await Call(printManager, "printAllPages", options))}");

@@ -149,13 +149,18 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 					b.RegisterInstance<IAtomLookup>(new Atoms());
 					b.RegisterInstance<ITextMeasurementService>(new Embedded.Tests.PelteMexText.FixedAdvanceMeasurement());
 				});
-				var printed = (await scope.Resolve<Func<PagePrintManager>>()().PrintAllPages(
+				var manager = scope.Resolve<Func<PagePrintManager>>()();
+				var printed = (await manager.PrintAllPages(
 					new PagePrintOptions { PaperSize = Letter, Scaling = PrintPageScaling.Fit, Orientation = PageOrientation.Landscape })).ToList();
+				// the print dialog sizes the pages it was listed by their ids
+				var sizes = await manager.GetPageAtomSizes((await manager.GetPrintablePages(Letter)).Select(p => p.PageId));
 
 				Assert.Equal(new[] { board.PageId.ToString(), small.PageId.ToString() }, printed.Select(p => p.PageId));
 				Assert.Equal(0.495f, printed[0].Size.Scale, 3);
 				Assert.Equal(1.98f, printed[1].Size.Scale, 3);
 				Assert.Contains(printed[0].RenderData, r => r is ButtonRenderData);
+				Assert.Equal(new[] { (board.PageId.ToString(), 1600f, 1200f), (small.PageId.ToString(), 400f, 300f) },
+					sizes.Select(s => (s.AtomId, s.Width, s.Height)));
 			}
 			finally
 			{

@@ -153,6 +153,24 @@ namespace Embedded.Tests.UpdaterCore
 		}
 
 		[Fact]
+		public async Task TheAutomaticCheckLooksUpAnInstallationWithoutAServiceAddressAtTheConfiguredDownloadUrl()
+		{
+			await using var service = await UpdaterServiceUnderTest.StartWithDemoAppAsync();
+			using (var app = await PipeClient.ConnectAsync(service.AppPipe))
+			{
+				var registration = service.DemoAppRegistration();
+				registration.BaseServiceUri = "";
+				await app.SendAsync(registration);
+				await app.ReadAsync<RegisterAppComplete>();
+			}
+
+			await service.Service<UpdateAvailableService>().ExecuteAutomaticUpdater();
+
+			var installation = service.Registry.GetRegisteredInstallation(service.DemoApp);
+			Assert.Equal("1.1.0", service.Registry.GetLatestAvailableUpdate(installation).Version);
+		}
+
+		[Fact]
 		public async Task PreferencesTheHelperWritesAreTheOnesTheServiceReads()
 		{
 			await using var service = await UpdaterServiceUnderTest.StartAsync();

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Briteza.Tts;
 using EspeakSpeechEngine;
+using PelteMex.LWData;
 using PelteMex.Rubicon.Electron.JsConversion;
 using PelteMex.Rubicon.TTS;
 using Rubicon.Tts;
@@ -49,7 +51,16 @@ namespace PelteMex.Rubicon.Electron.Services
 
 		public bool AllowLicensedVoices { get; set; }
 
-		public string SpeakingLanguage { get; set; }
+		private string _speakingLanguage;
+
+		/// <summary>
+		/// Until the front end sets one, the app's current language: the lexicon's, else the UI culture's.
+		/// </summary>
+		public string SpeakingLanguage
+		{
+			get => _speakingLanguage ?? LWDataManager.LanguageManager?.Model?.CultureBoss?.CurrentLanguage?.ISOName ?? CultureInfo.CurrentUICulture.Name;
+			set => _speakingLanguage = value;
+		}
 
 		public RubiconVoiceInfo DefaultVoice
 		{

@@ -93,7 +93,9 @@ namespace RubiconHost.Jobs
 			// speech through the speech library over its stand-in
 			var speech = container.Resolve<PelteMex.Rubicon.TTS.ITextToSpeechService>();
 			var spoken = new TaskCompletionSource<bool>();
-			speech.TextToSpeechVoice = speech.GetVoiceList().First().VoiceKey;
+			// before the front end sets a speech language: the default voice, which speaks when no voice is chosen
+			var defaultVoice = Net(await Call(await CreateObject(rubicon, "PelteMex.Rubicon", "PelteMex.Rubicon.TTS.TextToSpeechInterface"), "getDefaultVoice"));
+			Console.WriteLine($"getDefaultVoice -> {defaultVoice["displayName"]} ({defaultVoice["languageCode"]})");
 			speech.Speak("hello from the host", (text, e, tag) =>
 			{
 				Console.WriteLine($"speech {e.Trigger} {text}");

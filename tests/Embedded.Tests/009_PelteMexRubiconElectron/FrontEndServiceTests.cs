@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -82,7 +83,10 @@ namespace Embedded.Tests.PelteMexRubiconElectron
 			try
 			{
 				await service.InitializeTtsService();
-				var voice = service.GetVoiceList().Single(v => v.DisplayName == "Daniel");
+				// before any speech language is set, the default voice is the app's language's: a loaded lexicon's (en-US), else the UI culture's
+				CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+				var voice = service.DefaultVoice;
+				Assert.Equal("Ava", voice.DisplayName);
 				service.TextToSpeechVoice = voice.VoiceKey;
 				var events = new List<ReadTextTrigger>();
 				var end = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);

@@ -1,9 +1,9 @@
 namespace PelteMex.Core
 {
-	/// <summary>
-	/// Marks drawing that goes through the host's hardware renderer.
-	/// </summary>
-	public static class Direct2D
-	{
-	}
+    /// <summary>
+    /// Marks drawing that goes through the host's hardware renderer.
+    /// </summary>
+    public static class Direct2D
+    {
+    }
 }

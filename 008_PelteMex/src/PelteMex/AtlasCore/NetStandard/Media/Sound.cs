@@ -1,9 +1,9 @@
 namespace PelteMex.AtlasCore.NetStandard.Media
 {
-	/// <summary>
-	/// Marks sound that plays through the host's media service.
-	/// </summary>
-	public static class Sound
-	{
-	}
+    /// <summary>
+    /// Marks sound that plays through the host's media service.
+    /// </summary>
+    public static class Sound
+    {
+    }
 }

@@ -7,11 +7,9 @@ using PelteMex.Atom;
 namespace PelteMex.AppManager
 {
 	/// <summary>
-	/// Undo history keeps at most 20 frames.
-	/// </summary>
-	/// <summary>
 	/// The undo frames of one page, each the page as it was at an undo point. Undo and redo step to
 	/// the frame behind or ahead and put the page back as it was there.
+	/// Undo history keeps at most 20 frames.
 	/// </summary>
 	public class UndoRedoStack : HistoryStack
 	{

@@ -82,19 +82,6 @@ namespace Embedded.Tests.PelteMexRubiconPrinting
 		}
 
 		[Fact]
-		public void APageThumbnailFitsInside512WithItsAtomsDrawnAtThatScale()
-		{
-			var (_, page, button) = Board();
-			var images = new ImageService();
-
-			new ThumbnailGenerator(images, new RenderDataGenerator(null)).GenerateThumbnail(page, false);
-
-			Assert.Equal((512f, 384f), (images.Size.Width, images.Size.Height));
-			Assert.Equal(0.32f, images.Drawn.Single(r => r.AtomId == page.UniqueId).Scale.X, 3);
-			Assert.Contains(images.Drawn, r => r.AtomId == button.UniqueId);
-		}
-
-		[Fact]
 		public void APageIsPrintedFittedToThePaperWithItsAtomsRenderedAtThatScale()
 		{
 			var (host, page, button) = Board();

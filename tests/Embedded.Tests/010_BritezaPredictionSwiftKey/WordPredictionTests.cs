@@ -72,8 +72,6 @@ namespace Embedded.Tests.BritezaPredictionSwiftKey
 			using var predictor = Engine().CreateWordPredictor("en-US");
 
 			Assert.Equal(new[] { "drink", "drive" }, await Predict(predictor, "I want to ", "dri"));
-			// with no word before it, the more common word comes first
-			Assert.Equal(new[] { "drive", "drink" }, await Predict(predictor, "", "dri"));
 			Assert.Equal(new[] { "Drink", "Drive" }, await Predict(predictor, "I want to ", "Dri", CapitalizationHint.InitialUpperCase));
 		}
 

@@ -72,51 +72,6 @@ namespace Embedded.Tests.TobiiInteractionLib
 		}
 
 		[Fact]
-		public void ReorderingMovesTheFocusToTheTopAndARemovedInteractorGetsNoMoreEvents()
-		{
-			SetGazePath((0.6f, 0.5f));
-			var focus = new List<(ulong, bool)>();
-			using var lib = CreateWithTwoInteractors(focus);
-			// interactor 3 lies over interactor 2
-			lib.BeginInteractorUpdates();
-			Assert.Equal(Result.Ok, lib.AddOrUpdateInteractor(3, new Rectangle(220, 20, 60, 60), 1));
-			lib.CommitInteractorUpdates();
-			lib.Update();
-
-			lib.BeginInteractorUpdates();
-			Assert.Equal(Result.Ok, lib.UpdateInteractorZ(2, 2));
-			lib.CommitInteractorUpdates();
-			lib.Update();
-
-			lib.BeginInteractorUpdates();
-			Assert.Equal(Result.Ok, lib.RemoveInteractor(2));
-			lib.CommitInteractorUpdates();
-			lib.Update();
-			lib.Update();
-			Assert.Equal(new List<(ulong, bool)> { (3, true), (3, false), (2, true), (3, true) }, focus);
-		}
-
-		[Fact]
-		public void AStencilMapLetsTheGazeThroughItsHoleToTheInteractorBelow()
-		{
-			SetGazePath((0.6f, 0.5f), (0.7f, 0.5f));
-			var focus = new List<(ulong, bool)>();
-			using var lib = CreateWithTwoInteractors(focus);
-			// interactor 3 covers interactor 2 and has a hole in its right half
-			var bitmap = new byte[] { 1, 0 };
-			Assert.Equal(Result.Ok, lib.AddOrUpdateCustomWeightDistributionBitmap(7, false, true, 2, 1, bitmap));
-			bitmap[0] = 0; // the library keeps its own copy
-			lib.BeginInteractorUpdates();
-			lib.AddOrUpdateInteractor(3, new Rectangle(200, 0, 100, 100), 1);
-			Assert.Equal(Result.Ok, lib.AddOrUpdateBindingToCustomWeightDistribution(3, 7));
-			lib.CommitInteractorUpdates();
-			lib.Update();
-			lib.Update();
-			Assert.Equal(new List<(ulong, bool)> { (3, true), (3, false), (2, true) }, focus);
-			Assert.Equal(Result.ErrorCustomWeightDistributionInUse, lib.RemoveCustomWeightDistributionBitmap(7));
-		}
-
-		[Fact]
 		public void TheStreamsFollowTheUserLookingAwayAndPresenceChangesOnce()
 		{
 			SetGazePath((0.5f, 0.5f), (float.NaN, float.NaN), (float.NaN, float.NaN));

@@ -350,7 +350,7 @@ namespace Briteza.Tts.Nuance
           }
           
           if ((uint) outData.cntMrkListLen != 0) {
-            foreach (VE_MARKINFO markinfo in MarshalHelper.PtrToStructures<VE_MARKINFO>(outData.pMrkList, (int) (uint) outData.cntMrkListLen)) {
+            foreach (VE_MARKINFO markinfo in MarshalHelper.PtrToStructures<VE_MARKINFO>(outData.pMrkList, (int) ((uint) outData.cntMrkListLen / Marshal.SizeOf(typeof(VE_MARKINFO))))) {
               if (markinfo.eMrkType == VE_MARKTYPE.VE_MRK_WORD) {
                 NuanceMarkData markData = new NuanceMarkData
                 {
@@ -434,6 +434,7 @@ namespace Briteza.Tts.Nuance
         
         _playbackDeviceId = playbackDeviceId;
         _audioStreamer?.Dispose();
+        _audioStreamer = null;
         
         _audioStreamer = await CreateStreamerAsync(_playbackDeviceId);
       }

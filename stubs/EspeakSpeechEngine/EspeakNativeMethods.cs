@@ -287,7 +287,7 @@ namespace EspeakSpeechEngine
                     marks.RemoveRange(0, count);
                     done += bytes;
                     outData.cntPcmBufLen = (UIntPtr) bytes;
-                    outData.cntMrkListLen = (UIntPtr) count;
+                    outData.cntMrkListLen = (UIntPtr) (count * Marshal.SizeOf<VE_MARKINFO>());
                     Marshal.StructureToPtr(outData, pOutData, false);
                     if (Send(v, VE_MSG.VE_MSG_OUTBUFDONE, pOutData) != NUAN_ERROR.NUAN_OK)
                     {

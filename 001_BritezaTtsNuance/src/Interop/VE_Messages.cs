@@ -105,7 +105,7 @@ namespace Briteza.Tts.Nuance.Interop
 
     /// <summary>
     /// On OUTBUFREQ the buffers and their sizes in bytes are handed to the engine; on OUTBUFDONE
-    /// cntPcmBufLen holds the bytes written and cntMrkListLen the number of marks.
+    /// cntPcmBufLen and cntMrkListLen hold the bytes written.
     /// </summary>
     public struct VE_OUTDATA
     {

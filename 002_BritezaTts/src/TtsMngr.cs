@@ -259,8 +259,7 @@ namespace Briteza.Tts
             {
                 try
                 {
-                    // A null Language throws ArgumentNullException, which this catch does not
-                    // handle.
+                    // A null Language throws ArgumentNullException, which resolves to "" below.
                     var cultureInfo = new System.Globalization.CultureInfo( voiceInfo.Language );
                     return cultureInfo.TwoLetterISOLanguageName;
                 }
@@ -279,6 +278,10 @@ namespace Briteza.Tts
                     {
                         return defaultNorwegianCode;
                     }
+                }
+                catch (ArgumentNullException)
+                {
+                    // No language set, so the language is unresolved.
                 }
                 return string.Empty;
             }

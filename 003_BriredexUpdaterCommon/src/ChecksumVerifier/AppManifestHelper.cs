@@ -58,8 +58,10 @@ namespace Briredex.Updater.Common.ChecksumVerifier
       {
         var root = new DirectoryInfo(appFolderPath);
         var checksumUtility = new ChecksumUtility();
-        // Recursive, so the manifest lists itself if one is already present in the scanned tree.
+        // Recursive; the manifest file itself is left out so a rewrite never lists the old one.
+        var fullManifestPath = Path.GetFullPath(pathToManifestFile);
         var fileInfos = root.GetFiles("*", SearchOption.AllDirectories)
+                        .Where(file => !string.Equals(file.FullName, fullManifestPath, StringComparison.Ordinal))
                         .Select(file => file).ToArray();
 
         var details = new AppManifestDetails();

@@ -71,6 +71,7 @@ namespace Briredex.Updater.Common.IPC
                         Console.WriteLine($"{message}");
                     }
 
+                    _connected = false;
                     ClientDisconnected?.Invoke();
                     Thread.Sleep(1000);
                 }

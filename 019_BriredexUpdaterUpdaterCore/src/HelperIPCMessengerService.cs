@@ -36,7 +36,7 @@ namespace Briredex.Updater.UpdaterCore
             _lockingSemaphore.Wait();
             _resolveSystemProxyCompletion = new TaskCompletionSource<string>();
 
-            foreach (var client in ConnectedClients)
+            foreach (var client in SnapshotClients())
             {
                 try
                 {

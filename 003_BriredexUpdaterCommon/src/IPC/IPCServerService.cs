@@ -63,7 +63,8 @@ namespace Briredex.Updater.Common.IPC
             {
                 await connectedClient.SendMessage(new FistBumpComplete(),_logger, cancellationToken);
                 await connectedClient.Listen((message) => HandleMessage(message),_logger, cancellationToken);
-                ConnectedClients.Remove(connectedClient.ClientId);
+                lock (ConnectedClients)
+                    ConnectedClients.Remove(connectedClient.ClientId);
                 ClientDisconnected?.Invoke(connectedClient.ClientId);
             }
             DecrementNumThreads();
@@ -71,7 +72,7 @@ namespace Briredex.Updater.Common.IPC
 
         private void DecrementNumThreads()
         {
-            if(numConnections > 0)
+            if(numConnections > 1)
                 numConnections--;
         }
 
@@ -98,7 +99,8 @@ namespace Briredex.Updater.Common.IPC
                     {
                         var fistBump = ClientResponseFactory.FactoryClientResponse(typeof(FistBumpResponse), response) as FistBumpResponse;
                         var connectedClient = new AppIpcClientConnection(assignedClientId, fistBump.UserIdentifier, messageStream);
-                        ConnectedClients.Add(assignedClientId, connectedClient);
+                        lock (ConnectedClients)
+                            ConnectedClients.Add(assignedClientId, connectedClient);
                         return connectedClient;
                     }
                 }
@@ -107,15 +109,22 @@ namespace Briredex.Updater.Common.IPC
             catch (Exception ex)
             {
                 _logger?.LogCritical($"Critical Error in IPC Listener\r\n{ex}");
-                ConnectedClients.Remove(assignedClientId);
+                lock (ConnectedClients)
+                    ConnectedClients.Remove(assignedClientId);
                 messageStream?.Close();
                 return null;
             }
         }
 
+        protected List<KeyValuePair<string, AppIpcClientConnection>> SnapshotClients()
+        {
+            lock (ConnectedClients)
+                return ConnectedClients.ToList();
+        }
+
         public async Task BroadcastMessageAsync(IMessage message, CancellationToken cancellationToken = default)
         {
-            foreach (var pipeClient in ConnectedClients)            
+            foreach (var pipeClient in SnapshotClients())            
                 await pipeClient.Value.SendMessage(message, _logger, cancellationToken);            
         }
 
@@ -129,7 +138,7 @@ namespace Briredex.Updater.Common.IPC
 
         public async Task SendMessageToUserClientsAsync(string systemUsername, IMessage message, CancellationToken cancellationToken = default)
         {
-            foreach (var clientPipe in ConnectedClients)
+            foreach (var clientPipe in SnapshotClients())
             {
                 if (clientPipe.Value.SystemUsername == systemUsername)
                     await clientPipe.Value.SendMessage(message, _logger, cancellationToken);

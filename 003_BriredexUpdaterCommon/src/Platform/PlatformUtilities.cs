@@ -24,6 +24,7 @@ namespace Briredex.Updater.Common.Platform
             if (!fi.Exists)
             {
                 fileSystem.File.Open(fi.FullName,fileMode, FileAccess.Read, FileShare.ReadWrite).Close();
+                fi.Refresh();
                 SetSharedFilePermissions(fi);
             }
 

@@ -52,7 +52,14 @@ namespace Briredex.Updater.Common.Platform
 
                             // check for symbolic link entry (Assume Mac OS Block)
                             if(RuntimeInformation.IsOSPlatform(OSPlatform.OSX) && (zipEntry.ExternalFileAttributes & SymbolicLinkAttrs) == SymbolicLinkAttrs)
+                            {
+                                string linkTarget;
+                                using (StreamReader sr = new StreamReader(zf.GetInputStream(zipEntry)))
+                                    linkTarget = sr.ReadToEnd();
+                                if (!IsInsideDirectory(extractPath, Path.Combine(directoryName, linkTarget)))
+                                    throw new IOException("Archive link " + entryFileName + " resolves outside of " + extractPath);
                                 CreateSymbolicLink(zf,zipEntry,fullZipToPath);
+                            }
                             else
                             {
                                 ExtractZipEntry(zf, zipEntry, fullZipToPath);

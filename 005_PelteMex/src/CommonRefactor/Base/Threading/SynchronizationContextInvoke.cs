@@ -35,10 +35,10 @@ namespace CommonRefactor.Base.Threading
 
         public IAsyncResult BeginInvoke(Delegate method, object[] args)
         {
-            // When the timer is disabled the delegate is skipped. The returned task is not a
-            // Task<object>, so EndInvoke would fail its cast.
+            // When the timer is disabled the delegate is skipped and a completed task with a null
+            // result is returned.
             if (!_timer.Enabled)
-                return Task.CompletedTask;
+                return Task.FromResult<object>(null);
 
             // create an asynchronous result object
             var tcs = new TaskCompletionSource<object>();
@@ -72,6 +72,10 @@ namespace CommonRefactor.Base.Threading
         // call a delegate with an argument list
         public object Invoke(Delegate method, object[] args)
         {
+            // on the context's own thread, run the delegate directly
+            if (!InvokeRequired && _timer.Enabled)
+                return method.DynamicInvoke(args);
+
             // execute the delegate and wait for the result
             return EndInvoke(BeginInvoke(method, args));
         }

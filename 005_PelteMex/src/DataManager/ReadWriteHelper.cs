@@ -54,9 +54,9 @@ namespace DataManager
                 return Guid.Empty;
             }
 
-            // At end of stream ReadBytes can return fewer than 16 bytes, and the Guid constructor
-            // then throws.
-            if (data != null)
+            // At end of stream ReadBytes can return fewer than 16 bytes, which the Guid constructor
+            // would reject, so the length is checked first.
+            if (data != null && data.Length == GUID_BYTES_SIZE)
                 return new Guid(data);
 
             return Guid.Empty;

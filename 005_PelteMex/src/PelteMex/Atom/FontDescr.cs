@@ -123,7 +123,7 @@ namespace PelteMex.Atom
         public override string ToString()
         {
             // The semicolon-separated format here is the one SafelyParse reads back.
-            return _name + ";" + _ptSize + ";" + _style;
+            return _name + ";" + _ptSize.ToString(CultureInfo.InvariantCulture) + ";" + _style;
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace PelteMex.Core
             RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         private static Regex _categoryPathNamingRegEx = new Regex(
-            @"^(\s*\w*\s*\\*)*$",
+            @"^[\s\w\\]*$",
             RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         private static Regex _tagCoreNamingRegEx = new Regex(

@@ -286,10 +286,10 @@ namespace PelteMex.Core
                 // test ends it.
                 if (!loopEnabled && HasFlag(AnimFlag.Spring) && !_springing)
                 {
-                    // Because of operator precedence, only the start coordinate is divided here,
-                    // not the difference between goal and start.
-                    _velocity.X = _goal.X - _start.X / (_totalTics * 1000);
-                    _velocity.Y = _goal.Y - _start.Y / (_totalTics * 1000);
+                    // The velocity is the distance from start to goal over the move's duration in
+                    // seconds.
+                    _velocity.X = (_goal.X - _start.X) / (_totalTics / 1000.0f);
+                    _velocity.Y = (_goal.Y - _start.Y) / (_totalTics / 1000.0f);
 
                     _startTic = Environment.TickCount;
                     // An end far in the future, so the spring runs until it settles.

@@ -45,6 +45,21 @@ namespace Tobii.InteractionLib.Wpf
         private static void BindAttachedCommand<TBehavior, TEventArgs>(FrameworkElement element, ICommand command, string commandName, string behaviorEventName, Func<WpfInteractor, TEventArgs, object> createCommandParam) where TBehavior : EventHandlingBase, IBehavior, new()
         {
             var interactor = GetOrCreateInteractor(element);
+            if (interactor == null)
+            {
+                if (command == null) return;
+
+                // No agent takes the element before it is loaded, so binding waits for Loaded.
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (d, _) =>
+                {
+                    element.Loaded -= onLoaded;
+                    BindAttachedCommand<TBehavior, TEventArgs>(element, command, commandName, behaviorEventName, createCommandParam);
+                };
+                element.Loaded += onLoaded;
+                return;
+            }
+
             // The key holds the element and command name, not the command, so a later null command
             // can remove the handler added for an earlier command instance.
             var eventKey = Tuple.Create(element, commandName);    // Tuple element reference makes sure the removal in RemoveAttachedEventHandler works regardless of command instance
@@ -104,6 +119,18 @@ namespace Tobii.InteractionLib.Wpf
             // Creates an interactor even when disabling, so the disabled state is recorded for an
             // element that had none.
             var interactor = GetOrCreateInteractor(element);
+            if (interactor == null)
+            {
+                // No agent takes the element before it is loaded, so the setting is applied on Loaded.
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (d, _) =>
+                {
+                    element.Loaded -= onLoaded;
+                    OnIsEventEffectEnabledChanged(element, e);
+                };
+                element.Loaded += onLoaded;
+                return;
+            }
 
             if (isAllEventEffectsEnabled)
             {
@@ -147,7 +174,7 @@ namespace Tobii.InteractionLib.Wpf
                     // again.
                     onLoaded = (d, _) =>
                     {
-                        GetOrCreateInteractor(element).WithGazeAware(behavior => { });
+                        GetOrCreateInteractor(element)?.WithGazeAware(behavior => { });
                         element.Loaded -= onLoaded;
                     };
                     element.Loaded += onLoaded;
@@ -155,9 +182,8 @@ namespace Tobii.InteractionLib.Wpf
             }
             else
             {
-                // Unlike GetOrCreateInteractor this takes the first agent's answer even when it is
-                // null, so a match held by a later agent is not seen.
-                var interactor = Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault();
+                // Like GetOrCreateInteractor this takes the first agent's non-null answer.
+                var interactor = Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault(i => i != null);
                 if (interactor == null) return;
 
                 interactor.RemoveBehavior(Framework.BehaviorType.GazeAware);
@@ -233,7 +259,7 @@ namespace Tobii.InteractionLib.Wpf
                 return;
             }
 
-            var interactor = Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault();
+            var interactor = Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault(i => i != null);
             if (interactor == null) return;
 
             // The interactor is kept while any behavior still needs it; it is detached only when

@@ -45,8 +45,8 @@ namespace Tobii.InteractionLib.Wpf
                 return true;
             }
 
-            // Equality here rests on the captured bounds alone.
-            return _bounds.Equals(other._bounds);
+            // Equality here rests on the ids and the captured bounds.
+            return Equals(Id, other.Id) && Equals(ParentId, other.ParentId) && Equals(WindowId, other.WindowId) && _bounds.Equals(other._bounds);
         }
 
         public override bool Equals(object obj)

@@ -96,18 +96,12 @@ namespace Tobii.InteractionLib.Wpf
             Rect rect;
             try
             {
-                // Identity is used if the element has no presentation source, leaving screen
-                // points unscaled.
-                var transform = Matrix.Identity;   // Transform to handle screen display scaling
-
                 var topLeft = self.PointToScreen(new System.Windows.Point(0, 0));
                 var bottomRight = self.PointToScreen(new System.Windows.Point(self.ActualWidth, self.ActualHeight));
 
-                // PointToScreen returns device pixels; this extra transform scales them again,
-                // e.g. at 150% a point at 100 becomes 150.
-                transform = PresentationSource.FromVisual(self)?.CompositionTarget?.TransformToDevice ?? transform;
-
-                rect = new Rect(transform.Transform(topLeft), transform.Transform(bottomRight));
+                // PointToScreen returns screen pixels, the units of the window rectangle that
+                // queries use and of the display areas, so the points are taken as they are.
+                rect = new Rect(topLeft, bottomRight);
             }
             catch (System.InvalidOperationException)
             {

@@ -106,7 +106,7 @@ namespace Tobii.InteractionLib.Wpf
                 var comboBox = element.FindAncestor<System.Windows.Controls.ComboBox>();
                 if (comboBox == null) return;
 
-                comboBox.SelectedItem = comboBoxItem;
+                comboBox.SelectedItem = comboBox.ItemContainerGenerator.ItemFromContainer(comboBoxItem);
                 // The drop-down is closed after selecting, matching a mouse pick.
                 comboBox.IsDropDownOpen = false;
                 return;
@@ -117,7 +117,7 @@ namespace Tobii.InteractionLib.Wpf
                 var listView = element.FindAncestor<System.Windows.Controls.ListView>();
                 if (listView == null) return;
 
-                listView.SelectedItem = listViewItem;
+                listView.SelectedItem = listView.ItemContainerGenerator.ItemFromContainer(listViewItem);
                 return;
             }
 

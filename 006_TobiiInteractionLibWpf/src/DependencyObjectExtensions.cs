@@ -20,7 +20,9 @@ namespace Tobii.InteractionLib.Wpf
         { 
             // The visual parent is preferred; the logical parent covers elements outside the
             // visual tree, such as popup content.
-            return VisualTreeHelper.GetParent(self) ?? LogicalTreeHelper.GetParent(self);
+            return (self is Visual || self is Visual3D)
+                ? VisualTreeHelper.GetParent(self) ?? LogicalTreeHelper.GetParent(self)
+                : LogicalTreeHelper.GetParent(self);
         }
 
         public static IEnumerable<DependencyObject> GetChildren(this DependencyObject self)

@@ -63,7 +63,9 @@ namespace Tobii.InteractionLib.Wpf
         /// </summary>
         private static FrameworkElement GetParent(DependencyObject depObj)
         {
-            var parent = VisualTreeHelper.GetParent(depObj) ?? LogicalTreeHelper.GetParent(depObj);
+            var parent = (depObj is Visual || depObj is System.Windows.Media.Media3D.Visual3D)
+                ? VisualTreeHelper.GetParent(depObj) ?? LogicalTreeHelper.GetParent(depObj)
+                : LogicalTreeHelper.GetParent(depObj);
 
             if (parent is FrameworkElement)
             {

@@ -67,7 +67,7 @@ namespace Tobii.InteractionLib.Wpf
                     // ConfigureAwait(false): the rest may run off the UI thread.
                     var result = await agent.FindInteractorsAsync(interactorSearchBounds, _updateCancellationTokenSource.Token).ConfigureAwait(false);
                     return (agent: agent, interactors: result);
-                }));
+                })).ConfigureAwait(false);
 
                 // Dispose may have stopped the binding during the await; if so, no engine calls
                 // are made.

@@ -51,7 +51,7 @@ namespace Tobii.InteractionLib.Wpf
         /// <returns>Returns all interactors that at least partly intersect with the given rectangle, and if none it will return an empty enumerable.</returns>
         public override async Task<IEnumerable<IInteractor>> FindInteractorsAsync(Rectangle rect, CancellationToken cancellationToken)
         {
-            var interactors = await Provider.FindIntersectingAsync(rect, cancellationToken);
+            var interactors = await Provider.FindIntersectingAsync(rect, cancellationToken).ConfigureAwait(false);
             // Parents missing from the provider's result are fetched by Id. If any parent cannot
             // be found, the result is empty.
             return InteractorAgentHelper.BuildInteractorTree(interactors, TryGetInteractor);

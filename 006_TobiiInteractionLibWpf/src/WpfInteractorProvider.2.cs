@@ -46,7 +46,7 @@ namespace Tobii.InteractionLib.Wpf
                 (await Task.WhenAll(
                     GetAllTopLevelElements()
                         .Select(topLevelElement =>
-                            FindInteractorsInTopLevelElementAsync(topLevelElement, rect, cancellationToken))))
+                            FindInteractorsInTopLevelElementAsync(topLevelElement, rect, cancellationToken))).ConfigureAwait(false))
                 .Where(interactorSet => interactorSet != null).SelectMany(s => s);
 
             // Removed interactors are reported once: they are appended to this result and then
@@ -148,7 +148,7 @@ namespace Tobii.InteractionLib.Wpf
                     }
 
                     return interactorsInQueryBounds;
-                }, DispatcherPriority.Normal, cancellationToken);
+                }, DispatcherPriority.Normal, cancellationToken).Task.ConfigureAwait(false);
             }
             catch
             {

@@ -37,6 +37,8 @@ namespace Tobii.InteractionLib.Wpf
                 throw new InvalidOperationException("Interactor already in repository.");
             }
 
+            interactor.SetIsDeleted(false);
+
             // Subscribing only after a successful add means a rejected duplicate never gets these
             // handlers.
             interactor.CachedBoundsChanged += SetDirtyBounds;
@@ -93,8 +95,13 @@ namespace Tobii.InteractionLib.Wpf
         /// <inheritdoc/>
         public void Clear()
         {
-            // Only empties the active set; queued deletions stay and are still returned by the
-            // next collection.
+            // Each active interactor is removed and queued, so the next collection reports the
+            // removals; earlier queued deletions stay as well.
+            foreach (var interactorId in Interactors.Keys)
+            {
+                Remove(interactorId);
+            }
+
             Interactors.Clear();
         }
 

@@ -44,6 +44,9 @@ namespace Tobii.InteractionLib.Wpf
                 // Getting Value for the first time blocks until the UI thread has run the capture,
                 // so this must not be called from a thread that the UI thread is waiting on.
                 taskInUiThread.Start(_uiThreadTaskScheduler.Value);
+                taskInUiThread.ContinueWith(t => tcs.TrySetCanceled(), CancellationToken.None,
+                    TaskContinuationOptions.OnlyOnCanceled | TaskContinuationOptions.ExecuteSynchronously,
+                    TaskScheduler.Default);
                 return tcs.Task;
             }
             catch (Exception ex)

@@ -34,10 +34,10 @@ namespace Tobii.InteractionLib.Wpf
             _window = window;
             _window.LocationChanged += (win, ev) =>
             {
-                // Screen rectangle of the window. It uses Width and Height, which are NaN when the
-                // window sizes itself and those properties are not set.
+                // Screen rectangle of the window. It uses ActualWidth and ActualHeight, because Width
+                // and Height are NaN when the window sizes itself and those properties are not set.
                 var topLeft = _window.PointToScreen(new Point(0, 0));
-                var bottomRight = _window.PointToScreen(new Point(_window.Width, _window.Height));
+                var bottomRight = _window.PointToScreen(new Point(_window.ActualWidth, _window.ActualHeight));
                 _windowRect = new Rectangle((float)topLeft.X, (float)topLeft.Y, (float)(bottomRight.X - topLeft.X), (float)(bottomRight.Y - topLeft.Y));
             };
 
@@ -332,8 +332,7 @@ namespace Tobii.InteractionLib.Wpf
 
         /// <summary>
         /// Runs the operation right away on the dispatcher thread, or queues it from any other
-        /// thread. The task carries the result, or an ObjectDisposedException or
-        /// InvalidOperationException. Other exceptions escape and are not placed on the task.
+        /// thread. The task carries the result, or the exception thrown by the operation.
         /// </summary>
         protected static Task<TResult> BeginInvokeOnDispatcherWithCheck<TResult>(Dispatcher dispatcher, Func<TResult> operation)
         {
@@ -368,6 +367,10 @@ namespace Tobii.InteractionLib.Wpf
                 source.SetException(exception);
             }
             catch (InvalidOperationException exception)
+            {
+                source.SetException(exception);
+            }
+            catch (Exception exception)
             {
                 source.SetException(exception);
             }

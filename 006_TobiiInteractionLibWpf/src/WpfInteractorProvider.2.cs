@@ -176,15 +176,15 @@ namespace Tobii.InteractionLib.Wpf
             }
 
             // The content bounds are compared with the query rectangle in screen coordinates, then
-            // converted to element coordinates for hit testing.
+            // the query rectangle is converted to element coordinates for hit testing.
             var contentBounds = topLevelElement.GetContentBounds();
             if (!contentBounds.IntersectsWith(new Rect(rect.X, rect.Y, rect.Width, rect.Height)))
             {
                 return false;
             }
 
-            var p1 = topLevelElement.PointFromScreen(new Point(contentBounds.X, contentBounds.Y));
-            var p2 = topLevelElement.PointFromScreen(new Point(contentBounds.X + contentBounds.Width, contentBounds.Y + contentBounds.Height));
+            var p1 = topLevelElement.PointFromScreen(new Point(rect.X, rect.Y));
+            var p2 = topLevelElement.PointFromScreen(new Point(rect.X + rect.Width, rect.Y + rect.Height));
             var hitTestBounds = new Rect(p1, p2);
 
             var intersectedElements = new List<FrameworkElement>();
@@ -417,8 +417,7 @@ namespace Tobii.InteractionLib.Wpf
         }
 
         /// <summary>
-        /// Only ObjectDisposedException and InvalidOperationException are passed to the task; other
-        /// exceptions leave it unfinished.
+        /// Any exception from the operation is passed to the task, so the task always finishes.
         /// </summary>
         protected static void TryCatchWithTaskCompletionSource<TResult>(Func<TResult> operation, TaskCompletionSource<TResult> source)
         {
@@ -432,6 +431,10 @@ namespace Tobii.InteractionLib.Wpf
                 source.SetException(ex);
             }
             catch (InvalidOperationException ex)
+            {
+                source.SetException(ex);
+            }
+            catch (Exception ex)
             {
                 source.SetException(ex);
             }

@@ -160,6 +160,15 @@ namespace PelteMex.Rubicon.Activities
                 mode);
 
             _manager = manager;
+            if (_mainWindowHost != null)
+            {
+                _appMngr.AppUI.OpenWindows.Remove(_mainWindowHost);
+                if (_mainWindowHost.MainWindow != null)
+                {
+                    _mainWindowHost.MainWindow.PostPageChanged -= MainWindow_PostPageChanged;
+                }
+                _mainWindowHost.Dispose();
+            }
             _currentActivityScope?.Dispose();
             // Each activity gets its own child scope; the previous scope is disposed first, which
             // releases the old context and stops its scripts through OnRelease.

@@ -39,9 +39,10 @@ namespace PelteMex.Rubicon.Activities.Helpers
             var project = _projectContext.GetProject(projectId);
             if(project != null)
             {
-                // Assumes the project's first parent is an MpsProject; a null parent here throws
-                // on the next call.
+                // The project's first parent must be an MpsProject; otherwise no copy is made.
                 var parent = project.FirstParent as MpsProject;
+                if (parent == null)
+                    return -1;
                 // The copy is named by appending " Copy", so duplicating "Unit 1" gives "Unit 1
                 // Copy", with no uniqueness check.
                 var name = project.Name + " Copy";

@@ -122,13 +122,16 @@ namespace PelteMex.Rubicon.AppManager
 
 
         /// <summary>
-        /// Disposes every tracked page and then forgets them all.
+        /// Disposes every tracked page when asked to, and then forgets them all.
         /// </summary>
         public void Clear(bool disposeOpenPages)
         {
-            foreach (PageState state in _openPages.Values)
+            if (disposeOpenPages)
             {
-                state.Page.Dispose();
+                foreach (PageState state in _openPages.Values)
+                {
+                    state.Page.Dispose();
+                }
             }
 
             _openPages.Clear();

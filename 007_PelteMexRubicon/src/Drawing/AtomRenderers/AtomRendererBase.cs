@@ -30,6 +30,10 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
                 return Atom.Atom.DrawResult.OverlayDraw;
             }
             var parentDC = GetParentDC(out AtomDcState prevState);
+            if (parentDC == null)
+            {
+                return Atom.Atom.DrawResult.Nothing;
+            }
             var result = Draw((AtomDC)parentDC);
             parentDC.SetState(prevState);
             return result;

@@ -17,6 +17,9 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
         public override void Dispose()
         {
             Image?.Dispose();
+            Background?.ForEach(s => s.Dispose());
+            Frame?.ForEach(s => s.Dispose());
+            Check?.ForEach(s => s.Dispose());
         }
     }
 }

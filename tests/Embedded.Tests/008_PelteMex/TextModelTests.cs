@@ -40,7 +40,7 @@ namespace Embedded.Tests.PelteMexText
 
 		private static readonly TextFormatting Plain = new TextFormatting(new FontDescr("Arial", 12, AtomFontStyle.Regular), Color.Black, Color.Transparent);
 
-		// 12 pt is 15 px: 7.5 px a character, so a 160 wide content holds 21 characters a line.
+		// 12 pt is 16 px: 8 px a character, so a 160 wide content holds 20 characters a line.
 		private static TextContent Content(string markup) =>
 			new TextContent(null, markup, 160, 500, Plain, new ParaFormatting(1, 10, HorizontalJust.Left, 0), VerticalJust.Top, false, false);
 
@@ -130,14 +130,14 @@ namespace Embedded.Tests.PelteMexText
 			ContentChunk chunk;
 			float offX, offY;
 
-			TextPosition pos = content.XYToPosition(top, 7.5f * 6 + 1, 25, true, out chunk, out offX, out offY);
+			TextPosition pos = content.XYToPosition(top, 8f * 6 + 1, 25, true, out chunk, out offX, out offY);
 
 			Assert.Equal("o", content.CharacterAt(pos));
 			Assert.Equal(1, pos.LineIdx);
 			float x, y;
 			Assert.True(content.PositionToXY(top, pos, out x, out y));
-			Assert.Equal(45f, x);
-			Assert.Equal(15 * 1.25f + 1, y);
+			Assert.Equal(48f, x);
+			Assert.Equal(16 * 1.25f + 1, y);
 		}
 
 		[Fact]

@@ -14,7 +14,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.RenderData
         /// Converts points to pixels at 96 DPI (4/3); 12 pt gives 16.0, and the size is then
         /// floored by the main constructor.
         /// </summary>
-        public AtomFont(FontDescr fontDescr) : this(fontDescr.Name, (float)((decimal)fontDescr.PtSize * 1.3333m), fontDescr.Style)
+        public AtomFont(FontDescr fontDescr) : this(fontDescr.Name, (float)((decimal)fontDescr.PtSize * 4m / 3m), fontDescr.Style)
         {
         }
 
@@ -64,12 +64,12 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.RenderData
         }
 
         /// <summary>
-        /// Converting to FontDescr keeps the pixel size, while converting back treats it as points,
-        /// so a round trip grows it by 4/3 (16 becomes 21 after flooring).
+        /// Converting to FontDescr turns the pixel size back into points (3/4), and converting back
+        /// treats it as points, so a round trip keeps the size.
         /// </summary>
         public static implicit operator FontDescr(AtomFont atomFont)
         {
-            return new FontDescr(atomFont.Family, atomFont.Size, atomFont.Style);
+            return new FontDescr(atomFont.Family, atomFont.Size * 0.75f, atomFont.Style);
         }
 
         public static implicit operator AtomFont(FontDescr fontDesc)

@@ -154,14 +154,16 @@ namespace PelteMex.Rubicon.Drawing.Shapes
         }
 
         /// <summary>
-        /// Union of all part bounds that have a value; parts without bounds are ignored. Starts
-        /// from RectangleF.Empty, so the union also covers the origin.
+        /// Union of all part bounds that have a value; parts without bounds are ignored. Returns
+        /// RectangleF.Empty when no part has bounds.
         /// </summary>
         private static RectangleF GetPathBounds(IEnumerable<IPathPart> parts)
         {
-            return parts.Select(p => p.GetBounds())
+            var all = parts.Select(p => p.GetBounds())
                 .Where(b => b.HasValue)
-                .Aggregate(RectangleF.Empty, (bounds, bound) => RectangleF.Union(bounds, bound.Value));
+                .Select(b => b.Value)
+                .ToList();
+            return all.Count == 0 ? RectangleF.Empty : all.Aggregate((bounds, bound) => RectangleF.Union(bounds, bound));
         }
     }
 }

@@ -128,9 +128,9 @@ namespace PelteMex.Rubicon.Input
                 return;
             }
             _mouseStateTracker.Update(e);
-            // InputHandler is dereferenced without a null check here and in MouseMove, unlike the
+            // InputHandler is null-checked here and in MouseMove, like the
             // other handlers.
-            _mainWindowHost?.InputHandler.OnMouseUp(MouseEventConverter.ToEventArgs(e, true));
+            _mainWindowHost?.InputHandler?.OnMouseUp(MouseEventConverter.ToEventArgs(e, true));
         }
 
         public void MouseMove(MouseEvent e)
@@ -140,7 +140,7 @@ namespace PelteMex.Rubicon.Input
                 return;
             }
             _mouseStateTracker.Update(e);
-            _mainWindowHost?.InputHandler.OnMouseMove(MouseEventConverter.ToEventArgs(e, false));
+            _mainWindowHost?.InputHandler?.OnMouseMove(MouseEventConverter.ToEventArgs(e, false));
         }
 
         public void SysButtonDown(SysButton e)

@@ -18,6 +18,7 @@ namespace PelteMex.Rubicon.Input
         private readonly IAtomDC _atomDC;
         private InputMethod _inputMethod;
         private readonly Timer _idleTimer;
+        private readonly object _idleLock = new object();
 
         public VirtualMainWindowHost(PelteMex.Rubicon.AppManager.AppMngr appMngr)
             : base(appMngr)
@@ -53,6 +54,8 @@ namespace PelteMex.Rubicon.Input
             // retargeted, before the old one is disposed, so events never reach a disposed method.
             set
             {
+                lock (_idleLock)
+                {
                 var oldMethod = _inputMethod;
 
                 _inputMethod?.Reset();
@@ -81,6 +84,7 @@ namespace PelteMex.Rubicon.Input
                 {
                     MainWindow.OnInputMethodChanged(oldType, value);
                 }
+                }
             }
         }
 
@@ -89,6 +93,8 @@ namespace PelteMex.Rubicon.Input
         /// </summary>
         public override bool OnIdle()
         {
+            lock (_idleLock)
+            {
             _inputMethod?.Update();
 
             if (MainWindow == null)
@@ -97,6 +103,7 @@ namespace PelteMex.Rubicon.Input
             (MainWindow as Animator)?.Update(Environment.TickCount);
 
             return false;
+            }
         }
 
         /// <summary>

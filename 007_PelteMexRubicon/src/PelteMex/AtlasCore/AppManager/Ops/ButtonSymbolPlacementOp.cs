@@ -142,7 +142,7 @@ namespace PelteMex.AtlasCore.AppManager.Ops
                                 ChildSmartSym.Size = new Size(50, 50);
                             }
                         }
-                        else
+                        else if (ParentButton.ClientRect.Height < 100)
                         {
                             ChildSmartSym.Size = new Size(50, 50);
                         }

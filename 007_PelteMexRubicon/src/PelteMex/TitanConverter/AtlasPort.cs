@@ -681,7 +681,7 @@ namespace PelteMex.TitanConverter
                 if (remoteIndex > 0)
                 {
                     AddWarning(WarningTypeEnum.RemoterVariable, titanBoard);
-                    allVariable = allVariable.Substring(0, remoteIndex);
+                    allVariable = allVariable.Substring(0, remoteIndex) + "\"";
                 }
             }
 
@@ -956,19 +956,20 @@ namespace PelteMex.TitanConverter
                     stringBuilder.AppendFormat(" + {0}", variableName);
             }
 
-            // Text after the last closing brace is appended here; it is always joined with " + "
-            // because the loop has already written something.
+            // Text after the last closing brace is appended here; it is joined with " + "
+            // when the loop has already written something.
             if (embeddedText.Length > lastIndex)
             {
                 string staticText = embeddedText.Substring(lastIndex);
+                string join = stringBuilder.Length == 0 ? "" : " + ";
                 if (useEmbedded)
                     stringBuilder.Append(staticText);
                 else if (IsNumber(staticText))
-                    stringBuilder.AppendFormat(" + {0}", staticText);
+                    stringBuilder.AppendFormat("{0}{1}", join, staticText);
                 else if (isVariable)
-                    stringBuilder.AppendFormat(" + \"{0}\"", CleanVariableName(staticText));
+                    stringBuilder.AppendFormat("{0}\"{1}\"", join, CleanVariableName(staticText));
                 else
-                    stringBuilder.AppendFormat(" + \"{0}\"", staticText);
+                    stringBuilder.AppendFormat("{0}\"{1}\"", join, staticText);
             }
 
             return stringBuilder.ToString();

@@ -291,7 +291,16 @@ namespace PelteMex.TitanConverter
 
 				if (fileName.Length > 248)
 				{
+					try
+					{
+						int skipSize = (int)br.ReadUInt32();
+						if (skipSize > 0) br.ReadBytes(skipSize);
+					}
+					catch
+					{
+					}
 					fileList.Remove(fileList[i]);
+					i--;
 				}
 				else
 				{
@@ -326,12 +335,14 @@ namespace PelteMex.TitanConverter
 								while (!extracter.IsFinished)
 								{
 									int extractSize = extracter.Inflate(buffer, 0, TitanPackager.BufferSize);
+									if (extractSize == 0 && (extracter.IsNeedingInput || extracter.IsNeedingDictionary))
+										throw new InvalidDataException();
 									ms.Write(buffer, 0, extractSize);
 								}
 
 								if (insideTarget)
 								{
-									FileStream wfs = File.OpenWrite(fileName);
+									FileStream wfs = File.Create(fileName);
 									wfs.Write(ms.GetBuffer(), 0, (int)ms.Length);
 									wfs.Close();
 								}
@@ -342,6 +353,7 @@ namespace PelteMex.TitanConverter
 									boardNames.Remove(fileName);
 
 								fileList.Remove(fileList[i]);
+								i--;
 							}
 						}
 					}
@@ -352,6 +364,7 @@ namespace PelteMex.TitanConverter
 							boardNames.Remove(fileName);
 
 						fileList.Remove(fileList[i]);
+						i--;
 					}
 					GC.Collect(); //Collect garbage to handle out of memory
 				}
@@ -417,7 +430,7 @@ namespace PelteMex.TitanConverter
 							if (!Directory.Exists(dir))
 								Directory.CreateDirectory(dir);
 
-							FileStream wfs = File.OpenWrite(targetFullName);
+							FileStream wfs = File.Create(targetFullName);
 
 							if (size < 0)
 							{

@@ -320,9 +320,11 @@ namespace PelteMex.Rubicon.RichText
 
         public void Dispose()
         {
-            // Drawing is suspended and the host dropped; the editor scope itself is not disposed
-            // here.
+            // Drawing is suspended, the editor scope disposed (shutting its main window down) and
+            // the host dropped.
             _atomWindowHost?.MainWindow?.SuspendDrawing();
+            _currentEditorScope?.Dispose();
+            _currentEditorScope = null;
             _atomWindowHost = null;
             _drawingSurfaceInterface?.Dispose();
             // Drops all subscribers so no listener is kept alive by this object.

@@ -725,7 +725,7 @@ namespace PelteMex.Atom
             // Save persistent vars
             if (_mainWindowHost.Mode == ApplicationMode.Use)
             {
-                _projContext.SaveAllPersistentVariables();
+                _projContext?.SaveAllPersistentVariables();
             }
         }
 

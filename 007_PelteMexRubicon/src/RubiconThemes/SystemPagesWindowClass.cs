@@ -226,7 +226,7 @@ public class SystemPagesWindowClass : ThemeWindowClass
 				// the main part extend by 1 pixel so bottom border
 				// doesn't show from the edge.
 				Rectangle mainRect = rect;
-				mainRect.Y = titleHeight;
+				mainRect.Y = rect.Y + titleHeight;
 				mainRect.Height -= titleHeight;
 				mainRect.Width += 1;
 

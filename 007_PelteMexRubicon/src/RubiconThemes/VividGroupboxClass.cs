@@ -93,11 +93,11 @@ namespace PelteMex.Rubicon.RubiconThemes
                     int borderRadius = GroupboxRadius;
                     int inset = Math.Max(borderRadius / 2, borderWidth);
 
-                    // The body starts one pixel below the title bar. Its height is measured from
-                    // the rect's own origin, so the result is right only when rect.Y is 0 at the
-                    // start.
-                    rect.Y = GetTitleRect(rect, txtSize, borderWidth, borderRadius).Bottom + 1;
-                    rect.Height = rect.Height - rect.Y - borderWidth;
+                    // The body starts one pixel below the title bar. Its height runs from there
+                    // to the rect's original bottom, less the border width.
+                    int bodyTop = GetTitleRect(rect, txtSize, borderWidth, borderRadius).Bottom + 1;
+                    rect.Height = rect.Bottom - bodyTop - borderWidth;
+                    rect.Y = bodyTop;
                     // Insets by the larger of half the radius and the border width, so content
                     // clears both the corner and the border.
                     return ThemeHelper.InsetRect(rect, inset, inset, inset, inset);

@@ -366,7 +366,7 @@ namespace PelteMex.Rubicon.RubiconThemes
                 innerActivetabRect.Width += innerBorderWidth + 1;
                 DrawingPath[] highlights = CreateHighlights(innerBodyBounds, innerActivetabRect, highlightRadius,
                                                             outerBorderWidth);
-                var highlightPen = new Pen(HighlightColor, outerBorderWidth, ThemeLineStyle.DashDotDot);
+                var highlightPen = new Pen(HighlightColor, outerBorderWidth, ThemeLineStyle.Solid);
                 for (int i = 0; i < highlights.Length; i++)
                 {
                     ThemeHelper.DrawShape(drawer, highlights[i], null, highlightPen);

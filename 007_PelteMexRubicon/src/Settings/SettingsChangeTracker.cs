@@ -309,7 +309,8 @@ namespace PelteMex.Rubicon.Settings
 					searchLanguage != LWDataManager.LanguageManager.CultureBoss.SearchLanguage)
 				{
 					LWDataManager.LanguageManager.CultureBoss.Line1Language = newLine1Language;
-					LWDataManager.LanguageManager.CultureBoss.Line2Language = newLine2Language;														
+					LWDataManager.LanguageManager.CultureBoss.Line2Language = newLine2Language;
+					LWDataManager.LanguageManager.CultureBoss.SearchLanguage = searchLanguage;
 					LWDataManager.LanguageManager.UpdateLanguage();								
 				}
 			}

@@ -137,10 +137,10 @@ namespace PelteMex.Rubicon.Themes
 				get
 				{
 					// This returns the first class whose type matches or derives from the given
-					// type, so array order decides ties. An empty slot here throws.
+					// type, so array order decides ties. An empty slot here is skipped.
 					foreach (ThemeClass themeClass in _owner._classArray)
 					{
-						if (themeClass.ObjectType == type || themeClass.ObjectType.IsSubclassOf(type))
+						if (themeClass != null && (themeClass.ObjectType == type || themeClass.ObjectType.IsSubclassOf(type)))
 						{
 							return themeClass;
 						}
@@ -373,7 +373,7 @@ namespace PelteMex.Rubicon.Themes
 					{
 						first = true;
 					}
-					else
+					else if (!first)
 					{
 						subGroup = group.SubGroups[pgIdx];
 					}

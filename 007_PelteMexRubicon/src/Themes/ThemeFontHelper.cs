@@ -38,9 +38,9 @@ namespace PelteMex.Rubicon.Themes
 
         public static int PointsToPixels(int value)
         {
-            // Points are scaled by about 4/3 and rounded down; 12 points gives 15 pixels and 10
+            // Points are scaled by 4/3 and rounded down; 12 points gives 16 pixels and 10
             // points gives 13.
-            return (int)(Math.Floor(value * 1.333F));
+            return (int)(Math.Floor(value * 4.0 / 3.0));
         }
     }
 }

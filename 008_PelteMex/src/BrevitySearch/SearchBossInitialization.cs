@@ -283,7 +283,7 @@ namespace BrevitySearch
         /// The default sort order. The names must match the styles that InitializeLibraryStyles
         /// assigns.
         /// </summary>
-        public string StyleInfo { get; set; } = "ThinLine|Classic|Persona|Scene|Photo|Visual Impairment|Sign Language|System";
+        public string StyleInfo { get; set; } = "ThinLine|Classic|Persona|Scenes|Photo|Visual Impairment|Sign Language|System";
 
         public string OrderInfo { get; set; }
 

@@ -411,6 +411,9 @@ namespace DataManager
             // The open file is compacted into a temp file that replaces the original. If
             // compaction fails, the original stays untouched and open.
             string fileName = FullPath;
+            FileStream openFileStream = _fileStream as FileStream;
+            if (string.IsNullOrEmpty(fileName) || openFileStream == null || !string.Equals(Path.GetFullPath(openFileStream.Name), fileName, StringComparison.Ordinal))
+                return false;
             string tempFile = Path.GetTempFileName();
             FileAccess access = _fileAccess;
             bool openFile = IsOpen;

@@ -429,7 +429,7 @@ namespace DataManager
 			// where we don't care where to find it, just want to know
 			// where the client says it is
 			parent = (this == defaultFolder ? (DataFolder)this : FirstParent);
-			if (parent != defaultFolder)
+			if (this != defaultFolder)
 			{
 				pathIds.Add(RecordID);
 				for (; parent != null; parent = parent.FirstParent)
@@ -1229,7 +1229,7 @@ namespace DataManager
 					failed = true;
 			}
 
-			// On failure the caller gets back this record, not a half-built clone, so a failed
+			// On failure the caller gets back null, not a half-built clone, so a failed
 			// call never hands out a new record.
 			if (failed)
 			{
@@ -1239,7 +1239,7 @@ namespace DataManager
 				}
 
 				// "undo" new clone
-				newMe = this;
+				newMe = null;
 			}
 			else
 			{

@@ -122,10 +122,17 @@ namespace PelteMex.AppManager
 									else
 									{
 										string strValue = settings.GetString(cSetting.SettingName, string.Empty);
-										// Unlike the field branch, an empty string goes to Parse
-										// unchanged and failures reach the outer catch, leaving
-										// the property unset.
-										propInfo.SetValue(this, TextConverter.Parse(strValue, valueType, cSetting.DefaultValue), null);
+										// As in the field branch, an empty string becomes null so
+										// Parse falls back to the default; any parse failure also
+										// yields the default.
+										try
+										{
+											propInfo.SetValue(this, TextConverter.Parse((strValue != string.Empty) ? strValue : null, valueType, cSetting.DefaultValue), null);
+										}
+										catch
+										{
+											propInfo.SetValue(this, cSetting.DefaultValue, null);
+										}
 									}
 								}
 								break;
@@ -216,7 +223,10 @@ namespace PelteMex.AppManager
 			else if (valueType == typeof(string))
 				retValue = settings.GetString(settingName, (string)defaultValue);
 			else
-				retValue = TextConverter.Parse(settings.GetString(settingName, ""), valueType, defaultValue);
+			{
+				string strValue = settings.GetString(settingName, "");
+				retValue = TextConverter.Parse((strValue != string.Empty) ? strValue : null, valueType, defaultValue);
+			}
 			return retValue;
 		}
 

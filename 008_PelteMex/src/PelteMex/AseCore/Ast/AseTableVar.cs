@@ -313,23 +313,22 @@ namespace PelteMex.AseCore.Ast
         }
 
         /// <summary>
-        /// Appends after the physical end of _rows. If padding rows exist (_rows.Count &gt;
-        /// _maxUsed), the new row lands beyond them while _maxUsed only grows by one, so the new
-        /// row lies outside Count.
+        /// Inserts the new row directly after the used rows, ahead of any padding rows
+        /// (_rows.Count &gt; _maxUsed), and grows _maxUsed by one so the new row lies inside Count.
         /// </summary>
         public void AddRow(string name, AseVariable values)
         {
-            _rows.Add(new AseTableRow(name, values));
+            _rows.Insert(_maxUsed, new AseTableRow(name, values));
             _maxUsed++;
         }
         public void AddRow(string name, IEnumerable values)
         {
-            _rows.Add(new AseTableRow(name, new AseListVar(values)));
+            _rows.Insert(_maxUsed, new AseTableRow(name, new AseListVar(values)));
             _maxUsed++;
         }
         public void AddRow(string name, AseListVar list)
         {
-            _rows.Add(new AseTableRow(name, list));
+            _rows.Insert(_maxUsed, new AseTableRow(name, list));
             _maxUsed++;
         }
         public AseListVar GetRow(object row)
@@ -528,11 +527,16 @@ namespace PelteMex.AseCore.Ast
                 return -1;
             }
             int ret = ToInt(index);
+            int used = _maxUsed;
             if (!GuaranteeRowIndex(ref ret))
             {
                 return -1;
             }
             _rows.Insert(ret, new AseTableRow(""));
+            if (ret < used)
+            {
+                _maxUsed++;
+            }
             return ret;
         }
         public void InsertRow(object index, object[] values)

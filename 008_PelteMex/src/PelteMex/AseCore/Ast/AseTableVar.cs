@@ -776,11 +776,11 @@ namespace PelteMex.AseCore.Ast
             {
                 // Adds headroom of _minCapacity spare rows. For example, a request for 1-based row
                 // 5 on an empty table gives 0-based index 4 and a capacity of 4 + 1 + 100 = 105
-                // rows. The headroom is capped at 9999.
+                // rows. The capacity is capped at MAX_LIST_SIZE.
                 int newCapacity = ret + 1 + _minCapacity;
                 if (newCapacity >= MAX_LIST_SIZE)
                 {
-                    newCapacity = 9999;
+                    newCapacity = MAX_LIST_SIZE;
                 }
                 _rows.Capacity = newCapacity;
                 // Fills the list to its full capacity with empty rows, so later indexed writes

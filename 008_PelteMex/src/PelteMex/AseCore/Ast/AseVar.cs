@@ -937,7 +937,7 @@ namespace PelteMex.AseCore.Ast
 
 				if( size >= MAX_LIST_SIZE )
 				{
-					size = 9999;
+					size = MAX_LIST_SIZE;
 				}
 
 				_list.Capacity = size;

@@ -1090,11 +1090,11 @@ namespace PelteMex.AseCore.Ast
 		
 		protected override object DoIncrement(AseVariable var, object value)
 		{
-			// A null target returns the number without storing it, so the variable stays null
-			// after this call.
+			// A null target takes the number as its new value.
 			if (var.Value == null)
 			{
-				return ToDouble( value );
+				var.Value = ToDouble( value );
+				return var.Value;
 			}
 			
             // A non-numeric target is extended as a string, e.g. "ab" += 1 gives "ab1".

@@ -58,8 +58,8 @@ namespace PelteMex.AseCore.Compiler
 			while (tok.Start < _text.Length && (_text[tok.Start] == ' ' || _text[tok.Start] == '\t' || _text[tok.Start] == '\u00A0' || _text[tok.Start] == '\u2002' || _text[tok.Start] == '\u2003'))
 				tok.Start++;
 
-			// The tokenizer leaves a newline where it stands; one line break (CR LF, CR or LF) is
-			// taken here, so blank lines still count.
+			// The tokenizer's EOL token runs past a whole run of line breaks; one line break (CR LF,
+			// CR or LF) is taken here, so blank lines still count.
 			if (type == AseTokenType.EOL)
 			{
 				end = tok.Start + ((_text[tok.Start] == '\r' && tok.Start + 1 < _text.Length && _text[tok.Start + 1] == '\n') ? 2 : 1);

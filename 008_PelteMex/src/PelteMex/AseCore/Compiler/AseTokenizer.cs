@@ -182,7 +182,7 @@ namespace PelteMex.AseCore.Compiler
 					{
 						// We don't have any chars so far, return the EOL
 						// directive in its own token
-						idxEndOfToken = i;
+						idxEndOfToken = EatNewLine( inStr, i );
 
 						// Special case here because we detected an end-of-line directive
 						type = AseTokenType.EOL;

@@ -502,7 +502,18 @@ namespace PelteMex.AseCore.Engine
             private void PopFrameTo(VarStackItem newTop)
             {
                 if (newTop == null)
+                {
+                    // An empty caller frame leaves no saved top, so the callee's locals are
+                    // removed down to and including the current frame's bottom.
+                    while (_bottomFrame != null && this.Last != null)
+                    {
+                        bool isBottom = (this.Last == _bottomFrame);
+                        this.RemoveLast();
+                        if (isBottom)
+                            break;
+                    }
                     return;
+                }
 
                 VarStackItem item = this.Last;
 
@@ -1329,8 +1340,9 @@ namespace PelteMex.AseCore.Engine
 
             AseUpdateResult result = UpdateParam();
             // Ok means a parameter still needs steps or an async call is pending; Continue means
-            // its task failed to be processed further, so the node is not executed yet.
-            if (result == AseUpdateResult.Ok || result == AseUpdateResult.Continue)
+            // its task failed to be processed further, so the node is not executed yet. Error
+            // means an async parameter call was cancelled or faulted, so the node is not executed.
+            if (result == AseUpdateResult.Ok || result == AseUpdateResult.Continue || result == AseUpdateResult.Error)
                 return result;
 
             if (_curNode == null)

@@ -193,9 +193,8 @@ namespace PelteMex.AseCore.Engine
                 }
                 node = next;
             }
-            // Cleared even when the kept context is itself exclusive, so the flag can read false
-            // while an exclusive context still runs.
-            IsExecutingExclusive = false;
+            // Recounted so that a kept exclusive context still holds the flag.
+            IsExecutingExclusive = NumExclusive() > 0;
         }
 
 		/// <summary>

@@ -232,6 +232,13 @@ namespace PelteMex.AseCore.Engine
 
 				return result;
 				}
+			catch (TargetInvocationException ex)
+				{
+				// A failing action is reported, as an unknown one is, and the script goes on with
+				// a null result.
+				if (context.Debugger != null)
+					context.Debugger.DebugPrint(string.Format("Action '{0}' failed: {1}", Name, (ex.InnerException ?? ex).Message));
+				}
 			catch (Exception)
 				{
 				}

@@ -74,10 +74,11 @@ namespace PelteMex.AseCore.Engine
 					(_height == value._height))
 				return 0;
 
-			// Equal sizes give 0. Otherwise only the width decides the order, so 10x5 and 10x9
-			// both return 1 when compared either way. Sorting on this ordering does not order by
-			// height.
-			return (_width < value._width) ? -1 : 1;
+			// Equal sizes give 0. Otherwise the width decides the order, and the height decides
+			// between sizes of equal width.
+			if (_width != value._width)
+				return (_width < value._width) ? -1 : 1;
+			return (_height < value._height) ? -1 : 1;
 		}
 
 		[ActionAttr(true)]
@@ -248,10 +249,15 @@ namespace PelteMex.AseCore.Engine
 					(_height == value._height))
 				return 0;
 
-			// Equality needs all four fields to match, but when they differ only the width picks
-			// the order. Two rectangles that differ only in position each report themselves as
-			// greater.
-			return (_width < value._width) ? -1 : 1;
+			// Equality needs all four fields to match. Otherwise the width picks the order, and
+			// the height, then x, then y decide between rectangles that match so far.
+			if (_width != value._width)
+				return (_width < value._width) ? -1 : 1;
+			if (_height != value._height)
+				return (_height < value._height) ? -1 : 1;
+			if (_x != value._x)
+				return (_x < value._x) ? -1 : 1;
+			return (_y < value._y) ? -1 : 1;
 		}
 
 		[ActionAttr(true)]

@@ -3089,7 +3089,7 @@ namespace PelteMex.Atom
 			if (doc != null)
 			{
 				XPathNavigator nav = doc.CreateNavigator();
-				nav.SelectChildren(XPathNodeType.Element);
+				nav.MoveToChild(XPathNodeType.Element);
 				string keyDynamic = nav.GetAttribute(keyDynamicKey, string.Empty);
 				if (keyDynamic.Length > 0 && string.Equals(keyDynamic, XmlNode_ObjectProp, StringComparison.OrdinalIgnoreCase))
 				{

@@ -228,10 +228,13 @@ namespace PelteMex.Atom
         // Load from xml node.
         public bool Load(XPathNavigator node, MpsMediaCacheManager mediaMngr)
         {
-            // Clears the slots but not their valid flags, and leaves the wrap as it was when the
+            // Clears the slots and their valid flags, and leaves the wrap as it was when the
             // node has no wrap element.
             for (int i = 0; i < 3; ++i)
+            {
                 _symRef[i] = null;
+                _isValid[i] = false;
+            }
 
             XPathNodeIterator nodeIter = node.SelectChildren(XPathNodeType.Element);
             while (nodeIter.MoveNext())

@@ -1025,7 +1025,7 @@ namespace PelteMex.Atom
             if (_numPasses > 0 && curPass > _numPasses - 1)
             {
                 // Off end of grid
-                if (_postPassAction == PostPassAction.Up)
+                if (_postPassAction == PostPassAction.Up && _stateStack.Count > 1)
                 {
                     PopState();
                 }
@@ -1381,10 +1381,10 @@ namespace PelteMex.Atom
                 {
                     foreach (IScreenModelItem sItem in _screenModel)
                     {
-                        Page page = sItem.TargetAtom.PageOf();
+                        Page page = sItem.TargetAtom?.PageOf();
                         if (page != curPage)
                         {
-                            if (page.GroupScanType == GroupScanType.Custom)
+                            if (page?.GroupScanType == GroupScanType.Custom)
                             {
                                 customPageScanInfo = new PageScanItem(page, 0);
                                 pageList.Add(customPageScanInfo);

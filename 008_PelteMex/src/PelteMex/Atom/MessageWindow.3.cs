@@ -480,8 +480,8 @@ namespace PelteMex.Atom
 			Paragraph para = _textContent.ParagraphFromPosition(this.CurrentPosition);
 			if (para == null) { return; }
 
-			_textContent.NextPosition(para.EndPositionOf());
-			this.Select(para.StartPositionOf(), para.EndPositionOf());
+			TextPosition endPos = _textContent.NextPosition(para.EndPositionOf()) ?? para.EndPositionOf();
+			this.Select(para.StartPositionOf(), endPos);
 			this.DeleteSelection();
 		}
 
@@ -1015,7 +1015,7 @@ namespace PelteMex.Atom
 				this.GetOrderedSelection(out startPos, out endPos);
 				// Searching again starts just past the current match, so the same match is not
 				// found again.
-				this.CurrentPosition = _textContent.NextPosition(endPos);
+				this.CurrentPosition = _textContent.NextPosition(endPos) ?? endPos;
 				this.ClearSelection();
 			}
 

@@ -152,7 +152,7 @@ namespace PelteMex.Atom
 
             // replace the selected text with the unformatted version
             bool oldValue = this.SuppressSpeech;
-            this.SuppressSpeech = false;
+            this.SuppressSpeech = true;
             DoInsertText(plainText, false);
             this.SuppressSpeech = oldValue;
 
@@ -523,8 +523,8 @@ namespace PelteMex.Atom
                 return;
             }
 
-            // In Design mode, pre- and post-edit notifications wrap the drop. The SymbolReference
-            // and text branches return early and skip the post notification.
+            // In Design mode, pre- and post-edit notifications wrap the drop. Every branch
+            // reaches the post notification.
             if (Mode == ApplicationMode.Design)
             {
                 MainWindowHost.OnPrePageEdit(PageOf(), "Drag & Drop");
@@ -546,7 +546,6 @@ namespace PelteMex.Atom
                 PelteMex.LWData.SymbolReference symRef = (PelteMex.LWData.SymbolReference)ido.GetData(typeof(PelteMex.LWData.SymbolReference));
                 MoveToXY(e.X, e.Y);
                 InsertImage(symRef);
-                return;
             }
             else if (ido.HasText())
             {
@@ -556,7 +555,6 @@ namespace PelteMex.Atom
                     MoveToXY(e.X, e.Y);
                     InsertText(TextContent.ConvertRawText(str));
                 }
-                return;
             }
             else if (ido.HasSound())
             {
@@ -1235,10 +1233,6 @@ namespace PelteMex.Atom
                 return;
             }
 
-            // The undo start is taken after the selection is deleted but before any clear or
-            // autospace step moves the cursor, so undo restores the cursor to where typing began.
-            MWUndoPosition oldPos = new MWUndoPosition(CurrentPosition);
-
             if (ClearNext)
             {
                 if (ClearAfterSpeech && Autoprocessing)
@@ -1247,6 +1241,10 @@ namespace PelteMex.Atom
                 }
                 ClearNext = false;
             }
+
+            // The undo start is taken after the selection is deleted and any clear has run, but
+            // before the autospace step moves the cursor, so undo restores the cursor to where typing began.
+            MWUndoPosition oldPos = new MWUndoPosition(CurrentPosition);
             
             bool wrapped;
 

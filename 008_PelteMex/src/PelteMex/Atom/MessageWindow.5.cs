@@ -1084,7 +1084,7 @@ namespace PelteMex.Atom
 
 			// The end is extended by one position, as in SetBullet.
 			if (p2 != null)
-				p2 = _textContent.NextPosition(p2);
+				p2 = _textContent.NextPosition(p2) ?? p2;
 
 			_undoStack.RegisterParaFormat(p1, p2, _textContent.ParaFormatAt(CurrentPosition));
 			Paragraph selPara1 = null, selPara2 = null, curPara;

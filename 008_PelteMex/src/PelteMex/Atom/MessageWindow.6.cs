@@ -65,7 +65,7 @@ namespace PelteMex.Atom
                 {
                     // The caret is visible but the view is scrolled, so check whether the line end
                     // now leaves empty space on the right after a deletion.
-                    _textContent.PositionToXY(_startLine, _startLine.EndPositionOf(), out float endX, out float __);
+                    _textContent.PositionToXY(_startLine, _textContent.LineFromPosition(posFromStart).EndPositionOf(), out float endX, out float __);
 
                     // When the line end falls inside the view, scroll back so the line end sits at
                     // the right edge. This never goes below zero.

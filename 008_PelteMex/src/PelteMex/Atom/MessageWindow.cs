@@ -263,7 +263,7 @@ namespace PelteMex.Atom {
 			TextLine end;
 			GoToNthPage(0, out line, out end);
 			do {
-				if ((CurrentPosition >= _textContent.StartPositionOf()) && (CurrentPosition <= _textContent.EndPositionOf())) {
+				if ((CurrentPosition >= line.StartPositionOf()) && (CurrentPosition <= end.EndPositionOf())) {
 					_startLine = line;
 					_endLine = end;
 					break;
@@ -282,6 +282,7 @@ namespace PelteMex.Atom {
 				else {
 					// we need to add this so the user can cancel editing in place for a nested MW
 					Capabilities |= Capability.AcceptChildren;
+					Capabilities |= Capability.Focusable;
 				}
 				Invalidate();
 			}

@@ -663,9 +663,7 @@ namespace PelteMex.Atom
         /// <returns></returns>
         public bool Save()
         {
-            // The dirty flag is cleared before the location is checked, so even a failed or
-            // unknown-location save leaves the page marked clean.
-            IsDirty = false;
+            // The dirty flag is cleared only once a save has gone through.
             if (_pageLocation == PageLocation.Unknown)
                 return false;
 
@@ -703,11 +701,11 @@ namespace PelteMex.Atom
             }
             else if (Location == PelteMex.Atom.Page.PageLocation.File)
             {
-                return Save(FileName, false);
+                if (!Save(FileName, false))
+                    return false;
             }
-            // A successful manager save also reaches this line, so this overload returns false for
-            // managed pages whether or not the save worked.
-            return false;
+            IsDirty = false;
+            return true;
         }
 
         public bool Revert()
@@ -1253,11 +1251,14 @@ namespace PelteMex.Atom
             if (existRec != null)
             {
                 // An existing entry with the same name is removed only when overwrite is set and
-                // that entry is a page; otherwise the new page is added next to it under the same
-                // name.
+                // that entry is a page; without overwrite the new page gets a unique name.
                 if (overwrite && existRec.ObjectTypeID == ProjectSys.ManagerItemType.Page)
                 {
                     project.Remove(existRec);
+                }
+                else if (!overwrite)
+                {
+                    page.Rename(project.GenerateUniqueName(page.Name));
                 }
             }
             page._pageLocation = PageLocation.ProjectManager;

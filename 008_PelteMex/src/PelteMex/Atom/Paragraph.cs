@@ -759,6 +759,7 @@ namespace PelteMex.Atom
                 // Read the format before the split, as the split moves the chunk at pos into the
                 // new line.
                 TextFormatting textForm = TextFormatAt(pos);
+                SpeechStyle speechStyle = SpeechStyleAt(pos);
 
                 // The line is split before the end-of-paragraph chunk is added, so the added chunk
                 // ends the first half and only the split-off half keeps the original one.
@@ -767,7 +768,7 @@ namespace PelteMex.Atom
                 // Append end of paragraph in old line -- this also takes care of potentially removing unwanted space at 
                 // beginning or end of new lines resulting from this wrap also prevents getting two end of paragraph
                 // Use formatting of current position to assign to new end of para chunk
-                selectedLine.AppendEndOfPara(textForm, this.SpeechStyleAt(pos));
+                selectedLine.AppendEndOfPara(textForm, speechStyle);
 
                 Paragraph answer = new Paragraph(this, newLine);
 
@@ -973,6 +974,7 @@ namespace PelteMex.Atom
                     }
                     else
                     {
+                        checkAgain = true;
                         lineIdx++;
                     }
                 }

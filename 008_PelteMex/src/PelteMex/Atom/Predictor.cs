@@ -494,7 +494,7 @@ namespace PelteMex.Atom
                                 SymbolReference symbolRef = null;
                                 if (DoSymbolPrediction)
                                 {
-                                    symbolRef = LWDataManager.GetBestSymbolRef(label, (MpsMediaCacheManager)null);
+                                    symbolRef = LWDataManager.GetBestSymbolRef(label, mediaManager);
                                 }
                                 _predictionButtonList[i].SetContent(symbolRef, label);
                             }

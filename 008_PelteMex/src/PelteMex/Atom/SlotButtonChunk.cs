@@ -75,8 +75,8 @@ namespace PelteMex.Atom
         }
 
         /// <summary>
-        /// Here the label, slot and value are not passed through EmbeddableLabel as they are in
-        /// EncodeMarkup, and height is not written.
+        /// Here the label, slot and value are passed through EmbeddableLabel as they are in
+        /// EncodeMarkup, but height is not written.
         /// </summary>
         public override string GetMarkedUpText(TextFormatting prevFormat, bool includeFormatting, int pos1, int pos2)
         {
@@ -90,7 +90,7 @@ namespace PelteMex.Atom
             }
 
             _markedUpTextBuilder.Append("{:slotButton label='");
-            _markedUpTextBuilder.Append(UnicodeText.Text);
+            _markedUpTextBuilder.Append(TextContent.EmbeddableLabel(UnicodeText.Text));
 
             _markedUpTextBuilder.Append("' symbol='");
 
@@ -109,9 +109,9 @@ namespace PelteMex.Atom
             }
 
             _markedUpTextBuilder.Append(" slot='");
-            _markedUpTextBuilder.Append(_slot);
+            _markedUpTextBuilder.Append(TextContent.EmbeddableLabel(_slot));
             _markedUpTextBuilder.Append("' value='");
-            _markedUpTextBuilder.Append(_filler);
+            _markedUpTextBuilder.Append(TextContent.EmbeddableLabel(_filler));
             _markedUpTextBuilder.Append("'}");
 
             return _markedUpTextBuilder.ToString(); 

@@ -243,9 +243,10 @@ namespace PelteMex.Atom
 
         private void CancelAndCloseAtomHosted()
         {
+            _kbOutput = null;
             if (_atomHostForm != null)
             {
-                _atomHostForm.SetDialogReturn(DialogReturn.Ok);
+                _atomHostForm.SetDialogReturn(DialogReturn.Cancel);
                 RestorePreferences();
             }
             _atomHostForm = null;

@@ -313,6 +313,7 @@ namespace PelteMex.Atom
             {
                 _smartSymbol = (TabSmartSym)srcTab._smartSymbol.Clone(fullCopy);
             }
+            _smartSymbol._owner = this;
             _tabRect = srcTab._tabRect;
             _tabVisible = srcTab._tabVisible;
             CalcRects();

@@ -780,6 +780,8 @@ namespace PelteMex.Atom
             _fileId = source._fileId;
             _filename = source._filename;
             _touchControl = source._touchControl;
+            PreviewFrameId = source._previewFrameId;
+            _bShowControls = source._bShowControls;
             // Repeat is copied through the property, so an existing player in Use mode follows the
             // new value.
             RepeatVideo = source.RepeatVideo;

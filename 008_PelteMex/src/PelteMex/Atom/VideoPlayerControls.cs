@@ -461,9 +461,8 @@ namespace PelteMex.Atom
         /// </summary>
         public void HideControls()
         {
-            // Removes the buttons and clears their properties; the timeline, slider and labels
-            // stay attached, and the shown flag stays set, so ShowControls will not rebuild
-            // afterwards.
+            // Removes the buttons, timeline, slider and labels, clears their properties and
+            // clears the shown flag, so ShowControls can rebuild afterwards.
             if (_videoBox == null) return;
             if (!_controlsShown) return;
 
@@ -490,6 +489,20 @@ namespace PelteMex.Atom
 
             _videoBox.RemoveChild(MuteBtn);
             MuteBtn = null;
+
+            _videoBox.RemoveChild(TimeLine);
+            TimeLine = null;
+
+            _videoBox.RemoveChild(VolSlider);
+            VolSlider = null;
+
+            _videoBox.RemoveChild(RepeatLabel);
+            RepeatLabel = null;
+
+            _videoBox.RemoveChild(ProgressLabel);
+            ProgressLabel = null;
+
+            _controlsShown = false;
         }
 
         /// <summary>

@@ -50,9 +50,10 @@ namespace PelteMex.Core
         {
             lock (m_lock)
             {
-                var oNode = m_oMainList.AddFirst(new LruCacheNode<K, V>(key, value));
+                var oNode = new LinkedListNode<LruCacheNode<K, V>>(new LruCacheNode<K, V>(key, value));
                 // A duplicate key throws ArgumentException; use the indexer to replace a value.
                 m_oMainDict.Add(key, oNode);
+                m_oMainList.AddFirst(oNode);
 
                 // Evicts one tail item per add. With size 2, adding a, b, c drops a. With size 0,
                 // each added item is evicted at once.

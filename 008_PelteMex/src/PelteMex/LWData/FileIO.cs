@@ -65,21 +65,24 @@ namespace PelteMex.LWData {
 				string rec;
 				while ((rec = sr.ReadLine()) != null) {
 					string[] fields = rec.Split('\t');
-					// Reading stops at the first line without exactly one tab; later lines are
-					// dropped, and Flush then rewrites the file without them.
+					// Lines without exactly one tab are skipped; reading goes on with the
+					// following lines.
 					if (fields == null || fields.Length != 2) // unexpected line format
-						break;
+						continue;
 
 					string abbr = fields[0].Trim();
 					string expn = fields[1].Trim();
-					// A repeated abbreviation in the file throws ArgumentException, which the
-					// IOException handler does not catch.
-					Add(abbr, expn);
+					// A repeated abbreviation in the file is skipped; the first occurrence is kept.
+					if (!dict.ContainsKey(abbr))
+						Add(abbr, expn);
 				}
 			}
 			catch (IOException)	{
 				// On a read error the list is emptied instead of being left half loaded.
 				dict.Clear ();
+				// The file name is dropped so that Flush leaves the file untouched.
+				filename = null;
+				throw;
 			}
 			finally {
 				if (sr != null) {
@@ -96,6 +99,10 @@ namespace PelteMex.LWData {
 
 		public bool Flush() {
 			StreamWriter sw = null;
+
+			if (filename == null) {
+				return false;
+			}
 
 			try	{
 				// Rewrites the whole file as UTF-16; Open detects this encoding from its byte
@@ -226,9 +233,9 @@ namespace PelteMex.LWData {
 			string rec;
 			while ((rec = sr.ReadLine()) != null) {
 				string[] fields = rec.Split('\t');
-				// Reading stops at the first malformed line, as in Abbreviations.Open.
+				// Malformed lines are skipped, as in Abbreviations.Open.
 				if (fields == null || fields.Length != 2) // unexpected line format
-					break;
+					continue;
 
 				string word = fields[0].Trim();
 				string exc = fields[1].Trim();

@@ -141,6 +141,12 @@ namespace PelteMex.LWData
 
 				byte recType = br.ReadByte();
 				int sz = br.ReadInt32();
+				if (sz < RecordOverhead)
+				{
+					ShowErrorPrompt("Error in data file record size", loc);
+					loc = RecoverFromError(loc);
+					continue;
+				}
 				if (recType == RecordFree)
 				{
 					AddFreeRecord(loc, sz);
@@ -422,12 +428,12 @@ namespace PelteMex.LWData
 				if (sz < val)
 				{
 					hi = mid - 1;
-					leftMore = false;
+					leftMore = true;
 				}
 				else if (sz > val)
 				{
 					lo = mid + 1;
-					leftMore = true;
+					leftMore = false;
 				}
 				else
 				{

@@ -92,6 +92,8 @@ namespace PelteMex.LWData
 			tfo = new TaggedFileObject(filename, tags);
 				
 			// Allocate a spot for the file 			
+			if (files.ContainsKey(tfo.Filename))
+				return(false);
 			tfo.Location = FileAllocate(tfo.GetSize());
 			if (tfo.Location < 0)
 				return(false);

@@ -286,8 +286,8 @@ namespace PelteMex.LWData
         public Dictionary<string, bool> GetLibrarySettings()
         {
             // A null setting falls back to the built-in defaults, while an empty string splits
-            // into no entries at all. Every library then has no enabled flag, and
-            // UpdateSymbolPreferences fails all symbols.
+            // into no entries at all. Every library then has no flag, and
+            // UpdateSymbolPreferences includes it.
             string[] settings = _symbolLibrarySettings == null ? DefaultLibrarySettings.Split('|') : _symbolLibrarySettings.Split(new[] {"|"}, StringSplitOptions.RemoveEmptyEntries);
             Dictionary<string, bool> settingsList = new Dictionary<string, bool>();
             foreach (string setting in settings)
@@ -436,7 +436,7 @@ namespace PelteMex.LWData
                     // can group results by family.
                     tagCore.Style = symbolManager.FamilyName;
 
-                    if (settingsList.ContainsKey(compositeName) && settingsList[compositeName])
+                    if (!settingsList.ContainsKey(compositeName) || settingsList[compositeName])
                     {
                         includedLibraryList.Add(tagCore);
                     }
@@ -1156,6 +1156,7 @@ namespace PelteMex.LWData
             }
             if (bTagCore == null)
             {
+                LocalSearchBoss.DynamicMediaFilter.ClearAll();
                 return null;
             }
 

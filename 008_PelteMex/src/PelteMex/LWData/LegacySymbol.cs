@@ -163,7 +163,7 @@ namespace PelteMex.LWData
 		/// </summary>
 		public static void MaybeSaveSymbol(BinaryWriter bw, LegacySymbol sym)
 		{
-			if (sym == null)
+			if (sym == null || string.IsNullOrEmpty(sym.SetName))
 			{
 				bw.Write("");
 				return;
@@ -174,7 +174,7 @@ namespace PelteMex.LWData
 
 		public static int MaybeGetSize(LegacySymbol sym)
 		{
-			if (sym == null)
+			if (sym == null || string.IsNullOrEmpty(sym.SetName))
 			{
 				return FileObject.GetStringSize("");
 			}

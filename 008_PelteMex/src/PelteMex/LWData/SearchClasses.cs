@@ -512,7 +512,7 @@ namespace PelteMex.LWData
                 return roots;
             }
 
-            SearchProvider info = _searchProviderList[0];
+            SearchProvider info = _searchProviderList.FirstOrDefault();
             if (info == null)
             {
                 return roots;
@@ -592,7 +592,7 @@ namespace PelteMex.LWData
         public List<SearchResult> GetObjectsWithTags(TagCore[] tagCores, bool matchAll, PartOfSpeech pos)
         {
             List<SearchResult> resultList = new List<SearchResult>();
-            SearchProvider info = _searchProviderList[0];
+            SearchProvider info = _searchProviderList.FirstOrDefault();
             if (info == null)
             {
                 return resultList;
@@ -608,7 +608,7 @@ namespace PelteMex.LWData
             }
             else
             {
-                LWDataManager.LanguageManager.GetDirectories(resultList, tagCores[0], true, false, CompareResults);
+                info.Manager.GetDirectories(resultList, tagCores[0], true, false, CompareResults);
             }
             if (resultList.Count > MaxResultCount)
             {
@@ -633,7 +633,7 @@ namespace PelteMex.LWData
                 GetObjectsWithTags(info.Manager, resultList, tagLabels, matchAll, pos);
             }
 
-            if (_searchProviderList[0].Manager != LWDataManager.LanguageManager)
+            if (_searchProviderList.Count > 0 && _searchProviderList[0].Manager != LWDataManager.LanguageManager)
             {
                 resultList.Sort(CompareResults);
             }
@@ -832,7 +832,7 @@ namespace PelteMex.LWData
         {
             if (searchEntry.IsRegex)
             {
-                return searchEntry.SearchRegex.IsMatch(text);
+                return searchEntry.SearchRegex.IsMatch(text.ToLower());
             }
             return text.ToLower().Contains(searchEntry.SearchTerm);
         }
@@ -845,7 +845,7 @@ namespace PelteMex.LWData
         {
             if (searchEntry.IsRegex)
             {
-                return searchEntry.SearchRegex.IsMatch(text);
+                return searchEntry.SearchRegex.IsMatch(text.ToLower());
             }
 
             string[] strArray = searchEntry.SearchTerm.Split(' ');

@@ -138,6 +138,9 @@ namespace PelteMex.LWData
                         // These are language objects specific to the global language model so use them instead of the local ones from the new data - otherwise the senseIndex won't be good.
                         Language globalLanguage = SymbolDataIntegrationHelper.GlobalCultureBoss.GetLanguageFromISOLanguageName(language.ISOName, false);
 
+                        if (globalLanguage == null)
+                            continue;
+
                         Lexeme[] localLexemes = localSense.GetLexemes(language.SenseIndex);
 
                         if (localLexemes == null || localLexemes.Length == 0)

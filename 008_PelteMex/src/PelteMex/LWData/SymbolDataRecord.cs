@@ -13,7 +13,7 @@ namespace PelteMex.LWData
     {
         #region Constants
 
-        private const byte _currentVersion = 2;
+        private const byte _currentVersion = 3;
 
         #endregion // Constants
         #region Properties
@@ -97,8 +97,8 @@ namespace PelteMex.LWData
             if (!base.WriteData(bw))
                 return false;
 
-            // Always writes version 2, so MonoFrameCount is written as a byte but will be read
-            // back as a boolean; any count above 1 comes back as 1.
+            // Always writes the current version, so MonoFrameCount is written and read back as a
+            // byte count.
             bw.Write(_currentVersion);
             bw.Write((byte)SymbolType);
             bw.Write(Width);

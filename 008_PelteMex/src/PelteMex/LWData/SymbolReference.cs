@@ -437,8 +437,9 @@ namespace PelteMex.LWData
                 _bkgBrush = null;
             }
 
-            // The result is always wrapped in a new proxy, even when the current bitmap is reused.
-            _curBitmap = new RefCountedImageProxy(curBitmap);
+            // A new bitmap is wrapped in a proxy; a reused current bitmap is kept as it is.
+            if (_curBitmap != curBitmap)
+                _curBitmap = new RefCountedImageProxy(curBitmap);
             _curWidth = width;
             _curHeight = height;
             _curImgIdx = imgIdx;

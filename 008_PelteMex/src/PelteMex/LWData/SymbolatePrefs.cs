@@ -68,10 +68,10 @@ namespace PelteMex.LWData
                 {
                     string[] lineParts = line.Split('|');
 
-                    // Reading stops at the first line that lacks exactly one '|'. Later lines are
-                    // ignored, and earlier ones are kept.
+                    // Lines that lack exactly one '|' are skipped; reading goes on with the
+                    // following lines.
                     if (lineParts == null || lineParts.Length != 2)
-                        break;
+                        continue;
 
                     string key = lineParts[0].Trim();
 
@@ -147,12 +147,15 @@ namespace PelteMex.LWData
 
             try
             {
-                // GetDirectoryName returns empty for a bare file name, and Directory.Exists then
-                // returns false, so CreateDirectory("") throws ArgumentException, which is not
-                // caught here.
+                // Without a file name there is nowhere to save to.
+                if (filename == null)
+                    return false;
+
+                // GetDirectoryName returns empty for a bare file name, which means the current
+                // directory, so no directory is created in that case.
                 string directory = Path.GetDirectoryName(filename);
 
-                if (Directory.Exists(directory) == false)
+                if (String.IsNullOrEmpty(directory) == false && Directory.Exists(directory) == false)
                     Directory.CreateDirectory(directory);
 
                 // The file is written as UTF-16. LoadSymbolPreferences reads it back by detecting

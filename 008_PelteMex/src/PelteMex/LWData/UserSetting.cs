@@ -222,9 +222,9 @@ namespace PelteMex.LWData {
             XPathNodeIterator iterator = node.CreateNavigator().SelectChildren(XPathNodeType.Element);
             while (iterator.MoveNext()) {
                 if (iterator.Current.Name.Equals("value", StringComparison.OrdinalIgnoreCase)) {
-                    // The text must parse as a 16-bit number (-32768 to 32767). Anything else
-                    // throws from Convert.ToInt16 rather than falling back to -1.
-                    _settingValue = Convert.ToInt16(iterator.Current.Value);
+                    // The text must parse as a 32-bit number. Anything else
+                    // throws from Convert.ToInt32 rather than falling back to -1.
+                    _settingValue = Convert.ToInt32(iterator.Current.Value);
                     continue;
                 }
                 if (iterator.Current.Name.Equals(UserSetting.XmlElementName, StringComparison.OrdinalIgnoreCase)) {

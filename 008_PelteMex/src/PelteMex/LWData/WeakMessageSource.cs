@@ -40,13 +40,13 @@ namespace PelteMex.LWData
     public void Publish(TMessage message)
     {
       var obsolete = new List<WeakReference<IWeakMessageHandler<TMessage>>>();
-      foreach (var l in _listeners)
+      foreach (var l in _listeners.ToList())
       {
         IWeakMessageHandler<TMessage> listener;
         if (l.TryGetTarget(out listener))
         {
-          // A handler that subscribes or unsubscribes during Handle changes the list
-          // mid-enumeration and makes the foreach throw.
+          // A snapshot is enumerated, so a handler may subscribe or unsubscribe during Handle
+          // without disturbing the loop.
           listener.Handle(message);
           continue;
         }

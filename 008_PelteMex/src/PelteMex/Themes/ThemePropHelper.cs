@@ -43,7 +43,7 @@ namespace PelteMex.Themes
 
         public void Copy(ThemePropHelper source)
         {
-            _themeable = source._themeable;
+            _themeable = _themeable ?? source._themeable;
             // The struct is copied here, so the comparison below sees the id from before the copy.
             ThemeSubClassIdRef curSubClassId = _subClassId;
 

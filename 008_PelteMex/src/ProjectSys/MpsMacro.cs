@@ -338,7 +338,9 @@ namespace ProjectSys
 
             // The script is copied without the setter and the compile cache is reset here instead.
             _script = src._script;
-            _functionInfo = src._functionInfo.Clone();
+            _functionInfo = new MpsMacro.MpsFunctionInfo(this);
+            _functionInfo.DescriptionKey = src._functionInfo.DescriptionKey;
+            _functionInfo.Params = src._functionInfo.Params;
             _didCompile = false;
             _execNode = null;
             return true;

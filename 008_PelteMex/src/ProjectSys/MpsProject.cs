@@ -413,7 +413,7 @@ namespace ProjectSys
 						// without the extension, made unique among the siblings.
 						MpsProject newProj = new MpsProject(GenerateUniqueName((preferredName == null) || (preferredName.Length == 0) ? Path.GetFileNameWithoutExtension(srcProject.Name) : preferredName));
 
-						newProj._events = srcProject._events.Clone(this);
+						newProj._events = srcProject._events.Clone(newProj);
 
 						Add(newProj);
 						newRec = newProj;

@@ -81,9 +81,9 @@ namespace PelteMex.Rubicon.Electron.Platform
             {
                 var handlerName = application;
 
-                // A string that parses as a URI is looked up by its scheme, for a protocol
+                // A string that parses as an absolute URI is looked up by its scheme, for a protocol
                 // handler. Otherwise the raw string is used as the key name, for example ".txt".
-                if (System.Uri.TryCreate(application, UriKind.RelativeOrAbsolute, out System.Uri applicationUri))
+                if (System.Uri.TryCreate(application, UriKind.Absolute, out System.Uri applicationUri))
                     handlerName = applicationUri.Scheme;
 
                 using (var classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))

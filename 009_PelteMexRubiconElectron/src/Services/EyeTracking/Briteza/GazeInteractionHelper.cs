@@ -153,14 +153,14 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
 		/// </remarks>
 		public void Reset()
 		{
-			// Tracked items are dropped before the screen provider is replaced. The library
+			// Tracked items are dropped before the screen is re-read. The library
 			// instance itself is kept, so its settings and log adapters carry over.
 			this.ClearAll();
 
-			// Disposal only sets a flag, so replacing the provider is what actually refreshes the
-			// monitor geometry read in RubiconScreen.Factory.
-			_screenProvider?.Dispose();
-			_screenProvider = new ScreenProvider(_manager);
+			// The library keeps the provider it was built with, so the screen is re-read into that
+			// same provider, which is what actually refreshes the monitor geometry read in
+			// RubiconScreen.Factory.
+			(_screenProvider as ScreenProvider)?.RefreshScreen();
 		}
 
 		/// <summary>
@@ -906,7 +906,7 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
 	/// InputMethodGazeInteraction::Initialize() method, which he may call when
 	/// Atom loads up (each Electron process running the atom host), or
 	/// when eye-tracking initiated with negotiateEyeTracking().  It determines the
-	/// screen dimensions once and for all.  If for some reason we ever find us
+	/// screen dimensions at construction, and again on helper reset.  If for some reason we ever find us
 	/// need to have this changing dynamically during an eye-tracking session, we
 	/// can likely enhance this logic to support that.
 	/// </remarks>
@@ -930,6 +930,11 @@ namespace PelteMex.Rubicon.Electron.Services.EyeTracking.Briteza
 
 			_inputManager = manager;
 
+			_screen = RubiconScreen.Factory();
+		}
+
+		internal void RefreshScreen()
+		{
 			_screen = RubiconScreen.Factory();
 		}
 

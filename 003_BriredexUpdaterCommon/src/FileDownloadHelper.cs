@@ -122,9 +122,9 @@ namespace Briredex.Updater.Common
             {
                 request.Method = HttpMethod.Get;
                 request.RequestUri = new Uri(downloadUrl);
-                // OpenOrCreate does not truncate, so a longer leftover temp file keeps its
-                // trailing bytes beyond what is written here.
-                using (var stream = new FileStream(filePath, FileMode.OpenOrCreate))
+                // Create truncates, so no bytes of a leftover temp file remain beyond what is
+                // written here.
+                using (var stream = new FileStream(filePath, FileMode.Create))
                 {
                     var serverResponseTimeout = new CancellationTokenSource(TimeSpan.FromMilliseconds(ServerResponseTimeout));
                     var responseCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(serverResponseTimeout.Token, cancellationToken);

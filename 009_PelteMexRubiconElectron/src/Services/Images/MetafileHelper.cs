@@ -31,9 +31,9 @@ namespace PelteMex.Rubicon.Electron.Services.Images
 
         public static void SaveMemoryStream(MemoryStream ms, string fileName)
         {
-            // OpenWrite does not truncate the file. If the target already exists and is longer,
-            // its tail bytes stay after the written data.
-            FileStream fs = File.OpenWrite(fileName);
+            // Create truncates the file. If the target already exists, none of its old bytes
+            // remain after the written data.
+            FileStream fs = File.Create(fileName);
 
             ms.WriteTo(fs);
 

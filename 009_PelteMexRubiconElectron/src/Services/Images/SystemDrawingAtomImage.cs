@@ -50,9 +50,9 @@ namespace PelteMex.Rubicon.Electron.Services.Images
                         return false;
                     }
                     ms.Seek(0, SeekOrigin.Begin);
-                    // The MemoryStream is disposed when the using block ends, while System.Drawing
-                    // may keep reading its source stream.
-                    _image = Image.FromStream(ms);
+                    // The image gets its own stream over _imageData, which stays open because
+                    // System.Drawing may keep reading its source stream.
+                    _image = Image.FromStream(new MemoryStream(_imageData));
                 }
             }
             catch (Exception e)
@@ -74,10 +74,8 @@ namespace PelteMex.Rubicon.Electron.Services.Images
 
                 _imageData = data;
 
-                using (MemoryStream ms = new MemoryStream(data))
-                {
-                    _image = Image.FromStream(ms);
-                }
+                // The stream is left open, because System.Drawing may keep reading its source stream.
+                _image = Image.FromStream(new MemoryStream(data));
             }
             catch (Exception e)
             {
@@ -319,7 +317,8 @@ namespace PelteMex.Rubicon.Electron.Services.Images
 
         public bool UsesTransparency(uint rawArgb)
         {
-            var bitmap = new Bitmap(_image);
+            using (var bitmap = new Bitmap(_image))
+            {
             // The alpha byte is forced to 0xFF because GetPixel and palette colours are compared
             // as full ARGB.
             Color targetColor = Color.FromArgb((int)rawArgb | unchecked((int)0xFF000000));
@@ -365,6 +364,7 @@ namespace PelteMex.Rubicon.Electron.Services.Images
                 }
             }
             return false;
+            }
         }
 
         public void MakeTransparent(uint rawArgb)

@@ -2405,9 +2405,9 @@ namespace Brevity
 				}
 				else
 				{
-					// Outside English only the first word changes and always forward, ignoring
-					// reverseTransform.
-					string result = GenerateSpecifiedForm(wordString.Substring(0, spaceIndex), false, true);
+					// Outside English only the first word changes, in the same direction as a
+					// single word.
+					string result = GenerateSpecifiedForm(wordString.Substring(0, spaceIndex), reverseTransform, true);
 					if (result == null)
 					{
 						return result;

@@ -330,6 +330,7 @@ namespace Brevity {
                     filterRule = new FilterRule(filterType, tagBoss.GetTagCore(node.Attributes["TagCore"].Value));
                     filterRule.Value = node.Attributes["Value"].Value;
                     break;
+                case FilterTypeEnum.ExactRelationTag:
                 case FilterTypeEnum.FamilyRelationTag:
                     filterRule = new FilterRule(filterType, tagBoss.GetTagCore(node.Attributes["TagCore"].Value));
                     filterRule.TagRelation = (TagRelationEnum)Enum.Parse(typeof(TagRelationEnum), node.Attributes["Relation"].Value);

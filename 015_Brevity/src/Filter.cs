@@ -297,7 +297,7 @@ namespace Brevity {
                         switch (xr.Name) {
                             case "FilterRule":
                                 // A null rule is dropped. FilterRule.LoadFromXML returns null for
-                                // rule types that carry no tag core, except IsCanonical.
+                                // a tag rule written without its tag core.
                                 FilterRule filterRule = FilterRule.LoadFromXML(xr, tagBoss);
                                 if (filterRule != null) {
                                     result.AddFilterRule(filterRule);

@@ -432,6 +432,10 @@ namespace Brevity {
                 xw.WriteAttributeString("TagCore", TagCore.GetCompositeName());
                 xw.WriteAttributeString("Value", Value);
             }
+            else if (FilterType == FilterTypeEnum.MembershipTag) {
+                xw.WriteAttributeString("TagCore", TagCore.GetCompositeName());
+                xw.WriteAttributeString("Membership", MembershipThreshold.ToString());
+            }
             else if (FilterType == FilterTypeEnum.ExactRelationTag || FilterType == FilterTypeEnum.FamilyRelationTag) {
                 xw.WriteAttributeString("TagCore", TagCore.GetCompositeName());
                 xw.WriteAttributeString("Relation", TagRelation.ToString());
@@ -480,14 +484,15 @@ namespace Brevity {
                         passMissingTags = Convert.ToBoolean(xr.Value);
                         break;
                     case "TagCore":
-                        // The rule is created only when a TagCore attribute appears, so only tag
-                        // rules get a rule object at this point.
+                        // Tag rules are created here with their tag core; the kinds without one
+                        // are created by their Value or POS attribute, or after the loop.
                         result = new FilterRule(filterType, tagBoss.GetTagCore(xr.Value));
                         break;
                     case "Value":
-                        if (result != null) {
-                            result.Value = xr.Value;
+                        if (result == null) {
+                            result = new FilterRule(filterType);
                         }
+                        result.Value = xr.Value;
                         break;
                     case "Relation":
                         if (result != null) {
@@ -500,9 +505,10 @@ namespace Brevity {
                         }
                         break;
                     case "POS":
-                        if (result != null) {
-                            result.POS = (PartOfSpeech)Enum.Parse(typeof(PartOfSpeech), xr.Value);
+                        if (result == null) {
+                            result = new FilterRule(filterType);
                         }
+                        result.POS = (PartOfSpeech)Enum.Parse(typeof(PartOfSpeech), xr.Value);
                         break;
                 }
             }
@@ -510,6 +516,10 @@ namespace Brevity {
             // been read.
             if (filterType == FilterTypeEnum.IsCanonical) { 
                 result = new FilterRule(FilterTypeEnum.IsCanonical);
+            }
+            if (result == null && (filterType == FilterTypeEnum.Irregular || filterType == FilterTypeEnum.POS
+                || filterType == FilterTypeEnum.Alphacard || filterType == FilterTypeEnum.Custom)) {
+                result = new FilterRule(filterType);
             }
             if(result != null) {
                 // Negation and missing-tag handling are applied last, because the constructor

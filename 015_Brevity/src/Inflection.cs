@@ -338,12 +338,12 @@ namespace Brevity {
             // available with a root word that's matching the bits and pieces we've
             // put together above.
             foreach(Affix affix in finalInflection.AffixList) {
-                // This transforms the original word, not inflectWord, and it tests this object's
-                // IsInflection, not the last part's.
-                if(IsInflection)
-                    rootForm = affix.ApplyReverseTransform(word, false);
+                // This transforms inflectWord, and it tests the IsInflection of the inflection
+                // whose affixes are being tried.
+                if(finalInflection.IsInflection)
+                    rootForm = affix.ApplyReverseTransform(inflectWord, false);
                 else
-                    rootForm = affix.ApplyTransform(word, false);
+                    rootForm = affix.ApplyTransform(inflectWord, false);
 
                 if(rootForm != null) {
                     Parteme parteme = lemmaBoss.GetExactParteme(rootForm, rootPos);

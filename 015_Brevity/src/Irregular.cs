@@ -165,7 +165,7 @@ namespace Brevity {
         }
 
         public void SaveToBinary(BinaryWriter bw, int version) {
-            bw.Write(InflectionType);
+            bw.Write((InflectionType == null) ? "" : InflectionType);
             // A null word is written as "". LoadFromBinary turns "" back into null, so null and
             // empty cannot be told apart after a round trip.
             bw.Write((InflectedWord == null) ? "" : InflectedWord);

@@ -1841,7 +1841,7 @@ namespace Brevity
                     else if (rootPOS != null)
                     {
                         var wordList = GetInflectedWordList(parteme, rootPOS, phon.InflectionType);
-                        foreach (var phonOrth in wordList)
+                        foreach (var phonOrth in wordList ?? new List<string>())
                         {
                             if (phonOrth != word)
                             {
@@ -2733,7 +2733,7 @@ namespace Brevity
                 var localPhonologyList = localParteme.GetLiteralPhonologyList(inflection.SourcePOS);
                 // With no literal phonologies, match stays false and the parteme is accepted. If
                 // some exist and none equals the word, the next parteme is tried.
-                var match = localPhonologyList.Count == 0;
+                var match = false;
 
                 foreach (var phon2 in localPhonologyList)
                 {
@@ -2816,6 +2816,11 @@ namespace Brevity
 
         public List<Morph> GetCasualRootInflectionList(string word)
         {
+            if (!HasInflector)
+            {
+                return new List<Morph>();
+            }
+
             return Inflector.GetMatchingInflectionList(word, VerifyInflectionRootCasually, GetIrregularRoot);
         }
 
@@ -3276,7 +3281,7 @@ namespace Brevity
 
             UnindexPartemeIrregulars(parteme, false);
 
-            UnindexPartemePhonologies(parteme, false);
+            UnindexPartemePhonologies(parteme, true);
         }
 
         public void UnindexPartemeIrregulars(Parteme parteme, bool checkRootMatch)

@@ -578,10 +578,8 @@ namespace Brevity
                         return -1;
                     }
 
-                    // Never returns 0, even for equal IDs or when comparing an item with itself,
-                    // so sorting algorithms that expect a consistent result for equal items may
-                    // behave unpredictably.
-                    return 1;
+                    // Equal IDs, including an item compared with itself, give 0.
+                    return (lexeme1.ID > lexeme2.ID) ? 1 : 0;
                 }
 
                 // This lexeme has no Sense but the other one does, so it sorts after it.
@@ -633,7 +631,7 @@ namespace Brevity
             }
             else
             {
-                return 1;
+                return (target1.ID > target2.ID) ? 1 : 0;
             }
         }
     }

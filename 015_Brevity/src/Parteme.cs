@@ -128,9 +128,9 @@ namespace Brevity
 				if (LexemeCount == 0) return null;
 				foreach (Lexeme thisLexeme in Lexemes)
 				{
-					// The lexeme must be both canonical and without a sense; a canonical lexeme
-					// that has a sense is skipped.
-					if (thisLexeme.IsCanonical && thisLexeme.Sense == null) return thisLexeme;
+					// The first lexeme flagged canonical is returned, whether or not it has a
+					// sense.
+					if (thisLexeme.IsCanonical) return thisLexeme;
 				}
 
 				return null;

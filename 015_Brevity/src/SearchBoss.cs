@@ -335,6 +335,7 @@ namespace Brevity
 		public bool PartemePassesFilters(Parteme parteme)
 		{
 			if (!parteme.IsSearchable) return false;
+			if (IsMultiThreaded && !StaticMediaFilter.PassesPartemeFilter(parteme)) return false;
 			if (!DynamicMediaFilter.PassesPartemeFilter(parteme)) return false;
 			if (SecondaryMediaFilter != null
 				&& !SecondaryMediaFilter.PassesPartemeFilter(parteme)) return false;

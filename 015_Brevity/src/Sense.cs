@@ -394,7 +394,7 @@ namespace Brevity
                         for (int currLanguageIndex = 0; currLanguageIndex < LexemesInLanguages.Length; currLanguageIndex++)
                         {
                             Lexeme[] currLexemeArray = LexemesInLanguages[currLanguageIndex];
-                            if (currLexemeArray != null)
+                            if (currLexemeArray != null && currLexemeArray.Length > 0)
                             {
                                 int id = currLexemeArray[0].ID;
                                 string subrecord = id.ToString();

@@ -439,7 +439,8 @@ namespace Brevity
                 else
                 {
                     List<Tag> tl = new List<Tag>(symbolTags);
-                    tl.AddRange(compositeTags);
+                    if (compositeTags != null)
+                        tl.AddRange(compositeTags);
                     this.Tags = tl.ToArray();
                 }
             }

@@ -434,7 +434,7 @@ namespace Brevity
             SerializationContext context)
         {
             FileStream fileStream = File.OpenRead(path);
-            BinaryReader br = new BinaryReader(fileStream);
+            BinaryReader br = new BinaryReader(fileStream, context.StringEncoding);
             LoadFromBinary(br, minimumVersion, context);
             br.Close();
             fileStream.Close();

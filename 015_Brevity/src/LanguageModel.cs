@@ -276,7 +276,7 @@ namespace Brevity
 		/// </summary>
 		public void LoadFromBinary( string languagePath, int minimumVersion, SerializationContext context )
 		{ FileStream FS = File.OpenRead( languagePath );
-			BinaryReader BR = new BinaryReader( FS );
+			BinaryReader BR = new BinaryReader( FS, context.StringEncoding );
 			try
 			{ LoadFromBinary( BR, minimumVersion, context );
 			} catch {

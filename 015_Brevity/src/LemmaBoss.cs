@@ -910,7 +910,7 @@ namespace Brevity
             }
 
             var fs = File.OpenRead(path);
-            var br = new BinaryReader(fs);
+            var br = new BinaryReader(fs, context.StringEncoding);
 
             LoadFromBinary(br, minimumVersion, context);
 

@@ -579,7 +579,7 @@ namespace Brevity
         public override void LoadFromBinary(string path, int minimumVersion, SerializationContext context)
         {
             FileStream fs = File.OpenRead(path);
-            BinaryReader br = new BinaryReader(fs);
+            BinaryReader br = new BinaryReader(fs, context.StringEncoding);
 
             LoadFromBinary(br, minimumVersion, context);
 

@@ -669,9 +669,8 @@ namespace Brevity
         public override void LoadFromBinary(string path, int minimumVersion, SerializationContext context)
         {
             FileStream stream = File.OpenRead(path);
-            // The reader uses UTF-8 by default, not context.StringEncoding, so files saved with
-            // another encoding can read back differently.
-            BinaryReader br = new BinaryReader(stream);
+            // The reader uses context.StringEncoding, the same encoding SaveToBinary writes with.
+            BinaryReader br = new BinaryReader(stream, context.StringEncoding);
             LoadFromBinary(br, minimumVersion, context);
             br.Close();
             stream.Close();

@@ -1048,7 +1048,7 @@ namespace Brevity
         public void LoadTagDefinitionsFromBinary(string tagPath, SerializationContext context)
         {
             FileStream fs = File.OpenRead(tagPath);
-            BinaryReader br = new BinaryReader(fs);
+            BinaryReader br = new BinaryReader(fs, context.StringEncoding);
             LoadTagDefinitionsFromBinary(br, context);
             br.Close();
             fs.Close();

@@ -1645,8 +1645,9 @@ namespace Brevity
                     else
                     {
                         // Before version 7 no flavor byte is written, so the reader infers the
-                        // layout from the tag class's Supports flags. A tag whose runtime type
-                        // differs from what its class supports will desynchronize the stream.
+                        // layout from the tag class's Supports flags. A bare tag core gets an
+                        // empty payload of the kind its class supports; a compound tag whose
+                        // type differs from what its class supports will desynchronize the stream.
                         if (tag is ValueTag)
                         {
                             bw.Write(tag.Value);
@@ -1663,6 +1664,23 @@ namespace Brevity
                         else if (tag is MembershipTag)
                         {
                             bw.Write(tag.Membership);
+                        }
+                        else if (tag.TagCore.TagClass.SupportsValue)
+                        {
+                            bw.Write("");
+                        }
+                        else if (tag.TagCore.TagClass.SupportsRelation)
+                        {
+                            bw.Write(TagRelationEnum.None.ToString());
+                        }
+                        else if (tag.TagCore.TagClass.SupportsLink)
+                        {
+                            bw.Write(TagRelationEnum.None.ToString());
+                            bw.Write(0);
+                        }
+                        else if (tag.TagCore.TagClass.SupportsMembership)
+                        {
+                            bw.Write(0.0f);
                         }
                     }
                 }

@@ -158,7 +158,7 @@ namespace Brevity {
         }
         public bool IsLeaf {
             get {
-                if (ChildList == null || ChildList.Count <= 1) {
+                if (ChildList == null || ChildList.Count == 0) {
                     return true;
                 } else {
                     return false;

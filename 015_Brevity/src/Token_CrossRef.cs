@@ -836,7 +836,8 @@ namespace Brevity
 				switch( xr.NodeType )
 				{
 					case XmlNodeType.Element:
-						DiscardFromXML( xr );
+						if( !xr.IsEmptyElement )
+							DiscardFromXML( xr );
 						break;
 					case XmlNodeType.EndElement:
 						return;

@@ -19,8 +19,8 @@ namespace Briredex.Updater.HelperCore.Models
             Title = installation.Product?.ProductName;
             Version = installation.InstalledVersion?.Version;
             LatestVersion = installation.ProductChannel?.GetLatestVersion?.Version;
-            // GetLatestVersion is dereferenced without a null check, unlike the line above.
-            UpdateAvailable = installation.ProductChannel?.GetLatestVersion.Id != installation.InstalledVersion?.Id;
+            // GetLatestVersion is null-checked, like the line above.
+            UpdateAvailable = installation.ProductChannel?.GetLatestVersion?.Id != installation.InstalledVersion?.Id;
             Channel = installation.ProductChannel?.Channel;
             Platform = installation.ProductChannel?.Platform;
             RollbackVersion = installation.RollbackVersion?.Version;

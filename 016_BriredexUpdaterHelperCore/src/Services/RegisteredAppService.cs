@@ -71,21 +71,20 @@ namespace Briredex.Updater.HelperCore.Services
                     if (cachedApp.Version != app.InstalledVersion?.Version)
                     {
                         cachedApp.Version = app.InstalledVersion?.Version;
-                        // GetLatestVersion is dereferenced without a null check here, unlike the
-                        // line before.
-                        cachedApp.UpdateAvailable = app.ProductChannel?.GetLatestVersion.Id != app.InstalledVersion?.Id;
+                        // GetLatestVersion is null-checked, like the line before.
+                        cachedApp.UpdateAvailable = app.ProductChannel?.GetLatestVersion?.Id != app.InstalledVersion?.Id;
                         hasChanges = true;
                     }
                     else if (cachedApp.LatestVersion != app.ProductChannel?.GetLatestVersion?.Version)
                     {
                         cachedApp.LatestVersion = app.ProductChannel?.GetLatestVersion?.Version;
-                        cachedApp.UpdateAvailable = app.ProductChannel?.GetLatestVersion.Id != app.InstalledVersion?.Id;
+                        cachedApp.UpdateAvailable = app.ProductChannel?.GetLatestVersion?.Id != app.InstalledVersion?.Id;
                         hasChanges = true;
                     }
                     else if (cachedApp.RollbackVersion != app.RollbackVersion?.Version)
                     {
                         cachedApp.RollbackVersion = app.RollbackVersion?.Version;
-                        cachedApp.UpdateAvailable = app.ProductChannel?.GetLatestVersion.Id != app.InstalledVersion?.Id;
+                        cachedApp.UpdateAvailable = app.ProductChannel?.GetLatestVersion?.Id != app.InstalledVersion?.Id;
                         hasChanges = true;
                     }
                 }

@@ -138,6 +138,8 @@ namespace PelteMex.Rubicon.Interface.Javascript.ExecutionContexts
 			using var cts = new CancellationTokenSource();
 			task.GetAwaiter().OnCompleted(() => cts.Cancel());
 			RunTaskLoop(cts.Token);
+			if (task.IsCompleted)
+				task.Wait();
 		}
 
 		/// <summary>
@@ -182,8 +184,10 @@ namespace PelteMex.Rubicon.Interface.Javascript.ExecutionContexts
 				_logger.LogWarning("ExecutionThread did not stop gracefully within 5 seconds. Cancelling...");
 				_cancellationTokenSource?.Cancel();
 			}
-			_cancellationTokenSource?.Dispose();
-			_events.Dispose();
+			if (_executionThread?.IsAlive != true) {
+				_cancellationTokenSource?.Dispose();
+				_events.Dispose();
+			}
 			
 			_disposed = true;
 		}

@@ -81,9 +81,19 @@ namespace PelteMex.Rubicon.Interface.Javascript.Tasks
                 switch (t.Status)
                 {
                     case TaskStatus.RanToCompletion:
-                        // The cast throws inside the continuation if the result is not a T, which
-                        // leaves the returned task incomplete.
-                        tcs.SetResult((T)t.Result);
+                        // The cast throws if the result is not a T; that exception is passed on
+                        // to the returned task.
+                        T value;
+                        try
+                        {
+                            value = (T)t.Result;
+                        }
+                        catch (Exception e)
+                        {
+                            tcs.SetException(e);
+                            break;
+                        }
+                        tcs.SetResult(value);
                         break;
                     case TaskStatus.Canceled:
                         tcs.SetCanceled();

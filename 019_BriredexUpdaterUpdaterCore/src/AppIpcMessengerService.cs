@@ -33,18 +33,24 @@ namespace Briredex.Updater.UpdaterCore
         private void RegisterAppHandler(RegisterApp data)
         {
             _tdUpdaterRegistry.RegisterInstallation(data);
-            _registeredClients.Add(new RegistrationClientPair
+            lock (_registeredClients)
             {
-                ClientId = data.ClientId, 
-                RegistrationId = data.InstallationLocation,
-                UserIdentifier = data.UserIdentifier
-            });
+                _registeredClients.Add(new RegistrationClientPair
+                {
+                    ClientId = data.ClientId, 
+                    RegistrationId = data.InstallationLocation,
+                    UserIdentifier = data.UserIdentifier
+                });
+            }
             SendMessageToClientAsync(data.ClientId, new RegisterAppComplete());
         }
 
         private void AppIpcMessengerService_ClientDisconnected(string clientId)
         {
-            _registeredClients.RemoveAll(obj => obj.ClientId == clientId);
+            lock (_registeredClients)
+            {
+                _registeredClients.RemoveAll(obj => obj.ClientId == clientId);
+            }
         }
         
         public void BroadcastToProductClients(RegisteredInstallation installation, IMessage message)
@@ -54,7 +60,11 @@ namespace Briredex.Updater.UpdaterCore
                 return;    
             }
 
-            var clients = _registeredClients.Where(cli => cli.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
+            List<RegistrationClientPair> clients;
+            lock (_registeredClients)
+            {
+                clients = _registeredClients.Where(cli => cli.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
+            }
 
             foreach (var client in clients)
             {
@@ -64,7 +74,11 @@ namespace Briredex.Updater.UpdaterCore
 
         public RegisteredInstallation GetRegisteredInstallationForClient(string clientId)
         {
-            var registrationId = _registeredClients.Where(rcli => rcli.ClientId.PathEquals(clientId)).FirstOrDefault();
+            RegistrationClientPair registrationId;
+            lock (_registeredClients)
+            {
+                registrationId = _registeredClients.Where(rcli => rcli.ClientId.PathEquals(clientId)).FirstOrDefault();
+            }
 
             if (registrationId != null)
             {
@@ -76,7 +90,11 @@ namespace Briredex.Updater.UpdaterCore
 
         public (bool Success, bool DifferentUser) CanUpdateApplication(RegisteredInstallation installation, string userIdentifier, string clientId)
         {
-            var clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation) && t.ClientId != clientId).ToList();
+            List<RegistrationClientPair> clients;
+            lock (_registeredClients)
+            {
+                clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation) && t.ClientId != clientId).ToList();
+            }
             var diff = clients.Any(c => !c.UserIdentifier.DirectoryEquals(userIdentifier));
             return (!clients.Any(), diff);
         }
@@ -89,7 +107,11 @@ namespace Briredex.Updater.UpdaterCore
                 {
                     Thread.Sleep(1000);
                     timeout -= 1000;
-                    var clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
+                    List<RegistrationClientPair> clients;
+                    lock (_registeredClients)
+                    {
+                        clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
+                    }
 
                     if (token.IsCancellationRequested)
                     {

@@ -87,17 +87,17 @@ namespace Briredex.Updater.UpdaterCore
             var platform = installation.ProductChannel.Platform;
             var version = updateResponseObject.Version;
             _logger.LogInformation("Downloading Updates for " + productId + " " + platform + " " + channelName + " " + version);
-            // Channel name must be at least 4 characters, or Substring throws. Example: product
+            // Channel name is cut to its first 4 characters, or fewer when shorter. Example: product
             // "P1", channel "Stable", version "2.0" gives "P1Stab2.0".
-            var filename = productId + channelName.Substring(0, 4) + version;
+            var filename = productId + channelName.Substring(0, Math.Min(4, channelName.Length)) + version;
             var fileType = ".zip";
             var destinationFilePath = _filePathHelper.PendingUpdatesPath(productId) + "/" + filename + fileType;
             // A request that joins a running download can only turn progress reporting on; the
             // first caller's result is shared.
             if (_processingDownloads.TryGetValue(destinationFilePath, out var downloadTask))
             {
-                downloadTask.ReportProgress = reportProgress;
-                downloadTask.ReportReadyToInstall = reportReadyToInstall;
+                downloadTask.ReportProgress |= reportProgress;
+                downloadTask.ReportReadyToInstall |= reportReadyToInstall;
                 return await downloadTask.Task;
             }
             downloadTask = new DownloadTask
@@ -222,14 +222,14 @@ namespace Briredex.Updater.UpdaterCore
                 // Cached before the offline fallback; CacheUpdateInfo ignores null, so a failed
                 // lookup leaves the registry unchanged.
                 CacheUpdateInfo(installation, responseData);
-                // Any exception, including the timeout, yields null rather than the offline
+                // Any exception, including the timeout, falls back to the offline
                 // response.
                 return responseData ?? CreateOfflineResponse(installation, version);
             }
             catch (Exception e)
             {
                 _logger.LogError($"{e}");
-                return null;
+                return CreateOfflineResponse(installation, version);
             }
         }
         private async Task<UpdaterProductVersionResponse> GetLatestDownloadUpdateInfoPrivate(RegisteredInstallation installation)
@@ -275,7 +275,7 @@ namespace Briredex.Updater.UpdaterCore
             catch (Exception e)
             {
                 _logger.LogError($"{e}");
-                return null;
+                return CreateOfflineResponse(installation);
             }
         }
 

@@ -344,19 +344,27 @@ namespace Briredex.Updater.UpdaterCore
 
         /// <summary>
         /// The timer is stopped during a run so that runs never overlap. An exception in
-        /// ExecuteAutomaticUpdater skips the restart and ends automatic checks; because the handler
-        /// is async void, it can also crash the process.
+        /// ExecuteAutomaticUpdater is logged and the timer is still restarted.
         /// </summary>
         private async void Timer_Elapsed(object sender, EventArgs e)
         {
             _timer.Stop();
 
-            // Do the updates from API here.
-            _logger.LogInformation("Started at " + DateTime.Now);
+            try
+            {
+                // Do the updates from API here.
+                _logger.LogInformation("Started at " + DateTime.Now);
 
-            await ExecuteAutomaticUpdater();
-
-            _timer.Start();
+                await ExecuteAutomaticUpdater();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Automatic update check failed");
+            }
+            finally
+            {
+                _timer.Start();
+            }
         }
 
         public async override Task StartAsync(CancellationToken cancellationToken)

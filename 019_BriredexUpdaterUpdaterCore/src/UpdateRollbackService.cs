@@ -66,6 +66,7 @@ namespace Briredex.Updater.UpdaterCore
                     // Files from the partial update are removed first so they cannot mix with the
                     // restored files.
                     CleanupInstallationDirectory();
+                    _shouldCleanupInstallation = false;
                 }
 
                 MoveFiles(new DirectoryInfo(_rollbackLocation), new DirectoryInfo(_installationLocation), progressStatusMessage, cancellationToken);
@@ -77,9 +78,8 @@ namespace Briredex.Updater.UpdaterCore
                 _logger?.LogError(e.Message);
                 _logger?.LogError(e.StackTrace);
                 _logger?.LogInformation("Rolling back changes failed");
-                // The rollback copy is deleted even when the restore fails, so a second restore
-                // attempt has nothing to work with.
-                CleanupRollbackDirectory();
+                // The rollback copy is kept when the restore fails, so a second restore
+                // attempt can still use it.
                 throw;
             }
         }

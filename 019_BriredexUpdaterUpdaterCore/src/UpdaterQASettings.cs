@@ -30,8 +30,8 @@ namespace Briredex.Updater.UpdaterCore
         {
             try
             {
-                // Deserializing the text "null" returns null here, not an empty instance.
-                return JsonConvert.DeserializeObject<UpdaterQASettings>(File.ReadAllText(path));
+                // Deserializing the text "null" or an empty file yields null, so an empty instance is used instead.
+                return JsonConvert.DeserializeObject<UpdaterQASettings>(File.ReadAllText(path)) ?? new UpdaterQASettings();
             }
             catch
             {

@@ -77,6 +77,13 @@ namespace Embedded.Tests.BritezaTts
 		}
 
 		[Fact]
+		public async Task ARequestWithoutALanguageIsMatchedByItsOtherTraits()
+		{
+			var request = new TtsVoiceInfo { Gender = VoiceGender.Male, EngineUid = NuanceEngine.NuanceUid };
+			Assert.Equal("Daniel", (await _mngr.GetVoiceAsync(request, true, CancellationToken.None)).DisplayName);
+		}
+
+		[Fact]
 		public async Task SpeaksTheWordsInOrderAndFasterAtAHigherRate()
 		{
 			using var voice = _mngr.FactoryVoice(await Voice("Ava"));

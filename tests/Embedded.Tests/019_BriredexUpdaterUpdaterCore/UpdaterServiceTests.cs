@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Briredex.Updater.Common.IPC.UpdaterMessages;
+using Briredex.Updater.UpdaterCore;
 using Xunit;
 
 namespace Embedded.Tests.UpdaterCore
@@ -52,6 +53,13 @@ namespace Embedded.Tests.UpdaterCore
 
 			Assert.Equal(10, service.Registry.GetRegisteredInstallations().Count(ri => ri.Product?.ProductName == "App"));
 			Assert.Equal(settings, service.Registry.GetAllUserSettings().Count());
+		}
+
+		[Fact]
+		public async Task TheServiceStartsWithAnEmptySelfUpdaterFile()
+		{
+			await using var service = await UpdaterServiceUnderTest.StartAsync(selfUpdaterSettings: "");
+			Assert.Equal(60 * 60 * 1000, service.Service<UpdateAvailableService>().TryGetInterval());
 		}
 	}
 }

@@ -86,9 +86,11 @@ namespace Embedded.Tests.UpdaterCore
 			return app;
 		}
 
-		public static async Task<UpdaterServiceUnderTest> StartAsync(string updateServerUrl = "http://127.0.0.1:9/")
+		public static async Task<UpdaterServiceUnderTest> StartAsync(string updateServerUrl = "http://127.0.0.1:9/", string selfUpdaterSettings = null)
 		{
 			var service = new UpdaterServiceUnderTest();
+			if (selfUpdaterSettings != null)
+				File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(service.Folder, "data")).FullName, "selfupdater.json"), selfUpdaterSettings);
 			var createHostBuilder = typeof(UpdaterServiceBase).GetMethod("CreateHostBuilder", BindingFlags.NonPublic | BindingFlags.Static);
 			var builder = (IHostBuilder)createHostBuilder.Invoke(null, new object[] { new string[0] });
 			builder.ConfigureAppConfiguration(config => config.AddInMemoryCollection(new Dictionary<string, string>

@@ -1,4 +1,9 @@
 using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.XPath;
 using Common.Base.DataTypes;
 using PelteMex.Atom;
 using PelteMex.Core;
@@ -57,6 +62,32 @@ namespace Embedded.Tests.PelteMexText
 
 			Assert.True(read.SameAs(bold));
 			Assert.Equal("", bold.GetMarkup(read));
+		}
+
+		[Fact]
+		public void DefaultFormatSavedInACommaCultureLoadsWithItsPointSize()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var format = new TextFormatting(new FontDescr("Arial", 14.5f, AtomFontStyle.Bold), Color.Red, Color.Transparent);
+				var xml = new StringBuilder();
+				using (XmlWriter writer = XmlWriter.Create(xml))
+				{
+					format.Save(writer);
+				}
+
+				XPathNavigator node = new XPathDocument(new StringReader(xml.ToString())).CreateNavigator().SelectSingleNode("defaultFormat");
+				TextFormatting read = TextFormatting.Load(node);
+
+				Assert.Equal(14.5f, read.FontDescr.PtSize);
+				Assert.True(read.SameAs(format));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -287,6 +287,18 @@ namespace Embedded.Tests.PelteMexRubiconActivities
 		}
 
 		[Fact]
+		public void AnActivityLoadedAgainLeavesOneOpenWindowAndTheGridIsShownInIt()
+		{
+			var manager = NewActivity();
+			manager.LoadActivity(manager.GetFileName(), ApplicationMode.Design);
+
+			var ui = _container.Resolve<IAppMngr>().AppUI;
+			Assert.Same(ui.CurrentWindow, Assert.Single(ui.OpenWindows));
+			// showing the grid redraws every open window
+			_container.Resolve<DesignManager>().GridVisible = true;
+		}
+
+		[Fact]
 		public void ActivitiesAreListedWithTheirContentTypesAndTheirVariablesReadAndWritten()
 		{
 			string quiz = Path.Combine(_root, "quiz.mpa");

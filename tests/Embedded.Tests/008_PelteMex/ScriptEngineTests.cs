@@ -155,6 +155,15 @@ namespace Embedded.Tests.PelteMex
             Assert.StartsWith("Action/Macro 'Left' not found. Line 2: 'Left(\"abc\")'", _debugOutput[1]);
         }
 
+        [Fact]
+        public void AFailingActionIsReportedAndTheScriptGoesOn()
+        {
+            Assert.Equal("done", Run("s = ToLower(missing)\r\n\"done\""));
+
+            Assert.Single(_debugOutput);
+            Assert.StartsWith("Action 'ToLower' failed", _debugOutput[0]);
+        }
+
         [Theory]
         [InlineData("x = (1 + 2\r\n", "Line 1: Expected ')'")]
         [InlineData("a = 1\r\nb = \"open\r\nc = 2", "Line 2: Unterminated string")]

@@ -164,6 +164,12 @@ namespace Embedded.Tests.PelteMex
             Assert.StartsWith("Action 'ToLower' failed", _debugOutput[0]);
         }
 
+        [Fact]
+        public void AddAssignOnANewVariableStartsItFromTheValue()
+        {
+            Assert.Equal(5.0, Run("count += 2\r\ncount += 3\r\ncount"));
+        }
+
         [Theory]
         [InlineData("x = (1 + 2\r\n", "Line 1: Expected ')'")]
         [InlineData("a = 1\r\nb = \"open\r\nc = 2", "Line 2: Unterminated string")]

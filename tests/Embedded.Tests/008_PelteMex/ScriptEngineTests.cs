@@ -170,6 +170,18 @@ namespace Embedded.Tests.PelteMex
             Assert.Equal(5.0, Run("count += 2\r\ncount += 3\r\ncount"));
         }
 
+        [Fact]
+        public void InsertingATableRowKeepsTheRowsAfterIt()
+        {
+            Assert.Equal("c", Run(
+                "t = NewTable()\r\n" +
+                "t[1, 1] = \"a\"\r\n" +
+                "t[2, 1] = \"b\"\r\n" +
+                "t[3, 1] = \"c\"\r\n" +
+                "InsertTableRow(t, 2)\r\n" +
+                "t[4, 1]"));
+        }
+
         [Theory]
         [InlineData("x = (1 + 2\r\n", "Line 1: Expected ')'")]
         [InlineData("a = 1\r\nb = \"open\r\nc = 2", "Line 2: Unterminated string")]

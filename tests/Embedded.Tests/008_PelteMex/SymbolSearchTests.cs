@@ -73,12 +73,13 @@ namespace Embedded.Tests.PelteMexProjects
 			Assert.True(libraryFile.Close());
 		}
 
-		private LanguageBoss Open(MaturityFilterEnum maturity)
+		private LanguageBoss Open(MaturityFilterEnum maturity, string librarySettings = "1-Test")
 		{
 			WriteLexicon();
 			var settings = new Settings();
 			settings.SetSetting("SymbolMaturityFilter", maturity.ToString());
-			settings.SetSetting("SymbolLibrarySettings", "1-Test");
+			if (librarySettings != null)
+				settings.SetSetting("SymbolLibrarySettings", librarySettings);
 			LWDataManager.OpenLite(null, settings, null);
 			LWDataManager.LanguageManager.Initialize(new FileSystemSymbolFileProvider(_folder), ".library");
 			Assert.NotNull(LWDataManager.LanguageManager.Model);
@@ -136,6 +137,14 @@ namespace Embedded.Tests.PelteMexProjects
 			Assert.StartsWith("data:image/png;base64,", url);
 			using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)));
 			Assert.Equal((3, 2, (byte)160), (image.Width, image.Height, image[0, 0].G));
+		}
+
+		// A first start has no library setting saved: the libraries the defaults do not name are searched.
+		[Fact]
+		public void WithNoLibrarySettingSavedTheLibrariesAreSearched()
+		{
+			Open(MaturityFilterEnum.Off, null);
+			Assert.Equal(new[] { "cat" }, Search("cat"));
 		}
 
 		[Fact]

@@ -140,6 +140,22 @@ namespace Embedded.Tests.Brevity
 		}
 
 		[Fact]
+		public void RemovingAWordsLastLexemeTakesAllItsPronunciationsOutOfTheIndex()
+		{
+			var lemmas = BuildModel().CultureBoss.CurrentLanguage.LemmaBoss;
+			var box = lemmas.GetExactParteme("box");
+			box.AddPhonology(new Phonology { Pronunciation = "bɑks" });
+			box.AddPhonology(new Phonology { Pronunciation = "bɑksɪz", InflectionType = "NNS" });
+			lemmas.IndexPartemePhonologies(box);
+			Assert.Same(box, lemmas.GetValidPartemeListFromPronunciation("bɑksɪz").Single());
+
+			lemmas.RemoveLexeme(box.Lexemes.Single(), true);
+			Assert.Null(lemmas.GetExactParteme("box"));
+			Assert.Null(lemmas.GetValidPartemeListFromPronunciation("bɑks"));
+			Assert.Null(lemmas.GetValidPartemeListFromPronunciation("bɑksɪz"));
+		}
+
+		[Fact]
 		public void SymbolSearchForAPluralFindsTheSymbolLabelledWithItsRoot()
 		{
 			var search = NewSearch(BinaryRoundTrip());

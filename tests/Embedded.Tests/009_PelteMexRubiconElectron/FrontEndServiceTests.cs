@@ -76,6 +76,20 @@ namespace Embedded.Tests.PelteMexRubiconElectron
 		}
 
 		[Fact]
+		public async Task ARecordingStartThatTheHostAnswersWithNothingFailsInsteadOfHanging()
+		{
+			var service = new AudioRecordingService(new Dictionary<string, object>
+			{
+				["StartAudioRecording"] = Callback(arg => null),
+				["EndAudioRecording"] = Callback(arg => new byte[44]),
+			}, new JsValueConverter(null));
+
+			var start = Task.Run(() => service.StartAudioRecording());
+			Assert.True(await Task.WhenAny(start, Task.Delay(10000)) == start, "the call never returned");
+			await Assert.ThrowsAsync<AggregateException>(() => start);
+		}
+
+		[Fact]
 		public async Task ATextIsSpokenWithTheChosenVoice()
 		{
 			var dataPath = Path.Combine(Path.GetTempPath(), "tts-" + Guid.NewGuid().ToString("N"));

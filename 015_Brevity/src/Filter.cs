@@ -297,7 +297,7 @@ namespace Brevity {
                         switch (xr.Name) {
                             case "FilterRule":
                                 // A null rule is dropped. FilterRule.LoadFromXML returns null for
-                                // rule types that carry no tag core, except IsCanonical.
+                                // a tag rule written without its tag core.
                                 FilterRule filterRule = FilterRule.LoadFromXML(xr, tagBoss);
                                 if (filterRule != null) {
                                     result.AddFilterRule(filterRule);
@@ -330,6 +330,7 @@ namespace Brevity {
                     filterRule = new FilterRule(filterType, tagBoss.GetTagCore(node.Attributes["TagCore"].Value));
                     filterRule.Value = node.Attributes["Value"].Value;
                     break;
+                case FilterTypeEnum.ExactRelationTag:
                 case FilterTypeEnum.FamilyRelationTag:
                     filterRule = new FilterRule(filterType, tagBoss.GetTagCore(node.Attributes["TagCore"].Value));
                     filterRule.TagRelation = (TagRelationEnum)Enum.Parse(typeof(TagRelationEnum), node.Attributes["Relation"].Value);

@@ -155,6 +155,33 @@ namespace Embedded.Tests.PelteMex
             Assert.StartsWith("Action/Macro 'Left' not found. Line 2: 'Left(\"abc\")'", _debugOutput[1]);
         }
 
+        [Fact]
+        public void AFailingActionIsReportedAndTheScriptGoesOn()
+        {
+            Assert.Equal("done", Run("s = ToLower(missing)\r\n\"done\""));
+
+            Assert.Single(_debugOutput);
+            Assert.StartsWith("Action 'ToLower' failed", _debugOutput[0]);
+        }
+
+        [Fact]
+        public void AddAssignOnANewVariableStartsItFromTheValue()
+        {
+            Assert.Equal(5.0, Run("count += 2\r\ncount += 3\r\ncount"));
+        }
+
+        [Fact]
+        public void InsertingATableRowKeepsTheRowsAfterIt()
+        {
+            Assert.Equal("c", Run(
+                "t = NewTable()\r\n" +
+                "t[1, 1] = \"a\"\r\n" +
+                "t[2, 1] = \"b\"\r\n" +
+                "t[3, 1] = \"c\"\r\n" +
+                "InsertTableRow(t, 2)\r\n" +
+                "t[4, 1]"));
+        }
+
         [Theory]
         [InlineData("x = (1 + 2\r\n", "Line 1: Expected ')'")]
         [InlineData("a = 1\r\nb = \"open\r\nc = 2", "Line 2: Unterminated string")]

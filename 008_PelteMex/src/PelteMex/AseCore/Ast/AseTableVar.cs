@@ -313,23 +313,22 @@ namespace PelteMex.AseCore.Ast
         }
 
         /// <summary>
-        /// Appends after the physical end of _rows. If padding rows exist (_rows.Count &gt;
-        /// _maxUsed), the new row lands beyond them while _maxUsed only grows by one, so the new
-        /// row lies outside Count.
+        /// Inserts the new row directly after the used rows, ahead of any padding rows
+        /// (_rows.Count &gt; _maxUsed), and grows _maxUsed by one so the new row lies inside Count.
         /// </summary>
         public void AddRow(string name, AseVariable values)
         {
-            _rows.Add(new AseTableRow(name, values));
+            _rows.Insert(_maxUsed, new AseTableRow(name, values));
             _maxUsed++;
         }
         public void AddRow(string name, IEnumerable values)
         {
-            _rows.Add(new AseTableRow(name, new AseListVar(values)));
+            _rows.Insert(_maxUsed, new AseTableRow(name, new AseListVar(values)));
             _maxUsed++;
         }
         public void AddRow(string name, AseListVar list)
         {
-            _rows.Add(new AseTableRow(name, list));
+            _rows.Insert(_maxUsed, new AseTableRow(name, list));
             _maxUsed++;
         }
         public AseListVar GetRow(object row)
@@ -528,11 +527,16 @@ namespace PelteMex.AseCore.Ast
                 return -1;
             }
             int ret = ToInt(index);
+            int used = _maxUsed;
             if (!GuaranteeRowIndex(ref ret))
             {
                 return -1;
             }
             _rows.Insert(ret, new AseTableRow(""));
+            if (ret < used)
+            {
+                _maxUsed++;
+            }
             return ret;
         }
         public void InsertRow(object index, object[] values)
@@ -772,11 +776,11 @@ namespace PelteMex.AseCore.Ast
             {
                 // Adds headroom of _minCapacity spare rows. For example, a request for 1-based row
                 // 5 on an empty table gives 0-based index 4 and a capacity of 4 + 1 + 100 = 105
-                // rows. The headroom is capped at 9999.
+                // rows. The capacity is capped at MAX_LIST_SIZE.
                 int newCapacity = ret + 1 + _minCapacity;
                 if (newCapacity >= MAX_LIST_SIZE)
                 {
-                    newCapacity = 9999;
+                    newCapacity = MAX_LIST_SIZE;
                 }
                 _rows.Capacity = newCapacity;
                 // Fills the list to its full capacity with empty rows, so later indexed writes

@@ -21,7 +21,7 @@ namespace Embedded.Tests.PelteMexProjects
 
 		/// <summary>The language rules the lexicon tests use.</summary>
 		private static string LanguageData([CallerFilePath] string sourcePath = "") =>
-			Path.Combine(Path.GetDirectoryName(sourcePath), "..", "015_Brevity", "Data");
+			Path.Combine(Path.GetDirectoryName(sourcePath), "..", "Brevity", "Data");
 
 		/// <summary>The settings store the host hands in.</summary>
 		private class Settings : IUserSettingsProvider

@@ -1,4 +1,4 @@
-// Stand-in for the prediction SDK that 010 wraps (ISwiftKeySdk): a small word and word-pair
+// Stand-in for the prediction SDK that Briteza.Prediction.SwiftKey wraps (ISwiftKeySdk): a small word and word-pair
 // (bigram) model read from the files that the engine extracts from "<lang>.zip". It checks no
 // licence string.
 using System.Threading.Tasks;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the eye tracker's native interaction library (tobii_interaction_lib_c), which
- * 013 (Tobii.InteractionLib) imports. There is no eye tracker here: this small C library plays a
+ * Tobii.InteractionLib imports. There is no eye tracker here: this small C library plays a
  * gaze path instead of a device, and does the rest of the work itself: an interactor scene
  * edited in Begin/Commit transactions, stream subscriptions, the coordinate transform from the
  * device's display to the caller's units, and gaze focus from hit-testing each gaze point

@@ -126,7 +126,7 @@ namespace Embedded.Tests.PelteMexRubiconInput
 
 		// The pointer from the front end through the app's own chain: the input interface, the
 		// window host's system button filter, the main window and the page's buttons. Uses the
-		// headless window pieces of 008's AtomModelJobTests.
+		// headless window pieces of PelteMex's AtomModelJobTests.
 		[Fact]
 		public void AClickPressesTheButtonUnderItAndAClickOutsideEveryAtomPressesNothing()
 		{

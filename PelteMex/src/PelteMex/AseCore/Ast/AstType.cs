@@ -35,7 +35,7 @@ namespace PelteMex.AseCore.Ast
 
 		None,
 
-		// Kinds of the editor's script blocks (the block model that 007 and 009 convert): each is
+		// Kinds of the editor's script blocks (the block model that PelteMex.Rubicon and PelteMex.Rubicon.Electron convert): each is
 		// the AST kind it converts to, so one converter table serves nodes and blocks. A
 		// parameter's parent is the function it is passed to.
 		Param = Function,

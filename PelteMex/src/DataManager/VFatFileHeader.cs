@@ -56,21 +56,21 @@ namespace DataManager
 		{
 			try
 			{
-				long num = reader.ReadInt64();
-				if (num != 4993446653257139798L)
+				long token = reader.ReadInt64();
+				if (token != FileToken)
 				{
 					return false;
 				}
-				byte b = reader.ReadByte();
-				if (b != 1)
+				byte version = reader.ReadByte();
+				if (version != 1)
 				{
 					return false;
 				}
 				this._nextRecordUID = reader.ReadInt32();
-				int num2 = reader.ReadInt32();
-				int num3 = reader.ReadInt32();
-				int num4 = reader.ReadInt32();
-				int num5 = reader.ReadInt32();
+				reader.ReadInt32();
+				reader.ReadInt32();
+				reader.ReadInt32();
+				reader.ReadInt32();
 			}
 			catch
 			{
@@ -86,7 +86,7 @@ namespace DataManager
 		{
 			try
 			{
-				writer.Write(4993446653257139798L);
+				writer.Write(FileToken);
 				writer.Write((byte)1);
 				writer.Write(this._nextRecordUID);
 				int val = 0;

@@ -185,13 +185,13 @@ namespace DataManager
 		{
 			try
 			{
-				int num = reader.ReadInt32();
-				if (num != 1413563990)
+				int token = reader.ReadInt32();
+				if (token != RecordToken)
 				{
 					return false;
 				}
-				byte b = reader.ReadByte();
-				if (b != 1)
+				byte version = reader.ReadByte();
+				if (version != 1)
 				{
 					return false;
 				}
@@ -203,10 +203,10 @@ namespace DataManager
 				this._ownerUID = reader.ReadInt32();
 				this._refCount = reader.ReadInt32();
 				this._flags = (VFatRecord.Flags)reader.ReadUInt32();
-				int num2 = reader.ReadInt32();
-				int num3 = reader.ReadInt32();
-				int num4 = reader.ReadInt32();
-				int num5 = reader.ReadInt32();
+				reader.ReadInt32();
+				reader.ReadInt32();
+				reader.ReadInt32();
+				reader.ReadInt32();
 			}
 			catch
 			{
@@ -219,7 +219,7 @@ namespace DataManager
 		{
 			try
 			{
-				writer.Write(1413563990);
+				writer.Write(RecordToken);
 				writer.Write((byte)1);
 				writer.Write((byte)this._type);
 				writer.Write(this._objectTypeID);

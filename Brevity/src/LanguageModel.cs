@@ -328,8 +328,8 @@ namespace Brevity
 			// Version 11 and up stores a language count; older files hold one lemma section for
 			// the native language and no count.
 			if( version >= 11 )
-			{	int num = BR.ReadInt32();
-				for( int lan_index = 0; lan_index < num; lan_index++ ) // Even if a 1 language file there will be one in the list.
+			{	int languageCount = BR.ReadInt32();
+				for( int lan_index = 0; lan_index < languageCount; lan_index++ ) // Even if a 1 language file there will be one in the list.
 				{ new LemmaBoss( null, this ).LoadFromBinary( BR, 1, context ); } }
 			else // For a single-language specialized file, there might be only a Lemma Section and no LanMax.
 				new LemmaBoss( CultureBoss.NativeLanguage, this ).LoadFromBinary( BR, 1, context );

@@ -28,37 +28,37 @@ namespace PelteMex.AppManager
             if (_owner == null)
                 return OpResult.Not_Done;
 
-            int num = _owner.SelectionList.Count;
-            bool b = false;
+            int selectionCount = _owner.SelectionList.Count;
+            bool aligned = false;
             // Grid alignment runs even with an empty selection and then reports Done, since
             // AlignToGrid always returns true.
             if (_type == AlignmentType.Grid)
-                b = AlignToGrid(true, false);
+                aligned = AlignToGrid(true, false);
             else if (_type == AlignmentType.GridSize) //size only
-                b = AlignToGrid(false, true);
+                aligned = AlignToGrid(false, true);
             else if (_type == AlignmentType.GridSizeAndPos) //both
-                b = AlignToGrid(true, true);
+                aligned = AlignToGrid(true, true);
             else {
                 // Left, right and centre alignment need at least one selection; a single element
                 // aligns to its parent, several align to the first one.
-                if (num <= 0)
+                if (selectionCount <= 0)
                     return OpResult.Not_Done;
 
-                if (num == 1)
-                    b = AlignSingle();
+                if (selectionCount == 1)
+                    aligned = AlignSingle();
                 else
-                    b = AlignMultiple();
+                    aligned = AlignMultiple();
             }
 
             // Frames, coordinate text and dirty state are refreshed only when something was
             // aligned.
-            if (b) {
+            if (aligned) {
                 _owner.SelectionsUpdate();
                 _owner.SetCoordinateText(null);
                 _owner.MakeSelectionsDirty();
             }
 
-            if (!b)
+            if (!aligned)
                 return OpResult.Not_Done;
             return OpResult.Done;
         }

@@ -461,8 +461,8 @@ namespace PelteMex.TitanConverter
 
 		public void ExportMacros(TitanBoard titanBoard, MpsFolder parentFolder)
 		{
-			// flag is never set, so macros are always created without the thisObject parameter.
-			bool flag = false;
+			// withThisObject is never set, so macros are always created without the thisObject parameter.
+			bool withThisObject = false;
 			if (titanBoard.MacroCount == 0)
 			{
 				return;
@@ -471,7 +471,7 @@ namespace PelteMex.TitanConverter
 			{
 				string macroName = this.GetMacroName(titanMacro.Name, null, titanBoard);
 				MpsMacro record;
-				if (flag)
+				if (withThisObject)
 				{
 					record = new MpsMacro(macroName, null, null, new string[]
 					{
@@ -548,22 +548,22 @@ namespace PelteMex.TitanConverter
 				return bitmap.Palette.Entries.Length;
 			}
 			Dictionary<Color, int> dictionary = new Dictionary<Color, int>();
-			int num = 0;
+			int pixelCount = 0;
 			// Only every second pixel in each direction is sampled, about a quarter of the image,
 			// so rare colours can be missed.
-			int num2 = 2;
-			for (int i = 0; i < bitmap.Height; i += num2)
+			int sampleStep = 2;
+			for (int i = 0; i < bitmap.Height; i += sampleStep)
 			{
-				for (int j = 0; j < bitmap.Width; j += num2)
+				for (int j = 0; j < bitmap.Width; j += sampleStep)
 				{
 					Color pixel = bitmap.GetPixel(j, i);
 					// Fully transparent pixels are ignored.
 					if (pixel.A != 0)
 					{
-						if (dictionary.TryGetValue(pixel, out num))
+						if (dictionary.TryGetValue(pixel, out pixelCount))
 						{
-							num++;
-							dictionary[pixel] = num;
+							pixelCount++;
+							dictionary[pixel] = pixelCount;
 						}
 						else
 						{

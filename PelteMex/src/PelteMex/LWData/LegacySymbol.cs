@@ -72,22 +72,22 @@ namespace PelteMex.LWData
 		/// </summary>
 		public static bool IsValid(LegacySymbol sym)
 		{
-			bool b = true;
+			bool valid = true;
 			
 			if (sym == null)
 			{
-				b = false;
+				valid = false;
 			}
 			else if (sym.SetName == null)
 			{
-				b = false;
+				valid = false;
 			}
 			else if (sym.SymbolName == null)
 			{
-				b = false;
+				valid = false;
 			}
 
-			return b;
+			return valid;
 		}
 
 

@@ -471,19 +471,19 @@ namespace PelteMex.AseCore.Ast
         /// </summary>
         public int NumValidRows(bool stopAtFirstEmpty)
         {
-            int num = 0;
+            int validRows = 0;
             for (int i = 0; i < Count; i++)
             {
                 if (!_rows[i].IsEmpty())
                 {
-                    num++;
+                    validRows++;
                 }
                 else if (stopAtFirstEmpty)
                 {
                     break;
                 }
             }
-            return num;
+            return validRows;
         }
 
         public bool IsRowEmpty(object index)

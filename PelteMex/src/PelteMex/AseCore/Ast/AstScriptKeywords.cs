@@ -573,15 +573,15 @@ namespace PelteMex.AseCore.Ast
             if (!ValidateExecute(context, (this.NumChildren >= 1), out newNode, out rtrnValue))
                 return AstExecResult.Error;
 
-            int num = Children.Count;
+            int choiceCount = Children.Count;
             // A trailing End node closes the scope and is not a choice, so it is left out of the
-            // count. For example, three options plus End gives num = 3, so the pick is 0..2.
+            // count. For example, three options plus End gives choiceCount = 3, so the pick is 0..2.
             if (Children.Last.Type == AstType.End)
-                --num;
+                --choiceCount;
 
-            // Random.Next(num) returns 0..num-1, so the chosen child index always stays below the
+            // Random.Next(choiceCount) returns 0..choiceCount-1, so the chosen child index always stays below the
             // excluded End.
-            int rand    = context.Random.Next(num);
+            int rand    = context.Random.Next(choiceCount);
 
             return this.PushNode(Children[rand], false, out newNode);
         }

@@ -161,31 +161,31 @@ namespace PelteMex.AtlasCore.AppManager.Ops
                     var text = ParentButton.GetText(GetTextType.Normal);
                     var smartSymbol = ParentButton.SmartSymbol;
                     // A label is only created when the old caption was visible and not blank.
-                    var flag = smartSymbol.IsLabelVisible && !string.IsNullOrWhiteSpace(text);
-                    var num1 = 0;
-                    var num2 = 0;
+                    var showLabel = smartSymbol.IsLabelVisible && !string.IsNullOrWhiteSpace(text);
+                    var labelTop = 0;
+                    var labelLeft = 0;
                     // The label spans the client width inside both borders.
-                    var num3 = ParentButton.ClientRect.Width - 2 * (int) ParentButton.BorderWidth;
+                    var labelWidth = ParentButton.ClientRect.Width - 2 * (int) ParentButton.BorderWidth;
                     if (ParentButton.SymbolLayout == SmartSymLayout.Below ||
                         ParentButton.SymbolLayout == SmartSymLayout.Above)
                     {
                         // A caption below the symbol starts two point sizes (plus the border)
                         // above the bottom edge; a caption above starts at 0. For example, height
                         // 200, 12 pt, border 2 gives 200 - 24 - 2 = 174.
-                        num1 = ParentButton.SymbolLayout == SmartSymLayout.Below
+                        labelTop = ParentButton.SymbolLayout == SmartSymLayout.Below
                             ? (int) (ParentButton.ClientRect.Height - fontDescr.PtSize * 2.0 -
                                      (int) ParentButton.BorderWidth)
                             : 0;
                     }
 
                     // The label is one point size plus 10 tall. For 12 pt that is 22.
-                    var labelRect = new Rectangle(num2, num1, num3, (int) fontDescr.PtSize + 10);
+                    var labelRect = new Rectangle(labelLeft, labelTop, labelWidth, (int) fontDescr.PtSize + 10);
 
                     ChildSmartSym.SymbolRef = EmbedMySymbolsItem(ChildSmartSym.SymbolRef, ParentButton);
                     ChildSmartSym.SymbolLayout = SmartSymLayout.Middle;
                     ParentButton.SymbolLayout = SmartSymLayout.Middle;
                     ParentButton.ButtonType = ButtonType.Label;
-                    if (flag)
+                    if (showLabel)
                     {
                         var label = new Label(ParentButton.MainWindow, text, byId, HorizontalJust.Center,
                             VerticalJust.Top, labelRect);
@@ -194,13 +194,13 @@ namespace PelteMex.AtlasCore.AppManager.Ops
                         label.AutoGrow = AutogrowLabel.HeightV5;
                     }
 
-                    // This reduces to num1, so sideLen is the label's top, with a floor of 50.
-                    var num4 = ParentButton.ClientRect.Height - (ParentButton.ClientRect.Height - num1);
+                    // This reduces to labelTop, so sideLen is the label's top, with a floor of 50.
+                    var symbolHeight = ParentButton.ClientRect.Height - (ParentButton.ClientRect.Height - labelTop);
                     int sideLen;
-                    if (num4 > 50)
+                    if (symbolHeight > 50)
                     {
-                        smartSymbol.Size = new Size(smartSymbol.Size.Width, num4);
-                        sideLen = num4;
+                        smartSymbol.Size = new Size(smartSymbol.Size.Width, symbolHeight);
+                        sideLen = symbolHeight;
                     }
                     else
                     {

@@ -56,34 +56,34 @@ namespace PelteMex.Rubicon.Input
             {
                 lock (_idleLock)
                 {
-                var oldMethod = _inputMethod;
+                    var oldMethod = _inputMethod;
 
-                _inputMethod?.Reset();
+                    _inputMethod?.Reset();
                 
-                _inputMethod = InputMethod.Factory(value, null, MainWindow);
+                    _inputMethod = InputMethod.Factory(value, null, MainWindow);
 
-                InputMethodChanged?.Invoke(_inputMethod);
+                    InputMethodChanged?.Invoke(_inputMethod);
 
-                _inputHandler.SetTarget(_inputMethod, MainWindow);
+                    _inputHandler.SetTarget(_inputMethod, MainWindow);
 
-                _inputMethod?.Reset();
+                    _inputMethod?.Reset();
 
-                // With no previous method the old type counts as Touch, matching the getter's
-                // default. So setting Touch first does not raise OnInputMethodChanged.
-                var oldType = InputMethodType.Touch;
-                if (oldMethod != null)
-                {
-                    oldType = oldMethod.Type;
-                    oldMethod.Dispose();
-                    oldMethod = null;
-                }
+                    // With no previous method the old type counts as Touch, matching the getter's
+                    // default. So setting Touch first does not raise OnInputMethodChanged.
+                    var oldType = InputMethodType.Touch;
+                    if (oldMethod != null)
+                    {
+                        oldType = oldMethod.Type;
+                        oldMethod.Dispose();
+                        oldMethod = null;
+                    }
 
-                // The window is told only on an actual type change. Setting the same type still
-                // rebuilds the method object.
-                if (oldType != value)
-                {
-                    MainWindow.OnInputMethodChanged(oldType, value);
-                }
+                    // The window is told only on an actual type change. Setting the same type still
+                    // rebuilds the method object.
+                    if (oldType != value)
+                    {
+                        MainWindow.OnInputMethodChanged(oldType, value);
+                    }
                 }
             }
         }
@@ -95,14 +95,14 @@ namespace PelteMex.Rubicon.Input
         {
             lock (_idleLock)
             {
-            _inputMethod?.Update();
+                _inputMethod?.Update();
 
-            if (MainWindow == null)
+                if (MainWindow == null)
+                    return false;
+
+                (MainWindow as Animator)?.Update(Environment.TickCount);
+
                 return false;
-
-            (MainWindow as Animator)?.Update(Environment.TickCount);
-
-            return false;
             }
         }
 

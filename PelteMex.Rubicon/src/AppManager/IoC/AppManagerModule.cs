@@ -108,14 +108,14 @@ namespace PelteMex.Rubicon.AppManager.IoC
 
             // Each tool can be resolved by its own type, as DesignTool, or keyed by its name.
             if (appManager.DesignManager != null)
-            foreach (var toolPair in appManager.DesignManager.ToolList)
-            {
-                builder.RegisterInstance(toolPair.Value)
-                    .AsSelf()
-                    .As<DesignTool>()
-                    .Keyed<DesignTool>(toolPair.Key)
-                    .SingleInstance();
-            }
+                foreach (var toolPair in appManager.DesignManager.ToolList)
+                {
+                    builder.RegisterInstance(toolPair.Value)
+                        .AsSelf()
+                        .As<DesignTool>()
+                        .Keyed<DesignTool>(toolPair.Key)
+                        .SingleInstance();
+                }
 
             builder.RegisterType<SymbolDownloadService>().AsSelf().SingleInstance();
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -45,6 +46,15 @@ namespace Briredex.Updater.UpdaterCore
             SendMessageToClientAsync(data.ClientId, new RegisterAppComplete());
         }
 
+        /// <summary>
+        /// The registered clients that match, copied under the lock that guards the list.
+        /// </summary>
+        private List<RegistrationClientPair> RegisteredClientsWhere(Func<RegistrationClientPair, bool> match)
+        {
+            lock (_registeredClients)
+                return _registeredClients.Where(match).ToList();
+        }
+
         private void AppIpcMessengerService_ClientDisconnected(string clientId)
         {
             lock (_registeredClients)
@@ -60,11 +70,7 @@ namespace Briredex.Updater.UpdaterCore
                 return;    
             }
 
-            List<RegistrationClientPair> clients;
-            lock (_registeredClients)
-            {
-                clients = _registeredClients.Where(cli => cli.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
-            }
+            var clients = RegisteredClientsWhere(cli => cli.RegistrationId.DirectoryEquals(installation.InstallationLocation));
 
             foreach (var client in clients)
             {
@@ -74,11 +80,7 @@ namespace Briredex.Updater.UpdaterCore
 
         public RegisteredInstallation GetRegisteredInstallationForClient(string clientId)
         {
-            RegistrationClientPair registrationId;
-            lock (_registeredClients)
-            {
-                registrationId = _registeredClients.Where(rcli => rcli.ClientId.PathEquals(clientId)).FirstOrDefault();
-            }
+            var registrationId = RegisteredClientsWhere(rcli => rcli.ClientId.PathEquals(clientId)).FirstOrDefault();
 
             if (registrationId != null)
             {
@@ -90,11 +92,7 @@ namespace Briredex.Updater.UpdaterCore
 
         public (bool Success, bool DifferentUser) CanUpdateApplication(RegisteredInstallation installation, string userIdentifier, string clientId)
         {
-            List<RegistrationClientPair> clients;
-            lock (_registeredClients)
-            {
-                clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation) && t.ClientId != clientId).ToList();
-            }
+            var clients = RegisteredClientsWhere(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation) && t.ClientId != clientId);
             var diff = clients.Any(c => !c.UserIdentifier.DirectoryEquals(userIdentifier));
             return (!clients.Any(), diff);
         }
@@ -107,11 +105,7 @@ namespace Briredex.Updater.UpdaterCore
                 {
                     Thread.Sleep(1000);
                     timeout -= 1000;
-                    List<RegistrationClientPair> clients;
-                    lock (_registeredClients)
-                    {
-                        clients = _registeredClients.Where(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation)).ToList();
-                    }
+                    var clients = RegisteredClientsWhere(t => t.RegistrationId.DirectoryEquals(installation.InstallationLocation));
 
                     if (token.IsCancellationRequested)
                     {

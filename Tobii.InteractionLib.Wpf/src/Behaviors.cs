@@ -26,12 +26,17 @@ namespace Tobii.InteractionLib.Wpf
             Agents.TryRemove(agent, out bool _);
         }
 
+        private static WpfInteractor FindInteractor(FrameworkElement element)
+        {
+            return Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault(i => i != null);
+        }
+
         private static WpfInteractor GetOrCreateInteractor(FrameworkElement element)
         {
             // Agents are asked in dictionary order, which is unspecified; the first agent that
             // already knows the element wins, so an element is never given a second interactor
             // while one exists.
-            var interactor = Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault(i => i != null);
+            var interactor = FindInteractor(element);
             if (interactor == default)
             {
                 // Only when no agent has one does creation start; the result is null if every
@@ -182,8 +187,7 @@ namespace Tobii.InteractionLib.Wpf
             }
             else
             {
-                // Like GetOrCreateInteractor this takes the first agent's non-null answer.
-                var interactor = Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault(i => i != null);
+                var interactor = FindInteractor(element);
                 if (interactor == null) return;
 
                 interactor.RemoveBehavior(Framework.BehaviorType.GazeAware);
@@ -259,7 +263,7 @@ namespace Tobii.InteractionLib.Wpf
                 return;
             }
 
-            var interactor = Agents.Select(agent => agent.Key.FindInteractor(element)).FirstOrDefault(i => i != null);
+            var interactor = FindInteractor(element);
             if (interactor == null) return;
 
             // The interactor is kept while any behavior still needs it; it is detached only when

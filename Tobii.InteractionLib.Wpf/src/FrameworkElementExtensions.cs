@@ -63,9 +63,7 @@ namespace Tobii.InteractionLib.Wpf
         /// </summary>
         private static FrameworkElement GetParent(DependencyObject depObj)
         {
-            var parent = (depObj is Visual || depObj is System.Windows.Media.Media3D.Visual3D)
-                ? VisualTreeHelper.GetParent(depObj) ?? LogicalTreeHelper.GetParent(depObj)
-                : LogicalTreeHelper.GetParent(depObj);
+            var parent = DependencyObjectExtensions.GetParent(depObj);
 
             if (parent is FrameworkElement)
             {

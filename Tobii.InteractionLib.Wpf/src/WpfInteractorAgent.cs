@@ -362,14 +362,6 @@ namespace Tobii.InteractionLib.Wpf
                 var result = operation();
                 source.SetResult(result);
             }
-            catch (ObjectDisposedException exception)
-            {
-                source.SetException(exception);
-            }
-            catch (InvalidOperationException exception)
-            {
-                source.SetException(exception);
-            }
             catch (Exception exception)
             {
                 source.SetException(exception);

@@ -426,14 +426,6 @@ namespace Tobii.InteractionLib.Wpf
                 var result = operation();
                 source.SetResult(result);
             }
-            catch (ObjectDisposedException ex)
-            {
-                source.SetException(ex);
-            }
-            catch (InvalidOperationException ex)
-            {
-                source.SetException(ex);
-            }
             catch (Exception ex)
             {
                 source.SetException(ex);

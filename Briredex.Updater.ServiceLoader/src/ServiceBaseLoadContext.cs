@@ -16,7 +16,7 @@ namespace Briredex.Updater.ServiceLoader
         private readonly AssemblyDependencyResolver _resolver;
         private readonly string _pluginPath;
 
-        public ServiceBaseLoadContext(string pluginPath)
+        public ServiceBaseLoadContext(string pluginPath) : base(isCollectible: true)
         {
             _pluginPath = pluginPath;
             _resolver = new AssemblyDependencyResolver(pluginPath);

@@ -86,7 +86,7 @@ namespace Briredex.Updater.UpdaterCore
             }
 
             // This check and the TryAdd below are separate steps. Two requests arriving together
-            // can both pass the check, and TryAdd then quietly keeps only the first entry.
+            // can both pass the check, and only the one whose TryAdd succeeds then runs.
             if (_processingOperations.TryGetValue(registeredInstallation.InstallationLocation, out var val))
             {
                 _ipcMessengerService.InstallationRequestFailed(registeredInstallation, messageData.UserIdentifier, messageData.ClientId, InstallationRequestFailure.InProgress);
@@ -96,7 +96,11 @@ namespace Briredex.Updater.UpdaterCore
             // The completion source is only ever set to true on success. Nothing in this class
             // awaits it, so its presence in the dictionary is what marks the location as busy.
             var tsc = new TaskCompletionSource<bool>();
-            _processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc);
+            if (!_processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc))
+            {
+                _ipcMessengerService.InstallationRequestFailed(registeredInstallation, messageData.UserIdentifier, messageData.ClientId, InstallationRequestFailure.InProgress);
+                return;
+            }
             // This is fire-and-forget, and the handler returns straight away. Failures are
             // reported to clients by the installation service, not by this method.
             _ = Task.Run(async () =>
@@ -127,9 +131,13 @@ namespace Briredex.Updater.UpdaterCore
             }
 
             // Unlike the other handlers, this one has no in-progress check before it registers the
-            // operation.
+            // operation, so the TryAdd below is what refuses a busy location.
             var tsc = new TaskCompletionSource<bool>();
-            _processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc);
+            if (!_processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc))
+            {
+                _ipcMessengerService.InstallationRequestFailed(registeredInstallation, messageData.UserIdentifier, messageData.ClientId, InstallationRequestFailure.InProgress);
+                return;
+            }
 
             _ = Task.Run(async () =>
              {
@@ -175,7 +183,11 @@ namespace Briredex.Updater.UpdaterCore
             }
 
             var tsc = new TaskCompletionSource<bool>();
-            _processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc);
+            if (!_processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc))
+            {
+                _ipcMessengerService.RollbackRequestFailed(registeredInstallation, messageData.UserIdentifier, RollbackRequestFailure.InProgress);
+                return;
+            }
 
             _ = Task.Run(async () =>
              {
@@ -217,7 +229,11 @@ namespace Briredex.Updater.UpdaterCore
             }
 
             var tsc = new TaskCompletionSource<bool>();
-            _processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc);
+            if (!_processingOperations.TryAdd(registeredInstallation.InstallationLocation, tsc))
+            {
+                _ipcMessengerService.AppRepairRequestFailed(registeredInstallation, messageData.UserIdentifier, messageData.ClientId, AppRepairRequestFailure.InProgress);
+                return;
+            }
 
             _ = Task.Run(async () =>
              {

@@ -72,6 +72,26 @@ namespace Embedded.Tests.UpdaterCore
 		}
 
 		[Fact]
+		public async Task TheHelpersRetryOfAVersionIsRefusedWhileAnInstallRuns()
+		{
+			await using var service = await UpdaterServiceUnderTest.StartWithDemoAppAsync();
+			using var helper = await PipeClient.ConnectAsync(service.HelperPipe);
+			using (var app = await service.ConnectDemoAppAsync())
+			{
+				await app.SendAsync(new RequestInstallLatestVersion { InstallationLocation = service.DemoApp });
+				await app.ReadAsync<RequestAppExit>();
+			}
+			await helper.ReadAsync<InstallationStarted>();
+
+			await helper.SendAsync(new RequestInstallation { InstallationLocation = service.DemoApp, Version = "1.1.0", ChannelId = "Release", PlatformId = "Linux" });
+			Assert.Equal(InstallationRequestFailure.InProgress.ToString(), (await helper.ReadAsync<InstallationRequestFailed>()).ErrorMessage);
+			InstallationProgress progress;
+			do progress = await helper.ReadAsync<InstallationProgress>(timeoutSeconds: 60); while (!progress.Complete);
+			Assert.False(progress.Error);
+			Assert.Equal("data two", Data(service));
+		}
+
+		[Fact]
 		public async Task APackageWhoseManifestDoesNotMatchItsFilesIsRolledBack()
 		{
 			await using var service = await UpdaterServiceUnderTest.StartWithDemoAppAsync();

@@ -161,8 +161,7 @@ namespace Briredex.Updater.HelperCore.Services
                 if (cachedUpdate == null)
                 {
                     RegisteredApp cachedApp = GetRegisteredApp(update.InstallationLocation);
-                    // New entries added here do not set the dirty flag, so they are reported only
-                    // if something else changed.
+                    // New entries added here set the dirty flag, so they are reported on this poll.
                     _updatingApps.Add(new UpdateApp(cachedApp)
                     {
                         Version = update.UpdateVersion,
@@ -172,6 +171,7 @@ namespace Briredex.Updater.HelperCore.Services
                             ReasonForFailure = FailureReason.UpdateFailed
                         }
                     });
+                    _updatedIsDirty = true;
                 }
                 else
                 {

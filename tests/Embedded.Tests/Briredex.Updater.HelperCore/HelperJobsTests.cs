@@ -113,6 +113,12 @@ namespace Embedded.Tests.HelperCore
 			apps.RemoveAppUpdate(service.DemoApp);
 			Assert.Empty(registry.GetOngoingUpdates());
 			Assert.Empty(apps.GetUpdatingApps().apps);
+
+			// an update that another helper recorded is reported as a change on the next poll
+			registry.AddUpdate(service.DemoApp, null, "Demo App", "1.1.0");
+			var (found, ongoing) = apps.GetUpdatingApps();
+			Assert.True(found);
+			Assert.Equal("1.1.0", ongoing.Single().Version);
 		}
 
 		[Fact]

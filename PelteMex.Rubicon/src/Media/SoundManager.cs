@@ -320,11 +320,10 @@ namespace PelteMex.Rubicon.Media
             text = text.Replace("\n", " ");
             MyPromptBuilder pb = new MyPromptBuilder();
 
+            // One index runs through the whole text, so each bookmark name is used once.
+            int bookmarkIdx = 0;
             do
             {
-                // The index restarts at 0 on each pass, so bookmark names can repeat after a tag.
-                // Example: text "hi <tag> yo" yields highlight#0 twice.
-                int bookmarkIdx = 0;
                 string plainText = TextMarkupTag.ConsumeUpToTag(TextMarkupTagType.None, true, ref text); //Grab all text that has no speech tags
                 if (plainText != null && plainText.Length > 0)
                     AddPlainTextToSpeech(pb, plainText, addBookmarks, ref bookmarkIdx);                
@@ -597,7 +596,7 @@ namespace PelteMex.Rubicon.Media
             else
             {
                 _unqueuedSounds.Add(item);
-                item.SetCallback(UnqueuedItemComplete);
+                item.SetCallback(() => { UnqueuedItemComplete(); finishedCallback?.Invoke(); });
                 item.PlayNow();
             }
             return true;

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Briteza.Tts;
 using PelteMex.AtlasCore.NetStandard.Media;
+using PelteMex.Core;
 using PelteMex.Rubicon.Media;
 using PelteMex.Rubicon.Rubicon;
 using Xunit;
@@ -113,6 +115,30 @@ namespace Embedded.Tests.PelteMexRubiconMedia
 			Thread.Sleep(700);
 			Assert.Empty(Plays());
 			Assert.Equal(new[] { "pause", "halt" }, _speech.Calls);
+		}
+
+		[Fact]
+		public void AnUnqueuedSoundAnswersItsCaller()
+		{
+			var finished = 0;
+			_sounds.PlaySound(null, "ding.wav", false, () => finished++);
+
+			var play = Assert.Single(Plays());
+			play.PlaybackCompleteCallback.Callback(play.RequestId).Wait();
+			Assert.Equal(1, finished);
+		}
+
+		[Fact]
+		public void BookmarksKeepCountingPastASpeechTag()
+		{
+			var marks = new List<string>();
+			var bookmarks = new TTSBookmarkInfo(TTSHighlightType.HighlightWord, TTSRangeHighlightType.FillColor, Color.Yellow,
+				TTSRangeHighlightType.FillColor, Color.Empty, (type, mark, info) => marks.Add(mark));
+			_sounds.ProcessAndSpeakText(null, "hi {:whisper} you there", false, bookmarks, null);
+			WaitFor(() => _speech.Spoken.Count == 1);
+
+			_speech.Report(ReadTextEvent.WordEvent(100, 1));
+			Assert.Equal(new[] { "highlight#0", "highlight#1", "highlight#2" }, marks);
 		}
 	}
 }

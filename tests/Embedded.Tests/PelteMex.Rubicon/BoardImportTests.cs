@@ -234,5 +234,18 @@ namespace Embedded.Tests.PelteMexRubiconBoards
 				Assert.Equal(new[] { "converterWarningInvalidBoard" }, warnings);
 			});
 		}
+
+		[Fact]
+		public void APackageThatCannotBeOpenedIsReportedAsAnInvalidBoard()
+		{
+			InFolder(folder =>
+			{
+				string package = Path.Combine(folder, "pack.zip");
+				File.WriteAllText(package, "not a package");
+				var (manager, progress, warnings) = Convert(folder, package);
+				Assert.Equal(0, manager.RootProject.GetTotalNumPages());
+				Assert.Equal(new[] { "converterWarningInvalidBoard" }, warnings);
+			});
+		}
 	}
 }

@@ -356,9 +356,10 @@ namespace PelteMex.TitanConverter
             catch (Exception ex)
             {
                 // On failure the temp unpack folder is removed so a package run leaves no files
-                // behind in the temp path.
+                // behind in the temp path, and the failure is passed on as an invalid board.
                 if (tempFolder != null && Directory.Exists(tempFolder))
                     Directory.Delete(tempFolder, true);
+                AddWarning(WarningTypeEnum.InvalidBoard, CurrentBoardPath);
                 if (string.IsNullOrEmpty(CurrentBoardPath))
                     ex.StackTrace.ToString();
                 else

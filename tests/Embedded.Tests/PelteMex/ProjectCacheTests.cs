@@ -77,5 +77,16 @@ namespace Embedded.Tests.PelteMexProjects
 			Assert.Equal(new Dictionary<string, bool> { { "Letter", false }, { "Story", true } }, pageTemplates);
 			Assert.NotNull(cache.PageTemplateRoot.GetFolder("Writing"));
 		}
+
+		// A build on the worker thread that ends at once, before Start has returned, still counts as loaded.
+		[Fact]
+		public void AnAsyncBuildThatEndsAtOnceIsLoaded()
+		{
+			for (int i = 0; i < 200; i++)
+			{
+				using var cache = new ProjectCache(ProjectFileType.Project, new string[0], false, true);
+				Assert.True(System.Threading.SpinWait.SpinUntil(cache.IsLoaded, 2000));
+			}
+		}
 	}
 }

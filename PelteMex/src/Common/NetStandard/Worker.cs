@@ -100,8 +100,8 @@ namespace Common.NetStandard
         public void Start()
         {
             // A Thread can only be started once, so calling Start twice throws.
-            _workerThread.Start();
             _finsished = false;
+            _workerThread.Start();
         }
 
         public void Abort()

@@ -190,6 +190,32 @@ namespace Embedded.Tests.PelteMexAtoms
 			Assert.Equal(AtomFontStyle.Bold, loaded.TextContent.TextFormatAt(start).FontDescr.Style & AtomFontStyle.Bold);
 		}
 
+		// A keyboard page hosted in a form: OK hands back what was typed on it, one line per paragraph.
+		[Fact]
+		public void AHostedKeyboardClosedWithOkGivesTheTypedText()
+		{
+			var before = global::PelteMex.LWData.LWDataManager.Settings;
+			global::PelteMex.LWData.LWDataManager.Settings = new global::PelteMex.LWData.UserSettings(new MemorySettings());
+			try
+			{
+				MessageWindow msg = NewMessageWindow();
+				var page = new Page(msg.MainWindow);
+				page.AddChild(msg);
+				var keyboard = new SystemKeyboardManager(msg.MainWindow);
+				keyboard.RegisterAtomHostForm(new HeadlessHost(), page, "Name?", "one", false);
+
+				msg.InsertText(" two{:p}three{:p}four");
+				keyboard.OKAndCloseSystemKeyboard(null, true);
+
+				Assert.Equal("one two\nthree\nfour", keyboard.GetAtomHostFormOutput(out bool addCr));
+				Assert.True(addCr);
+			}
+			finally
+			{
+				global::PelteMex.LWData.LWDataManager.Settings = before;
+			}
+		}
+
 		[Fact]
 		public void TextFileLoadsIntoTheWindow()
 		{

@@ -138,8 +138,7 @@ namespace PelteMex.Atom
 
         /// <summary>
         /// With neither formatting nor markup requested, paragraph codes of the form "{:p...}"
-        /// become newlines. The pattern is greedy, so it matches from the first "{:p" to the last
-        /// "}" on a line.
+        /// become newlines, each up to its own closing "}".
         /// </summary>
         string GetKeyboardValue(Page kbPop, bool includeFormatting, bool includeMarkup)
         {
@@ -148,10 +147,10 @@ namespace PelteMex.Atom
             {
                 return "";
             }
-            string rslt = "";
+            string rslt = messageWin.GetText(GetTextType.TextMarkup, includeFormatting, includeMarkup, includeMarkup);
             if ((!includeMarkup) && (!includeFormatting))
             {
-                rslt = Regex.Replace(rslt, @"{:p.*}", "\n");
+                rslt = Regex.Replace(rslt, @"{:p.*?}", "\n");
             }
             return rslt;
         }

@@ -228,23 +228,23 @@ namespace PelteMex.AseCore.Ast
         }
 
         /// <summary>
-        /// Returns 1 when the node on the left (otherNode) must be reduced first. That is the case
-        /// when this node binds tighter, or when the precedences are equal and both nodes are
-        /// right-associative. Otherwise it returns 0.
+        /// Returns 1 when this node must wait above the node on the left (otherNode). That is the
+        /// case when this node binds tighter, or when the precedences are equal and both nodes are
+        /// right-associative. Otherwise it returns 0, and otherNode is reduced first.
         /// </summary>
         public int ComparePrecendence(AstNode otherNode)
         {
             /*  For this case, otherNode is on the left side of us (like a stack)
             *        This Node    Other Node   Result
-            *        EXP          EXP          1 otherNode must go
+            *        EXP          EXP          1 this node waits
             *        EXP          *,/          1
             *        EXP          +,-          1
-            *        *,/          EXP          0
-            *        *,/          *,/          1
+            *        *,/          EXP          0 otherNode must go
+            *        *,/          *,/          0
             *        *,/          +,-          1
             *        +,-          EXP          0
             *        +,-          *,/          0
-            *        +,-          +,-          1
+            *        +,-          +,-          0
             */
             int result = 1;
             if (Precedence > otherNode.Precedence)

@@ -115,9 +115,9 @@ namespace Embedded.Tests.PelteMexProjects
 
 		private static readonly byte[] CatPicture = Picture();
 
-		private static byte[] Picture()
+		private static byte[] Picture(int width = 3)
 		{
-			using var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(3, 2, new SixLabors.ImageSharp.PixelFormats.Rgba32(0, 160, 0, 255));
+			using var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(width, 2, new SixLabors.ImageSharp.PixelFormats.Rgba32(0, 160, 0, 255));
 			using var stream = new MemoryStream();
 			SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, stream);
 			return stream.ToArray();
@@ -137,6 +137,30 @@ namespace Embedded.Tests.PelteMexProjects
 			Assert.StartsWith("data:image/png;base64,", url);
 			using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)));
 			Assert.Equal((3, 2, (byte)160), (image.Width, image.Height, image[0, 0].G));
+		}
+
+		// A record with two colour pictures and then a mono one: a mono request gets the mono one.
+		[Fact]
+		public void AMonoPictureIsTheOneAfterTheColourPictures()
+		{
+			global::PelteMex.Atom.Render.ImageFactory.Register<global::PelteMex.Rubicon.Electron.Services.Images.ImageSharpAtomImage>();
+			Directory.CreateDirectory(_folder);
+			string path = Path.Combine(_folder, "Mono.library");
+			var libraryFile = new DataManager.DataManager();
+			Assert.True(libraryFile.Open(path));
+			var pictures = (SymbolDataFolder)libraryFile.RootFolder.Add(new SymbolDataFolder("Mono", false) { LibraryName = "Mono" });
+			var record = (SymbolDataRecord)pictures.Add(new SymbolDataRecord("1") { MonoFrameCount = 1 });
+			// colour pictures 1 and 2 wide, the mono picture 3 wide
+			foreach (int width in new[] { 1, 2, 3 })
+				record.SaveSpecificAltStream(width - 1, (writer, tag) => { writer.Write(Picture(width)); return true; }, null, DataManager.RecordCompressionEnum.None);
+			Assert.True(libraryFile.Close());
+
+			var symbols = new SymbolDataManager();
+			Assert.True(symbols.Open(path));
+			Assert.Equal(3, symbols.GetImage("1", ColorPreferenceEnum.MonoOnly).Width);
+			Assert.Equal(3, symbols.GetImage("1", ColorPreferenceEnum.MonoThenColor).Width);
+			Assert.Equal(1, symbols.GetImage("1", ColorPreferenceEnum.Color).Width);
+			symbols.Close();
 		}
 
 		// A first start has no library setting saved: the libraries the defaults do not name are searched.

@@ -150,14 +150,15 @@ namespace PelteMex.LWData
             if (symbolRecord == null)
                 return null;
 
-            // A value of 0 always gives image 0. MonoOnly always asks for image 1. Any other
-            // preference uses image 1 only when the record has a mono image.
+            // A value of 0 always gives image 0. MonoOnly always asks for the first mono image,
+            // which follows the colour images. Any other preference uses it only when the record
+            // has a mono image.
             if (colorPreference == 0)
                 return symbolRecord.LoadImage(0);
             else if (colorPreference == ColorPreferenceEnum.MonoOnly)
-                return symbolRecord.LoadImage(1);
+                return symbolRecord.LoadImage(symbolRecord.MonoFrameOffset);
             else if (symbolRecord.HasMonoImage)
-                return symbolRecord.LoadImage(1);
+                return symbolRecord.LoadImage(symbolRecord.MonoFrameOffset);
             else
                 return symbolRecord.LoadImage(0);
 

@@ -35,7 +35,8 @@ namespace Tobii.InteractionLib
 
         // We don't want to let the buffer containing the weight distribution being garbage-collected 
         // as long as it is possible the IL is going to access it.
-        // So we keep a copy of it here in a dictionary.
+        // So we keep a copy of it here in a dictionary, allocated pinned so that a compacting
+        // collection never moves it away from the address the IL holds.
         ConcurrentDictionary<ulong, byte[]> _weightDistributions = new ConcurrentDictionary<ulong, byte[]>();
 
         /// <summary>
@@ -185,14 +186,15 @@ namespace Tobii.InteractionLib
 
         /// <summary>
         /// The caller's bitmap is copied, so later edits to their array never reach the buffer
-        /// native code reads. A null bitmap throws ArgumentNullException before anything is stored.
+        /// native code reads. A null bitmap throws NullReferenceException before anything is stored.
         /// An empty one is stored, then throws IndexOutOfRangeException at currentMap[0] before the
         /// native call.
         /// </summary>
         public Result AddOrUpdateCustomWeightDistributionBitmap(ulong weightDistributionId, bool isWeightDistribution,
             bool isStencilMap, int bitmapColumns, int bitmapRows, byte[] bitmap)
         {
-            var map = bitmap.ToArray();
+            var map = GC.AllocateArray<byte>(bitmap.Length, pinned: true);
+            bitmap.CopyTo(map, 0);
             // Re-registering an existing id replaces the stored copy, which drops the only
             // reference this class held to the previous buffer.
             var currentMap =
@@ -206,14 +208,15 @@ namespace Tobii.InteractionLib
 
         /// <summary>
         /// Native removal runs first, so the managed copy is dropped only after native code has
-        /// been asked to release it. The copy is removed whatever the Result is, and an unknown id
-        /// leaves the dictionary unchanged.
+        /// been asked to release it. The copy is kept while native code refuses because the bitmap
+        /// is still bound, and an unknown id leaves the dictionary unchanged.
         /// </summary>
         public Result RemoveCustomWeightDistributionBitmap(ulong weightDistributionId)
         {
             Result result =
                 _intlibCImports.RemoveCustomWeightDistributionBitmap(_interaction_lib_obj, weightDistributionId);
-            _weightDistributions.TryRemove(weightDistributionId, out var _);
+            if (result != Result.ErrorCustomWeightDistributionInUse)
+                _weightDistributions.TryRemove(weightDistributionId, out var _);
 
             return result;
         }

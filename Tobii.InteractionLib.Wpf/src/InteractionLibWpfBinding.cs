@@ -30,7 +30,8 @@ namespace Tobii.InteractionLib.Wpf
         /// </summary>
         private long _interactorIdCounter = 0;
         /// <summary>
-        /// 0 means idle and 1 means an update is running; only NonLock changes it.
+        /// 0 means idle and 1 means an update is running or the binding is disposed; only NonLock
+        /// changes it.
         /// </summary>
         private int _updating = 0;
         private NonLock _lock;
@@ -300,12 +301,9 @@ namespace Tobii.InteractionLib.Wpf
                 // Setting this first makes a running update stop at its next check.
                 _stopped = true;
                 _updateCancellationTokenSource.Cancel();
-                // Waits for a running update to release the flag before disposing the token source
-                // it uses.
-                if (_lock.IsLocked)
-                {
-                    SpinWait.SpinUntil(() => !_lock.IsLocked);
-                }
+                // Takes the flag, waiting for a running update to release it, and keeps it, so no
+                // update can start and use the token source after it is disposed.
+                SpinWait.SpinUntil(() => _lock.Lock());
 
                 _updateCancellationTokenSource.Dispose();
                 _interactionLib = null;

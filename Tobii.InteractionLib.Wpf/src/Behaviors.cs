@@ -71,6 +71,10 @@ namespace Tobii.InteractionLib.Wpf
 
             if (command != null)
             {
+                // A command set in place of an earlier one first drops that command's observer and
+                // handler, which use the same keys.
+                interactor.RemoveBehaviorObserver(commandName);
+                interactor.GetBehavior<TBehavior>()?.RemoveEventHandler(behaviorEventName, eventKey);
                 // The observer runs when the behavior appears or disappears, so the handler
                 // follows the behavior's lifetime and survives the behavior being re-added.
                 interactor.AddBehaviorObserver<TBehavior>(commandName, (behavior, isPresent) =>

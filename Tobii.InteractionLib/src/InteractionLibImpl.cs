@@ -186,13 +186,14 @@ namespace Tobii.InteractionLib
 
         /// <summary>
         /// The caller's bitmap is copied, so later edits to their array never reach the buffer
-        /// native code reads. A null bitmap throws NullReferenceException before anything is stored.
+        /// native code reads. A null bitmap throws ArgumentNullException before anything is stored.
         /// An empty one is stored, then throws IndexOutOfRangeException at currentMap[0] before the
         /// native call.
         /// </summary>
         public Result AddOrUpdateCustomWeightDistributionBitmap(ulong weightDistributionId, bool isWeightDistribution,
             bool isStencilMap, int bitmapColumns, int bitmapRows, byte[] bitmap)
         {
+            ArgumentNullException.ThrowIfNull(bitmap);
             var map = GC.AllocateArray<byte>(bitmap.Length, pinned: true);
             bitmap.CopyTo(map, 0);
             // Re-registering an existing id replaces the stored copy, which drops the only
